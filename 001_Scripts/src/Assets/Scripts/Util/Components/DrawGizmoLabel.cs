@@ -1,0 +1,8 @@
+using UnityEngine;
+
+namespace GameCore
+{
+    public class DrawGizmoLabel : MonoBehaviour
+    {
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace GameCore
+{
+    [ExecuteAlways]
+    public class EditorAutoSetChildrenSortingOrderByPositionZ : MonoBehaviour
+    {
+    }
+}

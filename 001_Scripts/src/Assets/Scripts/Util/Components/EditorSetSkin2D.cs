@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace GameCore
+{
+    [ExecuteAlways]
+    public class EditorSetSkin2D : MonoBehaviour
+    {
+    }
+}

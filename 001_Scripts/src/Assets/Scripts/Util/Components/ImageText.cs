@@ -1,0 +1,11 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace GameCore
+{
+    [RequireComponent(typeof(Image))]
+    public class ImageText : MonoBehaviour
+    {
+        public string text;
+    }
+}

@@ -1,0 +1,13 @@
+using UnityEngine;
+
+namespace GameCore
+{
+    public class OnApplicationQuitListener : ListenerComponent
+    {
+        void OnApplicationQuit()
+        {
+            InvokeListeners();
+        }
+    }
+
+}

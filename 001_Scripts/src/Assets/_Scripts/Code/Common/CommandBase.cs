@@ -1,0 +1,13 @@
+using GameCore.Storage;
+
+namespace GameCore
+{
+	public class Command : Command<Command>
+	{
+	}
+
+	public class CommandBase
+	{
+
+	}
+}

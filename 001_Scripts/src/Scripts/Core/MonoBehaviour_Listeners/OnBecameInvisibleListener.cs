@@ -1,0 +1,12 @@
+using UnityEngine;
+
+namespace GameCore
+{
+    public class OnBecameInvisibleListener : ListenerComponent
+    {
+        private void OnBecameInvisible()
+        {
+            InvokeListeners();
+        }
+    }
+}

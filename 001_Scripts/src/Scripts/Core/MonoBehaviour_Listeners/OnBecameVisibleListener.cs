@@ -1,0 +1,12 @@
+using UnityEngine;
+
+namespace GameCore
+{
+    public class OnBecameVisibleListener : ListenerComponent
+    {
+        private void OnBecameVisible()
+        {
+            InvokeListeners();
+        }
+    }
+}

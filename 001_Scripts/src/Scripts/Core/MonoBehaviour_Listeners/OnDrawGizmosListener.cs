@@ -1,0 +1,13 @@
+using UnityEngine;
+
+namespace GameCore
+{
+
+    public class OnDrawGizmosListener : ListenerComponent
+    {
+        private void OnDrawGizmos()
+        {
+            InvokeListeners();
+        }
+    }
+}

@@ -1,0 +1,12 @@
+using UnityEngine;
+
+namespace GameCore
+{
+    public class OnPostRenderListener : ListenerComponent
+    {
+        void OnPostRender()
+        {
+            InvokeListeners();
+        }
+    }
+}

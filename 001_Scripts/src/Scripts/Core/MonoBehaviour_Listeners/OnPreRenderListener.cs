@@ -1,0 +1,12 @@
+using UnityEngine;
+
+namespace GameCore
+{
+    public class OnPreRenderListener : ListenerComponent
+    {
+        void OnPreRender()
+        {
+            InvokeListeners();
+        }
+    }
+}

@@ -1,0 +1,12 @@
+using UnityEngine;
+
+namespace GameCore
+{
+    public class OnTransformChildrenChangedListener : ListenerComponent
+    {
+        void OnTransformChildrenChanged()
+        {
+            InvokeListeners();
+        }
+    }
+}

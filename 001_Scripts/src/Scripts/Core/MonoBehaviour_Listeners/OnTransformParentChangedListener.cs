@@ -1,0 +1,12 @@
+using UnityEngine;
+
+namespace GameCore
+{
+    public class OnTransformParentChangedListener : ListenerComponent
+    {
+        private void OnTransformParentChanged()
+        {
+            InvokeListeners();
+        }
+    }
+}

@@ -1,0 +1,12 @@
+using UnityEngine;
+
+namespace GameCore
+{
+    public class OnMouseDownListener : ListenerComponent
+    {
+        void OnMouseDown ()
+        {
+            InvokeListeners();
+        }
+    }
+}

@@ -1,0 +1,12 @@
+using UnityEngine;
+
+namespace GameCore
+{
+    public class OnMouseEnterListener : ListenerComponent
+    {
+        void OnMouseEnter ()
+        {
+            InvokeListeners();
+        }
+    }
+}

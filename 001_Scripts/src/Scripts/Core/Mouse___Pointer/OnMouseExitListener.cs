@@ -1,0 +1,12 @@
+using UnityEngine;
+
+namespace GameCore
+{
+    public class OnMouseExitListener : ListenerComponent
+    {
+        void OnMouseExit ()
+        {
+            InvokeListeners();
+        }
+    }
+}

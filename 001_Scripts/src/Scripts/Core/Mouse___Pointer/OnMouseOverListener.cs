@@ -1,0 +1,12 @@
+using UnityEngine;
+
+namespace GameCore
+{
+    public class OnMouseOverListener : ListenerComponent
+    {
+        void OnMouseOver ()
+        {
+            InvokeListeners();
+        }
+    }
+}

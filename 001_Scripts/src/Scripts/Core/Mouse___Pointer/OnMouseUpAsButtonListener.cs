@@ -1,0 +1,12 @@
+using UnityEngine;
+
+namespace GameCore
+{
+    public class OnMouseUpAsButtonListener : ListenerComponent
+    {
+        void OnMouseUpAsButton()
+        {
+            InvokeListeners();
+        }
+    }
+}

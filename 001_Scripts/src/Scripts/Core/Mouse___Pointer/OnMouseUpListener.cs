@@ -1,0 +1,12 @@
+using UnityEngine;
+
+namespace GameCore
+{
+    public class OnMouseUpListener : ListenerComponent
+    {
+        void OnMouseUp ()
+        {
+            InvokeListeners();
+        }
+    }
+}

@@ -1,0 +1,14 @@
+using UnityEngine;
+using UnityEngine.EventSystems;
+
+namespace GameCore
+{
+    public class UIPointerEnterListener : ListenerComponent<PointerEventData>, IPointerEnterHandler
+    {
+
+        public void OnPointerEnter(PointerEventData data)
+        {
+            InvokeListeners(data);
+        }
+    }
+}

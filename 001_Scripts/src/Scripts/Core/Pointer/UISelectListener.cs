@@ -1,0 +1,12 @@
+using UnityEngine.EventSystems;
+
+namespace GameCore
+{
+    public class UISelectListener : ListenerComponent<BaseEventData>, ISelectHandler
+    {
+        public void OnSelect(BaseEventData data)
+        {
+            InvokeListeners(data);
+        }
+    }
+}

@@ -1,0 +1,24 @@
+using System.Collections;
+using Telvirix;
+using UnityEngine;
+
+namespace GameCore
+{
+    public class EndOfFrameListener : ListenerComponent
+    {
+        private void OnEnable()
+        {
+            StartCoroutine(Routine());
+        }
+
+        private IEnumerator Routine()
+        {
+            var inst = new WaitForEndOfFrame();
+            while (true)
+            {
+                yield return inst;
+                InvokeListeners();
+            }
+        }
+    }
+}

@@ -1,0 +1,13 @@
+using Telvirix;
+using Game;
+
+namespace GameCore
+{
+	public class FixedUpdateListener : ListenerComponent
+	{
+		private void FixedUpdate()
+		{
+			InvokeListeners();
+		}
+	}
+}

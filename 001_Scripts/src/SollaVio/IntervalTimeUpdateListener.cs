@@ -1,0 +1,20 @@
+using Telvirix;
+using Common;
+using UnityEngine;
+
+namespace GameCore
+{
+    public class IntervalTimeUpdateListener : ListenerComponent<IntervalTimeUpdateListener>
+    {
+        public float nextUpdateTime;
+
+        private void Update()
+        {
+            if (Time.time > nextUpdateTime)
+            {
+                nextUpdateTime = Time.time + 1;
+                InvokeListeners(this);
+            }
+        }
+    }
+}

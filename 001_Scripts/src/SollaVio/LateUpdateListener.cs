@@ -1,0 +1,13 @@
+using Telvirix;
+using Game;
+
+namespace GameCore
+{
+	public class LateUpdateListener : ListenerComponent
+	{
+		private void LateUpdate()
+		{
+			InvokeListeners();
+		}
+	}
+}

@@ -1,0 +1,13 @@
+using Telvirix;
+using Game;
+
+namespace GameCore
+{
+    public class OnAnimatorIKListener : ListenerComponent<int>
+    {
+        private void OnAnimatorIK(int layer)
+        {
+            InvokeListeners(layer);
+        }
+    }
+}

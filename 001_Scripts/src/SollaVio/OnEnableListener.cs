@@ -1,0 +1,13 @@
+using Telvirix;
+using Game;
+
+namespace GameCore
+{
+	public class OnEnableListener : ListenerComponent
+	{
+		private void OnEnable()
+		{
+			InvokeListeners();
+		}
+	}
+}

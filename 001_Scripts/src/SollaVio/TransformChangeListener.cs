@@ -1,0 +1,17 @@
+using Telvirix;
+using Game;
+
+namespace GameCore
+{
+    public class TransformChangeListener : ListenerComponent
+    {
+        private void Update()
+        {
+            if (transform.hasChanged)
+            {
+                InvokeListeners();
+                transform.hasChanged = false;
+            }
+        }
+    }
+}

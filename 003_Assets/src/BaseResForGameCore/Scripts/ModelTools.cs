@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace GameCore
+{
+    public class ModelTools : AgsBehaviour
+    {
+
+    }
+}

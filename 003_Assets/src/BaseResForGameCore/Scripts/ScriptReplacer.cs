@@ -1,0 +1,10 @@
+using UnityEngine;
+using AGS4;
+using UnityEngine.UI;
+
+namespace GameCore
+{
+    public class ScriptReplacer : AgsBehaviour
+    {
+    }
+}

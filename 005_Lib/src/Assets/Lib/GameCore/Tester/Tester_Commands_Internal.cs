@@ -1,0 +1,9 @@
+namespace GameCore
+{
+	partial class Tester
+	{
+		void AddCommands_Internal()
+		{
+		}
+	}
+}

@@ -1,0 +1,11 @@
+namespace GameCore
+{
+    public struct BattlePassProgressInfo
+    {
+        public float percent;
+        public string progressText;
+        public float passSplitterPercent;
+        public float ratingProgress;
+        public string conditionString;
+    }
+}

@@ -1,0 +1,11 @@
+namespace GameCore
+{
+    public enum ConfigFieldValueType
+    {
+        String,
+        Number,
+        Bool,
+        AssetId,
+        ObjId,
+    }
+}

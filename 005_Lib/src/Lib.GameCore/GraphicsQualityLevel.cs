@@ -1,0 +1,9 @@
+namespace GameCore
+{
+    public enum GraphicsQualityLevel
+    {
+        High,
+        Low,
+        Middle,
+    }
+}

@@ -1,0 +1,10 @@
+using UnityEngine;
+
+namespace GameCore
+{
+    public interface ISelectionMarkRect
+    {
+        RectTransform GetSelectionMarkRect();
+        string GetSelectionMarkText();
+    }
+}

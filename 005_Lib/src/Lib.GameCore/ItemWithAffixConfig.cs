@@ -1,0 +1,8 @@
+namespace GameCore
+{
+    public struct ItemWithAffixConfig
+    {
+        public ConfigAccessor itemConfig;
+        public ConfigAccessor affixConfig;
+    }
+}

@@ -1,0 +1,7 @@
+namespace GameCore
+{
+    public class NetWishlistRedeem : NetObj
+    {
+        public string userId;
+    }
+}

@@ -1,0 +1,4 @@
+namespace GameCore
+{
+    public delegate ConfigFieldValue ProcessFieldValueDelegate(ConfigAccessor fieldConfig, ConfigFieldValue value);
+}

@@ -1,0 +1,13 @@
+namespace GameCore
+{
+    public enum ScenarioCommandArgType
+    {
+        String,
+        Number,
+        ConfigId,
+        Command,
+        SectionId,
+        AssetId,
+        NumberRange,
+    }
+}

@@ -1,0 +1,11 @@
+namespace GameCore
+{
+    public enum SealMapNodeType : byte
+    {
+        Empty,
+        Item,
+        ConnectionCross,
+        ConnectionBackslash,
+        ConnectionSlash,
+    }
+}

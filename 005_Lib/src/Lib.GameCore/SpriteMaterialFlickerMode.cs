@@ -1,0 +1,9 @@
+namespace GameCore
+{
+    public enum SpriteMaterialFlickerMode
+    {
+        EmissionColor,
+        Color,
+        Alpha,
+    }
+}

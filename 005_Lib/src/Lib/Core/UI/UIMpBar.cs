@@ -1,0 +1,5 @@
+namespace GameCore {
+    public class UIMpBar : UIBar {
+        public override bool isJar => true;
+    }
+}

@@ -1,0 +1,93 @@
+using System;
+using System.Collections.Generic;
+using My;
+using Sirenix.OdinInspector;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace GameCore {
+    public class UIItemTree : UIOverlay {
+        public delegate bool CheckConfirmDelegate(out string reason);
+
+        private Button _closeButton;
+        public Button closeButton => this.FindChild(ref _closeButton);
+
+        private Button _confirmButton;
+        public Button confirmButton => this.FindChild(ref _confirmButton);
+
+        public Action onClose;
+        public Action onClickCloseButton;
+
+        public Action onConfirm;
+        public CheckConfirmDelegate checkConfirm;
+
+        private UIInventoryPanel _uiInventory;
+        public UIInventoryPanel uiInventory => this.FindChildOrAddComponent(ref _uiInventory);
+        private UIInventoryItemDetail _uiItemDetail;
+        public UIInventoryItemDetail uiItemDetail => this.FindChildOrAddComponent(ref _uiItemDetail);
+
+        public UIInventorySlot selectedUISlot => uiInventory.uiInventoryItemGroup.selectedUISlot;
+        public Item selectedItem => selectedUISlot?.item;
+
+        public Inventory inventory {
+            get => uiInventory.inventory;
+            set => uiInventory.inventory = value;
+        }
+
+        protected override void Awake() {
+            base.Awake();
+            closeButton.Bind(text: LocalizationUtil.Localize("关闭"), act: Util.inputManager.uiCancelAction, action: () => {
+                this.onClickCloseButton?.Invoke();
+                CloseWithAnimation();
+            });
+            confirmButton.Bind(text: LocalizationUtil.Localize("确认"), activation: () => {
+                if (Util.uiSelectedGameObject != null && Util.uiSelectedGameObject?.GetComponent<UIInventorySlot>() != null)
+                    return Util.inputManager.uiSubmitAction;
+                return null;
+            }, action: () => {
+                if (checkConfirm != null && !checkConfirm(out var reason)) {
+                    Util.OpenUIErrorMessageStrip(reason.AddRichTagColor(ThemeColors.red));
+                    return;
+                }
+                onConfirm?.Invoke();
+                CloseWithAnimation();
+            });
+            uiItemDetail.allowShortcutSelect = true;
+
+            this.uiInventory.uiInventoryItemGroup.uiItemDetail = this.uiItemDetail;
+
+            this.uiInventory.uiInventoryItemGroup.allowTalentLine = true;
+        }
+
+        public Dictionary<Vector3Int, UIInventorySlot> uiSlots
+            => this.uiInventory?
+                .uiInventoryItemGroup
+                ?.uiSlots;
+
+        public void SelectItem(Vector3Int coord) {
+            this.uiInventory?.uiInventoryItemGroup?.SelectItem(coord);
+        }
+
+        public override void Close() {
+            base.Close();
+            onClose?.Invoke();
+        }
+
+        public override void Open() {
+            base.Open();
+            Refresh();
+            this.StartWaitForEndOfFrame(() => {
+                this.uiInventory.uiInventoryItemGroup.scrollRect.verticalNormalizedPosition = 0.0f;
+            });
+        }
+
+        public void Refresh() {
+            uiInventory.Refresh();
+        }
+
+        public void SetAsPreview() {
+            confirmButton.SetActive(false);
+        }
+    }
+}
