@@ -1,5 +1,4 @@
 using System;
-using AgsCommon;
 using GameCore;
 using UnityEngine;
 

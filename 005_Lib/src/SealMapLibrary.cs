@@ -1,4 +1,3 @@
-using Core.Extension;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;

@@ -1,4 +1,3 @@
-using MyBox;
 using UnityEngine;
 
 namespace GameCore

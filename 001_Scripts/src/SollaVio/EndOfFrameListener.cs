@@ -1,5 +1,4 @@
 using System.Collections;
-using Telvirix;
 using UnityEngine;
 
 namespace GameCore

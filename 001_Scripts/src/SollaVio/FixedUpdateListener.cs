@@ -1,5 +1,3 @@
-using Telvirix;
-using Game;
 
 namespace GameCore
 {

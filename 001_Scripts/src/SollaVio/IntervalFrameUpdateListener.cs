@@ -1,5 +1,3 @@
-using Telvirix;
-using Common;
 using UnityEngine;
 
 namespace GameCore

@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Telvirix;
-using Game;
 using UnityEngine;
 using UnityEngine.Internal;
 

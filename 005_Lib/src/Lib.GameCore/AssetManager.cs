@@ -8,7 +8,6 @@ using System.IO;
 using Object = UnityEngine.Object;
 using Febucci.UI;
 using UnityEngine.Rendering.PostProcessing;
-using AgsCommon;
 
 namespace GameCore {
     public static class UnityBuiltinAssets {

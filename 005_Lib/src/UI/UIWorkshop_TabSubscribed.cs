@@ -5,7 +5,7 @@ using System.Threading.Tasks;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using static WorkshopUtil;
+using static GameCore.WorkshopUtil;
 
 namespace GameCore
 {

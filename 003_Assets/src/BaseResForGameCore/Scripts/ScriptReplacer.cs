@@ -1,5 +1,4 @@
 using UnityEngine;
-using AGS4;
 using UnityEngine.UI;
 
 namespace GameCore

@@ -5,7 +5,6 @@ using System.Xml.Serialization;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.Pool;
-using AgsCommon;
 
 namespace GameContent
 {

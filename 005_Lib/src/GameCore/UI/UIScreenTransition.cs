@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using Lib.DesignR.ScenarioR;
 using UnityEngine.UI;
 
 

@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.Rendering.PostProcessing;
 using UnityEngine.UI;
-using Ags;
 using Febucci.UI;
 using Febucci.UI.Core;
 using System;

@@ -1,4 +1,3 @@
-using AgsCommon;
 using Cysharp.Text;
 using System;
 using UnityEngine;

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Ags;
 using UnityEngine;
-using UnityUtils;
 
 namespace GameCore
 {

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using AGShared;
-using AGUI;
 using UnityEngine;
 using UnityEngine.Rendering;
 

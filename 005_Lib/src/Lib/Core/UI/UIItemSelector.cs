@@ -1,11 +1,9 @@
 using System;
 using System.Linq;
 using TMPro;
-using DG.Tweening;
 using UnityEngine;
 using UnityEngine.Pool;
 using UnityEngine.UI;
-using My;
 namespace GameCore {
     public class UIItemSelector : UIOverlay {
         private UIInventoryPanel _uiInventory;

@@ -1,4 +1,3 @@
-using My;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,5 +1,3 @@
-using Ags;
-using Ags.Json;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,4 +1,3 @@
-using AGS.Engine;
 using System;
 using System.Collections.Generic;
 using System.Linq;

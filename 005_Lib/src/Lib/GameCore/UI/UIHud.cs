@@ -1,8 +1,7 @@
-using AgsCommon;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using static AgsCommon.UIFactory;
+using static GameCore.UIFactory;
 using Image = UnityEngine.UI.Image;
 
 namespace GameCore

@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using My;
-using Sirenix.OdinInspector;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

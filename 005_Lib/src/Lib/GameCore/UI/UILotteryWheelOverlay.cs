@@ -1,9 +1,7 @@
-using My;
 using System.Linq;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using To = My.ToExtension;
 namespace GameCore {
     public class UILotteryWheelOverlay : UIOverlay {
         private RectTransform _panel;

@@ -1,4 +1,3 @@
-using My;
 using System.Collections.Generic;
 using TMPro;
 using UnityEngine;

@@ -2,10 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using TMPro;
-using DG.Tweening;
 using UnityEngine;
 using UnityEngine.UI;
-using Sirenix.OdinInspector;
 using Le = System.Linq.Enumerable;
 namespace GameCore {
     public class UIOverlay : AgsBehaviour {

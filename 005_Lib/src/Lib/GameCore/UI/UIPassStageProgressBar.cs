@@ -1,9 +1,7 @@
-using AgsCommon;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Playables;
 using UnityEngine.UI;
-using Logger = AgsCommon.Logger;
 
 namespace GameCore
 {

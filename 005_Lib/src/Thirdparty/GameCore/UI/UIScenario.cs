@@ -5,7 +5,6 @@ using UnityEngine;
 using TMPro;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
-using Cysharp.Threading.Tasks;
 using Febucci.UI;
 
 namespace GameCore

@@ -1,4 +1,3 @@
-using GameCore.Storage;
 
 namespace GameCore
 {

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.CompilerServices;
-using Ags;
-using com.spacepuppy.Anim;
 using UnityEngine;
 using UnityEngine.Serialization;
 

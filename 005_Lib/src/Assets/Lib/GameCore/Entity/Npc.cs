@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Foundation;
 using UnityEngine;
 
 namespace GameCore

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using Sirenix.OdinInspector;
 using UnityEngine;
 using UnityEngine.UI;
 using System.Collections;
@@ -13,7 +12,6 @@ using ArgumentException = System.ArgumentException;
 using Object = UnityEngine.Object;
 using Vector2 = UnityEngine.Vector2;
 using Vector3 = UnityEngine.Vector3;
-using AgsCommon;
 
 namespace GameCore
 {

@@ -1,4 +1,3 @@
-using AgsCommon;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.Pool;

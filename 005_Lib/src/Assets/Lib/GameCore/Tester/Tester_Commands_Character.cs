@@ -1,4 +1,3 @@
-using AgsCommon;
 using UnityEngine;
 
 namespace GameCore

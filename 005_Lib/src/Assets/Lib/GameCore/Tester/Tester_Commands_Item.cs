@@ -1,4 +1,3 @@
-using AgsCommon;
 using Febucci.UI.Core;
 using System;
 using System.Linq;

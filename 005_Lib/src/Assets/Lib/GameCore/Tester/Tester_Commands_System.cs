@@ -1,4 +1,3 @@
-using AgsCommon;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,5 +1,3 @@
-using AgsCommon;
-using GameCore.GameCore;
 using System;
 using System.Collections.Generic;
 using System.IO;

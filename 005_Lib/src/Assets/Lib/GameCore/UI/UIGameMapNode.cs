@@ -1,5 +1,4 @@
 using UnityEngine;
-using Utility;
 using Object = UnityEngine.Object;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;

@@ -1,7 +1,5 @@
 using System;
 using System.Threading.Tasks;
-using Common;
-using Common.ExtendedUnityEngine.UI;
 using LeanCloud;
 using LeanCloud.Storage;
 using UnityEngine;
