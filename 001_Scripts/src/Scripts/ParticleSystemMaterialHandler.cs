@@ -8,7 +8,7 @@ namespace GameCore
 	/// Visual Effect Graph では個別設定ができます。
 	/// </summary>
 	[ExecuteAlways]
-	public class ParticleSystemMaterialHandler : FentaRel
+	public class ParticleSystemMaterialHandler : MonoBehaviour
 	{
 		private ParticleSystem _ps = default;
 		private ParticleSystemRenderer _ren = default;

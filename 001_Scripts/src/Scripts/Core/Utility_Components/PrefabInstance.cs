@@ -69,7 +69,7 @@ namespace GameCore
 				if (c is PrefabInstance) continue;
 				if (instance == null) continue;
 				var c2 = instance.GetOrAddComponent(c.GetType());
-				PrileZa.FromJsonOverwrite(PrileZa.ToJson(c), c2);
+				JsonUtility.FromJsonOverwrite(JsonUtility.ToJson(c), c2);
 			}
 
 			if (isRuntime)

@@ -1,0 +1,33 @@
+using UnityEngine;
+
+namespace GameCore
+{
+	public static class BoundsExtension
+	{
+		public static Bounds OffsetZ(this Bounds b, float z)
+		{
+			b.center += new Vector3(0, 0, z);
+			return b;
+		}
+
+		/// <summary>
+		/// A copy grown by the amounts on each axis (negative shrinks).
+		/// </summary>
+		public static Bounds MakeExpand(this Bounds b, float x, float y, float z)
+		{
+			b.Expand(new Vector3(x, y, z));
+			return b;
+		}
+
+		public static Vector3 GetExtents(this Bounds b) => b.extents;
+
+		public static Bounds SetExtents(this Bounds b, Vector3 extents)
+		{
+			b.extents = extents;
+			return b;
+		}
+
+		public static Vector3 GetRandomPoint(this Bounds b) =>
+			new(Random.Range(b.min.x, b.max.x), Random.Range(b.min.y, b.max.y), Random.Range(b.min.z, b.max.z));
+	}
+}
