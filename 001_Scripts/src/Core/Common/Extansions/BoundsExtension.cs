@@ -15,9 +15,11 @@ namespace GameCore
 		/// </summary>
 		public static Bounds MakeExpand(this Bounds b, float x, float y, float z)
 		{
-			b.Expand(new Vector3(x, y, z));
+			b.size += new Vector3(x, y, z);
 			return b;
 		}
+
+		public static Vector3 GetTop(this Bounds b) => new(b.center.x, b.max.y, b.center.z);
 
 		public static Vector3 GetExtents(this Bounds b) => b.extents;
 

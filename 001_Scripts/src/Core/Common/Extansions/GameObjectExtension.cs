@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using UnityEngine;
+using UnityEngine.UI;
 
 namespace GameCore
 {
@@ -53,7 +54,7 @@ namespace GameCore
         public static T FindChild<T>(this Component c, ref T field, bool deep, [CallerMemberName] string name = null) where T : Component =>
             Cache(ref field, c, name, deep, true);
 
-        public static T FindChild<T>(this GameObject go, ref T field, string name, Component parent = null) where T : Component =>
+        public static T FindChild<T>(this GameObject go, ref T field, [CallerMemberName] string name = null, Component parent = null) where T : Component =>
             Cache(ref field, parent ? parent : go ? go.transform : null, name, false, true);
 
         public static T FindChild<T>(this Component c, string name) where T : Component => Find<T>(c, name, false, false);
@@ -74,7 +75,7 @@ namespace GameCore
         public static T FindChildOrAddComponent<T>(this Component c, ref T field, bool deep, [CallerMemberName] string name = null) where T : Component =>
             Cache(ref field, c, name, deep, true);
 
-        public static T FindChildOrAddComponent<T>(this GameObject go, ref T field, string name, Component parent = null) where T : Component =>
+        public static T FindChildOrAddComponent<T>(this GameObject go, ref T field, [CallerMemberName] string name = null, Component parent = null) where T : Component =>
             Cache(ref field, parent ? parent : go ? go.transform : null, name, false, true);
 
         public static T FindChildOrAddComponent<T>(this Component c, string name) where T : Component => Find<T>(c, name, false, true);
@@ -162,6 +163,9 @@ namespace GameCore
 
         public static T GetComponentInParent<T>(this Component c, ref T field) where T : Component => field ? field : field = c ? c.GetComponentInParent<T>() : null;
 
+        public static T[] GetComponentsInChildren<T>(this Component c, ref T[] field, bool includeInactive = false) =>
+            field ??= c ? c.GetComponentsInChildren<T>(includeInactive) : null;
+
         public static RectTransform GetRectTransform(this Component c) => c ? c.transform as RectTransform : null;
 
         public static T As<T>(this Component c) where T : Component => c as T;
@@ -240,6 +244,40 @@ namespace GameCore
         {
             if (c) c.GetOrAddComponent<CanvasGroup>().alpha = alpha;
             return c;
+        }
+
+        public static void DestroyChildren(this Component c)
+        {
+            var t = c ? c.transform : null;
+            for (var i = (t ? t.childCount : 0) - 1; i >= 0; i--) Object.Destroy(t.GetChild(i).gameObject);
+        }
+
+        public static void SetPosition(this Component c, Vector3 position) => c.transform.position = position;
+
+        public static void SetSizeDelta(this RectTransform t, float? sizeX = null, float? sizeY = null) =>
+            t.sizeDelta = new Vector2(sizeX ?? t.sizeDelta.x, sizeY ?? t.sizeDelta.y);
+
+        public static void SetSprite(this Image image, Sprite sprite)
+        {
+            if (image) image.sprite = sprite;
+        }
+
+        public static void SetColor(this Graphic graphic, Color color)
+        {
+            if (graphic) graphic.color = color;
+        }
+
+        public static void SetAlpha(this Graphic graphic, float alpha)
+        {
+            if (graphic) graphic.color = graphic.color.SetA(alpha);
+        }
+
+        public static void SetLayoutElementMinWidth(this Component c, float minWidth) => c.GetOrAddComponent<LayoutElement>().minWidth = minWidth;
+
+        public static void SetLayoutGroupChildForceExpand(this HorizontalOrVerticalLayoutGroup group, bool width, bool height)
+        {
+            group.childForceExpandWidth = width;
+            group.childForceExpandHeight = height;
         }
 
         public static void SetAnchoredPosition(this Component c, Vector2 position) => c.GetRectTransform().anchoredPosition = position;

@@ -12,6 +12,7 @@ namespace GameCore
 		public static Vector3 ToVector3XZ(this Vector2 v) => new(v.x, 0, v.y);
 		public static float ToAngle(this Vector2 v) => Mathf.Atan2(v.y, v.x) * Mathf.Rad2Deg;
 		public static Vector2 ClampPosition(this Vector2 v, Vector2 min, Vector2 max) => Vector2.Max(min, Vector2.Min(max, v));
+		public static Vector3Int ToVector3Int(this Vector2Int v) => new(v.x, v.y, 0);
 		public static Vector2 Snap(this Vector2 v, float step = 1) => new(Mathf.Round(v.x / step) * step, Mathf.Round(v.y / step) * step);
 
 		/// <summary>

@@ -10,6 +10,7 @@ namespace GameCore
 		public static Vector3 WithY(this Vector3 v, float y) => v.SetY(y);
 		public static Vector3 AddY(this Vector3 v, float y) => new(v.x, v.y + y, v.z);
 		public static Vector3 MultiplyX(this Vector3 v, float x) => new(v.x * x, v.y, v.z);
+		public static Vector3 MultiplyY(this Vector3 v, float y) => new(v.x, v.y * y, v.z);
 		public static Vector3 Multiply(this Vector3 a, Vector3 b) => Vector3.Scale(a, b);
 		public static Vector3 Divide(this Vector3 a, Vector3 b) => new(a.x / b.x, a.y / b.y, a.z / b.z);
 		public static Vector3 SwapYZ(this Vector3 v) => new(v.x, v.z, v.y);
@@ -28,6 +29,16 @@ namespace GameCore
 		/// The rotation about Z that turns the X axis toward the direction (in the XY plane).
 		/// </summary>
 		public static Quaternion LookRotation2D(this Vector3 dir) => Quaternion.Euler(0, 0, Mathf.Atan2(dir.y, dir.x) * Mathf.Rad2Deg);
+
+		/// <summary>
+		/// Where the camera's ray through the screen point meets the horizontal plane at height y.
+		/// </summary>
+		public static Vector3 GetWorldPositionOnPlaneXZ(this Camera cam, Vector3 screenPosition, float y = 0)
+		{
+			var ray = cam.ScreenPointToRay(screenPosition);
+			var d = Mathf.Abs(ray.direction.y) < 1e-6f ? 0 : (y - ray.origin.y) / ray.direction.y;
+			return ray.GetPoint(d).SetY(y);
+		}
 
 		public static Vector3Int SetZ(this Vector3Int v, int z) => new(v.x, v.y, z);
 		public static Vector2Int ToVector2Int(this Vector3Int v) => new(v.x, v.y);

@@ -25,6 +25,10 @@ namespace GameCore
         protected T GetComponentOrFindDeep<T>(ref T field, [CallerMemberName] string name = null) where T : Component =>
             GameObjectExtension.GetComponentOrFind(this, ref field, name, true);
 
+        protected T GetComponent<T>(ref T field) where T : Component => GameObjectExtension.GetComponent(this, ref field);
+
+        protected T GetComponentInParent<T>(ref T field) where T : Component => GameObjectExtension.GetComponentInParent(this, ref field);
+
         protected T CreateChild<T>(string name = null) where T : Component => GameObjectExtension.CreateChild<T>(this, name);
 
         protected string Localize(string str, [CallerFilePath] string category = null) => str.Localize(null, category);

@@ -734,7 +734,7 @@ namespace GameCore
         }
 
 
-        public class UIDialogBubble : MonoBehaviour
+        public class UIDialogBubble : AgsBehaviour
         {
             private RectTransform _panel;
             private Image _bg;

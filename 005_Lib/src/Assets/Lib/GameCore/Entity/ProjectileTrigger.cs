@@ -8,7 +8,7 @@ namespace GameCore
     public class ProjectileTrigger : AgsBehaviour
     {
         SphereCollider _trigger = null;
-        public SphereCollider trigger => GetComponent(out _trigger);
+        public SphereCollider trigger => GetComponent(ref _trigger);
 
         public float radius
         {

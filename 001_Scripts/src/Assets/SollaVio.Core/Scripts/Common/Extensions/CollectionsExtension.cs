@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using Newtonsoft.Json.Linq;
 using UnityEngine;
 
 namespace GameCore
@@ -11,22 +12,26 @@ namespace GameCore
 	/// </summary>
 	public static class CollectionsExtension
 	{
-		public static void Foreach<T>(this IEnumerable<T> list, Action<T> action)
+		public static IEnumerable<T> Foreach<T>(this IEnumerable<T> list, Action<T> action)
 		{
-			if (list == null) return;
+			if (list == null) return null;
 			foreach (var x in list) action(x);
+			return list;
 		}
 
-		public static void Foreach<T>(this IEnumerable<T> list, Action<T, int> action)
+		public static IEnumerable<T> Foreach<T>(this IEnumerable<T> list, Action<T, int> action)
 		{
-			if (list == null) return;
+			if (list == null) return null;
 			var i = 0;
 			foreach (var x in list) action(x, i++);
+			return list;
 		}
 
 		public static IEnumerable<T> EmptyIfNull<T>(this IEnumerable<T> list) => list ?? Enumerable.Empty<T>();
 
 		public static T Elem<T>(this IList<T> list, int index) => list != null && index >= 0 && index < list.Count ? list[index] : default;
+
+		public static char Elem(this string str, int index) => str != null && index >= 0 && index < str.Length ? str[index] : '\0';
 
 		public static T FirstElem<T>(this IEnumerable<T> list) => list == null ? default : list.FirstOrDefault();
 
@@ -36,7 +41,9 @@ namespace GameCore
 
 		public static bool IsNotNullOrEmpty<T>(this IEnumerable<T> list) => !list.IsNullOrEmpty();
 
-		public static string JoinStrings<T>(this IEnumerable<T> list, string separator) => list == null ? "" : string.Join(separator, list);
+		public static string JoinStrings<T>(this IEnumerable<T> list, string separator = ", ") => list == null ? "" : string.Join(separator, list);
+
+		public static string JoinStrings<T>(this IEnumerable<T> list, char separator) => list == null ? "" : string.Join(separator, list);
 
 		public static string JoinStringsIgnoreNullOrEmpty(this IEnumerable<string> list, string separator) =>
 			list.EmptyIfNull().Where(x => !string.IsNullOrEmpty(x)).JoinStrings(separator);
@@ -118,6 +125,8 @@ namespace GameCore
 				if (match(list[i])) return i;
 			return -1;
 		}
+
+		public static IEnumerable<JToken> DeepChildren(this JToken token) => (token as JContainer)?.Descendants() ?? Enumerable.Empty<JToken>();
 
 		public static Bounds GetMergedBounds(this IEnumerable<Renderer> renderers)
 		{

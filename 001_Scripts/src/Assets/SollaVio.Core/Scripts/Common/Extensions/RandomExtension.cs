@@ -20,6 +20,20 @@ namespace GameCore
 		}
 
 		/// <summary>
+		/// The elements in a shuffled order.
+		/// </summary>
+		public static List<T> Randomize<T>(this IEnumerable<T> list, Random random = null)
+		{
+			var result = list?.ToList() ?? new List<T>();
+			for (var i = result.Count - 1; i > 0; i--)
+			{
+				var j = NextInt(random, i + 1);
+				(result[i], result[j]) = (result[j], result[i]);
+			}
+			return result;
+		}
+
+		/// <summary>
 		/// count different elements (or all of them, if fewer).
 		/// </summary>
 		public static List<T> GetRandomElements<T>(this IEnumerable<T> list, Random random, int count)

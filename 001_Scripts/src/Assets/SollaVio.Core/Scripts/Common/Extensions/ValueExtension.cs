@@ -57,6 +57,10 @@ namespace GameCore
 
 		public static float Ulong2Float(this ulong value) => value;
 
+		public static double Round(this double value, float digits = 0) => Math.Round(value, (int)digits, MidpointRounding.AwayFromZero);
+
+		public static float Round(this float value, float digits = 0) => (float)Math.Round(value, (int)digits, MidpointRounding.AwayFromZero);
+
 		public static int Abs(this int value) => Math.Abs(value);
 
 		public static float Abs(this float value) => Math.Abs(value);
