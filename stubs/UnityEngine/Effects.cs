@@ -1,0 +1,395 @@
+// Stand-in for UnityEngine (the Unity engine): particles, animation and audio. Nothing is simulated,
+// animated or played; they hold the values set on them. An animator state without clips is over at once.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine.Rendering;
+
+namespace UnityEngine
+{
+    public enum ParticleSystemSimulationSpace { Local, World, Custom }
+    public enum ParticleSystemAnimationMode { Grid, Sprites }
+    public enum ParticleSystemRenderSpace { View, World, Local, Facing, Velocity }
+    public enum ParticleSystemRenderMode { Billboard, Stretch, HorizontalBillboard, VerticalBillboard, Mesh, None }
+    public enum ParticleSystemStopBehavior { StopEmittingAndClear, StopEmitting }
+
+    [RequireComponent(typeof(ParticleSystemRenderer))]
+    public sealed class ParticleSystem : Component
+    {
+        MinMaxCurve m_StartSize = 1, m_StartLifetime = 5, m_StartSpeed = 5, m_StartRotation = 0, m_FrameOverTime = 0;
+        MinMaxGradient m_ColorOverLifetime = new(Color.white);
+        bool m_Loop = true, m_Emission = true, m_Shape = true, m_Color, m_Sheet, m_PlayOnAwake = true;
+        int m_MaxParticles = 1000, m_Count;
+        float m_Duration = 5, m_RateOverTime = 10, m_RateOverDistance;
+        ParticleSystemSimulationSpace m_Space;
+        ParticleSystemAnimationMode m_SheetMode;
+        Vector3 m_ShapeScale = Vector3.one;
+        List<Sprite> m_Sprites = new();
+        bool m_Playing;
+
+        public MainModule main => new(this);
+        public EmissionModule emission => new(this);
+        public ShapeModule shape => new(this);
+        public ColorOverLifetimeModule colorOverLifetime => new(this);
+        public TextureSheetAnimationModule textureSheetAnimation => new(this);
+
+        public bool isPlaying => m_Playing;
+        public bool isStopped => !m_Playing && m_Count == 0;
+        public int particleCount => m_Count;
+        public float time { get; set; }
+
+        public void Play() => Play(true);
+        public void Play(bool withChildren) { m_Playing = true; if (withChildren) Children(p => p.m_Playing = true); }
+        public void Stop() => Stop(true);
+        public void Stop(bool withChildren, ParticleSystemStopBehavior stopBehavior = ParticleSystemStopBehavior.StopEmitting)
+        {
+            m_Playing = false;
+            if (stopBehavior == ParticleSystemStopBehavior.StopEmittingAndClear) m_Count = 0;
+            if (withChildren) Children(p => p.Stop(false, stopBehavior));
+        }
+        public void Pause() => m_Playing = false;
+        public void Clear() => Clear(true);
+        public void Clear(bool withChildren) { m_Count = 0; if (withChildren) Children(p => p.m_Count = 0); }
+        public void Simulate(float t, bool withChildren = true, bool restart = true) { time = restart ? t : time + t; }
+        public void Emit(int count) => m_Count = Math.Min(m_MaxParticles, m_Count + count);
+        public void Emit(EmitParams emitParams, int count) => Emit(count);
+
+        void Children(Action<ParticleSystem> a)
+        {
+            foreach (var p in GetComponentsInChildren<ParticleSystem>(true)) if (p != this) a(p);
+        }
+
+        public struct MinMaxCurve
+        {
+            public ParticleSystemCurveMode mode;
+            public float constant, constantMin, constantMax, curveMultiplier;
+            public AnimationCurve curve, curveMin, curveMax;
+            public MinMaxCurve(float constant) : this() { this.constant = constant; constantMax = constant; mode = ParticleSystemCurveMode.Constant; }
+            public MinMaxCurve(float min, float max) : this() { constantMin = min; constantMax = max; constant = max; mode = ParticleSystemCurveMode.TwoConstants; }
+            public MinMaxCurve(float multiplier, AnimationCurve curve) : this() { curveMultiplier = multiplier; this.curve = curve; mode = ParticleSystemCurveMode.Curve; }
+            public float Evaluate(float t) => mode switch
+            {
+                ParticleSystemCurveMode.Curve => (curve?.Evaluate(t) ?? 0) * curveMultiplier,
+                ParticleSystemCurveMode.TwoConstants => Mathf.Lerp(constantMin, constantMax, t),
+                _ => constant,
+            };
+            public static implicit operator MinMaxCurve(float constant) => new(constant);
+        }
+
+        public struct MinMaxGradient
+        {
+            public Color color;
+            public Gradient gradient;
+            public MinMaxGradient(Color color) : this() { this.color = color; }
+            public MinMaxGradient(Gradient gradient) : this() { this.gradient = gradient; }
+            public Color Evaluate(float t) => gradient?.Evaluate(t) ?? color;
+            public static implicit operator MinMaxGradient(Color color) => new(color);
+            public static implicit operator MinMaxGradient(Gradient gradient) => new(gradient);
+        }
+
+        public struct EmitParams
+        {
+            public Vector3 position, velocity, rotation3D, axisOfRotation, angularVelocity3D;
+            public float startSize, startLifetime, rotation, angularVelocity;
+            public Vector3 startSize3D;
+            public Color32 startColor;
+            public uint randomSeed;
+            public bool applyShapeToPosition;
+        }
+
+        public struct MainModule
+        {
+            readonly ParticleSystem s;
+            internal MainModule(ParticleSystem s) { this.s = s; }
+            public MinMaxCurve startSize { get => s.m_StartSize; set => s.m_StartSize = value; }
+            public MinMaxCurve startLifetime { get => s.m_StartLifetime; set => s.m_StartLifetime = value; }
+            public MinMaxCurve startSpeed { get => s.m_StartSpeed; set => s.m_StartSpeed = value; }
+            public MinMaxCurve startRotation { get => s.m_StartRotation; set => s.m_StartRotation = value; }
+            public bool loop { get => s.m_Loop; set => s.m_Loop = value; }
+            public bool playOnAwake { get => s.m_PlayOnAwake; set => s.m_PlayOnAwake = value; }
+            public float duration { get => s.m_Duration; set => s.m_Duration = value; }
+            public int maxParticles { get => s.m_MaxParticles; set => s.m_MaxParticles = value; }
+            public ParticleSystemSimulationSpace simulationSpace { get => s.m_Space; set => s.m_Space = value; }
+        }
+
+        public struct EmissionModule
+        {
+            readonly ParticleSystem s;
+            internal EmissionModule(ParticleSystem s) { this.s = s; }
+            public bool enabled { get => s.m_Emission; set => s.m_Emission = value; }
+            public MinMaxCurve rateOverTime { get => s.m_RateOverTime; set => s.m_RateOverTime = value.constant; }
+            public MinMaxCurve rateOverDistance { get => s.m_RateOverDistance; set => s.m_RateOverDistance = value.constant; }
+        }
+
+        public struct ShapeModule
+        {
+            readonly ParticleSystem s;
+            internal ShapeModule(ParticleSystem s) { this.s = s; }
+            public bool enabled { get => s.m_Shape; set => s.m_Shape = value; }
+            public Vector3 scale { get => s.m_ShapeScale; set => s.m_ShapeScale = value; }
+        }
+
+        public struct ColorOverLifetimeModule
+        {
+            readonly ParticleSystem s;
+            internal ColorOverLifetimeModule(ParticleSystem s) { this.s = s; }
+            public bool enabled { get => s.m_Color; set => s.m_Color = value; }
+            public MinMaxGradient color { get => s.m_ColorOverLifetime; set => s.m_ColorOverLifetime = value; }
+        }
+
+        public struct TextureSheetAnimationModule
+        {
+            readonly ParticleSystem s;
+            internal TextureSheetAnimationModule(ParticleSystem s) { this.s = s; }
+            public bool enabled { get => s.m_Sheet; set => s.m_Sheet = value; }
+            public ParticleSystemAnimationMode mode { get => s.m_SheetMode; set => s.m_SheetMode = value; }
+            public MinMaxCurve frameOverTime { get => s.m_FrameOverTime; set => s.m_FrameOverTime = value; }
+            public int spriteCount => s.m_Sprites.Count;
+            public void AddSprite(Sprite sprite) => s.m_Sprites.Add(sprite);
+            public Sprite GetSprite(int index) => s.m_Sprites[index];
+            public void RemoveSprite(int index) => s.m_Sprites.RemoveAt(index);
+        }
+    }
+
+    public enum ParticleSystemCurveMode { Constant, Curve, TwoCurves, TwoConstants }
+
+    public sealed class ParticleSystemRenderer : Renderer
+    {
+        public float maxParticleSize { get; set; } = 0.5f;
+        public float minParticleSize { get; set; }
+        public ParticleSystemRenderMode renderMode { get; set; }
+        public ParticleSystemRenderSpace alignment { get; set; }
+        public Material trailMaterial { get; set; }
+        public Mesh mesh { get; set; }
+    }
+
+    // ---- animation ----
+
+    public class Motion : Object { }
+
+    public sealed class AnimationClip : Motion
+    {
+        readonly Dictionary<(string, Type, string), AnimationCurve> m_Curves = new();
+        public float length
+        {
+            get
+            {
+                float l = 0;
+                foreach (var c in m_Curves.Values) if (c.length > 0) l = Math.Max(l, c[c.length - 1].time);
+                return l;
+            }
+        }
+        public float frameRate { get; set; } = 60;
+        public WrapMode wrapMode { get; set; }
+        public bool legacy { get; set; }
+        public bool isLooping => wrapMode == WrapMode.Loop;
+        public void SetCurve(string relativePath, Type type, string propertyName, AnimationCurve curve)
+        {
+            if (curve == null) m_Curves.Remove((relativePath, type, propertyName));
+            else m_Curves[(relativePath, type, propertyName)] = curve;
+        }
+        public void ClearCurves() => m_Curves.Clear();
+    }
+
+    public class RuntimeAnimatorController : Object
+    {
+        public virtual AnimationClip[] animationClips => Array.Empty<AnimationClip>();
+    }
+
+    public class AnimatorOverrideController : RuntimeAnimatorController
+    {
+        readonly Dictionary<string, AnimationClip> m_Overrides = new();
+        public RuntimeAnimatorController runtimeAnimatorController { get; set; }
+        public AnimationClip this[string name]
+        {
+            get => m_Overrides.TryGetValue(name, out var c) ? c : null;
+            set => m_Overrides[name] = value;
+        }
+        public override AnimationClip[] animationClips => runtimeAnimatorController?.animationClips ?? Array.Empty<AnimationClip>();
+    }
+
+    public struct AnimatorStateInfo
+    {
+        public int fullPathHash, shortNameHash, tagHash;
+        public float normalizedTime, length, speed;
+        public bool loop;
+        public bool IsName(string name) { var h = Animator.StringToHash(name); return h == shortNameHash || h == fullPathHash; }
+        public bool IsTag(string tag) => Animator.StringToHash(tag) == tagHash;
+    }
+
+    public struct AnimatorClipInfo
+    {
+        public AnimationClip clip { get; internal set; }
+        public float weight { get; internal set; }
+    }
+
+    public enum AnimatorControllerParameterType { Float = 1, Int = 3, Bool = 4, Trigger = 9 }
+
+    public sealed class AnimatorControllerParameter
+    {
+        public string name { get; set; }
+        public int nameHash => Animator.StringToHash(name);
+        public AnimatorControllerParameterType type { get; set; }
+    }
+
+    public enum AvatarIKGoal { LeftFoot, RightFoot, LeftHand, RightHand }
+    public enum AnimatorUpdateMode { Normal, AnimatePhysics, UnscaledTime }
+
+    public sealed class Animator : Behaviour
+    {
+        readonly Dictionary<int, object> m_Params = new();
+        int m_State;
+        public RuntimeAnimatorController runtimeAnimatorController { get; set; }
+        public float speed { get; set; } = 1;
+        public int layerCount => 1;
+        public bool applyRootMotion { get; set; }
+        public AnimatorUpdateMode updateMode { get; set; }
+        public bool keepAnimatorStateOnDisable { get; set; }
+        public AnimatorControllerParameter[] parameters => Array.Empty<AnimatorControllerParameter>();
+
+        // CRC-32 of the name, like Unity's hashes.
+        public static int StringToHash(string name)
+        {
+            uint crc = 0xFFFFFFFF;
+            foreach (var b in System.Text.Encoding.UTF8.GetBytes(name ?? ""))
+            {
+                crc ^= b;
+                for (int k = 0; k < 8; k++) crc = (crc & 1) != 0 ? (crc >> 1) ^ 0xEDB88320 : crc >> 1;
+            }
+            return (int)~crc;
+        }
+
+        public bool HasState(int layerIndex, int stateID) => false;
+        public void Play(string stateName, int layer = -1, float normalizedTime = float.NegativeInfinity) => m_State = StringToHash(stateName);
+        public void Play(int stateNameHash, int layer = -1, float normalizedTime = float.NegativeInfinity) => m_State = stateNameHash;
+        public void CrossFade(string stateName, float duration, int layer = -1, float normalizedTime = float.NegativeInfinity) => Play(stateName);
+        public void CrossFadeInFixedTime(string stateName, float duration, int layer = -1, float fixedTime = 0) => Play(stateName);
+        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) =>
+            new() { shortNameHash = m_State, fullPathHash = m_State, normalizedTime = 1, speed = speed };
+        public AnimatorClipInfo[] GetCurrentAnimatorClipInfo(int layerIndex) => Array.Empty<AnimatorClipInfo>();
+        public void Update(float deltaTime) { }
+        public void Rebind() => m_Params.Clear();
+
+        public void SetTrigger(string name) => m_Params[StringToHash(name)] = true;
+        public void SetTrigger(int id) => m_Params[id] = true;
+        public void ResetTrigger(string name) => m_Params.Remove(StringToHash(name));
+        public void ResetTrigger(int id) => m_Params.Remove(id);
+        public void SetBool(string name, bool v) => m_Params[StringToHash(name)] = v;
+        public void SetBool(int id, bool v) => m_Params[id] = v;
+        public bool GetBool(string name) => GetBool(StringToHash(name));
+        public bool GetBool(int id) => m_Params.TryGetValue(id, out var v) && v is bool b && b;
+        public void SetFloat(string name, float v) => m_Params[StringToHash(name)] = v;
+        public void SetFloat(int id, float v) => m_Params[id] = v;
+        public float GetFloat(string name) => GetFloat(StringToHash(name));
+        public float GetFloat(int id) => m_Params.TryGetValue(id, out var v) && v is float f ? f : 0;
+        public void SetInteger(string name, int v) => m_Params[StringToHash(name)] = v;
+        public void SetInteger(int id, int v) => m_Params[id] = v;
+        public int GetInteger(string name) => m_Params.TryGetValue(StringToHash(name), out var v) && v is int i ? i : 0;
+
+        public void SetIKPosition(AvatarIKGoal goal, Vector3 goalPosition) { }
+        public void SetIKPositionWeight(AvatarIKGoal goal, float value) { }
+        public void SetIKRotation(AvatarIKGoal goal, Quaternion goalRotation) { }
+        public void SetIKRotationWeight(AvatarIKGoal goal, float value) { }
+        public void SetLookAtPosition(Vector3 lookAtPosition) { }
+        public void SetLookAtWeight(float weight) { }
+    }
+
+    public enum PlayMode { StopSameLayer = 0, StopAll = 4 }
+
+    public sealed class AnimationState
+    {
+        public AnimationClip clip { get; internal set; }
+        public string name { get; set; }
+        public bool enabled { get; set; }
+        public float time { get; set; }
+        public float normalizedTime { get => length > 0 ? time / length : 0; set => time = value * length; }
+        public float speed { get; set; } = 1;
+        public float weight { get; set; }
+        public float length => clip?.length ?? 0;
+        public WrapMode wrapMode { get; set; }
+    }
+
+    // Legacy animation: keeps its clips and which is "playing"; no time passes in a state.
+    public sealed class Animation : Behaviour, IEnumerable
+    {
+        readonly List<AnimationState> m_States = new();
+        public AnimationClip clip { get; set; }
+        public bool playAutomatically { get; set; } = true;
+        public WrapMode wrapMode { get; set; }
+        public bool isPlaying => m_States.Exists(s => s.enabled);
+        public AnimationState this[string name] => m_States.Find(s => s.name == name);
+
+        public void AddClip(AnimationClip clip, string newName)
+        {
+            RemoveClip(newName);
+            m_States.Add(new AnimationState { clip = clip, name = newName, wrapMode = clip.wrapMode });
+        }
+        public void RemoveClip(string clipName) => m_States.RemoveAll(s => s.name == clipName);
+        public AnimationClip GetClip(string name) => this[name]?.clip;
+        public int GetClipCount() => m_States.Count;
+        public bool IsPlaying(string name) => this[name]?.enabled ?? false;
+
+        public bool Play() => clip != null && Play(clip.name);
+        public bool Play(string animation) => Play(animation, PlayMode.StopSameLayer);
+        public bool Play(PlayMode mode) => clip != null && Play(clip.name, mode);
+        public bool Play(string animation, PlayMode mode)
+        {
+            var s = this[animation];
+            if (s == null) return false;
+            foreach (var o in m_States) if (o != s) o.enabled = false;
+            s.enabled = true;
+            s.weight = 1;
+            return true;
+        }
+        public void CrossFade(string animation, float fadeLength = 0.3f, PlayMode mode = PlayMode.StopSameLayer) => Play(animation, mode);
+        public void Stop() { foreach (var s in m_States) { s.enabled = false; s.time = 0; } }
+        public void Stop(string name) { var s = this[name]; if (s != null) { s.enabled = false; s.time = 0; } }
+        public void Rewind() { foreach (var s in m_States) s.time = 0; }
+        public void Rewind(string name) { var s = this[name]; if (s != null) s.time = 0; }
+        public void Sample() { }
+        public IEnumerator GetEnumerator() => m_States.ToArray().GetEnumerator();
+    }
+
+    // ---- audio ----
+
+    public enum AudioType { UNKNOWN = 0, ACC = 1, AIFF = 2, IT = 10, MOD = 12, MPEG = 13, OGGVORBIS = 14, S3M = 17, WAV = 20, XM = 21, XMA = 22, VAG = 23, AUDIOQUEUE = 24 }
+
+    public sealed class AudioClip : Object
+    {
+        public float length { get; internal set; }
+        public int samples { get; internal set; }
+        public int channels { get; internal set; } = 1;
+        public int frequency { get; internal set; } = 44100;
+        public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream) =>
+            new() { name = name, samples = lengthSamples, channels = channels, frequency = frequency, length = (float)lengthSamples / frequency };
+    }
+
+    public sealed class AudioSource : Behaviour
+    {
+        public AudioClip clip { get; set; }
+        public float volume { get; set; } = 1;
+        public float pitch { get; set; } = 1;
+        public bool loop { get; set; }
+        public bool mute { get; set; }
+        public bool playOnAwake { get; set; } = true;
+        public float time { get; set; }
+        public float spatialBlend { get; set; }
+        public int priority { get; set; } = 128;
+        public Audio.AudioMixerGroup outputAudioMixerGroup { get; set; }
+        public bool isPlaying { get; private set; }
+        public void Play() => isPlaying = clip != null;
+        public void PlayDelayed(float delay) => Play();
+        public void Stop() { isPlaying = false; time = 0; }
+        public void Pause() => isPlaying = false;
+        public void UnPause() => isPlaying = clip != null;
+        public void PlayOneShot(AudioClip clip) { }
+        public void PlayOneShot(AudioClip clip, float volumeScale) { }
+        public static void PlayClipAtPoint(AudioClip clip, Vector3 position, float volume = 1) { }
+    }
+
+    public sealed class AudioListener : Behaviour
+    {
+        public static float volume { get; set; } = 1;
+        public static bool pause { get; set; }
+    }
+}

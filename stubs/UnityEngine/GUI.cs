@@ -1,0 +1,193 @@
+// Stand-in for UnityEngine (the Unity engine): the immediate-mode GUI (GUI, GUILayout, GUIStyle, ...) and
+// Gizmos. Nothing is drawn and no GUI events arrive: buttons are never clicked, fields return their value.
+using System;
+
+namespace UnityEngine
+{
+    public sealed class GUIContent
+    {
+        public string text, tooltip;
+        public Texture image;
+        public GUIContent() { }
+        public GUIContent(string text) { this.text = text; }
+        public GUIContent(string text, string tooltip) { this.text = text; this.tooltip = tooltip; }
+        public GUIContent(Texture image) { this.image = image; }
+        public static GUIContent none => new("");
+    }
+
+    public sealed class GUIStyleState
+    {
+        public Color textColor { get; set; } = Color.black;
+        public Texture2D background { get; set; }
+    }
+
+    public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
+
+    public sealed class GUIStyle
+    {
+        public GUIStyle() { }
+        public GUIStyle(GUIStyle other)
+        {
+            if (other == null) return;
+            name = other.name; fontSize = other.fontSize; fontStyle = other.fontStyle; alignment = other.alignment;
+            wordWrap = other.wordWrap; richText = other.richText; fixedWidth = other.fixedWidth; fixedHeight = other.fixedHeight;
+            padding = new RectOffset(other.padding.left, other.padding.right, other.padding.top, other.padding.bottom);
+            margin = new RectOffset(other.margin.left, other.margin.right, other.margin.top, other.margin.bottom);
+            normal = new GUIStyleState { textColor = other.normal.textColor, background = other.normal.background };
+        }
+        public static implicit operator GUIStyle(string name) => new() { name = name };
+        public static GUIStyle none => new();
+        public string name { get; set; } = "";
+        public int fontSize { get; set; }
+        public FontStyle fontStyle { get; set; }
+        public TextAnchor alignment { get; set; }
+        public bool wordWrap { get; set; }
+        public bool richText { get; set; } = true;
+        public float fixedWidth { get; set; }
+        public float fixedHeight { get; set; }
+        public RectOffset padding { get; set; } = new();
+        public RectOffset margin { get; set; } = new();
+        public GUIStyleState normal { get; set; } = new();
+        public GUIStyleState hover { get; set; } = new();
+        public GUIStyleState active { get; set; } = new();
+        public Vector2 CalcSize(GUIContent content) => new((content?.text?.Length ?? 0) * Math.Max(fontSize, 12) * 0.6f, Math.Max(fontSize, 12) * 1.5f);
+    }
+
+    public sealed class GUISkin : ScriptableObject
+    {
+        public GUIStyle label { get; set; } = new("label");
+        public GUIStyle button { get; set; } = new("button");
+        public GUIStyle box { get; set; } = new("box");
+        public GUIStyle textField { get; set; } = new("textfield");
+        public GUIStyle window { get; set; } = new("window");
+    }
+
+    public sealed class GUILayoutOption
+    {
+        internal readonly float value;
+        internal GUILayoutOption(float value) { this.value = value; }
+    }
+
+    public enum EventType { MouseDown = 0, MouseUp = 1, MouseMove = 2, MouseDrag = 3, KeyDown = 4, KeyUp = 5, ScrollWheel = 6, Repaint = 7, Layout = 8 }
+
+    public sealed class Event
+    {
+        public static Event current { get; set; }
+        public EventType type { get; set; }
+        public Vector2 mousePosition { get; set; }
+        public int button { get; set; }
+        public KeyCode keyCode { get; set; }
+        public void Use() { }
+    }
+
+    public static class GUI
+    {
+        public delegate void WindowFunction(int id);
+        static GUISkin s_Skin;
+        public static GUISkin skin { get => s_Skin ??= ScriptableObject.CreateInstance<GUISkin>(); set => s_Skin = value; }
+        public static Color color { get; set; } = Color.white;
+        public static Color backgroundColor { get; set; } = Color.white;
+        public static Color contentColor { get; set; } = Color.white;
+        public static bool changed { get; set; }
+        public static bool enabled { get; set; } = true;
+        public static int depth { get; set; }
+        public static string tooltip { get; set; } = "";
+        public static Matrix4x4 matrix { get; set; } = Matrix4x4.identity;
+
+        public static void Label(Rect position, string text) { }
+        public static void Label(Rect position, string text, GUIStyle style) { }
+        public static void Label(Rect position, GUIContent content) { }
+        public static void Label(Rect position, GUIContent content, GUIStyle style) { }
+        public static void Box(Rect position, string text) { }
+        public static void Box(Rect position, GUIContent content) { }
+        public static void Box(Rect position, string text, GUIStyle style) { }
+        public static bool Button(Rect position, string text) => false;
+        public static bool Button(Rect position, string text, GUIStyle style) => false;
+        public static bool Button(Rect position, GUIContent content) => false;
+        public static bool Button(Rect position, GUIContent content, GUIStyle style) => false;
+        public static Rect Window(int id, Rect clientRect, WindowFunction func, string text) => clientRect;
+        public static Rect Window(int id, Rect clientRect, WindowFunction func, GUIContent content) => clientRect;
+        public static void DragWindow() { }
+        public static void DragWindow(Rect position) { }
+        public static void DrawTexture(Rect position, Texture image) { }
+        public static void DrawTextureWithTexCoords(Rect position, Texture image, Rect texCoords) { }
+        public static void SetNextControlName(string name) { }
+        public static string GetNameOfFocusedControl() => "";
+        public static void FocusControl(string name) { }
+    }
+
+    public static class GUILayout
+    {
+        public static GUILayoutOption Width(float width) => new(width);
+        public static GUILayoutOption Height(float height) => new(height);
+        public static GUILayoutOption MinWidth(float width) => new(width);
+        public static GUILayoutOption ExpandWidth(bool expand) => new(expand ? 1 : 0);
+
+        public static void Label(string text, params GUILayoutOption[] options) { }
+        public static void Label(string text, GUIStyle style, params GUILayoutOption[] options) { }
+        public static void Label(GUIContent content, GUILayoutOption[] options = null) { }
+        public static void Box(string text, params GUILayoutOption[] options) { }
+        public static void Box(GUIContent content, params GUILayoutOption[] options) { }
+        public static void Box(Texture image, params GUILayoutOption[] options) { }
+        public static bool Button(string text, params GUILayoutOption[] options) => false;
+        public static bool Button(string text, GUIStyle style, params GUILayoutOption[] options) => false;
+        public static bool Button(GUIContent content, params GUILayoutOption[] options) => false;
+        public static bool Button(GUIContent content, GUIStyle style, params GUILayoutOption[] options) => false;
+        public static bool Toggle(bool value, string text, params GUILayoutOption[] options) => value;
+        public static string TextField(string text, params GUILayoutOption[] options) => text;
+        public static string TextArea(string text, params GUILayoutOption[] options) => text;
+        public static float HorizontalSlider(float value, float leftValue, float rightValue, params GUILayoutOption[] options) => value;
+        public static void Space(float pixels) { }
+        public static void FlexibleSpace() { }
+        public static void BeginHorizontal(params GUILayoutOption[] options) { }
+        public static void BeginHorizontal(GUIStyle style, params GUILayoutOption[] options) { }
+        public static void EndHorizontal() { }
+        public static void BeginVertical(params GUILayoutOption[] options) { }
+        public static void BeginVertical(GUIStyle style, params GUILayoutOption[] options) { }
+        public static void EndVertical() { }
+        public static Vector2 BeginScrollView(Vector2 scrollPosition, params GUILayoutOption[] options) => scrollPosition;
+        public static Vector2 BeginScrollView(Vector2 scrollPosition, GUIStyle style, params GUILayoutOption[] options) => scrollPosition;
+        public static void EndScrollView() { }
+
+        public sealed class HorizontalScope : IDisposable
+        {
+            public HorizontalScope(params GUILayoutOption[] options) { }
+            public HorizontalScope(GUIStyle style, params GUILayoutOption[] options) { }
+            public void Dispose() { }
+        }
+
+        public sealed class VerticalScope : IDisposable
+        {
+            public VerticalScope(params GUILayoutOption[] options) { }
+            public VerticalScope(GUIStyle style, params GUILayoutOption[] options) { }
+            public void Dispose() { }
+        }
+    }
+
+    public enum FocusType { Keyboard = 1, Passive = 2 }
+
+    public static class GUIUtility
+    {
+        static int s_Id;
+        public static string systemCopyBuffer { get; set; } = "";
+        public static int GetControlID(FocusType focus) => ++s_Id;
+    }
+
+    public static class GUILayoutUtility
+    {
+        public static Rect GetLastRect() => new(0, 0, 1, 1);
+        public static Rect GetRect(float width, float height, params GUILayoutOption[] options) => new(0, 0, width, height);
+        public static Rect GetRect(GUIContent content, GUIStyle style, params GUILayoutOption[] options) => new(Vector2.zero, (style ?? new GUIStyle()).CalcSize(content));
+    }
+
+    public static class Gizmos
+    {
+        public static Color color { get; set; } = Color.white;
+        public static Matrix4x4 matrix { get; set; } = Matrix4x4.identity;
+        public static void DrawLine(Vector3 from, Vector3 to) { }
+        public static void DrawWireCube(Vector3 center, Vector3 size) { }
+        public static void DrawCube(Vector3 center, Vector3 size) { }
+        public static void DrawSphere(Vector3 center, float radius) { }
+        public static void DrawWireSphere(Vector3 center, float radius) { }
+    }
+}

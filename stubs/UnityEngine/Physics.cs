@@ -1,0 +1,262 @@
+// Stand-in for UnityEngine (the Unity engine): colliders, rigidbodies and the Physics queries. Nothing is
+// simulated (no forces, no collision messages); the overlap and cast queries are computed against the
+// sphere, box and capsule colliders of the active objects.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public enum QueryTriggerInteraction { UseGlobal, Ignore, Collide }
+
+    public enum RigidbodyInterpolation { None, Interpolate, Extrapolate }
+    public enum CollisionDetectionMode { Discrete, Continuous, ContinuousDynamic, ContinuousSpeculative }
+
+    [Flags]
+    public enum RigidbodyConstraints { None = 0, FreezePositionX = 2, FreezePositionY = 4, FreezePositionZ = 8, FreezeRotationX = 16, FreezeRotationY = 32, FreezeRotationZ = 64, FreezePosition = 14, FreezeRotation = 112, FreezeAll = 126 }
+
+    public class Collider : Component
+    {
+        internal static readonly List<Collider> s_All = new();
+        public Collider() { lock (s_All) s_All.Add(this); }
+        public bool enabled { get; set; } = true;
+        public bool isTrigger { get; set; }
+        public LayerMask excludeLayers { get; set; }
+        public Rigidbody attachedRigidbody => GetComponentInParent<Rigidbody>();
+        public Bounds bounds
+        {
+            get
+            {
+                var (c, r) = BoundingSphere();
+                return new Bounds(c, Vector3.one * (2 * r));
+            }
+        }
+        internal static float MaxScale(Transform t) { var s = t.lossyScale; return Mathf.Max(Mathf.Abs(s.x), Mathf.Abs(s.y), Mathf.Abs(s.z)); }
+        internal virtual (Vector3, float) BoundingSphere() => (transform.position, 0);
+        public virtual Vector3 ClosestPoint(Vector3 p) => transform.position;
+    }
+
+    public sealed class SphereCollider : Collider
+    {
+        public Vector3 center { get; set; }
+        public float radius { get; set; } = 0.5f;
+        internal override (Vector3, float) BoundingSphere() => (transform.TransformPoint(center), radius * MaxScale(transform));
+        public override Vector3 ClosestPoint(Vector3 p)
+        {
+            var (c, r) = BoundingSphere();
+            var d = p - c;
+            return d.magnitude <= r ? p : c + d.normalized * r;
+        }
+    }
+
+    public sealed class BoxCollider : Collider
+    {
+        public Vector3 center { get; set; }
+        public Vector3 size { get; set; } = Vector3.one;
+        internal override (Vector3, float) BoundingSphere() => (transform.TransformPoint(center), Vector3.Scale(size, transform.lossyScale).magnitude / 2);
+        public override Vector3 ClosestPoint(Vector3 p)
+        {
+            var l = transform.InverseTransformPoint(p) - center;
+            var h = size / 2;
+            l = new Vector3(Mathf.Clamp(l.x, -h.x, h.x), Mathf.Clamp(l.y, -h.y, h.y), Mathf.Clamp(l.z, -h.z, h.z));
+            return transform.TransformPoint(l + center);
+        }
+    }
+
+    public sealed class CapsuleCollider : Collider
+    {
+        public Vector3 center { get; set; }
+        public float radius { get; set; } = 0.5f;
+        public float height { get; set; } = 2;
+        public int direction { get; set; } = 1;
+        internal override (Vector3, float) BoundingSphere() => (transform.TransformPoint(center), Mathf.Max(radius, height / 2) * MaxScale(transform));
+        public override Vector3 ClosestPoint(Vector3 p)
+        {
+            var axis = Vector3.zero;
+            axis[direction] = Mathf.Max(0, height / 2 - radius);
+            var a = transform.TransformPoint(center - axis);
+            var b = transform.TransformPoint(center + axis);
+            var ab = b - a;
+            var t = ab.sqrMagnitude < 1e-12f ? 0 : Mathf.Clamp01(Vector3.Dot(p - a, ab) / ab.sqrMagnitude);
+            var c = a + ab * t;
+            var r = radius * MaxScale(transform);
+            var d = p - c;
+            return d.magnitude <= r ? p : c + d.normalized * r;
+        }
+    }
+
+    public sealed class MeshCollider : Collider
+    {
+        public Mesh sharedMesh { get; set; }
+        public bool convex { get; set; }
+    }
+
+    public class Collider2D : Behaviour
+    {
+        public bool isTrigger { get; set; }
+    }
+
+    public sealed class Rigidbody : Component
+    {
+        public Vector3 position { get => transform.position; set => transform.position = value; }
+        public Quaternion rotation { get => transform.rotation; set => transform.rotation = value; }
+        public Vector3 velocity { get; set; }
+        public Vector3 angularVelocity { get; set; }
+        public float mass { get; set; } = 1;
+        public float drag { get; set; }
+        public float angularDrag { get; set; } = 0.05f;
+        public bool useGravity { get; set; } = true;
+        public bool isKinematic { get; set; }
+        public bool detectCollisions { get; set; } = true;
+        public RigidbodyConstraints constraints { get; set; }
+        public RigidbodyInterpolation interpolation { get; set; }
+        public CollisionDetectionMode collisionDetectionMode { get; set; }
+        public void MovePosition(Vector3 p) => transform.position = p;
+        public void MoveRotation(Quaternion r) => transform.rotation = r;
+        public void Sleep() => velocity = angularVelocity = Vector3.zero;
+        public void WakeUp() { }
+        public bool IsSleeping() => velocity == Vector3.zero && angularVelocity == Vector3.zero;
+    }
+
+    public struct ContactPoint
+    {
+        public Vector3 point { get; internal set; }
+        public Vector3 normal { get; internal set; }
+    }
+
+    public class Collision
+    {
+        public Collider collider { get; internal set; }
+        public GameObject gameObject => collider?.gameObject;
+        public Transform transform => collider?.transform;
+        public Rigidbody rigidbody => collider?.attachedRigidbody;
+        public Vector3 relativeVelocity { get; internal set; }
+        public ContactPoint[] contacts { get; internal set; } = Array.Empty<ContactPoint>();
+    }
+
+    public class Collision2D
+    {
+        public Collider2D collider { get; internal set; }
+        public GameObject gameObject => collider?.gameObject;
+        public Transform transform => collider?.transform;
+    }
+
+    public class ControllerColliderHit
+    {
+        public Collider collider { get; internal set; }
+        public GameObject gameObject => collider?.gameObject;
+        public Transform transform => collider?.transform;
+        public Vector3 point { get; internal set; }
+        public Vector3 normal { get; internal set; }
+        public Vector3 moveDirection { get; internal set; }
+        public float moveLength { get; internal set; }
+    }
+
+    public struct RaycastHit
+    {
+        public Vector3 point { get; set; }
+        public Vector3 normal { get; set; }
+        public float distance { get; set; }
+        public Collider collider { get; internal set; }
+        public Transform transform => collider?.transform;
+        public Rigidbody rigidbody => collider?.attachedRigidbody;
+    }
+
+    public static class Physics
+    {
+        public const int DefaultRaycastLayers = ~4;
+        public const int AllLayers = -1;
+        public static bool queriesHitTriggers { get; set; } = true;
+        public static Vector3 gravity { get; set; } = new(0, -9.81f, 0);
+
+        static IEnumerable<Collider> Candidates(int layerMask, QueryTriggerInteraction q)
+        {
+            Collider[] all;
+            lock (Collider.s_All) { Collider.s_All.RemoveAll(c => c.m_Destroyed); all = Collider.s_All.ToArray(); }
+            var triggers = q == QueryTriggerInteraction.Collide || (q == QueryTriggerInteraction.UseGlobal && queriesHitTriggers);
+            foreach (var c in all)
+                if (c.enabled && c.gameObject != null && c.gameObject.activeInHierarchy && (layerMask & (1 << c.gameObject.layer)) != 0 && (triggers || !c.isTrigger))
+                    yield return c;
+        }
+
+        static float Gap(Collider c, Vector3 p, float r) => (c.ClosestPoint(p) - p).magnitude - r;
+
+        public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = AllLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
+        {
+            var l = new List<Collider>();
+            foreach (var c in Candidates(layerMask, q)) if (Gap(c, position, radius) <= 0) l.Add(c);
+            return l.ToArray();
+        }
+
+        public static int OverlapSphereNonAlloc(Vector3 position, float radius, Collider[] results, int layerMask = AllLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
+        {
+            int n = 0;
+            foreach (var c in Candidates(layerMask, q))
+            {
+                if (n >= results.Length) break;
+                if (Gap(c, position, radius) <= 0) results[n++] = c;
+            }
+            return n;
+        }
+
+        // First contact of a sphere swept along a ray; colliders it overlaps at the start are not hit, as in Unity.
+        static bool Cast(Collider c, Vector3 o, Vector3 dir, float radius, float max, out RaycastHit hit)
+        {
+            hit = default;
+            var (bc, br) = c.BoundingSphere();
+            var tc = Mathf.Clamp(Vector3.Dot(bc - o, dir), 0, max);
+            if ((o + dir * tc - bc).magnitude > br + radius + 1e-4f) return false;
+            if (Gap(c, o, radius) <= 0) return false;
+            // The gap to a convex shape along a line is convex: find its minimum, then the first crossing.
+            float lo = 0, hi = max;
+            for (int i = 0; i < 60 && hi - lo > 1e-5f; i++)
+            {
+                var m1 = lo + (hi - lo) / 3; var m2 = hi - (hi - lo) / 3;
+                if (Gap(c, o + dir * m1, radius) <= Gap(c, o + dir * m2, radius)) hi = m2; else lo = m1;
+            }
+            var tMin = (lo + hi) / 2;
+            if (Gap(c, o + dir * tMin, radius) > 1e-4f) return false;
+            float a = 0, b = tMin;
+            for (int i = 0; i < 40; i++)
+            {
+                var m = (a + b) / 2;
+                if (Gap(c, o + dir * m, radius) > 0) a = m; else b = m;
+            }
+            var center = o + dir * b;
+            var point = c.ClosestPoint(center);
+            var n = center - point;
+            hit = new RaycastHit { point = point, normal = n.sqrMagnitude > 1e-12f ? n.normalized : -dir, distance = b, collider = c };
+            return true;
+        }
+
+        static List<RaycastHit> CastAll(Vector3 o, Vector3 direction, float radius, float max, int layerMask, QueryTriggerInteraction q)
+        {
+            var l = new List<RaycastHit>();
+            var dir = direction.normalized;
+            if (dir == Vector3.zero) return l;
+            if (float.IsInfinity(max)) max = 1e5f;
+            foreach (var c in Candidates(layerMask, q)) if (Cast(c, o, dir, radius, max, out var h)) l.Add(h);
+            l.Sort((x, y) => x.distance.CompareTo(y.distance));
+            return l;
+        }
+
+        static bool First(List<RaycastHit> l, out RaycastHit hit) { hit = l.Count > 0 ? l[0] : default; return l.Count > 0; }
+
+        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) =>
+            Raycast(origin, direction, out _, maxDistance, layerMask, q);
+        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) =>
+            First(CastAll(origin, direction, 0, maxDistance, layerMask, q), out hitInfo);
+        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) =>
+            Raycast(ray.origin, ray.direction, out hitInfo, maxDistance, layerMask, q);
+        public static bool Linecast(Vector3 start, Vector3 end, out RaycastHit hitInfo, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) =>
+            Raycast(start, end - start, out hitInfo, (end - start).magnitude, layerMask, q);
+        public static bool SphereCast(Vector3 origin, float radius, Vector3 direction, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal) =>
+            First(CastAll(origin, direction, radius, maxDistance, layerMask, q), out hitInfo);
+        public static int SphereCastNonAlloc(Vector3 origin, float radius, Vector3 direction, RaycastHit[] results, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
+        {
+            var l = CastAll(origin, direction, radius, maxDistance, layerMask, q);
+            var n = Math.Min(l.Count, results.Length);
+            for (int i = 0; i < n; i++) results[i] = l[i];
+            return n;
+        }
+    }
+}
