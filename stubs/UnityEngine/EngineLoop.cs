@@ -21,6 +21,7 @@ namespace UnityEngine
         static readonly Dictionary<(Type, string, int), MethodInfo> s_Methods = new();
         static readonly LoopContext s_Context = new();
         static int s_FixedSerial, s_EndSerial;
+        static List<Component> s_Deferred;
 
         class InvokeEntry { public MonoBehaviour owner; public string method; public float time, repeat; public bool cancelled; }
 
@@ -140,6 +141,7 @@ namespace UnityEngine
         internal static void Refresh(Component c)
         {
             if (c is not MonoBehaviour m || m.m_Destroyed || m.m_Destroying) return;
+            if (s_Deferred != null) { s_Deferred.Add(m); return; }
             var active = m.m_GameObject.activeInHierarchy;
             if (active && !m.m_Awoken)
             {
@@ -160,6 +162,21 @@ namespace UnityEngine
                 SendMessage(m, "OnDisable");
             }
             if (!m.m_GameObject.activeInHierarchy) StopCoroutines(m, null);
+        }
+
+        // While a scene is built, Awake/OnEnable wait until all its objects exist, as when Unity loads a scene.
+        internal static void BuildDeferred(Action build)
+        {
+            s_Deferred = new List<Component>();
+            try { build(); }
+            catch (Exception e) { Debug.LogException(e); }
+            finally
+            {
+                var list = s_Deferred;
+                s_Deferred = null;
+                var seen = new HashSet<Component>();
+                foreach (var c in list) if (seen.Add(c)) Refresh(c);
+            }
         }
 
         internal static void RefreshHierarchy(Transform t)
@@ -306,7 +323,14 @@ namespace UnityEngine
         {
             while (!co.m_Done)
             {
-                if (co.m_Stack.Count == 0) { co.m_Done = true; return; }
+                if (co.m_Stack.Count == 0)
+                {
+                    co.m_Done = true;
+                    // Those waiting on it go on in the same frame.
+                    foreach (var waiter in s_Coroutines.ToArray())
+                        if (waiter.m_Wait == co && !waiter.m_Done && !waiter.m_Owner.m_Destroyed) Advance(waiter);
+                    return;
+                }
                 var top = co.m_Stack.Peek();
                 bool moved;
                 try { moved = top.MoveNext(); }

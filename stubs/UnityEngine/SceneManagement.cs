@@ -125,8 +125,7 @@ namespace UnityEngine.SceneManagement
                 s_Loaded.Add(data);
                 if (mode == LoadSceneMode.Single) s_Active = data;
                 s_Building = data;
-                try { s_Registered[index].build?.Invoke(); }
-                catch (Exception e) { Debug.LogException(e); }
+                try { EngineLoop.BuildDeferred(s_Registered[index].build ?? (() => { })); }
                 finally { s_Building = null; }
                 if (mode == LoadSceneMode.Single) Time.LevelLoaded();
                 op.Complete();
