@@ -30,7 +30,5 @@ namespace GameCore
         protected T GetComponentInParent<T>(ref T field) where T : Component => GameObjectExtension.GetComponentInParent(this, ref field);
 
         protected T CreateChild<T>(string name = null) where T : Component => GameObjectExtension.CreateChild<T>(this, name);
-
-        protected string Localize(string str, [CallerFilePath] string category = null) => str.Localize(null, category);
     }
 }

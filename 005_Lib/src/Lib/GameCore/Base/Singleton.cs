@@ -1,4 +1,5 @@
 using UnityEngine;
+using UnityEngine.SceneManagement;
 
 namespace GameCore
 {
@@ -16,7 +17,9 @@ namespace GameCore
             get
             {
                 if (_instance) return _instance;
-                _instance = FindObjectOfType<T>();
+                for (var i = 0; i < SceneManager.sceneCount && !_instance; i++)
+                    foreach (var root in SceneManager.GetSceneAt(i).GetRootGameObjects())
+                        if (_instance = root.GetComponentInChildren<T>(true)) break;
                 if (_instance) return _instance;
                 // Created inactive so that Instance is set before the component's Awake runs.
                 var go = new GameObject(typeof(T).Name);

@@ -1,7 +1,6 @@
 using System;
 using System.Globalization;
 using System.IO;
-using System.Runtime.CompilerServices;
 using System.Text;
 using System.Text.RegularExpressions;
 using UnityEngine;
@@ -9,19 +8,13 @@ using UnityEngine;
 namespace GameCore
 {
 	/// <summary>
-	/// String helpers: emptiness, localization shorthands, substrings and parsing, and file paths named by a string.
+	/// String helpers: emptiness, substrings and parsing, and file paths named by a string.
 	/// </summary>
 	public static class StringExtension
 	{
 		public static bool IsNullOrEmpty(this string str) => string.IsNullOrEmpty(str);
 
 		public static bool IsNotNullOrEmpty(this string str) => !string.IsNullOrEmpty(str);
-
-		public static string I18NFinal(this string str, [CallerFilePath] string category = null) => str.Localize(null, category);
-
-		public static string L(this string str, [CallerFilePath] string category = null) => str.Localize(null, category);
-
-		public static string Localized(this string str, [CallerFilePath] string category = null) => str.Localize(null, category);
 
 		public static char GetFirstChar(this string str) => string.IsNullOrEmpty(str) ? '\0' : str[0];
 

@@ -28,7 +28,7 @@ namespace GameCore
 		public static string AddRichTagColor(this string str, Color color) =>
 			$"<color=#{ToHex(color.r)}{ToHex(color.g)}{ToHex(color.b)}{ToHex(color.a)}>{str}</color>";
 
-		public static string AddRichTagColorYellow(this string str) => str.AddRichTagColor(ThemeColors.yellow);
+		public static string AddRichTagColorYellow(this string str) => str.AddRichTagColor(Color.yellow);
 
 		public static string AddRichTagColorGrey(this string str) => str.AddRichTagColor(Color.grey);
 
