@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using UnityEngine;
-using UnityEngine.UI;
 
 namespace GameCore
 {
@@ -256,29 +255,6 @@ namespace GameCore
 
         public static void SetSizeDelta(this RectTransform t, float? sizeX = null, float? sizeY = null) =>
             t.sizeDelta = new Vector2(sizeX ?? t.sizeDelta.x, sizeY ?? t.sizeDelta.y);
-
-        public static void SetSprite(this Image image, Sprite sprite)
-        {
-            if (image) image.sprite = sprite;
-        }
-
-        public static void SetColor(this Graphic graphic, Color color)
-        {
-            if (graphic) graphic.color = color;
-        }
-
-        public static void SetAlpha(this Graphic graphic, float alpha)
-        {
-            if (graphic) graphic.color = graphic.color.SetA(alpha);
-        }
-
-        public static void SetLayoutElementMinWidth(this Component c, float minWidth) => c.GetOrAddComponent<LayoutElement>().minWidth = minWidth;
-
-        public static void SetLayoutGroupChildForceExpand(this HorizontalOrVerticalLayoutGroup group, bool width, bool height)
-        {
-            group.childForceExpandWidth = width;
-            group.childForceExpandHeight = height;
-        }
 
         public static void SetAnchoredPosition(this Component c, Vector2 position) => c.GetRectTransform().anchoredPosition = position;
 
