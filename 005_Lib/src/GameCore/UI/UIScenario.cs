@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Febucci.UI;
-using Lib.DesignR.ScenarioR;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;

@@ -3,7 +3,6 @@ using System.Linq;
 using UnityEngine;
 using GameCore;
 using static GameCore.ConfigIds;
-using VarbindingSys;
 
 namespace GameContent
 {
