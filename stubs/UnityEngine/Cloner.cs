@@ -53,7 +53,7 @@ namespace UnityEngine
 
         static GameObject CloneTree(GameObject src, Dictionary<object, object> map, List<(Component, Component)> pairs)
         {
-            var go = new GameObject(src.name, true) { layer = src.layer, tag = src.tag, hideFlags = src.hideFlags };
+            var go = new GameObject(src.name, true) { layer = src.layer, hideFlags = src.hideFlags };
             go.m_ActiveSelf = src.m_ActiveSelf;
             map[src] = go;
             if (src.m_Transform is RectTransform) go.ToRectTransform();

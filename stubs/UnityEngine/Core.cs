@@ -20,7 +20,6 @@ namespace UnityEngine
         public static float unscaledTime => (float)s_Unscaled;
         public static float unscaledDeltaTime => s_UnscaledDelta;
         public static float realtimeSinceStartup => (float)s_Unscaled;
-        public static float fixedTime => (float)s_FixedTime;
         public static float fixedDeltaTime { get; set; } = 0.02f;
         public static float fixedUnscaledDeltaTime => fixedDeltaTime;
         public static float timeScale { get; set; } = 1;
@@ -71,8 +70,6 @@ namespace UnityEngine
         public static void LogWarning(object message, Object context) => Write(LogType.Warning, message);
         public static void LogError(object message) => Write(LogType.Error, message);
         public static void LogError(object message, Object context) => Write(LogType.Error, message);
-        public static void LogFormat(string format, params object[] args) => Write(LogType.Log, string.Format(format, args));
-        public static void LogWarningFormat(string format, params object[] args) => Write(LogType.Warning, string.Format(format, args));
         public static void LogErrorFormat(string format, params object[] args) => Write(LogType.Error, string.Format(format, args));
         public static void LogException(Exception exception) => LogException(exception, null);
         public static void LogException(Exception exception, Object context)
@@ -103,20 +100,17 @@ namespace UnityEngine
     {
         public delegate void LogCallback(string condition, string stackTrace, LogType type);
         public static event LogCallback logMessageReceived;
-        public static event Action quitting;
 
         internal static void RaiseLog(string condition, string stackTrace, LogType type)
         {
             try { logMessageReceived?.Invoke(condition, stackTrace, type); }
             catch (Exception e) { Console.Error.WriteLine(e); }
         }
-        internal static void ResetEvents() { logMessageReceived = null; quitting = null; }
+        internal static void ResetEvents() => logMessageReceived = null;
 
         public static bool isEditor => false;
         public static bool isPlaying => true;
         public static bool isMobilePlatform => false;
-        public static RuntimePlatform platform => OperatingSystem.IsWindows() ? RuntimePlatform.WindowsPlayer
-            : OperatingSystem.IsMacOS() ? RuntimePlatform.OSXPlayer : RuntimePlatform.LinuxPlayer;
         public static SystemLanguage systemLanguage
         {
             get
@@ -146,51 +140,37 @@ namespace UnityEngine
             foreach (var g in EngineLoop.AllGameObjects())
                 foreach (var c in g.m_Components.ToArray())
                     if (c is MonoBehaviour m) EngineLoop.SendMessage(m, "OnApplicationQuit");
-            quitting?.Invoke();
         }
     }
 
     // Kept in <persistentDataPath>/PlayerPrefs.json, written on each change.
     public static class PlayerPrefs
     {
-        static Dictionary<string, object> s_Values;
+        static Dictionary<string, string> s_Values;
         static string s_File;
 
-        static Dictionary<string, object> Values
+        static Dictionary<string, string> Values
         {
             get
             {
                 var file = Path.Combine(Application.persistentDataPath, "PlayerPrefs.json");
                 if (s_Values != null && file == s_File) return s_Values;
                 s_File = file;
-                s_Values = new Dictionary<string, object>();
-                if (File.Exists(file))
-                {
-                    try
-                    {
-                        var raw = JsonConvert.DeserializeObject<Dictionary<string, object>>(File.ReadAllText(file));
-                        foreach (var kv in raw)
-                            s_Values[kv.Key] = kv.Value switch { long l => (int)l, double d => (float)d, _ => kv.Value?.ToString() };
-                    }
-                    catch (Exception e) { Debug.LogException(e); }
-                }
+                s_Values = new Dictionary<string, string>();
+                try { if (File.Exists(file)) s_Values = JsonConvert.DeserializeObject<Dictionary<string, string>>(File.ReadAllText(file)) ?? s_Values; }
+                catch (Exception e) { Debug.LogException(e); }
                 return s_Values;
             }
         }
 
         internal static void Reset() => s_Values = null;
 
-        static void Set(string key, object value) { Values[key] = value; Save(); }
-        public static void SetString(string key, string value) => Set(key, value ?? "");
-        public static void SetInt(string key, int value) => Set(key, value);
-        public static void SetFloat(string key, float value) => Set(key, value);
-        public static string GetString(string key, string defaultValue = "") => Values.TryGetValue(key, out var v) && v is string s ? s : defaultValue;
-        public static int GetInt(string key, int defaultValue = 0) => Values.TryGetValue(key, out var v) && v is int i ? i : defaultValue;
-        public static float GetFloat(string key, float defaultValue = 0) => Values.TryGetValue(key, out var v) && v is float f ? f : defaultValue;
-        public static bool HasKey(string key) => Values.ContainsKey(key);
-        public static void DeleteKey(string key) { if (Values.Remove(key)) Save(); }
-        public static void DeleteAll() { Values.Clear(); Save(); }
-        public static void Save() => File.WriteAllText(s_File ?? Path.Combine(Application.persistentDataPath, "PlayerPrefs.json"), JsonConvert.SerializeObject(Values, Formatting.Indented));
+        public static string GetString(string key, string defaultValue = "") => Values.TryGetValue(key, out var v) ? v : defaultValue;
+        public static void SetString(string key, string value)
+        {
+            Values[key] = value ?? "";
+            File.WriteAllText(s_File, JsonConvert.SerializeObject(s_Values, Formatting.Indented));
+        }
     }
 
     public static class Screen

@@ -11,7 +11,6 @@ namespace UnityEngine
     public enum ParticleSystemAnimationMode { Grid, Sprites }
     public enum ParticleSystemRenderSpace { View, World, Local, Facing, Velocity }
     public enum ParticleSystemRenderMode { Billboard, Stretch, HorizontalBillboard, VerticalBillboard, Mesh, None }
-    public enum ParticleSystemStopBehavior { StopEmittingAndClear, StopEmitting }
 
     [RequireComponent(typeof(ParticleSystemRenderer))]
     public sealed class ParticleSystem : Component
@@ -20,7 +19,7 @@ namespace UnityEngine
         MinMaxGradient m_ColorOverLifetime = new(Color.white);
         bool m_Loop = true, m_Emission = true, m_Shape = true, m_Color, m_Sheet, m_PlayOnAwake = true;
         int m_MaxParticles = 1000, m_Count;
-        float m_Duration = 5, m_RateOverTime = 10, m_RateOverDistance;
+        float m_Duration = 5, m_RateOverDistance;
         ParticleSystemSimulationSpace m_Space;
         ParticleSystemAnimationMode m_SheetMode;
         Vector3 m_ShapeScale = Vector3.one;
@@ -34,23 +33,14 @@ namespace UnityEngine
         public TextureSheetAnimationModule textureSheetAnimation => new(this);
 
         public bool isPlaying => m_Playing;
-        public bool isStopped => !m_Playing && m_Count == 0;
-        public int particleCount => m_Count;
         public float time { get; set; }
 
         public void Play() => Play(true);
         public void Play(bool withChildren) { m_Playing = true; if (withChildren) Children(p => p.m_Playing = true); }
-        public void Stop() => Stop(true);
-        public void Stop(bool withChildren, ParticleSystemStopBehavior stopBehavior = ParticleSystemStopBehavior.StopEmitting)
-        {
-            m_Playing = false;
-            if (stopBehavior == ParticleSystemStopBehavior.StopEmittingAndClear) m_Count = 0;
-            if (withChildren) Children(p => p.Stop(false, stopBehavior));
-        }
+        public void Stop(bool withChildren = true) { m_Playing = false; if (withChildren) Children(p => p.m_Playing = false); }
         public void Pause() => m_Playing = false;
         public void Clear() => Clear(true);
         public void Clear(bool withChildren) { m_Count = 0; if (withChildren) Children(p => p.m_Count = 0); }
-        public void Simulate(float t, bool withChildren = true, bool restart = true) { time = restart ? t : time + t; }
         public void Emit(int count) => m_Count = Math.Min(m_MaxParticles, m_Count + count);
         public void Emit(EmitParams emitParams, int count) => Emit(count);
 
@@ -63,7 +53,7 @@ namespace UnityEngine
         {
             public ParticleSystemCurveMode mode;
             public float constant, constantMin, constantMax, curveMultiplier;
-            public AnimationCurve curve, curveMin, curveMax;
+            public AnimationCurve curve;
             public MinMaxCurve(float constant) : this() { this.constant = constant; constantMax = constant; mode = ParticleSystemCurveMode.Constant; }
             public MinMaxCurve(float min, float max) : this() { constantMin = min; constantMax = max; constant = max; mode = ParticleSystemCurveMode.TwoConstants; }
             public MinMaxCurve(float multiplier, AnimationCurve curve) : this() { curveMultiplier = multiplier; this.curve = curve; mode = ParticleSystemCurveMode.Curve; }
@@ -89,12 +79,9 @@ namespace UnityEngine
 
         public struct EmitParams
         {
-            public Vector3 position, velocity, rotation3D, axisOfRotation, angularVelocity3D;
+            public Vector3 position, velocity, rotation3D;
             public float startSize, startLifetime, rotation, angularVelocity;
-            public Vector3 startSize3D;
             public Color32 startColor;
-            public uint randomSeed;
-            public bool applyShapeToPosition;
         }
 
         public struct MainModule
@@ -117,7 +104,6 @@ namespace UnityEngine
             readonly ParticleSystem s;
             internal EmissionModule(ParticleSystem s) { this.s = s; }
             public bool enabled { get => s.m_Emission; set => s.m_Emission = value; }
-            public MinMaxCurve rateOverTime { get => s.m_RateOverTime; set => s.m_RateOverTime = value.constant; }
             public MinMaxCurve rateOverDistance { get => s.m_RateOverDistance; set => s.m_RateOverDistance = value.constant; }
         }
 
@@ -144,10 +130,8 @@ namespace UnityEngine
             public bool enabled { get => s.m_Sheet; set => s.m_Sheet = value; }
             public ParticleSystemAnimationMode mode { get => s.m_SheetMode; set => s.m_SheetMode = value; }
             public MinMaxCurve frameOverTime { get => s.m_FrameOverTime; set => s.m_FrameOverTime = value; }
-            public int spriteCount => s.m_Sprites.Count;
             public void AddSprite(Sprite sprite) => s.m_Sprites.Add(sprite);
             public Sprite GetSprite(int index) => s.m_Sprites[index];
-            public void RemoveSprite(int index) => s.m_Sprites.RemoveAt(index);
         }
     }
 
@@ -156,18 +140,15 @@ namespace UnityEngine
     public sealed class ParticleSystemRenderer : Renderer
     {
         public float maxParticleSize { get; set; } = 0.5f;
-        public float minParticleSize { get; set; }
         public ParticleSystemRenderMode renderMode { get; set; }
         public ParticleSystemRenderSpace alignment { get; set; }
-        public Material trailMaterial { get; set; }
         public Mesh mesh { get; set; }
     }
 
     // ---- animation ----
 
-    public class Motion : Object { }
 
-    public sealed class AnimationClip : Motion
+    public sealed class AnimationClip : Object
     {
         readonly Dictionary<(string, Type, string), AnimationCurve> m_Curves = new();
         public float length
@@ -182,7 +163,6 @@ namespace UnityEngine
         public float frameRate { get; set; } = 60;
         public WrapMode wrapMode { get; set; }
         public bool legacy { get; set; }
-        public bool isLooping => wrapMode == WrapMode.Loop;
         public void SetCurve(string relativePath, Type type, string propertyName, AnimationCurve curve)
         {
             if (curve == null) m_Curves.Remove((relativePath, type, propertyName));
@@ -210,11 +190,10 @@ namespace UnityEngine
 
     public struct AnimatorStateInfo
     {
-        public int fullPathHash, shortNameHash, tagHash;
+        public int fullPathHash, shortNameHash;
         public float normalizedTime, length, speed;
         public bool loop;
         public bool IsName(string name) { var h = Animator.StringToHash(name); return h == shortNameHash || h == fullPathHash; }
-        public bool IsTag(string tag) => Animator.StringToHash(tag) == tagHash;
     }
 
     public struct AnimatorClipInfo
@@ -223,17 +202,14 @@ namespace UnityEngine
         public float weight { get; internal set; }
     }
 
-    public enum AnimatorControllerParameterType { Float = 1, Int = 3, Bool = 4, Trigger = 9 }
 
     public sealed class AnimatorControllerParameter
     {
         public string name { get; set; }
         public int nameHash => Animator.StringToHash(name);
-        public AnimatorControllerParameterType type { get; set; }
     }
 
     public enum AvatarIKGoal { LeftFoot, RightFoot, LeftHand, RightHand }
-    public enum AnimatorUpdateMode { Normal, AnimatePhysics, UnscaledTime }
 
     public sealed class Animator : Behaviour
     {
@@ -242,9 +218,6 @@ namespace UnityEngine
         public RuntimeAnimatorController runtimeAnimatorController { get; set; }
         public float speed { get; set; } = 1;
         public int layerCount => 1;
-        public bool applyRootMotion { get; set; }
-        public AnimatorUpdateMode updateMode { get; set; }
-        public bool keepAnimatorStateOnDisable { get; set; }
         public AnimatorControllerParameter[] parameters => Array.Empty<AnimatorControllerParameter>();
 
         // CRC-32 of the name, like Unity's hashes.
@@ -276,15 +249,10 @@ namespace UnityEngine
         public void ResetTrigger(int id) => m_Params.Remove(id);
         public void SetBool(string name, bool v) => m_Params[StringToHash(name)] = v;
         public void SetBool(int id, bool v) => m_Params[id] = v;
-        public bool GetBool(string name) => GetBool(StringToHash(name));
-        public bool GetBool(int id) => m_Params.TryGetValue(id, out var v) && v is bool b && b;
         public void SetFloat(string name, float v) => m_Params[StringToHash(name)] = v;
         public void SetFloat(int id, float v) => m_Params[id] = v;
         public float GetFloat(string name) => GetFloat(StringToHash(name));
         public float GetFloat(int id) => m_Params.TryGetValue(id, out var v) && v is float f ? f : 0;
-        public void SetInteger(string name, int v) => m_Params[StringToHash(name)] = v;
-        public void SetInteger(int id, int v) => m_Params[id] = v;
-        public int GetInteger(string name) => m_Params.TryGetValue(StringToHash(name), out var v) && v is int i ? i : 0;
 
         public void SetIKPosition(AvatarIKGoal goal, Vector3 goalPosition) { }
         public void SetIKPositionWeight(AvatarIKGoal goal, float value) { }
@@ -314,7 +282,6 @@ namespace UnityEngine
     {
         readonly List<AnimationState> m_States = new();
         public AnimationClip clip { get; set; }
-        public bool playAutomatically { get; set; } = true;
         public WrapMode wrapMode { get; set; }
         public bool isPlaying => m_States.Exists(s => s.enabled);
         public AnimationState this[string name] => m_States.Find(s => s.name == name);
@@ -324,10 +291,8 @@ namespace UnityEngine
             RemoveClip(newName);
             m_States.Add(new AnimationState { clip = clip, name = newName, wrapMode = clip.wrapMode });
         }
-        public void RemoveClip(string clipName) => m_States.RemoveAll(s => s.name == clipName);
+        void RemoveClip(string clipName) => m_States.RemoveAll(s => s.name == clipName);
         public AnimationClip GetClip(string name) => this[name]?.clip;
-        public int GetClipCount() => m_States.Count;
-        public bool IsPlaying(string name) => this[name]?.enabled ?? false;
 
         public bool Play() => clip != null && Play(clip.name);
         public bool Play(string animation) => Play(animation, PlayMode.StopSameLayer);
@@ -346,7 +311,6 @@ namespace UnityEngine
         public void Stop(string name) { var s = this[name]; if (s != null) { s.enabled = false; s.time = 0; } }
         public void Rewind() { foreach (var s in m_States) s.time = 0; }
         public void Rewind(string name) { var s = this[name]; if (s != null) s.time = 0; }
-        public void Sample() { }
         public IEnumerator GetEnumerator() => m_States.ToArray().GetEnumerator();
     }
 
@@ -357,39 +321,6 @@ namespace UnityEngine
     public sealed class AudioClip : Object
     {
         public float length { get; internal set; }
-        public int samples { get; internal set; }
-        public int channels { get; internal set; } = 1;
-        public int frequency { get; internal set; } = 44100;
-        public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream) =>
-            new() { name = name, samples = lengthSamples, channels = channels, frequency = frequency, length = (float)lengthSamples / frequency };
     }
 
-    public sealed class AudioSource : Behaviour
-    {
-        public AudioClip clip { get; set; }
-        public float volume { get; set; } = 1;
-        public float pitch { get; set; } = 1;
-        public bool loop { get; set; }
-        public bool mute { get; set; }
-        public bool playOnAwake { get; set; } = true;
-        public float time { get; set; }
-        public float spatialBlend { get; set; }
-        public int priority { get; set; } = 128;
-        public Audio.AudioMixerGroup outputAudioMixerGroup { get; set; }
-        public bool isPlaying { get; private set; }
-        public void Play() => isPlaying = clip != null;
-        public void PlayDelayed(float delay) => Play();
-        public void Stop() { isPlaying = false; time = 0; }
-        public void Pause() => isPlaying = false;
-        public void UnPause() => isPlaying = clip != null;
-        public void PlayOneShot(AudioClip clip) { }
-        public void PlayOneShot(AudioClip clip, float volumeScale) { }
-        public static void PlayClipAtPoint(AudioClip clip, Vector3 position, float volume = 1) { }
-    }
-
-    public sealed class AudioListener : Behaviour
-    {
-        public static float volume { get; set; } = 1;
-        public static bool pause { get; set; }
-    }
 }

@@ -357,9 +357,6 @@ namespace UnityEngine
             foreach (var i in s_Invokes) if (i.owner == (object)owner && (method == null || i.method == method)) i.cancelled = true;
         }
 
-        internal static bool IsInvoking(MonoBehaviour owner, string method) =>
-            s_Invokes.Exists(i => i.owner == (object)owner && !i.cancelled && i.method == method);
-
         static void RunInvokes()
         {
             foreach (var i in s_Invokes.ToArray())

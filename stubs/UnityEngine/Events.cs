@@ -17,8 +17,6 @@ namespace UnityEngine.Events
         internal void Add(Delegate d) { if (d != null) (m_Calls ??= new()).Add(d); }
         internal void Remove(Delegate d) => m_Calls?.Remove(d);
         internal Delegate[] Calls => m_Calls?.ToArray() ?? Array.Empty<Delegate>();
-        public void RemoveAllListeners() => m_Calls?.Clear();
-        public int GetPersistentEventCount() => 0;
     }
 
     [Serializable]

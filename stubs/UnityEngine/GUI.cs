@@ -12,7 +12,6 @@ namespace UnityEngine
         public GUIContent(string text) { this.text = text; }
         public GUIContent(string text, string tooltip) { this.text = text; this.tooltip = tooltip; }
         public GUIContent(Texture image) { this.image = image; }
-        public static GUIContent none => new("");
     }
 
     public sealed class GUIStyleState
@@ -21,7 +20,6 @@ namespace UnityEngine
         public Texture2D background { get; set; }
     }
 
-    public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
 
     public sealed class GUIStyle
     {
@@ -29,26 +27,18 @@ namespace UnityEngine
         public GUIStyle(GUIStyle other)
         {
             if (other == null) return;
-            name = other.name; fontSize = other.fontSize; fontStyle = other.fontStyle; alignment = other.alignment;
-            wordWrap = other.wordWrap; richText = other.richText; fixedWidth = other.fixedWidth; fixedHeight = other.fixedHeight;
+            name = other.name; fontSize = other.fontSize; alignment = other.alignment; richText = other.richText;
             padding = new RectOffset(other.padding.left, other.padding.right, other.padding.top, other.padding.bottom);
-            margin = new RectOffset(other.margin.left, other.margin.right, other.margin.top, other.margin.bottom);
             normal = new GUIStyleState { textColor = other.normal.textColor, background = other.normal.background };
         }
         public static implicit operator GUIStyle(string name) => new() { name = name };
         public static GUIStyle none => new();
         public string name { get; set; } = "";
         public int fontSize { get; set; }
-        public FontStyle fontStyle { get; set; }
         public TextAnchor alignment { get; set; }
-        public bool wordWrap { get; set; }
         public bool richText { get; set; } = true;
-        public float fixedWidth { get; set; }
-        public float fixedHeight { get; set; }
         public RectOffset padding { get; set; } = new();
-        public RectOffset margin { get; set; } = new();
         public GUIStyleState normal { get; set; } = new();
-        public GUIStyleState hover { get; set; } = new();
         public GUIStyleState active { get; set; } = new();
         public Vector2 CalcSize(GUIContent content) => new((content?.text?.Length ?? 0) * Math.Max(fontSize, 12) * 0.6f, Math.Max(fontSize, 12) * 1.5f);
     }
@@ -56,10 +46,6 @@ namespace UnityEngine
     public sealed class GUISkin : ScriptableObject
     {
         public GUIStyle label { get; set; } = new("label");
-        public GUIStyle button { get; set; } = new("button");
-        public GUIStyle box { get; set; } = new("box");
-        public GUIStyle textField { get; set; } = new("textfield");
-        public GUIStyle window { get; set; } = new("window");
     }
 
     public sealed class GUILayoutOption
@@ -77,7 +63,6 @@ namespace UnityEngine
         public Vector2 mousePosition { get; set; }
         public int button { get; set; }
         public KeyCode keyCode { get; set; }
-        public void Use() { }
     }
 
     public static class GUI
@@ -85,12 +70,8 @@ namespace UnityEngine
         public delegate void WindowFunction(int id);
         static GUISkin s_Skin;
         public static GUISkin skin { get => s_Skin ??= ScriptableObject.CreateInstance<GUISkin>(); set => s_Skin = value; }
-        public static Color color { get; set; } = Color.white;
         public static Color backgroundColor { get; set; } = Color.white;
-        public static Color contentColor { get; set; } = Color.white;
         public static bool changed { get; set; }
-        public static bool enabled { get; set; } = true;
-        public static int depth { get; set; }
         public static string tooltip { get; set; } = "";
         public static Matrix4x4 matrix { get; set; } = Matrix4x4.identity;
 
@@ -107,8 +88,6 @@ namespace UnityEngine
         public static bool Button(Rect position, GUIContent content, GUIStyle style) => false;
         public static Rect Window(int id, Rect clientRect, WindowFunction func, string text) => clientRect;
         public static Rect Window(int id, Rect clientRect, WindowFunction func, GUIContent content) => clientRect;
-        public static void DragWindow() { }
-        public static void DragWindow(Rect position) { }
         public static void DrawTexture(Rect position, Texture image) { }
         public static void DrawTextureWithTexCoords(Rect position, Texture image, Rect texCoords) { }
         public static void SetNextControlName(string name) { }
@@ -120,8 +99,6 @@ namespace UnityEngine
     {
         public static GUILayoutOption Width(float width) => new(width);
         public static GUILayoutOption Height(float height) => new(height);
-        public static GUILayoutOption MinWidth(float width) => new(width);
-        public static GUILayoutOption ExpandWidth(bool expand) => new(expand ? 1 : 0);
 
         public static void Label(string text, params GUILayoutOption[] options) { }
         public static void Label(string text, GUIStyle style, params GUILayoutOption[] options) { }
@@ -135,7 +112,6 @@ namespace UnityEngine
         public static bool Button(GUIContent content, GUIStyle style, params GUILayoutOption[] options) => false;
         public static bool Toggle(bool value, string text, params GUILayoutOption[] options) => value;
         public static string TextField(string text, params GUILayoutOption[] options) => text;
-        public static string TextArea(string text, params GUILayoutOption[] options) => text;
         public static float HorizontalSlider(float value, float leftValue, float rightValue, params GUILayoutOption[] options) => value;
         public static void Space(float pixels) { }
         public static void FlexibleSpace() { }
@@ -182,12 +158,7 @@ namespace UnityEngine
 
     public static class Gizmos
     {
-        public static Color color { get; set; } = Color.white;
-        public static Matrix4x4 matrix { get; set; } = Matrix4x4.identity;
-        public static void DrawLine(Vector3 from, Vector3 to) { }
         public static void DrawWireCube(Vector3 center, Vector3 size) { }
-        public static void DrawCube(Vector3 center, Vector3 size) { }
         public static void DrawSphere(Vector3 center, float radius) { }
-        public static void DrawWireSphere(Vector3 center, float radius) { }
     }
 }

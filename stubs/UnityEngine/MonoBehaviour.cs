@@ -2,7 +2,6 @@
 // Invoke, AsyncOperation. EngineLoop runs them frame by frame.
 using System;
 using System.Collections;
-using System.Reflection;
 
 namespace UnityEngine
 {
@@ -43,7 +42,6 @@ namespace UnityEngine
         public void InvokeRepeating(string methodName, float time, float repeatRate) => EngineLoop.AddInvoke(this, methodName, time, repeatRate);
         public void CancelInvoke() => EngineLoop.CancelInvoke(this, null);
         public void CancelInvoke(string methodName) => EngineLoop.CancelInvoke(this, methodName);
-        public bool IsInvoking(string methodName) => EngineLoop.IsInvoking(this, methodName);
 
         public static void print(object message) => Debug.Log(message);
     }
@@ -91,8 +89,8 @@ namespace UnityEngine
     public sealed class WaitForSecondsRealtime : CustomYieldInstruction
     {
         float m_End = -1;
+        readonly float waitTime;
         public WaitForSecondsRealtime(float time) { waitTime = time; }
-        public float waitTime { get; set; }
         public override bool keepWaiting
         {
             get

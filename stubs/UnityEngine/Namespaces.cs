@@ -11,22 +11,12 @@ namespace UnityEngine
         void OnAfterDeserialize();
     }
 
-    public enum GridLayoutCellLayout { Rectangle, Hexagon, Isometric, IsometricZAsY }
 
     public class GridLayout : Behaviour
     {
         public enum CellSwizzle { XYZ, XZY, YXZ, YZX, ZXY, ZYX }
         public CellSwizzle cellSwizzle { get; set; }
         public Vector3 cellSize { get; set; } = Vector3.one;
-        public Vector3 cellGap { get; set; }
-        public GridLayoutCellLayout cellLayout { get; set; }
-        public Vector3Int WorldToCell(Vector3 p)
-        {
-            var l = transform.InverseTransformPoint(p);
-            return new Vector3Int(Mathf.FloorToInt(l.x / (cellSize.x + cellGap.x)), Mathf.FloorToInt(l.y / (cellSize.y + cellGap.y)), Mathf.FloorToInt(l.z / Mathf.Max(cellSize.z, 1e-6f)));
-        }
-        public Vector3 CellToWorld(Vector3Int c) => transform.TransformPoint(new Vector3(c.x * (cellSize.x + cellGap.x), c.y * (cellSize.y + cellGap.y), c.z * cellSize.z));
-        public Vector3 GetCellCenterWorld(Vector3Int c) => transform.TransformPoint(new Vector3((c.x + 0.5f) * (cellSize.x + cellGap.x), (c.y + 0.5f) * (cellSize.y + cellGap.y), c.z * cellSize.z));
     }
 
     public sealed class Grid : GridLayout { }
@@ -44,8 +34,7 @@ namespace UnityEngine.Serialization
     [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
     public sealed class FormerlySerializedAsAttribute : Attribute
     {
-        public string oldName { get; }
-        public FormerlySerializedAsAttribute(string oldName) { this.oldName = oldName; }
+        public FormerlySerializedAsAttribute(string oldName) { }
     }
 }
 
@@ -60,28 +49,15 @@ namespace UnityEngine.Profiling
     public static class Profiler
     {
         public static void BeginSample(string name) { }
-        public static void BeginSample(string name, Object targetObject) { }
         public static void EndSample() { }
     }
 }
 
 namespace UnityEngine.Assertions
 {
-    public class AssertionException : Exception
-    {
-        public AssertionException(string message, string userMessage) : base(userMessage == null ? message : message + "\n" + userMessage) { }
-    }
-
     public static class Assert
     {
-        public static void IsTrue(bool condition, string message = null) { if (!condition) throw new AssertionException("Value was False", message); }
-        public static void IsFalse(bool condition, string message = null) { if (condition) throw new AssertionException("Value was True", message); }
-        public static void IsNotNull(object value, string message = null) { if (value == null || value is Object o && !o) throw new AssertionException("Value was Null", message); }
-        public static void IsNull(object value, string message = null) { if (!(value == null || value is Object o && !o)) throw new AssertionException("Value was not Null", message); }
-        public static void AreEqual<T>(T expected, T actual, string message = null)
-        {
-            if (!Equals(expected, actual)) throw new AssertionException($"Values are not equal.\nExpected: {expected} == {actual}", message);
-        }
+        public static void IsTrue(bool condition, string message = null) { if (!condition) throw new Exception("Assertion failed. Value was False\n" + message); }
     }
 }
 

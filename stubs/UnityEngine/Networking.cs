@@ -39,10 +39,7 @@ namespace UnityEngine.Networking
         public static AudioClip GetContent(UnityWebRequest www) => (www.downloadHandler as DownloadHandlerAudioClip)?.audioClip;
     }
 
-    public sealed class UnityWebRequestAsyncOperation : AsyncOperation
-    {
-        public UnityWebRequest webRequest { get; internal set; }
-    }
+    public sealed class UnityWebRequestAsyncOperation : AsyncOperation { }
 
     public class UnityWebRequest : IDisposable
     {
@@ -59,7 +56,6 @@ namespace UnityEngine.Networking
         public DownloadHandler downloadHandler { get; set; }
         public Result result { get; private set; }
         public string error { get; private set; }
-        public long responseCode { get; private set; }
         public bool isDone { get; private set; }
         public float downloadProgress => isDone ? 1 : 0;
         public int timeout { get; set; }
@@ -68,7 +64,7 @@ namespace UnityEngine.Networking
 
         public UnityWebRequestAsyncOperation SendWebRequest()
         {
-            var op = new UnityWebRequestAsyncOperation { webRequest = this };
+            var op = new UnityWebRequestAsyncOperation();
             try
             {
                 var data = Fetch();
@@ -96,16 +92,14 @@ namespace UnityEngine.Networking
             if (uri.IsFile)
             {
                 if (!File.Exists(uri.LocalPath)) return Fail(Result.ConnectionError, "Cannot connect to destination host");
-                responseCode = 200;
                 result = Result.Success;
                 return File.ReadAllBytes(uri.LocalPath);
             }
             if ((uri.Scheme != "http" && uri.Scheme != "https") || !uri.IsLoopback)
                 return Fail(Result.ConnectionError, "Cannot connect to destination host");
             using var response = s_Http.Send(new HttpRequestMessage(new HttpMethod(method), uri));
-            responseCode = (long)response.StatusCode;
             var bytes = response.Content.ReadAsByteArrayAsync().GetAwaiter().GetResult();
-            if (!response.IsSuccessStatusCode) { result = Result.ProtocolError; error = $"HTTP/1.1 {responseCode} {response.ReasonPhrase}"; }
+            if (!response.IsSuccessStatusCode) { result = Result.ProtocolError; error = $"HTTP/1.1 {(int)response.StatusCode} {response.ReasonPhrase}"; }
             else result = Result.Success;
             return bytes;
         }

@@ -21,7 +21,6 @@ namespace UnityEngine
         public bool enabled { get; set; } = true;
         public bool isTrigger { get; set; }
         public LayerMask excludeLayers { get; set; }
-        public Rigidbody attachedRigidbody => GetComponentInParent<Rigidbody>();
         public Bounds bounds
         {
             get
@@ -62,32 +61,9 @@ namespace UnityEngine
         }
     }
 
-    public sealed class CapsuleCollider : Collider
-    {
-        public Vector3 center { get; set; }
-        public float radius { get; set; } = 0.5f;
-        public float height { get; set; } = 2;
-        public int direction { get; set; } = 1;
-        internal override (Vector3, float) BoundingSphere() => (transform.TransformPoint(center), Mathf.Max(radius, height / 2) * MaxScale(transform));
-        public override Vector3 ClosestPoint(Vector3 p)
-        {
-            var axis = Vector3.zero;
-            axis[direction] = Mathf.Max(0, height / 2 - radius);
-            var a = transform.TransformPoint(center - axis);
-            var b = transform.TransformPoint(center + axis);
-            var ab = b - a;
-            var t = ab.sqrMagnitude < 1e-12f ? 0 : Mathf.Clamp01(Vector3.Dot(p - a, ab) / ab.sqrMagnitude);
-            var c = a + ab * t;
-            var r = radius * MaxScale(transform);
-            var d = p - c;
-            return d.magnitude <= r ? p : c + d.normalized * r;
-        }
-    }
-
     public sealed class MeshCollider : Collider
     {
         public Mesh sharedMesh { get; set; }
-        public bool convex { get; set; }
     }
 
     public class Collider2D : Behaviour
@@ -100,27 +76,12 @@ namespace UnityEngine
         public Vector3 position { get => transform.position; set => transform.position = value; }
         public Quaternion rotation { get => transform.rotation; set => transform.rotation = value; }
         public Vector3 velocity { get; set; }
-        public Vector3 angularVelocity { get; set; }
-        public float mass { get; set; } = 1;
-        public float drag { get; set; }
-        public float angularDrag { get; set; } = 0.05f;
         public bool useGravity { get; set; } = true;
-        public bool isKinematic { get; set; }
-        public bool detectCollisions { get; set; } = true;
         public RigidbodyConstraints constraints { get; set; }
         public RigidbodyInterpolation interpolation { get; set; }
         public CollisionDetectionMode collisionDetectionMode { get; set; }
         public void MovePosition(Vector3 p) => transform.position = p;
-        public void MoveRotation(Quaternion r) => transform.rotation = r;
-        public void Sleep() => velocity = angularVelocity = Vector3.zero;
-        public void WakeUp() { }
-        public bool IsSleeping() => velocity == Vector3.zero && angularVelocity == Vector3.zero;
-    }
-
-    public struct ContactPoint
-    {
-        public Vector3 point { get; internal set; }
-        public Vector3 normal { get; internal set; }
+        public void Sleep() => velocity = Vector3.zero;
     }
 
     public class Collision
@@ -128,9 +89,6 @@ namespace UnityEngine
         public Collider collider { get; internal set; }
         public GameObject gameObject => collider?.gameObject;
         public Transform transform => collider?.transform;
-        public Rigidbody rigidbody => collider?.attachedRigidbody;
-        public Vector3 relativeVelocity { get; internal set; }
-        public ContactPoint[] contacts { get; internal set; } = Array.Empty<ContactPoint>();
     }
 
     public class Collision2D
@@ -148,7 +106,6 @@ namespace UnityEngine
         public Vector3 point { get; internal set; }
         public Vector3 normal { get; internal set; }
         public Vector3 moveDirection { get; internal set; }
-        public float moveLength { get; internal set; }
     }
 
     public struct RaycastHit
@@ -158,15 +115,13 @@ namespace UnityEngine
         public float distance { get; set; }
         public Collider collider { get; internal set; }
         public Transform transform => collider?.transform;
-        public Rigidbody rigidbody => collider?.attachedRigidbody;
     }
 
     public static class Physics
     {
         public const int DefaultRaycastLayers = ~4;
         public const int AllLayers = -1;
-        public static bool queriesHitTriggers { get; set; } = true;
-        public static Vector3 gravity { get; set; } = new(0, -9.81f, 0);
+        const bool queriesHitTriggers = true;
 
         static IEnumerable<Collider> Candidates(int layerMask, QueryTriggerInteraction q)
         {
@@ -179,13 +134,6 @@ namespace UnityEngine
         }
 
         static float Gap(Collider c, Vector3 p, float r) => (c.ClosestPoint(p) - p).magnitude - r;
-
-        public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = AllLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
-        {
-            var l = new List<Collider>();
-            foreach (var c in Candidates(layerMask, q)) if (Gap(c, position, radius) <= 0) l.Add(c);
-            return l.ToArray();
-        }
 
         public static int OverlapSphereNonAlloc(Vector3 position, float radius, Collider[] results, int layerMask = AllLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
         {

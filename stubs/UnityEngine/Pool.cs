@@ -39,8 +39,7 @@ namespace UnityEngine.Pool
             m_CollectionCheck = collectionCheck; m_MaxSize = maxSize;
         }
 
-        public int CountAll { get; private set; }
-        public int CountActive => CountAll - CountInactive;
+        int CountAll { get; set; }
         public int CountInactive => m_Stack.Count;
 
         public T Get()
@@ -82,6 +81,4 @@ namespace UnityEngine.Pool
     }
 
     public class ListPool<T> : CollectionPool<List<T>, T> { }
-    public class HashSetPool<T> : CollectionPool<HashSet<T>, T> { }
-    public class DictionaryPool<TKey, TValue> : CollectionPool<Dictionary<TKey, TValue>, KeyValuePair<TKey, TValue>> { }
 }

@@ -38,9 +38,9 @@ namespace UnityEngine
 
         Color[] Pixels => m_Pixels ??= new Color[width * height];
         public Color GetPixel(int x, int y) => x >= 0 && y >= 0 && x < width && y < height ? Pixels[y * width + x] : Color.clear;
-        public void SetPixel(int x, int y, Color c) { if (x >= 0 && y >= 0 && x < width && y < height) Pixels[y * width + x] = c; }
         public Color[] GetPixels() => (Color[])Pixels.Clone();
         public void SetPixels(Color[] colors) => m_Pixels = (Color[])colors.Clone();
+        public void SetPixels32(Color32[] colors) { m_Pixels = new Color[colors.Length]; for (int i = 0; i < colors.Length; i++) m_Pixels[i] = colors[i]; }
         public void Apply() { }
 
         // Lays the textures out in one row (no real packing: the pixels are not copied); returns their UV rects.
@@ -129,10 +129,8 @@ namespace UnityEngine
             shader = source.shader;
             name = source.name;
             m_Values = new Dictionary<string, object>(source.m_Values);
-            renderQueue = source.renderQueue;
         }
         public Shader shader { get; set; }
-        public int renderQueue { get; set; } = -1;
         public bool enableInstancing { get; set; }
         public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
         public Texture mainTexture { get => GetTexture("_MainTex"); set => SetTexture("_MainTex", value); }
@@ -163,8 +161,6 @@ namespace UnityEngine
         public void SetTexture(int id, Texture t) => SetTexture(Shader.IdToName(id), t);
         public Texture GetTexture(string n) => Get<Texture>(n, null);
         public void EnableKeyword(string k) => m_Values["keyword:" + k] = true;
-        public void DisableKeyword(string k) => m_Values.Remove("keyword:" + k);
-        public bool IsKeywordEnabled(string k) => m_Values.ContainsKey("keyword:" + k);
     }
 
     public sealed class MaterialPropertyBlock
@@ -224,7 +220,6 @@ namespace UnityEngine
         public void Clear() { vertices = Array.Empty<Vector3>(); normals = Array.Empty<Vector3>(); uv = Array.Empty<Vector2>(); colors = Array.Empty<Color>(); triangles = Array.Empty<int>(); }
         public void SetVertices(List<Vector3> v) => vertices = v.ToArray();
         public void SetUVs(int channel, List<Vector2> v) { if (channel == 0) uv = v.ToArray(); }
-        public void SetColors(List<Color> c) => colors = c.ToArray();
         public void SetTriangles(List<int> t, int submesh) => triangles = t.ToArray();
         public void SetTriangles(int[] t, int submesh) => triangles = (int[])t.Clone();
         public void RecalculateBounds()
@@ -243,9 +238,7 @@ namespace UnityEngine
         Material[] m_Materials = Array.Empty<Material>();
         bool m_Instanced;
         public bool enabled { get; set; } = true;
-        public bool isVisible => enabled && gameObject.activeInHierarchy;
         public int sortingOrder { get; set; }
-        public int sortingLayerID { get; set; }
         public string sortingLayerName { get; set; } = "Default";
         public bool receiveShadows { get; set; }
         public Rendering.ShadowCastingMode shadowCastingMode { get; set; }
@@ -271,7 +264,6 @@ namespace UnityEngine
         MaterialPropertyBlock m_Block;
         public void SetPropertyBlock(MaterialPropertyBlock block) => m_Block = block;
         public void GetPropertyBlock(MaterialPropertyBlock dest) { }
-        public bool HasPropertyBlock() => m_Block != null;
     }
 
     public struct CombineInstance
@@ -306,49 +298,20 @@ namespace UnityEngine
     public sealed class TrailRenderer : Renderer
     {
         public float time { get; set; } = 5;
-        public float startWidth { get; set; } = 1;
-        public float endWidth { get; set; } = 1;
         public Color startColor { get; set; } = Color.white;
         public Color endColor { get; set; } = Color.white;
-        public bool emitting { get; set; } = true;
         public void Clear() { }
     }
 
-    public sealed class LineRenderer : Renderer
-    {
-        Vector3[] m_Positions = Array.Empty<Vector3>();
-        public int positionCount { get => m_Positions.Length; set => Array.Resize(ref m_Positions, value); }
-        public void SetPosition(int index, Vector3 p) => m_Positions[index] = p;
-        public Vector3 GetPosition(int index) => m_Positions[index];
-        public void SetPositions(Vector3[] p) => m_Positions = (Vector3[])p.Clone();
-        public float startWidth { get; set; } = 1;
-        public float endWidth { get; set; } = 1;
-        public Color startColor { get; set; } = Color.white;
-        public Color endColor { get; set; } = Color.white;
-        public bool useWorldSpace { get; set; } = true;
-    }
-
-    public enum CameraClearFlags { Skybox = 1, Color = 2, SolidColor = 2, Depth = 3, Nothing = 4 }
 
     public sealed class Camera : Behaviour
     {
-        public static Camera main
-        {
-            get
-            {
-                foreach (var g in EngineLoop.AllGameObjects())
-                    if (g.tag == "MainCamera" && g.activeInHierarchy && g.GetComponent<Camera>() is Camera c && c.enabled) return c;
-                return null;
-            }
-        }
         public bool orthographic { get; set; }
         public float orthographicSize { get; set; } = 5;
         public float fieldOfView { get; set; } = 60;
         public float nearClipPlane { get; set; } = 0.3f;
-        public float farClipPlane { get; set; } = 1000;
         public float depth { get; set; }
         public Color backgroundColor { get; set; }
-        public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
         public int cullingMask { get; set; } = -1;
         public RenderTexture targetTexture { get; set; }
         public Rect rect { get; set; } = new(0, 0, 1, 1);
@@ -395,7 +358,6 @@ namespace UnityEngine
         public Plane(Vector3 inNormal, Vector3 inPoint) { m_Normal = inNormal.normalized; m_Distance = -Vector3.Dot(m_Normal, inPoint); }
         public Vector3 normal => m_Normal;
         public float distance => m_Distance;
-        public float GetDistanceToPoint(Vector3 p) => Vector3.Dot(m_Normal, p) + m_Distance;
         public bool Raycast(Ray ray, out float enter)
         {
             var d = Vector3.Dot(ray.direction, m_Normal);
@@ -414,13 +376,7 @@ namespace UnityEngine
         public Camera worldCamera { get; set; }
         public int sortingOrder { get; set; }
         public string sortingLayerName { get; set; } = "Default";
-        public int sortingLayerID { get; set; }
         public bool overrideSorting { get; set; }
-        public bool pixelPerfect { get; set; }
-        public float scaleFactor { get; set; } = 1;
-        public float planeDistance { get; set; } = 100;
-        public bool isRootCanvas => transform.parent == null || transform.parent.GetComponentInParent<Canvas>(true) == null;
-        public Canvas rootCanvas { get { var c = this; for (var t = transform.parent; t != null; t = t.parent) if (t.GetComponent<Canvas>() is Canvas p) c = p; return c; } }
         public static void ForceUpdateCanvases() { }
     }
 
@@ -429,27 +385,13 @@ namespace UnityEngine
         public float alpha { get; set; } = 1;
         public bool interactable { get; set; } = true;
         public bool blocksRaycasts { get; set; } = true;
-        public bool ignoreParentGroups { get; set; }
-    }
-
-    public sealed class CanvasRenderer : Component
-    {
-        public Color GetColor() => m_Color;
-        public void SetColor(Color c) => m_Color = c;
-        Color m_Color = Color.white;
-        public float GetAlpha() => m_Color.a;
-        public void SetAlpha(float a) => m_Color.a = a;
-        public bool cull { get; set; }
-        public void Clear() { }
     }
 
     public struct UIVertex
     {
-        public Vector3 position, normal;
-        public Vector4 tangent;
+        public Vector3 position;
         public Color32 color;
-        public Vector4 uv0, uv1, uv2, uv3;
-        public static UIVertex simpleVert => new() { color = new Color32(255, 255, 255, 255), normal = Vector3.back, tangent = new Vector4(1, 0, 0, -1) };
+        public Vector4 uv0;
     }
 
     public static class Graphics
@@ -478,7 +420,7 @@ namespace UnityEngine
 
     public struct LOD
     {
-        public float screenRelativeTransitionHeight, fadeTransitionWidth;
+        public float screenRelativeTransitionHeight;
         public Renderer[] renderers;
         public LOD(float screenRelativeTransitionHeight, Renderer[] renderers) : this()
         {
@@ -495,17 +437,7 @@ namespace UnityEngine
         public bool enabled { get; set; } = true;
         public int lodCount => m_LODs.Length;
         public void SetLODs(LOD[] lods) => m_LODs = (LOD[])lods.Clone();
-        public LOD[] GetLODs() => (LOD[])m_LODs.Clone();
         public void RecalculateBounds() { }
     }
 
-    public enum LightType { Spot, Directional, Point, Area }
-
-    public sealed class Light : Behaviour
-    {
-        public LightType type { get; set; } = LightType.Point;
-        public Color color { get; set; } = Color.white;
-        public float intensity { get; set; } = 1;
-        public float range { get; set; } = 10;
-    }
 }

@@ -26,7 +26,6 @@ namespace UnityEngine.SceneManagement
         public bool isLoaded => m_Data != null && m_Data.isLoaded;
         public int handle => m_Data?.GetHashCode() ?? 0;
         public bool IsValid() => m_Data != null;
-        public int rootCount => GetRootGameObjects().Length;
 
         public GameObject[] GetRootGameObjects()
         {
@@ -52,7 +51,6 @@ namespace UnityEngine.SceneManagement
         static SceneData s_Active, s_Building;
 
         public static event Action<Scene, LoadSceneMode> sceneLoaded;
-        public static event Action<Scene> sceneUnloaded;
 
         static SceneManager() => Reset();
 
@@ -64,7 +62,6 @@ namespace UnityEngine.SceneManagement
             s_Loaded.Add(s_Active);
             s_Building = null;
             sceneLoaded = null;
-            sceneUnloaded = null;
         }
 
         internal static void Register(string name, Action build)
@@ -76,15 +73,7 @@ namespace UnityEngine.SceneManagement
         internal static SceneData CreationScene => s_Building ?? s_Active;
 
         public static int sceneCount => s_Loaded.Count;
-        public static int sceneCountInBuildSettings => s_Registered.Count;
         public static Scene GetActiveScene() => new(s_Active);
-        public static bool SetActiveScene(Scene scene)
-        {
-            var d = s_Loaded.Find(s => new Scene(s) == scene);
-            if (d == null) return false;
-            s_Active = d;
-            return true;
-        }
         public static Scene GetSceneAt(int index) => new(s_Loaded[index]);
         public static Scene GetSceneByName(string name) => new(s_Loaded.Find(s => s.name == name));
 
@@ -137,7 +126,6 @@ namespace UnityEngine.SceneManagement
         {
             s.isLoaded = false;
             s_Loaded.Remove(s);
-            sceneUnloaded?.Invoke(new Scene(s));
         }
 
         public static void MergeScenes(Scene sourceScene, Scene destinationScene)
