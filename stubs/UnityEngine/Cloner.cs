@@ -108,8 +108,13 @@ namespace UnityEngine
         {
             for (var t = src.GetType(); t != null && t != typeof(object) && !EngineBase(t); t = t.BaseType)
                 foreach (var f in t.GetFields(Fields))
-                    if (Copied(f)) f.SetValue(dst, CopyValue(f.GetValue(src), map, depth + 1));
+                    if (Copied(f) && CopyValue(f.GetValue(src), map, depth + 1) is var v && v != Skip) f.SetValue(dst, v);
         }
+
+        // A value of no serializable kind (a HashSet, a delegate, ...): the clone keeps its own, as Unity does.
+        static readonly object Skip = new();
+
+        static object Element(object e, Dictionary<object, object> map, int depth) => CopyValue(e, map, depth + 1) is var c && c != Skip ? c : e;
 
         static object CopyValue(object v, Dictionary<object, object> map, int depth)
         {
@@ -117,25 +122,28 @@ namespace UnityEngine
             if (v is Object o) return map.TryGetValue(o, out var m) ? m : o;
             var t = v.GetType();
             if (t.IsPrimitive || t.IsEnum || v is string || depth > 10) return v;
+            // Listeners added from code are not serialized: the clone's event starts empty.
+            if (v is Events.UnityEventBase) return Activator.CreateInstance(t, true);
             if (v is Array a)
             {
                 var r = Array.CreateInstance(t.GetElementType(), a.Length);
-                for (int i = 0; i < a.Length; i++) r.SetValue(CopyValue(a.GetValue(i), map, depth + 1), i);
+                for (int i = 0; i < a.Length; i++) r.SetValue(Element(a.GetValue(i), map, depth), i);
                 return r;
             }
             if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>))
             {
                 var l = (IList)Activator.CreateInstance(t);
-                foreach (var e in (IList)v) l.Add(CopyValue(e, map, depth + 1));
+                foreach (var e in (IList)v) l.Add(Element(e, map, depth));
                 return l;
             }
             if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(Dictionary<,>))
             {
                 var d = (IDictionary)Activator.CreateInstance(t);
-                foreach (DictionaryEntry e in (IDictionary)v) d[e.Key] = CopyValue(e.Value, map, depth + 1);
+                foreach (DictionaryEntry e in (IDictionary)v) d[e.Key] = Element(e.Value, map, depth);
                 return d;
             }
-            if (!t.IsDefined(typeof(SerializableAttribute), false) || typeof(Delegate).IsAssignableFrom(t)) return v;
+            if (t.IsValueType && !t.IsDefined(typeof(SerializableAttribute), false)) return v;
+            if (!t.IsDefined(typeof(SerializableAttribute), false) || typeof(Delegate).IsAssignableFrom(t)) return Skip;
             var copy = t.IsValueType ? v
                 : t.GetConstructor(Fields, Type.EmptyTypes) == null ? RuntimeHelpers.GetUninitializedObject(t) : Activator.CreateInstance(t, true);
             CopyFields(v, copy, map, depth);

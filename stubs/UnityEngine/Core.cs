@@ -16,7 +16,7 @@ namespace UnityEngine
         static double s_LevelLoad;
 
         public static float time => (float)(s_InFixed ? s_FixedTime : s_Time);
-        public static float deltaTime => s_InFixed ? fixedDeltaTime * timeScale : s_Delta;
+        public static float deltaTime => s_InFixed ? fixedDeltaTime : s_Delta;
         public static float unscaledTime => (float)s_Unscaled;
         public static float unscaledDeltaTime => s_UnscaledDelta;
         public static float realtimeSinceStartup => (float)s_Unscaled;
@@ -121,17 +121,21 @@ namespace UnityEngine
             }
         }
 
-        public static string persistentDataPath => Folder(Environment.GetEnvironmentVariable("GAME_DATA_PATH"), Path.Combine(Path.GetTempPath(), "game-data"));
+        public static string persistentDataPath
+        {
+            get
+            {
+                var p = Folder(Environment.GetEnvironmentVariable("GAME_DATA_PATH"), Path.Combine(Path.GetTempPath(), "game-data"));
+                Directory.CreateDirectory(p);
+                return p;
+            }
+        }
         public static string dataPath => Folder(Environment.GetEnvironmentVariable("GAME_APP_DATA_PATH"),
             Path.GetDirectoryName(Resources.Folder ?? Path.Combine(Path.GetTempPath(), "game-app", "Resources")));
         public static string streamingAssetsPath => Folder(Environment.GetEnvironmentVariable("GAME_STREAMING_ASSETS_PATH"), Path.Combine(dataPath, "StreamingAssets"));
 
-        static string Folder(string setting, string fallback)
-        {
-            var p = Path.GetFullPath(string.IsNullOrEmpty(setting) ? fallback : setting).Replace('\\', '/');
-            Directory.CreateDirectory(p);
-            return p;
-        }
+        static string Folder(string setting, string fallback) =>
+            Path.GetFullPath(string.IsNullOrEmpty(setting) ? fallback : setting).Replace('\\', '/');
 
         public static void OpenURL(string url) => Debug.Log("OpenURL: " + url);
 

@@ -48,7 +48,7 @@ namespace UnityEngine
         }
 
         // Destroys every object and resets time, scenes (not the registered builders), the PlayerPrefs cache and the
-        // Application events (logMessageReceived, quitting).
+        // Application.logMessageReceived event.
         public static void Reset()
         {
             foreach (var go in s_GameObjects.ToArray())

@@ -9,7 +9,6 @@ namespace UnityEngine.Events
     public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
     public delegate void UnityAction<T0, T1, T2>(T0 arg0, T1 arg1, T2 arg2);
 
-    // Listeners added from code are not serialized: Instantiate gives the clone an empty event, as in Unity.
     [Serializable]
     public abstract class UnityEventBase
     {
