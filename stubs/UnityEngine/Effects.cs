@@ -220,7 +220,7 @@ namespace UnityEngine
         public int layerCount => 1;
         public AnimatorControllerParameter[] parameters => Array.Empty<AnimatorControllerParameter>();
 
-        // CRC-32 of the name, like Unity's hashes.
+        // A CRC-32 of the name: the same name always gives the same id.
         public static int StringToHash(string name)
         {
             uint crc = 0xFFFFFFFF;

@@ -287,7 +287,19 @@ namespace UnityEngine
         public int value { get => m_Mask; set => m_Mask = value; }
         public static implicit operator int(LayerMask m) => m.m_Mask;
         public static implicit operator LayerMask(int i) => new() { m_Mask = i };
-        static readonly string[] builtin = { "Default", "TransparentFX", "Ignore Raycast", null, "Water", "UI" };
-        public static int NameToLayer(string name) => Array.IndexOf(builtin, name);
+        // Unity's built-in layers keep their slots; the project's own layers (its settings are not here) get the
+        // free slots from 8 up, in the order they are first asked for.
+        static readonly List<string> s_Layers = new() { "Default", "TransparentFX", "Ignore Raycast", null, "Water", "UI", null, null };
+        public static int NameToLayer(string name)
+        {
+            if (string.IsNullOrEmpty(name)) return -1;
+            lock (s_Layers)
+            {
+                var i = s_Layers.IndexOf(name);
+                if (i >= 0 || s_Layers.Count >= 32) return i;
+                s_Layers.Add(name);
+                return s_Layers.Count - 1;
+            }
+        }
     }
 }
