@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using Febucci.UI.Core;
-using Febucci.UI.Core.Parsing;
 using UnityEngine;
 
 namespace GameCore

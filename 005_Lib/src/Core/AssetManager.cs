@@ -5,7 +5,6 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Reflection;
 using Aseprite;
-using Febucci.TextAnimatorForUnity.Rendering;
 using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.Rendering;

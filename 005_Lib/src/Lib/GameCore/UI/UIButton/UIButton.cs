@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Febucci.TextAnimatorForUnity;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
