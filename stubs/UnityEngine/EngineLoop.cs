@@ -48,7 +48,7 @@ namespace UnityEngine
         }
 
         // Destroys every object and resets time, scenes (not the registered builders), the PlayerPrefs cache and the
-        // Application events (logMessageReceived, quitting).
+        // Application.logMessageReceived event.
         public static void Reset()
         {
             foreach (var go in s_GameObjects.ToArray())
@@ -356,9 +356,6 @@ namespace UnityEngine
         {
             foreach (var i in s_Invokes) if (i.owner == (object)owner && (method == null || i.method == method)) i.cancelled = true;
         }
-
-        internal static bool IsInvoking(MonoBehaviour owner, string method) =>
-            s_Invokes.Exists(i => i.owner == (object)owner && !i.cancelled && i.method == method);
 
         static void RunInvokes()
         {

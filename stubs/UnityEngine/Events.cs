@@ -9,7 +9,6 @@ namespace UnityEngine.Events
     public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
     public delegate void UnityAction<T0, T1, T2>(T0 arg0, T1 arg1, T2 arg2);
 
-    // Listeners added from code are not serialized: Instantiate gives the clone an empty event, as in Unity.
     [Serializable]
     public abstract class UnityEventBase
     {
@@ -17,8 +16,6 @@ namespace UnityEngine.Events
         internal void Add(Delegate d) { if (d != null) (m_Calls ??= new()).Add(d); }
         internal void Remove(Delegate d) => m_Calls?.Remove(d);
         internal Delegate[] Calls => m_Calls?.ToArray() ?? Array.Empty<Delegate>();
-        public void RemoveAllListeners() => m_Calls?.Clear();
-        public int GetPersistentEventCount() => 0;
     }
 
     [Serializable]
