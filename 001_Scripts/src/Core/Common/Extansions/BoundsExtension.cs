@@ -21,11 +21,11 @@ namespace GameCore
 
 		public static Vector3 GetTop(this Bounds b) => new(b.center.x, b.max.y, b.center.z);
 
-		public static Vector3 GetExtents(this Bounds b) => b.extents;
+		public static Vector3 GetExtents(this Bounds b) => b.size / 2;
 
 		public static Bounds SetExtents(this Bounds b, Vector3 extents)
 		{
-			b.extents = extents;
+			b.size = extents * 2;
 			return b;
 		}
 

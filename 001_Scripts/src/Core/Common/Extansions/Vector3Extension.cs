@@ -16,7 +16,7 @@ namespace GameCore
 		public static Vector3 SwapYZ(this Vector3 v) => new(v.x, v.z, v.y);
 		public static Vector2 ToVector2(this Vector3 v) => new(v.x, v.y);
 		public static Vector2 ToVector2FromXZ(this Vector3 v) => new(v.x, v.z);
-		public static Vector3Int ToVector3Int(this Vector3 v) => Vector3Int.RoundToInt(v);
+		public static Vector3Int ToVector3Int(this Vector3 v) => new(Mathf.RoundToInt(v.x), Mathf.RoundToInt(v.y), Mathf.RoundToInt(v.z));
 		public static Vector3 ClampInBounds(this Vector3 v, Bounds bounds) => Vector3.Max(bounds.min, Vector3.Min(bounds.max, v));
 
 		/// <summary>

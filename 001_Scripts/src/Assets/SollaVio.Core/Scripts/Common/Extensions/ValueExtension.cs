@@ -30,7 +30,7 @@ namespace GameCore
 
 		public static string AddRichTagColorYellow(this string str) => str.AddRichTagColor(Color.yellow);
 
-		public static string AddRichTagColorGrey(this string str) => str.AddRichTagColor(Color.grey);
+		public static string AddRichTagColorGrey(this string str) => str.AddRichTagColor(Color.gray);
 
 		public static string AddRichTagAlpha(this string str, float alpha) => $"<alpha=#{ToHex(alpha)}>{str}<alpha=#FF>";
 
