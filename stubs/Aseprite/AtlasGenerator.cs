@@ -30,7 +30,7 @@ namespace Aseprite
             int w = file.width, h = file.height, count = file.frames.Count;
             var texture = new Texture2D(w * count, h);
             texture.filterMode = FilterMode.Point;
-            var pixels = new Color32[w * count * h];
+            var pixels = new Color[w * count * h];
             for (var f = 0; f < count; f++)
             {
                 var src = file.frames[f].pixels;
@@ -42,7 +42,7 @@ namespace Aseprite
                     pixels[(h - 1 - y) * w * count + f * w + x] = new Color32(src[i], src[i + 1], src[i + 2], src[i + 3]);
                 }
             }
-            texture.SetPixels32(pixels);
+            texture.SetPixels(pixels);
             texture.Apply();
 
             var sprites = new Sprite[count];
