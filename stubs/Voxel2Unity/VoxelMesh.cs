@@ -9,8 +9,11 @@ namespace Voxel2Unity
     public class VoxelMesh
     {
         // scale: size of one voxel in units; pivot: the model's origin as a fraction of its size (Unity axes, y up).
+        // A node without voxels (a group) gets no mesh and an empty texture.
         public void CreateVoxelMesh(VoxData data, float scale, Vector3 pivot, ref Mesh[] meshes, ref Texture2D texture)
         {
+            meshes = new Mesh[0];
+            texture = new Texture2D(0, 0);
             if (data?.Voxels == null) return;
             // Unity axes: x = vox x, y = vox z, z = vox y
             var size = new Vector3Int(data.SizeX, data.SizeZ, data.SizeY);
