@@ -1,6 +1,5 @@
 // Stand-in for the Aseprite importer (ASEParser): reads a real .ase/.aseprite file (header, frames,
 // layers, cels with raw or zlib-compressed pixels, palette, tags, slices) into composited RGBA frames.
-using System;
 using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
