@@ -242,7 +242,7 @@ namespace GameCore
                 args.tags.RemoveAll(x => x == null);
 
                 queryHandle = SteamUGC.CreateQueryAllUGCRequest(
-                    args.queryType, EUGCMatchingUGCType.k_EUGCMatchingUGCType_All,
+                    (EUGCQuery)args.queryType, EUGCMatchingUGCType.k_EUGCMatchingUGCType_All,
                     workshopCreatorAppId,
                     workshopConsumerAppId,
                     args.pageNumber);
