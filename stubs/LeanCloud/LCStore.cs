@@ -58,6 +58,7 @@ namespace LeanCloud.Storage
                     Save(nested);
 
                 var now = DateTime.UtcNow;
+                now = now.AddTicks(-(now.Ticks % TimeSpan.TicksPerMillisecond));
                 JObject json;
                 if (obj.ObjectId == null)
                 {
