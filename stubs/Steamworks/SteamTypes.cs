@@ -5,7 +5,6 @@ namespace Steamworks
 {
     public struct AppId_t
     {
-        public static readonly AppId_t Invalid = new AppId_t(0);
         public uint m_AppId;
         public AppId_t(uint value) { m_AppId = value; }
         public override string ToString() => m_AppId.ToString();
@@ -187,7 +186,6 @@ namespace Steamworks
 
     public struct SteamUGCQueryCompleted_t
     {
-        public UGCQueryHandle_t m_handle;
         public EResult m_eResult;
         public uint m_unNumResultsReturned;
         public uint m_unTotalMatchingResults;
@@ -204,26 +202,21 @@ namespace Steamworks
     {
         public EResult m_eResult;
         public bool m_bUserNeedsToAcceptWorkshopLegalAgreement;
-        public PublishedFileId_t m_nPublishedFileId;
     }
 
     public struct SetUserItemVoteResult_t
     {
-        public PublishedFileId_t m_nPublishedFileId;
         public EResult m_eResult;
-        public bool m_bVoteUp;
     }
 
     public struct RemoteStorageSubscribePublishedFileResult_t
     {
         public EResult m_eResult;
-        public PublishedFileId_t m_nPublishedFileId;
     }
 
     public struct RemoteStorageUnsubscribePublishedFileResult_t
     {
         public EResult m_eResult;
-        public PublishedFileId_t m_nPublishedFileId;
     }
 
     public struct LeaderboardFindResult_t
@@ -244,7 +237,6 @@ namespace Steamworks
 
     public struct LeaderboardScoresDownloaded_t
     {
-        public SteamLeaderboard_t m_hSteamLeaderboard;
         public SteamLeaderboardEntries_t m_hSteamLeaderboardEntries;
         public int m_cEntryCount;
     }
@@ -252,7 +244,6 @@ namespace Steamworks
     public struct LeaderboardUGCSet_t
     {
         public EResult m_eResult;
-        public SteamLeaderboard_t m_hSteamLeaderboard;
     }
 
     public struct LeaderboardEntry_t
