@@ -74,13 +74,17 @@ namespace UnityEngine.EventSystems
 			var old = currentSelectedGameObject;
 			if (old != null)
 				foreach (var h in old.GetComponents<IDeselectHandler>())
-					h.OnDeselect(data);
+					if (Receives(h))
+						h.OnDeselect(data);
 			currentSelectedGameObject = selected;
 			if (selected != null)
 				foreach (var h in selected.GetComponents<ISelectHandler>())
-					h.OnSelect(data);
+					if (Receives(h))
+						h.OnSelect(data);
 			alreadySelecting = false;
 		}
+
+		static bool Receives(IEventSystemHandler h) => h is not Behaviour b || b.isActiveAndEnabled;
 
 		// Nothing is drawn, so no graphic is under any point.
 		public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults) => raycastResults.Clear();
