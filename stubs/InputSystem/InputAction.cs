@@ -37,7 +37,7 @@ namespace UnityEngine.InputSystem
 	public class InputAction
 	{
 		public string name { get; }
-		public string mapName { get; }
+		internal string mapName { get; }
 		internal readonly List<InputBinding> bindingList = new();
 		public ReadOnlyArray<InputBinding> bindings => new(bindingList);
 		public bool enabled { get; private set; }
@@ -103,7 +103,7 @@ namespace UnityEngine.InputSystem
 			performFrame = Math.Max(nextFrame, pressFrame);
 		}
 
-		public void ApplyBindingOverride(int bindingIndex, string path)
+		internal void ApplyBindingOverride(int bindingIndex, string path)
 		{
 			var b = bindingList[bindingIndex];
 			b.overridePath = path;

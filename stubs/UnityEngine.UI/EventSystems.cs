@@ -30,9 +30,6 @@ namespace UnityEngine.EventSystems
 
 	public class PointerEventData : BaseEventData
 	{
-		public enum InputButton { Left, Right, Middle }
-
-		public InputButton button { get; set; }
 		public Vector2 position { get; set; }
 		public Camera pressEventCamera { get; set; }
 

@@ -37,7 +37,6 @@ namespace UnityEngine.UI
 			rect.anchoredPosition = p;
 		}
 
-		public virtual void CalculateLayoutInputHorizontal() { }
 		public abstract void CalculateLayoutInputVertical();
 		public abstract void SetLayoutHorizontal();
 		public abstract void SetLayoutVertical();

@@ -19,7 +19,6 @@ namespace UnityEngine.UI
 
 	public struct SpriteState
 	{
-		public Sprite highlightedSprite { get; set; }
 		public Sprite pressedSprite { get; set; }
 		public Sprite selectedSprite { get; set; }
 		public Sprite disabledSprite { get; set; }
@@ -85,11 +84,7 @@ namespace UnityEngine.UI
 				onClick.Invoke();
 		}
 
-		public virtual void OnPointerClick(PointerEventData eventData)
-		{
-			if (eventData.button == PointerEventData.InputButton.Left)
-				Press();
-		}
+		public virtual void OnPointerClick(PointerEventData eventData) => Press();
 
 		public virtual void OnSubmit(BaseEventData eventData) => Press();
 	}
