@@ -71,7 +71,6 @@ namespace UnityEngine.UI
 
 	public class RectMask2D : UIBehaviour
 	{
-		public Vector4 padding { get; set; }
 		public Vector2Int softness { get; set; }
 	}
 
