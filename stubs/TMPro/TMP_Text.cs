@@ -17,7 +17,7 @@ namespace TMPro
 
 		static readonly Regex tagRegex = new("<[^<>]*>");
 
-		public virtual string text { get; set; }
+		public string text { get; set; }
 		public int maxVisibleCharacters { get; set; } = 99999;
 		public float fontSize { get; set; } = 36;
 		public bool enableWordWrapping { get; set; } = true;

@@ -16,13 +16,13 @@ namespace UnityEngine.UI
 
 		Material m_Material;
 
-		public virtual Color color { get; set; } = Color.white;
+		public Color color { get; set; } = Color.white;
 		public bool raycastTarget { get; set; } = true;
 		public RectTransform rectTransform => transform as RectTransform;
 
-		public virtual Material defaultMaterial => s_DefaultMaterial ??= new Material(Shader.Find("UI/Default"));
+		public Material defaultMaterial => s_DefaultMaterial ??= new Material(Shader.Find("UI/Default"));
 
-		public virtual Material material
+		public Material material
 		{
 			get => m_Material != null ? m_Material : defaultMaterial;
 			set => m_Material = value;
@@ -43,7 +43,7 @@ namespace UnityEngine.UI
 		public virtual Texture mainTexture => material?.mainTexture;
 
 		// Nothing is drawn: a dirty mesh is never rebuilt.
-		public virtual void SetVerticesDirty() { }
+		public void SetVerticesDirty() { }
 
 		protected virtual void OnPopulateMesh(VertexHelper vh) => vh.Clear();
 	}

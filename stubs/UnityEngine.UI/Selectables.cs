@@ -49,7 +49,7 @@ namespace UnityEngine.UI
 			set => targetGraphic = value;
 		}
 
-		protected virtual void Awake()
+		void Awake()
 		{
 			if (targetGraphic == null)
 				targetGraphic = GetComponent<Graphic>();
@@ -59,7 +59,7 @@ namespace UnityEngine.UI
 		protected override void OnDisable() => s_Selectables.Remove(this);
 
 		// Interactable unless it or a CanvasGroup above it says no.
-		public virtual bool IsInteractable()
+		public bool IsInteractable()
 		{
 			if (!interactable)
 				return false;
@@ -69,7 +69,7 @@ namespace UnityEngine.UI
 			return true;
 		}
 
-		public virtual void Select() => EventSystem.current?.SetSelectedGameObject(gameObject);
+		public void Select() => EventSystem.current?.SetSelectedGameObject(gameObject);
 	}
 
 	public class Button : Selectable, IPointerClickHandler, ISubmitHandler
@@ -84,9 +84,9 @@ namespace UnityEngine.UI
 				onClick.Invoke();
 		}
 
-		public virtual void OnPointerClick(PointerEventData eventData) => Press();
+		public void OnPointerClick(PointerEventData eventData) => Press();
 
-		public virtual void OnSubmit(BaseEventData eventData) => Press();
+		public void OnSubmit(BaseEventData eventData) => Press();
 	}
 
 	public class Slider : Selectable
