@@ -13,7 +13,10 @@ namespace TMPro
 
 	public class TMP_Text : MaskableGraphic
 	{
+		// Raised by text layout for a <sprite> tag of an unknown asset; no text is laid out here.
+#pragma warning disable CS0067
 		public static event Func<int, string, TMP_SpriteAsset> OnSpriteAssetRequest;
+#pragma warning restore CS0067
 
 		static readonly Regex tagRegex = new("<[^<>]*>");
 
