@@ -94,6 +94,8 @@ namespace UnityEngine.InputSystem
 				return;
 			}
 			var held = pressFrame >= 0 && releaseFrame < pressFrame;
+			if (held && Equals(heldValue, value))
+				return;
 			if (!held)
 			{
 				pressFrame = nextFrame;
