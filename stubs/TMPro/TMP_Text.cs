@@ -13,11 +13,14 @@ namespace TMPro
 
 	public class TMP_Text : MaskableGraphic
 	{
+		// Raised by text layout for a <sprite> tag of an unknown asset; no text is laid out here.
+#pragma warning disable CS0067
 		public static event Func<int, string, TMP_SpriteAsset> OnSpriteAssetRequest;
+#pragma warning restore CS0067
 
 		static readonly Regex tagRegex = new("<[^<>]*>");
 
-		public virtual string text { get; set; }
+		public string text { get; set; }
 		public int maxVisibleCharacters { get; set; } = 99999;
 		public float fontSize { get; set; } = 36;
 		public bool enableWordWrapping { get; set; } = true;
