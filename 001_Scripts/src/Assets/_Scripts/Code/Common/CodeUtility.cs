@@ -5,7 +5,7 @@ using System.Reflection;
 
 namespace GameCore
 {
-	public class CodeUtility
+	public static class CodeUtility
 	{
 		static Dictionary<Type, Dictionary<string, MethodInfo[]>> typeMethodCache = new();
 		public static Dictionary<Type, Dictionary<string, FieldInfo>> fieldsCache = new();
@@ -62,7 +62,7 @@ namespace GameCore
 			return m2;
 		}
 
-		public static Dictionary<string, FieldInfo> GetFieldDict(Type type)
+		public static Dictionary<string, FieldInfo> GetFieldDict(this Type type)
 		{
 			if (type == null)
 			{

@@ -1,9 +1,0 @@
-using System;
-using System.Collections.Generic;
-using System.Reflection;
-
-namespace GameCore {
-    public static class CodeUtilityExtension {
-        public static Dictionary<string, FieldInfo> GetFieldDict(this Type type) => CodeUtility.GetFieldDict(type);
-    }
-}
