@@ -157,6 +157,7 @@ namespace UnityEngine
         public void SetVector(string n, Vector4 v) => m_Values[n] = v;
         public void SetVector(int id, Vector4 v) => SetVector(Shader.IdToName(id), v);
         public Vector4 GetVector(string n) => Get(n, Vector4.zero);
+        public Vector4 GetVector(int id) => GetVector(Shader.IdToName(id));
         public void SetTexture(string n, Texture t) => m_Values[n] = t;
         public void SetTexture(int id, Texture t) => SetTexture(Shader.IdToName(id), t);
         public Texture GetTexture(string n) => Get<Texture>(n, null);
