@@ -57,17 +57,42 @@ namespace GameCore
 
         public static Regex regex_stringFormat = new("\\{([^}]+)\\}", RegexOptions.Compiled);
 
+        /// <summary>字段显示名中含有 {..} 时, 按字段的值和所在物品格式化</summary>
+        public static bool TryFormatFieldUIText(string str, out string result, string value = null, ConfigAccessor cfg = null, EquippedField field = null)
+        {
+            result = null;
+            if (str == null || !regex_stringFormat.IsMatch(str))
+                return false;
+            result = FormatCommandString(str, cfg, value, field, field?.selfItem?.ownerInventory, field?.selfItem);
+            return true;
+        }
+
         // =================================================================
         // 图块
         // =================================================================
 
         public static float modelScaleYFor45DegreesCamera = 1.5f;
 
+        public static Vector3 modelScaleFor45DegreesCamera => new(1f, modelScaleYFor45DegreesCamera, 1f);
+
         // =================================================================
         // 氛围
         // =================================================================
 
         private static ObjectPool<List<Entity>> entityListPool = new(() => new(), x => x.Clear());
+
+        /// <summary>范围内的实体, 列表用完后随返回值一起释放</summary>
+        public static PooledObject<List<Entity>> OverlapSphereEntity(Vector3 pos, float radius, LayerMask layerMask, out List<Entity> entities)
+        {
+            var pooled = entityListPool.Get(out entities);
+            foreach (var co in OverlapSphereAll(pos, radius, layerMask))
+            {
+                var e = co.GetComponentInParent<Entity>();
+                if (e != null && !entities.Contains(e))
+                    entities.Add(e);
+            }
+            return pooled;
+        }
 
         // =================================================================
         // 物理
@@ -77,6 +102,9 @@ namespace GameCore
         /// for local use
         /// </summary>
         private static Collider[] colliderBuffer = new Collider[1024];
+
+        public static ArraySegment<Collider> OverlapSphereAll(Vector3 pos, float radius, int layerMask = Physics.AllLayers)
+            => new(colliderBuffer, 0, Physics.OverlapSphereNonAlloc(pos, radius, colliderBuffer, layerMask));
 
         // =================================================================
         // 战斗特效
@@ -94,6 +122,8 @@ namespace GameCore
 
             ps.gameObject.layer = GameLayer.Default.index;
         };
+
+        public static WorldTextEffect CreateFloatingText(Vector3 pos, string text, Color color) => WorldTextEffect.Spawn(text, color, pos);
 
         // =================================================================
         // UI 射线检测
@@ -132,6 +162,14 @@ namespace GameCore
         };
 
         public static Regex remapRichTextTagIdsRegex = new("<([^@]+)@([^>]+)>", RegexOptions.Compiled);
+
+        /// <summary>把 "&lt;标签名|标签名@文本&gt;" 转为富文本标签</summary>
+        public static string ResolveRichTextTags(string str, object debugInfo = null)
+        {
+            if (str == null) return null;
+            str = remapRichTextTagIdsRegex.Replace(str, m => $"<tag.{m.Groups[2].Value}>{m.Groups[1].Value}</tag>");
+            return ReplaceTagsForRichText(str, debugInfo);
+        }
 
         // =================================================================
         // item box
@@ -192,6 +230,92 @@ namespace GameCore
             }
         }
 
+
+        public static bool IsValidItemForShop(ConfigAccessor config, int? stageNumber = null)
+        {
+            if (config == null || !config.isItem || config.isAbstract) return false;
+            if (config.disallowInShop || config.isScenarioOnly) return false;
+            return stageNumber == null || config.CanAppearInStageNumber(stageNumber.Value);
+        }
+
+        public static bool IsValidItemForItemBox(ConfigAccessor config)
+        {
+            if (config == null || !config.isItem || config.isAbstract) return false;
+            return !config.disallowInItemBox && !config.onlyAllowInShop && !config.isScenarioOnly;
+        }
+
+        /// <summary>可与其他物品合并进同一个物品盒的物品</summary>
+        public static bool IsValidItemForItemBox(Item item) => IsNonImmediateItem(item) && IsValidItemForItemBox(item.config);
+
+        public static Npc CreateItemBox(IList<(Item item, double count)> items, Vector3 center)
+        {
+            var list = items?.Where(x => x.item != null && x.count > 0).ToList();
+            if (list.IsNullOrEmpty() || stage == null) return null;
+            return CreateUIRewardSelectorNpc(list, center);
+        }
+
+        public static IList<Item> CreateItemsForItemBox(int count, System.Random random = null, int star = 0, Func<ConfigAccessor, bool> filter = null)
+            => CreateRandomItemsForReward(count, random, star, null, x => IsValidItemForItemBox(x) && (filter == null || filter(x)));
+
+        /// <summary>从所有物品中随机 count 个不重复的物品 (可能带词缀)</summary>
+        public static IList<Item> CreateRandomItemsForReward(int count, System.Random random = null, int star = 0, int? stageNumber = null, Func<ConfigAccessor, bool> filter = null)
+        {
+            random ??= new System.Random();
+            var list = new List<Item>();
+            for (int i = 0; i < count; i++)
+            {
+                var item = TryCreateItem(ConfigIds.type_Item, ConfigIds.type_Affix, star, stageNumber, random,
+                    x => (filter == null || filter(x)) && !list.Any(y => y.id == x.id));
+                if (item == null)
+                    break;
+                list.Add(item);
+            }
+            return list;
+        }
+
+        /// <summary>剧本中的物品: id 为具体物品时就是它, 为池时在池中随机</summary>
+        public static Item CreateRandomRewardItemForScenario(string id, System.Random random)
+        {
+            var config = GetConfigRandomInPoolOrSelf(id, null, random, true);
+            return config == null ? null : Item.Create(config.id);
+        }
+
+        /// <summary>物品进入玩家背包并播放获得特效, 放不下的掉落在玩家周围</summary>
+        public static Task RewardItemsWithEffect(PlayerCharacter player, IList<(Item item, double count)> items)
+        {
+            if (player == null || items == null) return Task.CompletedTask;
+            var gained = new List<Item>();
+            for (int i = 0; i < items.Count; i++)
+            {
+                var (item, count) = items[i];
+                if (item == null || count <= 0) continue;
+                if (player.AddItem(item, count))
+                    gained.Add(item);
+                else
+                    DropItemDelayPickup(item, count, GetItemsDropPos(player.position, items.Count, i));
+            }
+            if (gained.Count > 0)
+                OpenUIItemRewardEffect(gained.ToArray());
+            return Task.CompletedTask;
+        }
+
+        /// <summary>从 count 个稀有度为 quality 的物品中选一个</summary>
+        public static void OpenChoosingItemBox(PlayerCharacter player, Npc npc, int quality, int count, Action onFinish = null)
+        {
+            var rarityId = GetRarityByIndex(quality)?.id;
+            var items = CreateItemsForItemBox(count, CreateRandom($"{npc?.randomId}/{currentStageNumber}/ChoosingItemBox"), 0, x => rarityId == null || x.finalRarityId == rarityId);
+            OpenUIRewardSelectorWithTransition(ui =>
+            {
+                ui.SetItems(items.ToArray());
+                ui.onConfirm = uiSlot =>
+                {
+                    var item = uiSlot?.slot?.item;
+                    if (item == null || player?.AddItem(item, 1) != true) return;
+                    AddDiscoveredItem(item);
+                    onFinish?.Invoke();
+                };
+            });
+        }
 
         internal static Item TryCreateItem(string itemPoolId, string affixPoolId, int star, int? stageNumber, System.Random random, Func<ConfigAccessor, bool> filter = null)
         {
@@ -295,6 +419,41 @@ namespace GameCore
                 await f.UploadBytesToServer(Path.GetFileName(filePath), b);
                 return f;
             }
+        }
+
+        /// <summary>反馈窗口: 文本和日志文件一起上传</summary>
+        public static UIGenericWindow OpenUIFeedback()
+        {
+            UIGenericWindow w = null;
+            var input = UIFactory.MultilineInputField();
+            var submit = UIFactory.Button("提交".Localize(), async () =>
+            {
+                var text = input.text;
+                if (text.IsNullOrEmpty()) return;
+                w.CloseWithAnimation();
+                try
+                {
+                    var logPath = Application.persistentDataPath + "/feedbackLog.txt";
+                    File.WriteAllText(logPath, LogManager.Instance?.GetAllLogsAsString());
+                    var feedback = new NetFeedback
+                    {
+                        text = text,
+                        appVersion = fullAppVersionCode,
+                        playerNickname = playerNickname,
+                        developmentStage = appConfig?.developmentStage.ToString(),
+                        logFile = await UploadFile(logPath),
+                    };
+                    await feedback.UpdateToServer();
+                    OpenUIMessageStrip("反馈已提交".Localize());
+                }
+                catch (Exception ex)
+                {
+                    Debug.LogException(ex);
+                    OpenUIErrorMessageStrip("反馈提交失败".Localize());
+                }
+            });
+            w = OpenUIGenericWindow(UIFactory.Text("反馈".Localize()), input, submit);
+            return w;
         }
 
         // =================================================================

@@ -984,8 +984,8 @@ namespace GameCore
             else if (ext == ".ldtk")
             {
                 var prefab = new LdtkLoader(
-                    fileContent: File.ReadAllText(filePath),
-                    getTextureFunc: texPath => LoadTexture2D(Path.GetDirectoryName(filePath) + "/" + texPath)
+                    jsonString: File.ReadAllText(filePath),
+                    loadTexture: texPath => LoadTexture2D(Path.GetDirectoryName(filePath) + "/" + texPath)
                 ).Load();
                 prefab.name = name;
                 prefab.transform.SetParent(externalPrefabGroup);

@@ -13,6 +13,11 @@ namespace GameCore
 
         private sealed partial class ConfigCsvExporter
         {
+            public string saveFolderPath;
+            public string fieldId_category;
+            public Dictionary<string, JObject> jDataDict;
+            public Func<string, string> als;
+
             /// <summary>
             /// 将一个分类的数据写入 csv~/分类名.csv
             /// </summary>

@@ -84,7 +84,7 @@ namespace GameCore
 		/// <summary>
 		/// 打开 UI 并开始运行剧本
 		/// </summary>
-		public void OpenAndRun(string scenarioId, Npc npc, bool isDialogMode = false)
+		public void OpenAndRun(string scenarioId, Npc npc = null, bool isDialogMode = false)
 		{
 			this.scenarioId = scenarioId;
 			this.npc = npc;

@@ -95,8 +95,8 @@ namespace GameCore {
 					).With(b => {
 						b.transform.SetParentAndResetTransform(topBar.transform);
 						b.SetupLayoutElement(
-							width: 64f,
-							height: 64f,
+							preferredWidth: 64f,
+							preferredHeight: 64f,
 							minWidth: 64f,
 							minHeight: 64f,
 							flexibleWidth: 0f

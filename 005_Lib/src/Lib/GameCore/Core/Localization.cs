@@ -139,6 +139,8 @@ namespace GameCore
 
         static Dictionary<(string, string), string> keyCacheDict = new();
 
+        public static string Localize(string str) => str.Localize(null, null);
+
         public static string Localize(this string str, string id = null, [CallerFilePath] string category = null)
         {
             if (languageDict == null)

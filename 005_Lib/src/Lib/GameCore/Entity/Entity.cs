@@ -970,7 +970,7 @@ namespace GameCore
 
         public GroupedStringList GetVarValueGroupedStringList(string id) => GetVar<GroupedStringList>(id);
 
-        public Var<string> GetOrCreateVarString(string id) => GetOrCreateVar<string>(id, null);
+        public Var<string> GetOrCreateVarString(string id) => GetOrCreateVar<string>(id, initialValue: null);
 
         /// <summary>
         /// Explictly sets the value of a variable by its identifier.

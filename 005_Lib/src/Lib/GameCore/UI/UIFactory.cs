@@ -385,7 +385,7 @@ namespace GameCore
             });
         }
 
-        public static void AddChildUI<T>(T parent, params Component[] children) where T : Component
+        public static void AddChildUI<T>(this T parent, params Component[] children) where T : Component
         {
             children?.Foreach(c =>
             {

@@ -38,7 +38,7 @@ namespace GameCore
             });
         }
 
-        public void Open(IList<MenuOption> options)
+        public void Open(params IList<MenuOption> options)
         {
             SetOptions(options);
             this.Show();

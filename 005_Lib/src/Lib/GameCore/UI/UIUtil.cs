@@ -14,7 +14,7 @@ namespace GameCore
             return component;
         }
         public static T SetupLayoutElement<T>(
-            T component,
+            this T component,
             float? minWidth = null,
             float? preferredWidth = null,
             float? minHeight = null,
@@ -42,7 +42,7 @@ namespace GameCore
             => SetupLayoutElement(component, minHeight: minHeight, preferredHeight: preferredHeight);
         public static T SetLayoutSize<T>(T component, float minWidth, float preferredWidth, float minHeight, float preferredHeight) where T : Component
             => SetupLayoutElement(component, minWidth, preferredWidth, minHeight, preferredHeight);
-        public static T SetLayoutFlex<T>(T component, float? flexibleWidth = null, float? flexibleHeight = null) where T : Component
+        public static T SetLayoutFlex<T>(this T component, float? flexibleWidth = null, float? flexibleHeight = null) where T : Component
             => SetupLayoutElement(component, flexibleWidth: flexibleWidth, flexibleHeight: flexibleHeight);
         public static T SetLayoutHeightAndFlex<T>(T component, float minHeight, float preferredHeight, float flexibleHeight) where T : Component
             => SetupLayoutElement(component, minHeight: minHeight, preferredHeight: preferredHeight, flexibleHeight: flexibleHeight);
@@ -57,7 +57,7 @@ namespace GameCore
         public static T SetLayoutPreferredHeight<T>(T component, float preferredHeight) where T : Component
             => SetupLayoutElement(component, preferredHeight: preferredHeight);
         public static T SetupVerticalLayoutGroup<T>(
-            T component,
+            this T component,
             float spacing,
             RectOffset padding,
             TextAnchor childAlignment = TextAnchor.UpperLeft,
@@ -80,7 +80,7 @@ namespace GameCore
             return component;
         }
         public static T SetupHorizontalLayoutGroup<T>(
-            T component,
+            this T component,
             float spacing,
             RectOffset padding,
             TextAnchor childAlignment = TextAnchor.MiddleLeft,
@@ -102,12 +102,12 @@ namespace GameCore
             });
             return component;
         }
-        public static T AddToParent<T>(T component, Transform parent) where T : Component
+        public static T AddToParent<T>(this T component, Transform parent) where T : Component
         {
             component.transform.SetParentAndResetTransform(parent);
             return component;
         }
-        public static void SetButtonWidth(UIButton button, float width)
+        public static void SetButtonWidth(this UIButton button, float width)
             => SetLayoutWidth(button, width, width);
         public static void SetButtonHeight(UIButton button, float minHeight, float preferredHeight)
             => SetLayoutHeight(button, minHeight, preferredHeight);

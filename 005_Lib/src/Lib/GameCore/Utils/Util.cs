@@ -35,6 +35,15 @@ namespace GameCore
 		public static AgsSteamManager steamManager => AgsSteamManager.Instance;
 		public static TypeManager typeManager => app?.typeManager;
 		public static ScriptManager scriptManager => app?.scriptManager;
+		public static AudioManager audioManager => Singleton<AudioManager>.Instance;
+		public static UIPopupMenu uiPopupMenu => uiHud?.uiPopupMenu;
+		public static AppConfig appConfig => AppConfig.main;
+		public static readonly Logger logger = new();
+
+		public sealed class Logger
+		{
+			public void Log(string tag, object message) => AgsUtil.Log($"[{tag}] {message}");
+		}
 
         public static AppSettingsData appSettings
         {
@@ -79,6 +88,10 @@ namespace GameCore
         public static bool isReleaseVersion => appConfig.developmentStage == DevelopmentStage.Release;
 		/// <summary>是否为发行版本或调试状态</summary>
 		public static bool isReleaseVersionOrDebugging => isReleaseVersion || isDebugging;
+        public static bool isDemoVersion => appConfig?.developmentStage == DevelopmentStage.Demo;
+        public static bool isPlaytest => appConfig?.developmentStage == DevelopmentStage.Playtest;
+        public static string appVersionCode => appConfig?.versionCode;
+        public static string fullAppVersionCode => appConfig?.fullVersionCode;
 
         #endregion
 
@@ -111,6 +124,9 @@ namespace GameCore
 
         public static string talentPointIconRichText => ValueExtension.AddRichTagSpriteName(BuiltinSpriteIds.ui_talentPoint);
 		public static string expIconRichText => ValueExtension.AddRichTagSpriteName(BuiltinSpriteIds.ui_exp);
+        public static string moneyIconRichText => moneyConfig?.iconRichText;
+
+        public static string FormatCount(double value, int digits = 2) => ValueExtension.FormatCount(value, digits);
 
         #endregion
 
@@ -137,6 +153,13 @@ namespace GameCore
 			AgsSteamManager.Instance.UnlockAchievement(itemId);
             AgsUtil.Log($"UnlockAchievement: {itemId}");
 		}
+
+        public static void AddDiscoveredItem(Item item) => AddDiscoveredItem(item?.id);
+
+        public static void AddDiscoveredItem(string itemId)
+        {
+            if (itemId != null) app?.discoveredItemIds?.Add(itemId);
+        }
         #endregion
 
         #region Config Utils
@@ -150,6 +173,51 @@ namespace GameCore
             }
             return GetConfig(poolId, true)?.IsInAnyPool(poolList) ?? false;
         }
+
+        /// <summary>按id查找配置, 找不到时按名字查找</summary>
+        public static ConfigAccessor GetConfig(string idOrName, bool logError = true)
+        {
+            var manager = configManager;
+            var config = manager?.GetConfig(idOrName, false);
+            if (config == null && idOrName != null && manager != null)
+            {
+                var nameDict = manager.GetCache<Dictionary<string, ConfigAccessor>>(nameof(GetConfig))
+                    ?? manager.SetCache(manager.GetConfigs().ToDictionarySafe(x => x.name, x => x, false), nameof(GetConfig));
+                config = nameDict.TryGetValue(idOrName);
+            }
+            if (config == null && logError)
+                Debug.LogError("没有找到配置, id:{0}".L().TryFormat(idOrName));
+            return config;
+        }
+
+        public static IEnumerable<ConfigAccessor> GetConfigs() => configManager?.GetConfigs() ?? Enumerable.Empty<ConfigAccessor>();
+
+        /// <summary>某类型下的所有非抽象配置</summary>
+        public static IEnumerable<ConfigAccessor> GetConfigs(string typeId, bool checkAppear = false, int? stageNumber = null, Func<ConfigAccessor, bool> filter = null)
+            => GetNonAbstractDerivedConfigs(GetConfig(typeId, false)).Where(x => CheckConfig(x, checkAppear, stageNumber, filter));
+
+        public static IEnumerable<ConfigAccessor> GetConfigsInPool(string poolId, Func<ConfigAccessor, bool> filter = null) => GetConfigsInPool(poolId, null, filter);
+
+        /// <summary>池中所有可出现的非抽象配置; 池可以是id, 类型, 标签, 共鸣或稀有度</summary>
+        public static IEnumerable<ConfigAccessor> GetConfigsInPool(string poolId, int? stageNumber, Func<ConfigAccessor, bool> filter, bool checkAppear = true)
+            => poolId == null ? Enumerable.Empty<ConfigAccessor>() : GetConfigs().Where(x => x.IsInPool(poolId) && CheckConfig(x, checkAppear, stageNumber, filter));
+
+        public static ConfigAccessor GetConfigRandomInPool(string poolId, Func<ConfigAccessor, bool> filter = null, System.Random random = null, bool checkAppear = true)
+            => GetConfigsInPool(poolId, null, filter, checkAppear).GetRandomElementByWeight(x => x.finalRandomWeight, random);
+
+        /// <summary>非抽象配置返回自身, 否则在池中随机, 池为空时返回自身</summary>
+        public static ConfigAccessor GetConfigRandomInPoolOrSelf(string id, Func<ConfigAccessor, bool> filter = null, System.Random random = null, bool checkAppear = false)
+        {
+            var config = GetConfig(id, false);
+            if (config != null && !config.isAbstract)
+                return config;
+            return GetConfigRandomInPool(id, filter, random, checkAppear) ?? config;
+        }
+
+        /// <summary>稀有度按 order 排序后的第 index 个</summary>
+        public static ConfigAccessor GetRarityByIndex(int index) => GetConfig(ConfigIds.type_Rarity, false)?.derivedConfigs?.ElementAtOrDefault(index);
+
+        public static ConfigAccessor moneyConfig => GetConfig(ConfigIds.item_moneyItem, false);
 
         #endregion
 
@@ -172,10 +240,27 @@ namespace GameCore
             return true;
         }
 
-        public static float GetScaleByPixelsPerUnit(Sprite sprite)
+        public static float GetScaleByPixelsPerUnit(this Sprite sprite)
         {
             return (sprite?.pixelsPerUnit ?? 32) / 32f;
         }
+
+        public static System.Random CreateRandom(string key) => game?.CreateRandom(key) ?? new System.Random();
+
+        /// <summary>同一关卡内同一 id 共用的随机数</summary>
+        public static System.Random GetOrCreateRandomForStage(string id) => game?.GetOrCreateRandom($"{id}/{currentStageNumber}") ?? new System.Random();
+
+        public static void Change<T>(ref T field, T value, AgsAction<T> onChanged)
+        {
+            if (EqualityComparer<T>.Default.Equals(field, value)) return;
+            field = value;
+            onChanged?.Invoke(value);
+        }
+
+        public static Sprite GetSprite(string id, bool logError = true) => assetManager?.Sprite.Get(id, logError);
+
+        public static void InvokeFieldScript<T>(string fieldId, T obj, object value = null)
+            => Singleton<ScriptManager>.Instance?.fieldScripts?.TryGetValue(fieldId)?.TryInit(obj, value);
 
         public static bool IsBorderCollider(Collider co)
         {
@@ -213,6 +298,67 @@ namespace GameCore
         public static double Lerp(double a, double b, double t)
         {
             return a + (b - a) * t;
+        }
+
+        public static bool IsInRange(int v, int min, int max) => v >= min && v <= max;
+
+        public static float RandomRangeFloat(float min, float max) => Random.Range(min, max);
+
+        /// <summary>XZ 平面上的方向角 (弧度)</summary>
+        public static float DirectionToAngle2D(Vector3 dir) => Mathf.Atan2(dir.z, dir.x);
+
+        /// <summary>解析 "min~max", "min~", "~max" 或单个数值</summary>
+        public static bool TryParseNumberRange(string str, out double min, out double max, out bool isRange)
+        {
+            min = double.NegativeInfinity;
+            max = double.PositiveInfinity;
+            var parts = str?.Split('~');
+            isRange = parts?.Length == 2;
+            if (parts == null || parts.Length > 2) return false;
+            if (!isRange)
+            {
+                if (!double.TryParse(str.Trim(), out min)) return false;
+                max = min;
+                return true;
+            }
+            var a = parts[0].Trim();
+            var b = parts[1].Trim();
+            if (a.Length == 0 && b.Length == 0) return false;
+            return (a.Length == 0 || double.TryParse(a, out min)) && (b.Length == 0 || double.TryParse(b, out max));
+        }
+
+        public static bool TryParseAndCheckNumberInRange(string range, double value)
+            => TryParseNumberRange(range, out var min, out var max, out _) && value >= min && value <= max;
+
+        /// <summary>加经验并升级, 满级后多出的经验不计入, 作为 unusedExp 返回</summary>
+        public static void IncreaseExp(int level, double exp, double deltaExp, int maxLevel, out int newLevel, out double newExp, out double unusedExp)
+        {
+            newLevel = level;
+            newExp = exp + deltaExp;
+            unusedExp = 0;
+            while (newLevel < maxLevel && newExp >= GameFormulas.GetLevelupExp(newLevel))
+            {
+                newExp -= GameFormulas.GetLevelupExp(newLevel);
+                newLevel++;
+            }
+            if (newLevel >= maxLevel && newExp > 0)
+            {
+                unusedExp = Math.Min(newExp, deltaExp);
+                newExp -= unusedExp;
+            }
+        }
+
+        /// <summary>IncreaseExp 的逆运算</summary>
+        public static void DecreaseExp(int level, double exp, double deltaExp, out int newLevel, out double newExp)
+        {
+            newLevel = level;
+            newExp = exp - deltaExp;
+            while (newExp < 0 && newLevel > 0)
+            {
+                newLevel--;
+                newExp += GameFormulas.GetLevelupExp(newLevel);
+            }
+            newExp = Math.Max(newExp, 0);
         }
 
         #endregion
@@ -330,6 +476,33 @@ namespace GameCore
             });
         }
 
+        public static T CreateEntity<T>(string id, Vector3 position, Action<T> init = null) where T : Entity
+            => stage?.CreateEntity(id, position, init);
+
+        public static void CreateEntities(GroupedStringList ids, Vector3 center, float radius) => CreateEntities(ids, center, radius, false);
+
+        public static void CreateEntitiesWithEffect(GroupedStringList ids, Vector3 center, float radius) => CreateEntities(ids, center, radius, true);
+
+        static void CreateEntities(GroupedStringList ids, Vector3 center, float radius, bool withEffect)
+        {
+            foreach (var g in ids.EmptyIfNull())
+            {
+                for (int i = 0; i < g.count; i++)
+                {
+                    stage?.CreateEntity<Entity>(g.key, center + (Random.insideUnitSphere * radius).SetY(0), withEffect);
+                }
+            }
+        }
+
+        /// <summary>给玩家金币, 并在玩家位置显示来源和数量</summary>
+        public static void AddGold(string sourceId, double count)
+        {
+            var cha = playerCharacter;
+            if (cha == null || count <= 0) return;
+            cha.AddItem(ConfigIds.item_moneyItem, count);
+            CreateFloatingText(cha.position, GetConfig(sourceId, false)?.iconRichText + moneyIconRichText + "+" + FormatCount(count), ThemeColors.yellow);
+        }
+
         #endregion
 
         #region UI Text Utils & Config
@@ -412,14 +585,14 @@ namespace GameCore
             {
                 OpenUIOverlayWithTransition<UIShop>(ui =>
                 {
-                    ui.OpenUI();
+                    ui.playerInventory = playerInventory; ui.allowPlayerSell = true; ui.TryInitialRestock();
                     init?.Invoke(ui);
                 });
                 return;
             }
             OpenUIOverlay<UIShop>(ui =>
             {
-                ui.OpenUI();
+                ui.playerInventory = playerInventory; ui.allowPlayerSell = true; ui.TryInitialRestock();
                 init?.Invoke(ui);
             });
         }

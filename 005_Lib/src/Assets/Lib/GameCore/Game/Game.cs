@@ -121,7 +121,7 @@ namespace GameCore
         public int GetMaxStageNumber(ConfigAccessor difficultyConfig) => difficultyConfig?.TryGetFieldNumber(ConfigIds.field_maxStageNumber, out var maxStageNumber) == true ? (int)(double)maxStageNumber : maxStageNumberInStageConfigs;
 
         int maxStageNumberInStageConfigs => _maxStageNumberInStageConfigs ??= GetMaxStageNumberInStageConfigs();
-        int GetMaxStageNumberInStageConfigs() => Util.GetConfigs(ConfigIds.type_Stage, null, true).Where(x => x.randomWeight > 0).MaxSafe(x => Mathf.Max(x.appearInStageNumber, x.GetFieldInt(ConfigIds.field_maxAppearInStageNumber)));
+        int GetMaxStageNumberInStageConfigs() => Util.GetConfigs(ConfigIds.type_Stage).Where(x => x.randomWeight > 0).MaxSafe(x => Mathf.Max(x.appearInStageNumber, x.GetFieldInt(ConfigIds.field_maxAppearInStageNumber)));
         public ConfigAccessor difficultyConfig => player?.difficultyConfig;
 
         public void RecordWinGameStats()

@@ -40,12 +40,12 @@ namespace GameCore
 					case "genericArg":
 						{
 							var arg = cmd?.child0;
-							return Util.GetGenericArgString(fieldConfig, arg is null ? -1 : (int)arg);
+							return Util.GetSomeFieldText(fieldConfig, arg is null ? -1 : (int)arg);
 						}
 					case "value": return valueStr;
 					case "novalue": return null;
 					case "playerLevel": return playerCharacter.level.ToString();
-					case "wishlistOrStorePage": return "<link=\"storePage\"><color=#77CCFF><u>{0}</u></color></link>".TryFormat(isAppReleaseVersion ? LocalizationUtil.Localize("跳转Steam网页") : LocalizationUtil.Localize("添加愿望单"));
+					case "wishlistOrStorePage": return "<link=\"storePage\"><color=#77CCFF><u>{0}</u></color></link>".TryFormat(isReleaseVersion ? LocalizationUtil.Localize("跳转Steam网页") : LocalizationUtil.Localize("添加愿望单"));
 					case "valueCharacterOrderToDisplay": return configManager.characterOrderToConfig.TryGetValue((int)(field?.GetFinalValueNumber()).Value)?.iconRichTextAndDisplayNameOrMisty;
 					case "valueItemCount": return (ownerInventory?.GetItemCount(field.valueString) ?? 0).FormatCount(2);
 					case "valueLinkedItemCount": return (item?.GetParentCountByPool(field?.valueString) ?? 0).FormatCount(2);
@@ -233,19 +233,12 @@ namespace GameCore
 			});
 		}
 
-		public static void OpenUITextOptions(string msg, IList<(string text, Action action)> options)
+		public static UIGenericWindow OpenUITextOptions(string msg, IList<(string text, Action action)> options)
 		{
 			UIGenericWindow? w = null;
-			w = Util.OpenUIGenericWindow(new()
-			{
-				getContentWidgets = GetContentWidgets
-			}, () => 
-			{
-				if (w)
-				{
-					Util.SetSelectedUI(w?.panel?.GetChild(1)?.GetChild(0)?.gameObject);
-				}
-			});
+			w = Util.OpenUIGenericWindow(GetContentWidgets().ToArray());
+			Util.SetSelectedUI(w?.panel?.GetChild(1)?.GetChild(0)?.gameObject);
+			return w;
 
 			IEnumerable<Component> GetContentWidgets()
 			{
@@ -270,6 +263,27 @@ namespace GameCore
 				}
 			}
 		}
+
+		/// <summary>确认框; 有 onCancel 时才显示取消按钮</summary>
+		public static UIGenericWindow OpenUIMessageBox(string msg, Action onClick = null, Action onCancel = null)
+			=> OpenUIMessageBox(msg, onCancel == null
+				? new[] { (LocalizationUtil.Localize("确认"), onClick) }
+				: new[] { (LocalizationUtil.Localize("确认"), onClick), (LocalizationUtil.Localize("取消"), onCancel) });
+
+		public static UIGenericWindow OpenUIMessageBox(string msg, params IList<(string name, Action action)> options) => OpenUITextOptions(msg, options);
+
+		/// <summary>把窗口移到屏幕右侧作为操作菜单, 只能通过选项关闭</summary>
+		public static UIGenericWindow SetToRightMenu(UIGenericWindow w)
+		{
+			var panel = w?.panel;
+			if (panel == null) return w;
+			w.allowCloseByCloseButton = false;
+			panel.anchorMin = panel.anchorMax = panel.pivot = new Vector2(1f, 0.5f);
+			panel.anchoredPosition = new Vector2(-40f, 0f);
+			return w;
+		}
+
+		public static void AddToUIStack(Action open) => open?.Invoke();
 
 		public static void AddInventoryToUIStack(Inventory inventory, string? title = null, Action<UIItemTree>? init = null)
 		{
@@ -330,13 +344,17 @@ namespace GameCore
 			});
 			return result;
 		}
+		public static string gameConfigPath => AssetManager.GetEditorExternalResourcesPath("Config");
+
+		/// <summary>已加载的所有配置数据的副本</summary>
+		public static IEnumerable<ConfigData> result => GetConfigs().Select(x => x.configData.Clone());
+
 		public static void DoExportDataToCfgs()
 		{
 			string saveFolderPath = $"{Path.GetDirectoryName(Util.gameConfigPath)}/DataMod/";
 			string fieldId_category = ConfigIds.field_fileName;
 
 			List<string> r = new();
-			var jDataDict = Util.OpenJsonData();
 			Util.result.GroupBy(x => x.GetFieldString(fieldId_category)).ToList().ForEach(g =>
 			{
 				var fileNameNoEx = g.Key;

@@ -244,6 +244,16 @@ namespace GameCore
             return w;
         }
 
+        public static UIMessageStrip OpenUIMessageStrip(string message, float normalizedPosX = 0.5f) => UIMessageStrip.Show(message, normalizedPosX);
+
+        public static UIMessageStrip OpenUIErrorMessageStrip(string message, float normalizedPosX = 0.5f)
+        {
+            PlaySound(SoundIds.uiErrorMessage);
+            return UIMessageStrip.Show(message?.AddRichTagColor(ThemeColors.red), normalizedPosX);
+        }
+
+        public static UIWorkshop OpenUIWorkshop() => OpenUIWindow<UIWorkshop>();
+
         public static UIInventoryOverlay OpenUIInventoryOverlay(Action<UIInventoryOverlay> init = null)
         {
             var w = CreateUIOverlay<UIInventoryOverlay>();
@@ -386,6 +396,15 @@ namespace GameCore
             init?.Invoke(w);
             w.Open();
             return w;
+        }
+
+        public static UIItemTree OpenUIItemTree(Inventory inventory, Action<UIItemTree> init = null)
+        {
+            return OpenUIItemTree(tree =>
+            {
+                tree.inventory = inventory;
+                init?.Invoke(tree);
+            });
         }
 
         public static UIItemRewardEffect OpenUIItemRewardEffect(Item item)
