@@ -9,13 +9,13 @@ namespace GameContent
 {
 	public static partial class FieldScripts
 	{
-		internal static Vector3 tc(Vector3 dir, float frequency, float amount, float t)
+		internal static Vector3 Arc(Vector3 dir, float frequency, float amount, float t)
 		{
 			if (amount==0) return Vector3.zero;
 			if (dir==Vector3.zero) return Vector3.zero;
 			return Quaternion.LookRotation(dir) * new Vector3(Mathf.Sin(t*frequency) * amount, 0, 0);
 		}
-		internal static (int,double) td(double inputCount, int maxCount)
+		internal static (int,double) TryGenerateIntegerPartAndFractional(double inputCount, int maxCount)
 		{
 			var count = (int)Math.Min(Math.Ceiling(inputCount), maxCount);
 			var ppc = inputCount / (double)count;

@@ -374,6 +374,7 @@ namespace GameCore
             GetOrCreateDict(ref _Scenario, dict =>
             {
                 dict.loadAllInfos = () => LoadAllAssetInfos(dict.categoryId)?
+                    .SelectManyOrEmpty(x => ScenarioDocData.Parse((x.asset as TextAsset)?.text, x.id).scenarios.Foreach(ScenarioCommandUtil.ResolveNameRef))
                     .Select(sce => new AssetInfo
                     {
                         id = sce.id,

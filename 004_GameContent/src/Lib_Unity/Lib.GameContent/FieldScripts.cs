@@ -9,7 +9,7 @@ using UnityEngine.Pool;
 namespace GameContent
 {
     using GameCore;
-    public static class FieldScripts
+    public static partial class FieldScripts
     {
         [Serializable]
         class blessingRcurUniqueItem_onInit : GameScript<GameId<ItemFieldScriptConfig>>

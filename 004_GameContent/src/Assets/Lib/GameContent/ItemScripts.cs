@@ -9,7 +9,7 @@ using Random = System.Random;
 
 namespace GameContent
 {
-	public static class ItemScripts
+	public static partial class ItemScripts
 	{
 		private static Dictionary<string, ItemScript> _dict;
 

@@ -1,0 +1,11 @@
+namespace GameContent
+{
+    /// <summary>
+    /// Keywords of a character's damage.
+    /// </summary>
+    public static class KWs_char
+    {
+        public const string seed = "seed";
+        public const string homing = "homing";
+    }
+}
