@@ -1,0 +1,15 @@
+namespace GameCore
+{
+    public enum DevelopmentStage
+    {
+        Develop,
+        Playtest,
+        Demo,
+        Release,
+    }
+
+    public enum AppChannelType
+    {
+        Steam,
+    }
+}

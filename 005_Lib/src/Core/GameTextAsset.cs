@@ -1,0 +1,10 @@
+using UnityEngine;
+
+namespace GameCore
+{
+    public class GameTextAsset : ScriptableObject
+    {
+        public string text;
+        public string extension;
+    }
+}

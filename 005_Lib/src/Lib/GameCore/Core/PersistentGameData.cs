@@ -1,0 +1,9 @@
+namespace GameCore
+{
+	[System.Serializable]
+	public class PersistentGameData
+	{
+		[ShowMembersInInspector]
+		public PersistentPlayerData player = new();
+	}
+}
