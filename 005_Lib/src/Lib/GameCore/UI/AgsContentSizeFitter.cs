@@ -1,0 +1,8 @@
+using UnityEngine.UI;
+
+namespace GameCore
+{
+    public class AgsContentSizeFitter : ContentSizeFitter
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace GameCore
+{
+    public class UISplashScreen : AgsBehaviour
+    {
+        public void Show() { }
+    }
+}
