@@ -76,10 +76,10 @@ namespace GameContent
 
 			internal void DashProjectileHit(InitFieldContext ctx)
 			{
-				var closure = new ks();
+				var closure = new DashImpactScope();
 				closure.self = ctx.character;
 				closure.va = ctx.numberVar;
-				VarUtil.Listen(closure.va, closure.self.onProcessProjectileHit, closure.bbn);
+				VarUtil.Listen(closure.va, closure.self.onProcessProjectileHit, closure.OnProjectileHit);
 			}
 
 			internal void DashExplosionOnFirstHit(InitFieldContext ctx)
