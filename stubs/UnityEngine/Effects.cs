@@ -323,4 +323,47 @@ namespace UnityEngine
         public float length { get; internal set; }
     }
 
+    // Plays nothing; holds its clip and settings. It is playing from Play until Stop, or, for a clip that does not
+    // loop, until the clip's length has passed on the unscaled clock (time spent paused not counted).
+    public sealed class AudioSource : Behaviour
+    {
+        bool m_Playing, m_Paused;
+        float m_StartTime, m_PauseTime;
+
+        public AudioClip clip { get; set; }
+        public bool loop { get; set; }
+        public float volume { get; set; } = 1;
+        public float pitch { get; set; } = 1;
+        public bool isPlaying => m_Playing && !m_Paused && clip != null && (loop || Time.unscaledTime - m_StartTime < clip.length);
+
+        public void Play()
+        {
+            m_Playing = true;
+            m_Paused = false;
+            m_StartTime = Time.unscaledTime;
+        }
+
+        public void Stop() => m_Playing = m_Paused = false;
+
+        public void Pause()
+        {
+            if (!m_Playing || m_Paused) return;
+            m_Paused = true;
+            m_PauseTime = Time.unscaledTime;
+        }
+
+        public void UnPause()
+        {
+            if (!m_Paused) return;
+            m_Paused = false;
+            m_StartTime += Time.unscaledTime - m_PauseTime;
+        }
+    }
+
+    // Distorts nothing; holds its level (0..1).
+    public sealed class AudioDistortionFilter : Behaviour
+    {
+        public float distortionLevel { get; set; } = 0.5f;
+    }
+
 }
