@@ -75,6 +75,18 @@ namespace GameContent
         }
     }
 
+    public static class SetCharacterRelevantUpdateOptions
+    {
+        /// <summary>
+        /// Makes the character update each frame (pickups and intervals a script listens to run there).
+        /// </summary>
+        public static void StartIfNeed(Character character)
+        {
+            if (character != null)
+                character.enableUpdate = true;
+        }
+    }
+
     public static partial class FieldScripts
     {
         static readonly bool gameScriptsRegistered = RegisterGameScripts();

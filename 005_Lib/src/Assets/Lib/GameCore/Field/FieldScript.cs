@@ -36,7 +36,7 @@ namespace GameCore {
     /// <summary>
     /// 字段初始化函数的 输入参数
     /// </summary>
-    public struct InitFieldContext {
+    public partial struct InitFieldContext {
         public FieldScript fieldScript;
         public object selfObject;
         public object valueObject;

@@ -18,7 +18,7 @@ namespace GameCore
         Func<string> _getDetailText;
         float? _order;
         public bool enabled = true;
-        public EquippedFieldGroup equipInfo => field?.parentGroup;
+        public EquippedFieldGroup equipInfo => this.field?.parentGroup;
         public string iconId
         {
             get => _iconId ??= field?.fieldConfig?.finalIconId;
