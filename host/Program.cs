@@ -13,13 +13,12 @@ using UnityEngine.UI;
 
 static class Program
 {
-    const string sceneName = "Main";
     const int framesPerLine = 60;
 
     static int Main()
     {
-        EngineLoop.RegisterScene(sceneName, BuildScene);
-        SceneManager.LoadScene(sceneName);
+        EngineLoop.RegisterScene(HostScene.name, HostScene.Build);
+        SceneManager.LoadScene(HostScene.name);
         EngineLoop.Tick(framesPerLine);
 
         var lines = new BlockingCollection<string>();
@@ -48,9 +47,14 @@ static class Program
         Application.Quit();
         return 0;
     }
+}
+
+public static class HostScene
+{
+    public const string name = "Main";
 
     // The scene: App at the root, holding the managers, the UI root (canvas, event system, camera), the game and the tester.
-    static void BuildScene()
+    public static void Build()
     {
         var app = new GameObject(nameof(App)).AddComponent<App>();
         Child<AssetManager>(app, nameof(AssetManager));

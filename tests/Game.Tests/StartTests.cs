@@ -1,0 +1,100 @@
+using System;
+using System.IO;
+using GameCore;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+namespace Game.Tests
+{
+    public class StartTests : IDisposable
+    {
+        readonly string dataPath = Path.Combine(Path.GetTempPath(), "game-start-tests-" + Guid.NewGuid().ToString("N"));
+
+        public StartTests()
+        {
+            Environment.SetEnvironmentVariable("GAME_DATA_PATH", dataPath);
+        }
+
+        public void Dispose()
+        {
+            EngineLoop.Reset();
+            Environment.SetEnvironmentVariable("GAME_DATA_PATH", null);
+            if (Directory.Exists(dataPath)) Directory.Delete(dataPath, true);
+        }
+
+        static App StartApp()
+        {
+            EngineLoop.Reset();
+            EngineLoop.RegisterScene(HostScene.name, HostScene.Build);
+            SceneManager.LoadScene(HostScene.name);
+            EngineLoop.Tick(5);
+            return App.main;
+        }
+
+        [Fact]
+        public void The_start_opens_the_title_and_a_typed_RestartGame_begins_a_run_with_the_chosen_character()
+        {
+            var app = StartApp();
+            Assert.IsType<UITitle>(UIOverlay.currentUIOverlay);
+
+            Assert.True(app.tester.RunCommandCode(ConfigIds.playerChr_5));
+            Assert.True(app.tester.RunCommandCode("RestartGame"));
+            EngineLoop.Tick(5);
+
+            Assert.Equal(ConfigIds.playerChr_5, Util.playerCharacter.id);
+            Assert.Equal(0, Util.game.currentStageNumber);
+            Assert.True(Util.stage.config.IsType(ConfigIds.type_EntryStage));
+            Assert.True(File.Exists(app.GetSaveDataPath(0)));
+        }
+
+        [Fact]
+        public void Settings_and_a_save_slot_written_by_the_game_are_read_back_by_a_second_app()
+        {
+            var app = StartApp();
+            app.musicVolume = 0.25f;
+            app.SaveSettings();
+            app.RestartGame(ConfigIds.playerChr_5);
+            app.unlockedItemIds.Add(ConfigIds.item_hammer);
+            app.SaveData(3);
+            EngineLoop.Tick(5);
+
+            var second = StartApp();
+            Assert.NotSame(app, second);
+            Assert.Equal(0.25f, second.musicVolume);
+            Assert.Equal(ConfigIds.playerChr_5, Util.playerCharacter.id);
+
+            second.LoadDataAndStartStage(3);
+            Assert.Contains(ConfigIds.item_hammer, second.unlockedItemIds);
+            Assert.Equal(ConfigIds.playerChr_5, Util.playerCharacter.id);
+        }
+
+        [Fact]
+        public void ModifyDataFile_changes_the_saved_file_and_not_the_running_data()
+        {
+            var app = StartApp();
+            app.RestartGame(ConfigIds.playerChr_4);
+            app.ModifyDataFile(x => x.inningGame.failedCount = 2);
+
+            Assert.Equal(0, app.data.inningGame.failedCount);
+            app.LoadDataAndStartStage(0);
+            Assert.Equal(2, Util.game.failedCount);
+        }
+
+        [Fact]
+        public void A_broken_settings_file_gives_the_default_settings_and_a_deleted_slot_starts_afresh()
+        {
+            Directory.CreateDirectory(dataPath);
+            File.WriteAllText(App.settingsDataPath, "{ not json");
+            var app = StartApp();
+            Assert.Equal(new AppSettingsData().frameRate, app.targetFrameRate);
+
+            app.RestartGame(ConfigIds.playerChr_5);
+            app.DeleteDataFile(0);
+            Assert.False(File.Exists(app.GetSaveDataPath(0)));
+
+            StartApp();
+            Assert.Null(App.main.data.inningGame);
+        }
+    }
+}
