@@ -55,7 +55,7 @@ namespace Game.Tests
             app.musicVolume = 0.25f;
             app.SaveSettings();
             app.RestartGame(ConfigIds.playerChr_5);
-            app.unlockedItemIds.Add(ConfigIds.item_hammer);
+            app.unlockedItemIds.Add("slot3Marker");
             app.SaveData(3);
             EngineLoop.Tick(5);
 
@@ -63,9 +63,10 @@ namespace Game.Tests
             Assert.NotSame(app, second);
             Assert.Equal(0.25f, second.musicVolume);
             Assert.Equal(ConfigIds.playerChr_5, Util.playerCharacter.id);
+            Assert.DoesNotContain("slot3Marker", second.unlockedItemIds);
 
             second.LoadDataAndStartStage(3);
-            Assert.Contains(ConfigIds.item_hammer, second.unlockedItemIds);
+            Assert.Contains("slot3Marker", second.unlockedItemIds);
             Assert.Equal(ConfigIds.playerChr_5, Util.playerCharacter.id);
         }
 
