@@ -885,6 +885,30 @@ namespace GameCore
             return SpawnAnimEffect(model, animName, getPosition, localScale);
         }
 
+        /// <summary>播放一次动画的特效, 跟随 getPosition, 动画结束或位置为 null 时回收</summary>
+        public static Transform SpawnAnimEffect(Transform prefab, string animName, Func<Vector3?> getPosition, Vector3 localScale)
+        {
+            if (prefab == null) return null;
+            var effTsm = prefab.Spawn();
+            effTsm.position = getPosition?.Invoke() ?? effTsm.position;
+            var effModel = effTsm.GetOrAddComponent<Model>();
+            effModel.localScale = localScale;
+            effModel.PlayAnim(animName);
+            var dur = effModel.GetAnimDuration(animName);
+            float time = Time.time;
+            effTsm.SetUpdater("AutoRecycle", () =>
+            {
+                var pos = getPosition?.Invoke();
+                if (pos == null || Time.time - time >= dur)
+                {
+                    effTsm.Recycle();
+                    return;
+                }
+                effTsm.position = pos.Value;
+            });
+            return effTsm;
+        }
+
 		#endregion
 	}
 }
