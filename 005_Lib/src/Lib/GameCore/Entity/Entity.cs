@@ -12,7 +12,7 @@ namespace GameCore
     /// Entity is the base class for all game objects in the game.
     /// It is an unit of behaviour that can be attached to a GameObject in a scene.
     /// </summary>
-    public class Entity : AgsBehaviour, IUpdate, IFixedUpdate
+    public class Entity : AgsBehaviour, IUpdate, IFixedUpdate, IEntity
     {
         // Global index of all entities in the game.
         /// <summary>

@@ -195,6 +195,8 @@ namespace GameCore
         public Image bg2 =>
             this.FindChild(ref _bg2);
 
+        public static class BgStyle { public const int Default = 0, Reward = 1; }
+
         public int bgStyle
         {
             get => !bg.GetActiveSelf() ? 1 : 0;
