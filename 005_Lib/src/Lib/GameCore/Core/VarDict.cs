@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace GameCore
 {
@@ -12,7 +13,8 @@ namespace GameCore
 
         public event Action<string, VarBase> onCreateVar;
 
-        public Dictionary<string, VarBase> GetAll() => dict;
+        // copies: a var's listeners may create vars while the caller goes through them
+        public KeyValuePair<string, VarBase>[] GetAll() => dict.ToArray();
 
         public VarBase GetVar(string id) => id != null && dict.TryGetValue(id, out var v) ? v : null;
 
@@ -34,7 +36,7 @@ namespace GameCore
 
         public void SetValuesToInitial()
         {
-            foreach (var v in dict.Values)
+            foreach (var v in dict.Values.ToArray())
                 v.SetToInitial();
         }
 
