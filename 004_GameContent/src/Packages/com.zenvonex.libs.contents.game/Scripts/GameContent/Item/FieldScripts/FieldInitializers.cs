@@ -1,0 +1,389 @@
+using System.Collections.Generic;
+using GameCore;
+using UnityEngine;
+
+namespace GameContent
+{
+	public static partial class FieldScripts
+	{
+		private sealed class FieldInitializers
+		{
+			internal static readonly FieldInitializers Instance = new FieldInitializers();
+
+			readonly FieldScriptHandlers handlers = new FieldScriptHandlers();
+			readonly an an = new an();
+
+			internal void InitContinueRecoverArmorCount(InitFieldContext ctx) { }
+			internal void InitContinueRecoverArmorCountPercent(InitFieldContext ctx) { }
+			internal void InitIncrMpPercentOnTakeDamage(InitFieldContext ctx) { }
+			internal void InitAttackWithMaster(InitFieldContext ctx) { }
+			internal void InitFollowMasterTarget(InitFieldContext ctx) => InitField13(ctx);
+			internal void InitParrySplitCount(InitFieldContext ctx) => InitField14(ctx);
+			internal void InitParryExplodeRange(InitFieldContext ctx) => InitField15(ctx);
+			internal void InitParryProjectileExplodePower(InitFieldContext ctx) => InitField16(ctx);
+			internal void InitItemIdsOnParry(InitFieldContext ctx) => InitField17(ctx);
+			internal void InitTrapsDieOnAttack(InitFieldContext ctx) => InitField18(ctx);
+			internal void InitExplosionRadiusOnTrapDestroy(InitFieldContext ctx) => InitField19(ctx);
+			internal void InitApplyBuffIdsOnSubCharacterArg0Hit(InitFieldContext ctx) => InitField20(ctx);
+			internal void InitSubCharacterInitialGainItemIds(InitFieldContext ctx) => InitField21(ctx);
+			internal void InitInitialAddBuffArg0AndSetDuration(InitFieldContext ctx) => InitField22(ctx);
+			internal void InitCreateSubCharacterOnMove(InitFieldContext ctx) => InitField23(ctx);
+			internal void InitCreateSubCharacterOnAttack(InitFieldContext ctx) => InitField24(ctx);
+			internal void InitCreateSubCharacterOnDash(InitFieldContext ctx) => InitField25(ctx);
+			internal void InitSubCharacterArg0MaxCount(InitFieldContext ctx) => InitField26(ctx);
+			internal void InitExtendDurationOfBuffArg1OfSubCharacterArg0(InitFieldContext ctx) => InitField27(ctx);
+			internal void InitItemIdsOnBuffTimeEnd(InitFieldContext ctx) => InitField28(ctx);
+			internal void InitGainItemIdsOnPickupArg0ReachArg1Count(InitFieldContext ctx) => InitField29(ctx);
+			internal void InitEveryArg0AttacksGainItemIds(InitFieldContext ctx) => InitField30(ctx);
+			internal void InitRemoveThisBuffByPercentOnBattleStart(InitFieldContext ctx) => InitField32(ctx);
+			internal void InitRemoveThisBuffOnAttack(InitFieldContext ctx) => InitField34(ctx);
+			internal void InitGainItemIdsInArg0ChanceOnCritDamage(InitFieldContext ctx) => InitField38(ctx);
+			internal void InitItemIdsOnStandArg0Seconds(InitFieldContext ctx) => InitField39(ctx);
+			internal void InitMostFarCritRate(InitFieldContext ctx) => InitField40(ctx);
+			internal void InitMostNearCritRate(InitFieldContext ctx) => InitField42(ctx);
+			internal void InitMostFarCritDamageMultiplier(InitFieldContext ctx) => InitField43(ctx);
+			internal void InitAdditionalCritDamageByDistance(InitFieldContext ctx) => InitField44(ctx);
+			internal void InitAdditionalCritRateByDistance(InitFieldContext ctx) => InitField46(ctx);
+			internal void InitAvoidanceRate(InitFieldContext ctx) => InitField47(ctx);
+			internal void InitAttackArg0ChanceGainItemIds(InitFieldContext ctx) => InitField49(ctx);
+			internal void InitItemEfficiency(InitFieldContext ctx) => InitField50(ctx);
+			internal void InitRandomWeightMultiplyArg0Item(InitFieldContext ctx) => InitField55(ctx);
+			internal void InitChangeLinkedItemsResonanceIdToFirstOne(InitFieldContext ctx) => InitField56(ctx);
+			internal void InitChangeLinkedItemsResonanceIdToWeapon(InitFieldContext ctx) => InitField57(ctx);
+			internal void InitChangeNearbyItemsResonanceIdToMostOne(InitFieldContext ctx) => InitField58(ctx);
+			internal void InitChangeNearbyItemsResonanceIdToConnectedOne(InitFieldContext ctx) => InitField59(ctx);
+			internal void InitIncrDamageBasedOnArg0(InitFieldContext ctx) => InitField60(ctx);
+			internal void InitRangeAttackHitRateFalloff(InitFieldContext ctx) => InitField61(ctx);
+			internal void InitDisallowMonsterDropMoney(InitFieldContext ctx) => InitField63(ctx);
+			internal void InitDisallowBattleEndMoneyReward(InitFieldContext ctx) => InitField69(ctx);
+			internal void InitEnchantAroundItemIds(InitFieldContext ctx) => OnConnectSubItemEnchant(ctx);
+			internal void InitEnchantItemIdsOnSeal(InitFieldContext ctx) => OnSealSlotConnectItemEnchant(ctx);
+			internal void InitEnchantOnSealActive(InitFieldContext ctx) => OnConnectEmptyWithAdjEnchant(ctx);
+			internal void InitEnchantLinkedItemIds(InitFieldContext ctx) => OnSealSlotConnectParentItemEnchant(ctx);
+			internal void InitEnchantItemIds(InitFieldContext ctx) => OnSealSlotConnectParentEnchant(ctx);
+			internal void InitItemIdAtBattleStart(InitFieldContext ctx) => OnTakeSacrifice_EnterBattle(ctx);
+			internal void InitItemIdAtInStage1(InitFieldContext ctx) => OnTakeSacrificeOnStageStart(ctx);
+			internal void InitAmmoCost(InitFieldContext ctx) => OnTakeSubItem(ctx);
+			internal void InitDropItemIdsOnHit(InitFieldContext ctx) => OnDropEmitProjectile(ctx);
+			internal void InitRemoveItemsOnEmitProjectile(InitFieldContext ctx) => OnConsumeItemAfterDone(ctx);
+			internal void InitImmuneKnockback(InitFieldContext ctx) => OnTakeAttackNoImpact(ctx);
+			internal void InitIgnoreInvincibleOnApplyDamage(InitFieldContext ctx) => OnTakenAttackIgnoreInvincible(ctx);
+			internal void InitHurtSoundIds(InitFieldContext ctx) => OnPlaySoundAfterTakenAttack(ctx);
+			internal void InitDieSoundIds(InitFieldContext ctx) => OnPlaySoundOnDestroyed(ctx);
+			internal void InitReflectProjectileOnAttack(InitFieldContext ctx) => OnDestroyEmitProjectile(ctx);
+			internal void InitEnableMonsterBoostSystem(InitFieldContext ctx) => ctx.character.MaxHpPlusMonsterHpAndAtkPlusMonsterAtk();
+			internal void InitMaxHp(InitFieldContext ctx) => OnChangeHPChangeEquippedField(ctx);
+			internal void InitOnlyAllowedPowerupFields(InitFieldContext ctx) => ctx.equippedField.BanMove();
+			internal void InitDisallowPowerupFields(InitFieldContext ctx) => DisallowPowerupEquippedItemsDefinedByItemPool(ctx);
+			internal void InitRemoveThisItemOnCloseShop(InitFieldContext ctx) => RemoveOwnerItemWhenOpenShop(ctx);
+			internal void InitExhaustionBasedOnDistanceFromItemId(InitFieldContext ctx) => TimeExhaustionWhenEquip(ctx);
+			internal void InitHalveBasedOnDistanceFromItemId(InitFieldContext ctx) => HalfCooldownWhenEquip(ctx);
+			internal void InitPowerupBasedOnDistanceFromItemId(InitFieldContext ctx) => PowerupWhenEquip(ctx);
+			internal void InitBoostBasedOnDistanceFromItemId(InitFieldContext ctx) => BoostWhenEquip(ctx);
+			internal void InitPowerupBasedOnHasEnchantmentItemCount(InitFieldContext ctx) => ctx.equippedField.MultiPowerupPerBagItemInGroup();
+			internal void InitBoostBasedOnHasEnchantmentItemCount(InitFieldContext ctx) => ctx.equippedField.MultiBoostPerBagItemInGroup();
+			internal void InitPowerupBasedOnInventoryResonanceItemCount(InitFieldContext ctx) => ctx.equippedField.MultiPowerupPerBagItemInteractWithRefinementRuneInGroup();
+			internal void InitBoostBasedOnInventoryResonanceItemCount(InitFieldContext ctx) => ctx.equippedField.MultiBoostPerBagItemInteractWithRefinementRuneInGroup();
+			internal void InitPowerupBasedOnEmptySlotCount(InitFieldContext ctx) => ctx.equippedField.MultiPowerupPerEmptyInventoryGridInAllDepth();
+			internal void InitUpgradeStarByDestroyLinkedItem(InitFieldContext ctx) => MoveItemToOtherIfSettle(ctx);
+			internal void InitUpgradeStarLinkedItemOnBattleEnd(InitFieldContext ctx) => UpgradeStarIfExistAdjacentTheSameItem(ctx);
+			internal void InitUpgradeStarOnBattleEnd(InitFieldContext ctx) => UpgradeStarIfEquipped(ctx);
+			internal void InitBecomeItemIdOnUpgradeToFullStar(InitFieldContext ctx) => UnboundSingleItemWhenMaxStar(ctx);
+			internal void InitRewardItemIdsOnBattleEnd(InitFieldContext ctx) => DropItemsWhenSettle(ctx);
+			internal void InitDestroyOnBattleEnd(InitFieldContext ctx) => DestroySelfWhenSettle(ctx);
+			internal void InitRandomizeLinkedItemIdOnBattleEnd(InitFieldContext ctx) => ChangeItemRegardlessOfPoolWhenSettle(ctx);
+			internal void InitBecomeLinkedItemOnBattleEnd(InitFieldContext ctx) => ChangeItemWhenSettle(ctx);
+			internal void InitRemoveThisItemOnRestockShop(InitFieldContext ctx) => RemoveOwnerItemWhenBuy(ctx);
+			internal void InitRemoveThisItemOnOpenShop(InitFieldContext ctx) => RemoveOwnerItemWhenEnterOrCloseShop(ctx);
+			internal void InitDragAndDropToUseToUpgradeStarArg0(InitFieldContext ctx) => ctx.item.getDragAndDropToUseItemOptions = ctx.item.GetUpgradeStarActions(ctx.configFieldValue, ctx.GetGenericArgString(0));
+			internal void InitDragAndDropToUseToChangePorts(InitFieldContext ctx) => ctx.item.getDragAndDropToUseItemOptions = ctx.item.GetRotatePortActions();
+			internal void InitDragAndDropToUseToCopyToShop(InitFieldContext ctx) => CopyToShopWhenDragToIt(ctx);
+			internal void InitDecreaseHalfPriceItemIds(InitFieldContext ctx) => MarketAssisstant(ctx);
+			internal void InitIfHasEnchantId(InitFieldContext ctx) => CanApplySkillEquip(ctx);
+			internal void InitAddArg0BasedOnItemCount(InitFieldContext ctx) => AddStringListLengthForEquipped(ctx);
+			internal void InitHalveBasedOnItemCount(InitFieldContext ctx) => MultiplyHalfForEquipped(ctx);
+			internal void InitPowerupBasedOnItemCount(InitFieldContext ctx) => PowerupForEquipped(ctx);
+			internal void InitBoostBasedOnItemCount(InitFieldContext ctx) => BoostForEquipped(ctx);
+			internal void InitHalveBasedOnNearbyItemCount(InitFieldContext ctx) => PowerupForEquippedPool(ctx);
+			internal void InitPowerupBasedOnItemsSold(InitFieldContext ctx) => BoostForEquippedPool(ctx);
+			internal void InitBoostBasedOnItemsSold(InitFieldContext ctx) => PowerupForEquippedName(ctx);
+			internal void InitPowerupBasedOnLinkedToThisItemCount(InitFieldContext ctx) => BoostForEquippedName(ctx);
+			internal void InitBoostBasedOnLinkedToThisItemCount(InitFieldContext ctx) => PowerupForChildPool(ctx);
+			internal void InitPowerupBasedOnLinkedItemTotalStarCount(InitFieldContext ctx) => BoostForChildPool(ctx);
+			internal void InitBoostBasedOnLinkedItemTotalStarCount(InitFieldContext ctx) => MultiplyForEnemyStar(ctx);
+			internal void InitPowerupBasedOnLinkedItemTotalPrice(InitFieldContext ctx) => MultiplyForSameStarItem(ctx);
+			internal void InitPowerupBasedOnSurroundingItemsTotalPrice(InitFieldContext ctx) => MultiplyForPriceHundreds(ctx);
+			internal void InitPowerupBasedOnSurroundingItemCount(InitFieldContext ctx) => BoostForPriceHundreds(ctx);
+			internal void InitBoostBasedOnSurroundingItemCount(InitFieldContext ctx) => MultiplyOneForLowPrice(ctx);
+			internal void InitBoostBasedOnLinkedItemTotalPrice(InitFieldContext ctx) => PowerupForParentPool(ctx);
+			internal void InitPowerupBasedOnLinkedItemCount(InitFieldContext ctx) => BoostForParentPool(ctx);
+			internal void InitBoostBasedOnLinkedItemCount(InitFieldContext ctx) => PowerupForSharedStringListItem(ctx);
+			internal void InitPowerupBasedOnBuyItemCount(InitFieldContext ctx) => BoostForSharedStringListItem(ctx);
+			internal void InitBoostBasedOnBuyItemCount(InitFieldContext ctx) => PowerupForSharedVarItem(ctx);
+			internal void InitPowerupBasedOnSellItemCount(InitFieldContext ctx) => BoostForSharedVarItem(ctx);
+			internal void InitProjectileMuzzleSwingRotate(InitFieldContext ctx) => DoubleSubProjectile(ctx);
+			internal void InitProjectileRandomWarp(InitFieldContext ctx) => WarpForProjectileEachRange(ctx);
+			internal void InitPercentPowerupAllFields(InitFieldContext ctx) => PowerupForPassedVelocitySpeed(ctx);
+			internal void InitProjectileSlowFast(InitFieldContext ctx) => MultiplyOscillationVelocity(ctx);
+			internal void InitProjectileSplitCrossCount(InitFieldContext ctx) => DoubleTriangleProjectile(ctx);
+			internal void InitProjectileFivePointedStar(InitFieldContext ctx) => DoubleSquareProjectile(ctx);
+			internal void InitProjectileSpiralFly(InitFieldContext ctx) => DoubleSwirlProjectile(ctx);
+			internal void InitProjectileSurroundQuadrangle(InitFieldContext ctx) => DoubleSpiralProjectile(ctx);
+			internal void InitProjectileBecomeSlowSpeed(InitFieldContext ctx) => DampenProjectileVelocity(ctx);
+			internal void InitProjectileSplitCount(InitFieldContext ctx) => MultiplySubProjectile(ctx);
+			internal void InitEncirclingStrength(InitFieldContext ctx) => RotateForSubProjectile(ctx);
+			internal void InitEnemyAddItemId(InitFieldContext ctx) => RearpawnEnemiesToSomeValue(ctx);
+			internal void InitEnemyMobExtraCount(InitFieldContext ctx) => AddMobMaxExisting(ctx);
+			internal void InitDashDistance(InitFieldContext ctx) => IncreaseDashDistance(ctx);
+			internal void InitDashSpeed(InitFieldContext ctx) => IncreaseDashSpeed(ctx);
+			internal void InitDashDuration(InitFieldContext ctx) => IncreaseDashDuration(ctx);
+			internal void InitDashReadyDuration(InitFieldContext ctx) => DecreaseReadyDuration(ctx);
+			internal void InitDashCooldownSpeed(InitFieldContext ctx) => IncreaseCooldownSpeed(ctx);
+			internal void InitDashIsWarp(InitFieldContext ctx) => EnableWarpDash(ctx);
+			internal void InitDashBackswingDuration(InitFieldContext ctx) => IncreaseBackswingDuration(ctx);
+			internal void InitDashSoundId(InitFieldContext ctx) => ChangeDashSoundId(ctx);
+			internal void InitInvincibleOnDashPerform(InitFieldContext ctx) => ReflectTakeDamageOnlyDash(ctx);
+			internal void InitTakeDamageOnApplyDamage(InitFieldContext ctx) => AddTakeDamageOnNormalAttack(ctx);
+			internal void InitDecreaseHpOnKill_remain1Hp(InitFieldContext ctx) => DecreaseHpOnKill(ctx);
+			internal void InitDecreaseHpOnKill(InitFieldContext ctx) => DecreaseHpOnNormalAttack(ctx);
+			internal void InitSmStateId(InitFieldContext ctx) => ApplyBuffByString(ctx);
+			internal void InitReduceTakeDamageByPercent(InitFieldContext ctx) => handlers.Init_damageSpellValueReducation_DamageReducation(ctx);
+			internal void InitIncreaseTakeDamageByPercent(InitFieldContext ctx) => handlers.Init_damageSpellValueIncrease_DamageIncrease(ctx);
+			internal void InitHealTargetOnApplyDamage(InitFieldContext ctx) => handlers.Init_damageSpellValueConvertToHeal_Convert(ctx);
+			internal void InitProjectileFlySpeed(InitFieldContext ctx) => handlers.Init_attackArgsChangeToProjectileSpellValueFlyFaster_FlyFaster(ctx);
+			internal void InitProjectileSnakeAmplitude(InitFieldContext ctx) => handlers.Init_projectileSpellValueWave_Wave(ctx);
+			internal void InitProjectileTrackingAmplitude(InitFieldContext ctx) => handlers.Init_projectileSpellValueTowardsCharacterTarget_Towards(ctx);
+			internal void InitProjectileReflectCount(InitFieldContext ctx) => handlers.Init_reflect_Reflect(ctx);
+			internal void InitCreateEntityIdsOnDash(InitFieldContext ctx) => handlers.Init_dashEndCreateEntities_Create(ctx);
+			internal void InitProjectilePenetrationCount(InitFieldContext ctx) => handlers.Init_penetration_Penetration(ctx);
+			internal void InitAddBuffsBasedOnProjectilePenetrationCount(InitFieldContext ctx) => handlers.Init_penetrationBuffObtain_Obtain(ctx);
+			internal void InitLightningTrajectoryAmplitude(InitFieldContext ctx) => handlers.Init_projectileSpellValueZigzag_Zigzag(ctx);
+			internal void InitPickupRange(InitFieldContext ctx) => handlers.Init_itemPickupRadius_SyncRadius(ctx);
+			internal void InitProjectileSpiralAmplitude(InitFieldContext ctx) => handlers.Init_projectileSpellValueCurve_Curve(ctx);
+			internal void InitIsInvincible(InitFieldContext ctx) => handlers.Init_invincible_Invincible(ctx);
+			internal void InitProjectileKnockbackForce(InitFieldContext ctx) => handlers.Init_projectileKnockback_Knockback(ctx);
+			internal void InitPenetrationExtraDamageRate(InitFieldContext ctx) => handlers.Init_penetrationDamageIncrease_Increase(ctx);
+			internal void InitReflectDamageModifier(InitFieldContext ctx) => handlers.Init_reflectDamageDecay_Decay(ctx);
+			internal void InitParryProjectileCritRate(InitFieldContext ctx) => handlers.Init_parryCriticalRate_Critical(ctx);
+			internal void InitSpawnUnitUponDeath(InitFieldContext ctx) => handlers.Init_dieCreateEntities_Create(ctx);
+			internal void InitProjectileAngle(InitFieldContext ctx) => handlers.Init_attackArgsChangeToProjectileSpellValueAngle_Angle(ctx);
+			internal void InitServantIds(InitFieldContext ctx) => handlers.Init_summon_SyncSub(ctx);
+			internal void InitServantRegenSpeed(InitFieldContext ctx) => handlers.Init_summon_BindNewCharactersToCustomPool(ctx);
+			internal void InitContinuousTakePercentDamageFromBuffApplier(InitFieldContext ctx) => handlers.Init_dot_DOT(ctx);
+			internal void InitContinuousHealthReduction(InitFieldContext ctx) => handlers.Init_damageOverTime_Damage(ctx);
+			internal void InitContinuousHealthRecovery(InitFieldContext ctx) => handlers.Init_heal_Heal(ctx);
+			internal void InitPercentHealthReductionOverTime(InitFieldContext ctx) => handlers.Init_envObjDot_DOT(ctx);
+			internal void InitPercentHealthReductionOverTime_atLeastRemain1Hp(InitFieldContext ctx) => handlers.Init_hPLoss_Loss(ctx);
+			internal void InitHealthReductionOverTime_atLeastRemain1Hp(InitFieldContext ctx) => handlers.Init_lost_Lost(ctx);
+			internal void InitPercentHealthReductionOverTimeHideEffect(InitFieldContext ctx) => handlers.Init_hitRateLoss_Loss(ctx);
+			internal void InitPercentHealthRecoveryOverTime(InitFieldContext ctx) => handlers.Init_hitRateHeal_Heal(ctx);
+			internal void InitPercentSpellEnergyRecoveryOverTime(InitFieldContext ctx) => handlers.Init_hitRateManaRestore_Restore(ctx);
+			internal void InitReduceHealingPercent(InitFieldContext ctx) => handlers.Init_debuffHealth_Health(ctx);
+			internal void InitImmuneToNegativeStatus(InitFieldContext ctx) => handlers.Init_debuffHealth_Immune(ctx);
+			internal void InitCriticalHealthRecoveryPercent(InitFieldContext ctx) => handlers.Init_nearDeath_Sustain(ctx);
+			internal void InitCriticalHealthRecovery(InitFieldContext ctx) => handlers.Init_nearDeathByBuffValue_Sustain(ctx);
+			internal void InitCannotAttack(InitFieldContext ctx) => handlers.Init_disableAttack_Disable(ctx);
+			internal void InitExtraChipsFromEnemyKill(InitFieldContext ctx) => handlers.Init_killRewards_DropMoney(ctx);
+			internal void InitDropItemsInArg0PercentOnKillEnemy(InitFieldContext ctx) => handlers.Init_killRewardsItem_Reward(ctx);
+			internal void InitReduceStatusDurationSecondsOnKill(InitFieldContext ctx) => handlers.Init_killRewardsBuffObtain_Obtain(ctx);
+			internal void InitProjectileAccuracy(InitFieldContext ctx) => handlers.Init_attackArgsInaccuracyMissSpellValue_Miss(ctx);
+			internal void InitIncreaseNegativeStatusDurationPercent(InitFieldContext ctx) => handlers.Init_applyBuffTarget_Apply(ctx);
+			internal void InitDoubleDamageTakenChance(InitFieldContext ctx) => handlers.Init_takeDamageChanceDouble_Double(ctx);
+			internal void InitDamageToHealthConversionPercent(InitFieldContext ctx) => handlers.Init_takeDamageConvertToHeal_Convert(ctx);
+			internal void InitStatusIdOnDamage(InitFieldContext ctx) => EfSurgeOfSwallow(ctx);
+			internal void InitStatusIdAtBattleStart(InitFieldContext ctx) => EfBattleStartApplyBuff(ctx);
+			internal void InitPurifyStatusesAtBattleStart(InitFieldContext ctx) => EfConvertDebuffToBuff(ctx);
+			internal void InitEnemyMobSpawnRateMultiplier(InitFieldContext ctx) => EfMobMaxExistingCountPlus(ctx);
+			internal void InitFreeShopItemCount(InitFieldContext ctx) => EfFreeItemPrice(ctx);
+			internal void InitShopWillAppearLowestStarItemsInInventory(InitFieldContext ctx) => EfFreeStarUpgradePrice(ctx);
+			internal void InitProjectilesFiredOnDamage(InitFieldContext ctx) => EfKillingSpawnBullet(ctx);
+			internal void InitExtraGainPer100Chips(InitFieldContext ctx) => EfCountToMoney(ctx);
+			internal void InitItemIdOnDamage(InitFieldContext ctx) => EfSurgeOfHp(ctx);
+			internal void InitEquivalentItemsOnDamage(InitFieldContext ctx) => EfSurgeItem(ctx);
+			internal void InitContinueConsumeMoney10AndGainArmor(InitFieldContext ctx) => EfAbsorbArmour(ctx);
+			internal void InitAddMoneyInterestOnBattleEnd(InitFieldContext ctx) => EfDefenseGainOnStageClear(ctx);
+			internal void InitProjectileRainCount(InitFieldContext ctx)
+			{
+				var s = new CircleAttackScope { self = ctx.character, va = ctx.numberVar, targetPositions = new List<Vector3>(), targetedColliders = new HashSet<Collider>() };
+				s.va.Listen(s.self.onInjectAttackPrepare, s.BeforeAttack);
+				s.va.Listen(s.self.onInjectAttackPerform, s.AfterAttack);
+			}
+			internal void InitAttackChargeTime(InitFieldContext ctx) => EfBulletPrepareDurationPlus(ctx);
+			internal void InitAttackSustainDuration(InitFieldContext ctx) => EfBulletPerformSustainDurationPlus(ctx);
+			internal void InitAttackSustainInterval(InitFieldContext ctx) => EfBulletPerformSustainIntervalPlus(ctx);
+			internal void InitLeechOnKill(InitFieldContext ctx) => EfLifeStealOnKill(ctx);
+			internal void InitLeech(InitFieldContext ctx) => EfLifeStealOnApplyCountGe1(ctx);
+			internal void InitLeechPercent(InitFieldContext ctx) => EfLifeStealOnApplyPropDamage(ctx);
+			internal void InitMasterLeechEfficiency(InitFieldContext ctx) => EfLifeStealOnApplyByOppositePropDamage(ctx);
+			internal void InitIsSnakeFormation(InitFieldContext ctx) => EfLifeStealOnApplyByOppositePropDamageAlways(ctx);
+			internal void InitRoamInViewOfTarget(InitFieldContext ctx) => ctx.numberVar.Listen(ctx.character.onProcessGetFollowPosition, new EnemyMoveToScope { self = ctx.character }.MoveTo);
+			internal void InitConstantDamageOverTime(InitFieldContext ctx) => EfIntervalTakeDamage(ctx);
+			internal void InitUmbilicalCableEfficiency(InitFieldContext ctx) => EfUmbilicalCordLifeDrain(ctx);
+			internal void InitApplyStatusIdOnHit(InitFieldContext ctx) => EfApplyBuffsOnApplyDamage(ctx);
+			internal void InitApplyStatusIdOnAttackerUponDamage(InitFieldContext ctx) => EfApplyBuffsOnTakeDamage(ctx);
+			internal void InitCreateEntityIdOnTakeDamage(InitFieldContext ctx) => EfCreateEntitiesOnTakeDamage(ctx);
+			internal void InitRotateMuzzleSpeedAroundCenter(InitFieldContext ctx) => EfEmitSubCharacter(ctx);
+			internal void InitEscapeFromTarget(InitFieldContext ctx) => EfJumpToRandomPosition(ctx);
+			internal void InitStatusIdOnCriticalHealth(InitFieldContext ctx) => EfWeaponBoostByNearDeath(ctx);
+			internal void InitIncreaseDamageToGruntPercent(InitFieldContext ctx) => EfCollisionDamagePlusByEnemy(ctx);
+			internal void InitCollisionDamage(InitFieldContext ctx) => EfCollisionDamagePlus(ctx);
+			internal void InitSpawnServantInBattle(InitFieldContext ctx) => EfBattleStartEmitSubCharacter(ctx);
+			internal void InitOrbitMaster(InitFieldContext ctx) => EfFollowByCircle(ctx);
+			internal void InitColliderScale(InitFieldContext ctx) => EfEnlargeByPropertyPlus(ctx);
+			internal void InitKillMobTurnToServant(InitFieldContext ctx) => air(ctx);
+			internal void InitServantModelEffectIds(InitFieldContext ctx) => ait(ctx);
+			internal void InitServantAtk(InitFieldContext ctx) => aiu(ctx);
+			internal void InitServantAvoidanceRate(InitFieldContext ctx) => aiv(ctx);
+			internal void InitServantMaxHp(InitFieldContext ctx) => aiw(ctx);
+			internal void InitServantCritRate(InitFieldContext ctx) => aix(ctx);
+			internal void InitServantCritDamageExtraMul(InitFieldContext ctx) => aiy(ctx);
+			internal void InitServantDeathExplosionRadius(InitFieldContext ctx) => aiz(ctx);
+			internal void InitApplyBuffIdsOnServantHit(InitFieldContext ctx) => aja(ctx);
+			internal void InitMasterAddBuffIdsOnServantDeath(InitFieldContext ctx) => ajb(ctx);
+			internal void InitMasterAddItemIdsOnDie(InitFieldContext ctx) => ajc(ctx);
+			internal void InitMasterAddItemIdsOnKill(InitFieldContext ctx) => ajd(ctx);
+			internal void InitMasterAddItemIdSameCountWithAppliedDamage(InitFieldContext ctx) => aje(ctx);
+			internal void InitDisablePeerIds(InitFieldContext ctx)
+			{
+				var s = new PeerVisibilityScope { self = ctx.character, va = ctx.groupedStringListVar };
+				s.va.onChanged.AddListener(s.OnValueChanged);
+				s.va.Listen(s.self.onCreatedPeer, s.OnPeerJoined);
+			}
+			internal void InitServantsAddBuffIdsOnServantDeath(InitFieldContext ctx) => ajg(ctx);
+			internal void InitApplyBuffToAttackerOnServentTakeDamage(InitFieldContext ctx) => ajh(ctx);
+			internal void InitServantLeechForMasterOnKill(InitFieldContext ctx) => aji(ctx);
+			internal void InitServantGainItemIdsOnKill(InitFieldContext ctx) => ajj(ctx);
+			internal void InitMasterGainItemIdsOnServantKill(InitFieldContext ctx) => ajk(ctx);
+			internal void InitServantLeech(InitFieldContext ctx) => ajl(ctx);
+			internal void InitContinuousHealing(InitFieldContext ctx) => ajm(ctx);
+			internal void InitExplosionDamageAfterHealing(InitFieldContext ctx) => ajn(ctx);
+			internal void InitContinueAddItemId(InitFieldContext ctx) => ajo(ctx);
+			internal void InitItemIdsOnBuy(InitFieldContext ctx) => ajp(ctx);
+			internal void InitContinueRemoveItemId(InitFieldContext ctx) => ajq(ctx);
+			internal void InitRandomTeleportChanceOnDamage(InitFieldContext ctx) => ajr(ctx);
+			internal void InitApplyBuffToServantsOverTime(InitFieldContext ctx) => ajs(ctx);
+			internal void InitItemIdAfterHealing(InitFieldContext ctx) => ajt(ctx);
+			internal void InitChainAttackDamageModifier(InitFieldContext ctx) => aju(ctx);
+			internal void InitPersistentSpawnItemId(InitFieldContext ctx) => ajv(ctx);
+			internal void InitDropItemIdUponBattleDeath(InitFieldContext ctx) => ajw(ctx);
+			internal void InitServantsDieWithMaster(InitFieldContext ctx) => ajx(ctx);
+			internal void InitExplosionRadiusOnKill(InitFieldContext ctx) => ajz(ctx);
+			internal void InitExplosionRadiusOnHit(InitFieldContext ctx) => aka(ctx);
+			internal void InitApplyStatusIdAfterExplosion(InitFieldContext ctx) => akb(ctx);
+			internal void InitProjectilesShotFromKilledTarget(InitFieldContext ctx) => akc(ctx);
+			internal void InitExplosionRadiusOnProjectileDestroy(InitFieldContext ctx) => akd(ctx);
+			internal void InitProjectileSplashFireballRange(InitFieldContext ctx) => ake(ctx);
+			internal void InitChanceToDoubleDamage(InitFieldContext ctx) => an.DoubleDamageChance(ctx);
+			internal void InitArg0ConvertToArg1CountOnSettle(InitFieldContext ctx) => an.ConvertItemsOnSettle(ctx);
+			internal void InitEnableLostMoneySystem(InitFieldContext ctx) => an.TrackLostMoney(ctx);
+			internal void InitSpellEnergyRecoveryAtBattleEnd(InitFieldContext ctx) => an.RestoreMpOnBattleEnd(ctx);
+			internal void InitPercentSpellEnergyRecoveryAtBattleEnd(InitFieldContext ctx) => an.RestoreMpRatioOnBattleEnd(ctx);
+			internal void InitPercentSpellEnergyRecoveryAtBattleStart(InitFieldContext ctx) => an.RestoreMpRatioOnBattleStart(ctx);
+			internal void InitItemIdOnDash(InitFieldContext ctx) => an.AddItemsOnDashStart(ctx);
+			internal void InitItemIdAfterDash(InitFieldContext ctx) => an.AddItemsOnDashEnd(ctx);
+			internal void InitItemIdAfterCollideEnemy(InitFieldContext ctx) => an.AddItemsOnCollisionDamage(ctx);
+			internal void InitStaminaRecoverSpeed(InitFieldContext ctx) => an.RegenerateStamina(ctx);
+			internal void InitItemIdOnFirstHit(InitFieldContext ctx) => an.AddItemsOnFirstMonsterHit(ctx);
+			internal void InitItemIdOnKillingArg0Enemy(InitFieldContext ctx) => an.AddItemsOnKillMarkedTarget(ctx);
+			internal void InitExplodeOnKillingArg0Enemy(InitFieldContext ctx) => an.ExplodeOnKillMarkedTarget(ctx);
+			internal void InitItemIdOnStatusArg0ReachingArg1(InitFieldContext ctx) => an.AddItemsOnBuffCountReached(ctx);
+			internal void InitItemIdOnComboGEArg0(InitFieldContext ctx) => an.AddItemsOnComboReached(ctx);
+			internal void InitItemIdOnEveryComboArg0(InitFieldContext ctx) => an.AddItemsEveryComboStep(ctx);
+			internal void InitChanceToApplyStatusArg0(InitFieldContext ctx) => an.ApplyBuffChanceOnDamage(ctx);
+			internal void InitChainAttackCountForArg0(InitFieldContext ctx) => ctx.numberVar.Listen(ctx.character.onProcessProjectileHit, new ChainHitScope { arg0 = ctx.GetGenericArgString(0), self = ctx.character, va = ctx.numberVar }.OnProjectileHit);
+			internal void InitItemIdPerEnemyKilledArg0(InitFieldContext ctx) => an.AddItemsEveryKills(ctx);
+			internal void InitSpreadStatusArg1RangeOnHitArg0(InitFieldContext ctx) => ctx.numberVar.Listen(ctx.character.onProjectileHit, new HitBuffScope { arg0 = ctx.GetGenericArgString(0), arg1 = ctx.GetGenericArgString(1), self = ctx.character, va = ctx.numberVar, enemies = new List<Character>() }.OnProjectileHit);
+			internal void InitSpreadBuffRangeOnHitArg0(InitFieldContext ctx) => ctx.numberVar.Listen(ctx.character.onProjectileHit, new HitSelfBuffScope { arg0 = ctx.GetGenericArgString(0), self = ctx.character, va = ctx.numberVar, enemies = new List<Character>() }.OnProjectileHit);
+			internal void InitAdditionalDamagePercentToTargetWithArg0(InitFieldContext ctx) => an.BonusDamagePerTargetItemOnApply(ctx);
+			internal void InitExtendDurationOfStatusArg0Percent(InitFieldContext ctx) => an.ExtendBuffDuration(ctx);
+			internal void InitMaxStatusArg0(InitFieldContext ctx) => an.IncreaseBuffMaxCount(ctx);
+			internal void InitApplyStatusArg1ToTargetsInRangeArg0OnDamage(InitFieldContext ctx) => an.SpreadBuffOnTakeDamage(ctx);
+			internal void InitItemIdEveryArg0Seconds(InitFieldContext ctx) => an.AddItemsOnInterval(ctx);
+			internal void InitItemIdPeriodicallyEveryArg0Seconds(InitFieldContext ctx) => an.AddItemsOnIntervalSecondary(ctx);
+			internal void InitSpellEnergyRecoveryPeriodicallyEveryArg0Seconds(InitFieldContext ctx) => an.RestoreMpOnInterval(ctx);
+			internal void InitSustainRandomPlaceDropSupplyItem(InitFieldContext ctx)
+			{
+				var s = new DropAroundScope { self = ctx.character, va = ctx.groupedStringListVar };
+				s.va.IntervalUpdate(s.self, 1, false, s.DropAround);
+				s.va.Listen(s.self.onBattleEnd, s.ClearDroppedItems);
+			}
+			internal void InitSustainRandomPlaceDropSupplyBox(InitFieldContext ctx) => an.SpawnSupplyBoxes(ctx);
+			internal void InitIsSupplyBox(InitFieldContext ctx)
+			{
+				var s = new SupplyBoxScope { self = ctx.character, enemies = new List<Character>() };
+				var va = ctx.numberVar;
+				va.Listen(s.self.onProcessTakeDamage, s.OnDamaged);
+				va.Listen(s.self.onDie, s.DropAll);
+				va.IntervalUpdate(s.self, 1, false, s.TakeSelfDamage);
+			}
+			internal void InitEnableMpBankSystem(InitFieldContext ctx) => an.ConvertToMpOnAttack(ctx);
+			internal void InitApplyImpactToSurroundingEnemiesOnTakeDamage(InitFieldContext ctx) => ctx.numberVar.Listen(ctx.character.onTakeDamage, new ImpactOnDamagedScope { self = ctx.character, va = ctx.numberVar, enemies = new List<Character>() }.OnDamaged);
+			internal void InitAdditionalDamagePercentBasedOnDistance(InitFieldContext ctx) => an.BonusDamageByRange(ctx);
+			internal void InitAdditionalDamagePercentBasedOnSpeed(InitFieldContext ctx) => an.BonusDamageBySpeed(ctx);
+			internal void InitMultiplyTargetArg0By(InitFieldContext ctx) => an.AmplifyTargetBuffOnHit(ctx);
+			internal void InitAdditionalDamagePercentBasedOnComboCount(InitFieldContext ctx) => an.BonusDamageByCombo(ctx);
+			internal void InitDashDamageRate(InitFieldContext ctx) => an.DashDamageBonus(ctx);
+			internal void InitDashCritDamageMul(InitFieldContext ctx) => an.DashCriticalDamageBonus(ctx);
+			internal void InitDashCritDamageRate(InitFieldContext ctx) => an.DashCriticalRateBonus(ctx);
+			internal void InitDashApplyBuff(InitFieldContext ctx) => an.DashApplyBuffs(ctx);
+			internal void InitDashProjectileImpact(InitFieldContext ctx) => an.DashProjectileHit(ctx);
+			internal void InitDashProjectileExplosion(InitFieldContext ctx) => an.DashExplosionOnFirstHit(ctx);
+			internal void InitDashProjectileSplit(InitFieldContext ctx) => an.DashSplitOnKill(ctx);
+			internal void InitAttackPerformSustainEmitCount(InitFieldContext ctx) => an.SustainEmitCount(ctx);
+			internal void InitBattleEndConsumeChipToRecoverHp(InitFieldContext ctx) => an.SettleMoneyToHp(ctx);
+			internal void InitCritRate(InitFieldContext ctx) => an.CriticalRate(ctx);
+			internal void InitIncrDamageBasedOnItemCount(InitFieldContext ctx) => an.DamagePerItemCount(ctx);
+			internal void InitCritDamageExtraMul(InitFieldContext ctx) => an.CriticalDamageMultiplier(ctx);
+			internal void InitIfCharacterIsId(InitFieldContext ctx) => an.RootInPoolCondition(ctx);
+			internal void InitIfWeaponIsId(InitFieldContext ctx) => an.WeaponInPoolCondition(ctx);
+			internal void InitIfLeftIsId(InitFieldContext ctx) => an.LeftNearbyInPoolCondition(ctx);
+			internal void InitIfRightIsId(InitFieldContext ctx) => an.RightNearbyInPoolCondition(ctx);
+			internal void InitIfUpIsId(InitFieldContext ctx) => an.UpNearbyInPoolCondition(ctx);
+			internal void InitIfDownIsId(InitFieldContext ctx) => an.DownNearbyInPoolCondition(ctx);
+			internal void InitIfLeftOrRightIsId(InitFieldContext ctx) => an.HorizontalNearbyInPoolCondition(ctx);
+			internal void InitIfUpOrDownIsId(InitFieldContext ctx) => an.VerticalNearbyInPoolCondition(ctx);
+			internal void InitIfItemIsId(InitFieldContext ctx) => an.InPoolCondition(ctx);
+			internal void InitIfSacrificeIsId(InitFieldContext ctx) => an.SacrificeInPoolCondition(ctx);
+			internal void InitIfNoAroundItemId(InitFieldContext ctx) => an.NoNearbyInPoolCondition(ctx);
+			internal void InitIfAnyAroundItemId(InitFieldContext ctx) => an.AnyNearbyInPoolCondition(ctx);
+			internal void InitIfAllAroundItemId(InitFieldContext ctx) => an.AllNearbyInPoolCondition(ctx);
+			internal void InitRewardItemIdOnBattleEnd(InitFieldContext ctx) => an.AddItemsOnBattleEnd(ctx);
+			internal void InitExtraDamageRateBasedOnTargetArg0Count(InitFieldContext ctx) => an.TargetItemCountProjectileDamage(ctx);
+			internal void InitApplyingArg0BuffCount(InitFieldContext ctx) => an.BuffCountInPool(ctx);
+			internal void InitAttackSpeed(InitFieldContext ctx) => an.AttackSpeed(ctx);
+			internal void InitNearDeathAttackSpeed(InitFieldContext ctx) => an.NearDeathAttackSpeed(ctx);
+			internal void InitAttackRange(InitFieldContext ctx) => an.AttackRange(ctx);
+			internal void InitAtk(InitFieldContext ctx) => an.Atk(ctx);
+			internal void InitIncrDamage(InitFieldContext ctx) => an.FlatDamage(ctx);
+			internal void InitIncrPercentDamage(InitFieldContext ctx) => an.MaxHpDamage(ctx);
+			internal void InitAtkBasedOnMaster(InitFieldContext ctx) => an.MasterWeaponAtk(ctx);
+			internal void InitEnableComboSystem(InitFieldContext ctx) => an.ComboCounter(ctx);
+			internal void InitAttackMpCost(InitFieldContext ctx) => an.MpCost(ctx);
+			internal void InitIsZeroAttackMpCost(InitFieldContext ctx) => an.NoMpCost(ctx);
+			internal void InitIncrDamageBasedOnCurMp(InitFieldContext ctx) => an.MpDamage(ctx);
+			internal void InitIncrDamageBasedOnTargetArg0Count(InitFieldContext ctx) => an.TargetItemCountDamage(ctx);
+			internal void InitIncrPercentDamageBasedOnTargetArg0Count(InitFieldContext ctx) => an.BonusDamagePerTargetItem(ctx);
+			internal void InitProjectileId(InitFieldContext ctx) { }
+			internal void InitOnDie_dropMoney(InitFieldContext ctx) { }
+			internal void InitOnDie_dropItems(InitFieldContext ctx) { }
+			internal void InitUseBossHpBar(InitFieldContext ctx)
+			{
+				var s = new BossHpBarScope { self = ctx.character, ctx = ctx };
+				var va = ctx.numberVar;
+				va.Listen(s.self.onInjectSpawnHpBarEffect, s.ShowBossHpBar);
+				va.Listen(s.self.onBuffsChanged, s.RefreshBuffs);
+				va.Listen(s.self.onDie, s.HideBossHpBar);
+			}
+			internal void InitProjectileEmitCount(InitFieldContext ctx)
+			{
+				var s = new MultiProjectileScope { va = ctx.numberVar, self = ctx.character };
+				s.va.Listen(s.self.onProcessNewAttackArgs, s.AddEmitCount);
+				s.va.Listen(s.self.onProcessAttack, s.ApplyDamageModifier);
+			}
+			internal void InitViewRange(InitFieldContext ctx) { }
+			internal void InitModelEffectIds(InitFieldContext ctx) { }
+			internal void InitBodyScale(InitFieldContext ctx) { }
+			internal void InitProjectileRadius(InitFieldContext ctx) { }
+		}
+	}
+}
