@@ -374,6 +374,7 @@ namespace GameCore
             GetOrCreateDict(ref _Scenario, dict =>
             {
                 dict.loadAllInfos = () => LoadAllAssetInfos(dict.categoryId)?
+                    .SelectManyOrEmpty(x => ScenarioDocData.Parse((x.asset as TextAsset)?.text, x.id).scenarios.Foreach(ScenarioCommandUtil.ResolveNameRef))
                     .Select(sce => new AssetInfo
                     {
                         id = sce.id,
@@ -984,8 +985,8 @@ namespace GameCore
             else if (ext == ".ldtk")
             {
                 var prefab = new LdtkLoader(
-                    fileContent: File.ReadAllText(filePath),
-                    getTextureFunc: texPath => LoadTexture2D(Path.GetDirectoryName(filePath) + "/" + texPath)
+                    jsonString: File.ReadAllText(filePath),
+                    loadTexture: texPath => LoadTexture2D(Path.GetDirectoryName(filePath) + "/" + texPath)
                 ).Load();
                 prefab.name = name;
                 prefab.transform.SetParent(externalPrefabGroup);
