@@ -164,7 +164,7 @@ namespace GameCore
         public static Regex remapRichTextTagIdsRegex = new("<([^@]+)@([^>]+)>", RegexOptions.Compiled);
 
         /// <summary>把 "&lt;标签名|标签名@文本&gt;" 转为富文本标签</summary>
-        public static string ResolveRichTextTags(string str, object debugInfo = null)
+        public static string ResolveRichTextTags(this string str, object debugInfo = null)
         {
             if (str == null) return null;
             str = remapRichTextTagIdsRegex.Replace(str, m => $"<tag.{m.Groups[2].Value}>{m.Groups[1].Value}</tag>");
@@ -231,7 +231,7 @@ namespace GameCore
         }
 
 
-        public static bool IsValidItemForShop(ConfigAccessor config, int? stageNumber = null)
+        public static bool IsValidItemForShop(this ConfigAccessor config, int? stageNumber = null)
         {
             if (config == null || !config.isItem || config.isAbstract) return false;
             if (config.disallowInShop || config.isScenarioOnly) return false;

@@ -19,6 +19,18 @@ namespace GameCore {
 
         public Action onConfirm;
         public CheckConfirmDelegate checkConfirm;
+        public Action<ConfigAccessor> onSelect;
+        public Action<UIItemTree> init;
+
+        public string title {
+            get => uiInventory.titleText?.text;
+            set => uiInventory.titleText?.SetText(value);
+        }
+
+        public bool allowSelect {
+            get => confirmButton.GetActiveSelf();
+            set => confirmButton.SetActive(value);
+        }
 
         private UIInventoryPanel _uiInventory;
         public UIInventoryPanel uiInventory => this.FindChildOrAddComponent(ref _uiInventory);
@@ -49,6 +61,7 @@ namespace GameCore {
                     return;
                 }
                 onConfirm?.Invoke();
+                onSelect?.Invoke(selectedItem?.config);
                 CloseWithAnimation();
             });
             uiItemDetail.allowShortcutSelect = true;
@@ -74,6 +87,7 @@ namespace GameCore {
 
         public override void Open() {
             base.Open();
+            init?.Invoke(this);
             Refresh();
             this.StartWaitForEndOfFrame(() => {
                 this.uiInventory.uiInventoryItemGroup.scrollRect.verticalNormalizedPosition = 0.0f;

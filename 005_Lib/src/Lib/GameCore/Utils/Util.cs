@@ -156,6 +156,8 @@ namespace GameCore
 
         public static void AddDiscoveredItem(Item item) => AddDiscoveredItem(item?.id);
 
+        public static void AddDiscoveredItem(ConfigAccessor config) => AddDiscoveredItem(config?.id);
+
         public static void AddDiscoveredItem(string itemId)
         {
             if (itemId != null) app?.discoveredItemIds?.Add(itemId);

@@ -252,7 +252,7 @@ namespace GameCore
             return UIMessageStrip.Show(message?.AddRichTagColor(ThemeColors.red), normalizedPosX);
         }
 
-        public static UIWorkshop OpenUIWorkshop() => OpenUIWindow<UIWorkshop>();
+        public static void OpenUIWorkshop() => OpenUIWindow<UIWorkshop>();
 
         public static UIInventoryOverlay OpenUIInventoryOverlay(Action<UIInventoryOverlay> init = null)
         {
@@ -370,6 +370,7 @@ namespace GameCore
                 {
                     w.onSelect += cfg =>
                     {
+                        talentData.slotTypeIdToSelectedItemIdDict[typeId] = cfg?.id;
                         onSelect?.Invoke(cfg);
                     };
                     init?.Invoke(w);
@@ -381,9 +382,6 @@ namespace GameCore
         {
             return OpenUIItemTree((tree) =>
             {
-                tree.cash = cha;
-                tree.talentData = isTalentTree ? cha.talentData : null;
-                tree.isAddBalanceEffect = isTalentTree;
                 tree.title = title;
                 tree.inventory = inventory;
                 init?.Invoke(tree);
