@@ -149,7 +149,7 @@ namespace GameCore
                             ?.configs
                             ?.Select(cfg => new AssetInfo { id = cfg.id ?? "", loadedAsset = cfg })
                         : extension is ".csv"
-                            ? CsvTable.Parse(text).With(csv =>
+                            ? new Func<CsvTable, IEnumerable<AssetInfo>>(csv =>
                             {
                                 var headers = csv?.GetHeaders();
                                 var headerIndexDict = headers?
@@ -171,9 +171,7 @@ namespace GameCore
                                     .Select(x => x.Value)
                                     .ToHashSet();
                                 return csv?.GetContentRows()?.ToArray()
-                                    .With(rows => rows == null
-                                        ? null
-                                        : rows.Select(row =>
+                                    ?.Select(row =>
                                         {
                                             var cfg = new ConfigData
                                             {
@@ -201,8 +199,8 @@ namespace GameCore
                                             }
 
                                             return new AssetInfo { id = cfg.id ?? "", loadedAsset = cfg };
-                                        }))?.ToList();
-                            })
+                                        })?.ToList();
+                            })(CsvTable.Parse(text))
                             : null;
             })
                 .Where(x => x != null)

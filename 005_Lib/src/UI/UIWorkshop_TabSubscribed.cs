@@ -107,7 +107,7 @@ namespace GameCore
                         merged.Insert(blockPos, id);
                     }
 
-                    Util.assetManager.orderedModIds = merged;
+                    Util.appSettings.orderedModIds = merged;
                 }
             }
 
@@ -465,7 +465,7 @@ namespace GameCore
                     getFallbackIcon,
                     isStale,
                     isEnabled: x => IsModEnabled(x.publishedId),
-                    enableOffset: (modId, offset) =>
+                    onMoveOrder: (modId, offset) =>
                     {
                         var ids = GetFiltered().Select(x => x.publishedId.ToString())
                             .ToArray();

@@ -50,7 +50,7 @@ namespace GameContent
                 {
                     ctx.descriptionItem = item;
                     ctx.preparedObj = item;
-                    ctx.interactable = UIShop.CheckBuyItem(player.inventory, player.data?.GetOrCreateShoppingData(cmd.id), item, out var failedReason, ignoreReach: false);
+                    ctx.interactable = UIShop.CheckBuyItem(player.inventory, player.data?.GetOrCreateShoppingData(cmd.id), item, out var failedReason);
                     ctx.description = LocalizationUtil.Localize("{0}(需要:{1}){2}").TryFormat(item?.iconRichTextAndDisplayNameWithAffix, item?.priceRichText, !ctx.interactable ? "\n" + failedReason : null);
                 }
             };
@@ -81,7 +81,7 @@ namespace GameContent
 
             cmd.run = ctx =>
             {
-                player?.character?.TakeDamage(ctx.preparedNumber, fromCharacter: null, considerArmor: true, considerReceiveDmgMultiDict: true);
+                player?.character?.TakeDamage(ctx.preparedNumber, null);
             };
         });
 

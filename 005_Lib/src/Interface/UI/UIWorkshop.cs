@@ -62,7 +62,7 @@ namespace GameCore {
 					UIFactory.Button(
 						BuiltinSpriteIds.ui_closeButtonIcon.AddRichTagSpriteName(),
 						getShortcutInputAction: () => Util.inputManager.uiCancelAction,
-						onClick: () => {
+						action: () => {
 							var unsubscribingModIds = WorkshopUtil.GetSubscribedMods()
 								.Where(x => x.publishedId != 0UL)
 								.Where(x => x.isDownloading || x.isDownloadPending)

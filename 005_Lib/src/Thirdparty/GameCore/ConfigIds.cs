@@ -157,6 +157,7 @@ namespace GameCore
 		public static string field_requiredKindEvilValue = Get();
 		public static string field_cooldownDuration = Get();
 		public static string field_story = Get();
+		public static string field_fileName = Get();
 		public static string field_storyTeller = Get();
 		public static string field_title = Get();
 		public static string field_pictureId = Get();

@@ -42,5 +42,8 @@ namespace GameCore
 
 		public static Vector3Int SetZ(this Vector3Int v, int z) => new(v.x, v.y, z);
 		public static Vector2Int ToVector2Int(this Vector3Int v) => new(v.x, v.y);
+		public static Vector2 ToVector2(this Vector3Int v) => new(v.x, v.y);
+		public static Vector2 ToVector2(this Vector2Int v) => new(v.x, v.y);
+		public static Vector3 ToVector3(this Vector3Int v) => new(v.x, v.y, v.z);
 	}
 }

@@ -73,7 +73,7 @@ namespace GameCore {
                 return true;
             }
             confirmButton
-                .Bind(act: Util.inputManager.func2Action, action: () => {
+                .Bind(shortcutInputAction: Util.inputManager.func2Action, action: () => {
                     setButtonsActive(false);
                     onConfirm?.Invoke(selectedUISlot);
                     if (allowCloseOnConfirm) CloseWithAnimation();
@@ -81,7 +81,7 @@ namespace GameCore {
                 .SetActive(true);
 
             cancelButton
-                .Bind(act: Util.inputManager.uiCancelAction, action: () => {
+                .Bind(shortcutInputAction: Util.inputManager.uiCancelAction, action: () => {
                     setButtonsActive(false);
                     onCancel?.Invoke();
                     CloseWithAnimation();

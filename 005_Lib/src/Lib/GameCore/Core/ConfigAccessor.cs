@@ -591,7 +591,7 @@ namespace GameCore
       return f;
     }
 
-    public ConfigFieldValueType fieldType => _fieldType ??= Enum.TryParse<ConfigFieldValueType>(this.GetFieldDataString(ConfigIds.field_fieldType), out var r) ? r : ConfigFieldValueType.Int64;
+    public ConfigFieldValueType fieldType => _fieldType ??= Enum.TryParse<ConfigFieldValueType>(this.GetFieldDataString(ConfigIds.field_fieldType), out var r) ? r : ConfigFieldValueType.Number;
     public bool fieldTypeIsList => _fieldTypeIsList ??= this.GetFieldDataFloat(ConfigIds.field_fieldIsList) > 0;
     public bool fieldTypeIsObjId => this.fieldType == ConfigFieldValueType.ObjId;
     public bool fieldTypeIsAssetId => this.fieldType == ConfigFieldValueType.AssetId;

@@ -387,7 +387,7 @@ namespace GameCore
             if (duration > 0) yield return new WaitForSeconds(duration);
             if (this == null) yield break;
             this.SetActive(true);
-            model.StartAnimateFadeIn();
+            model.StartAnimateFadeIn(0.5f);
         }
 
         /// <summary>
@@ -396,7 +396,7 @@ namespace GameCore
         public Coroutine PlayFlyAnimation(Vector3 start, Vector3 end, float duration)
         {
             return this.StartAnimateFloat(0, 1, duration,
-            v => transform.position = ParabolaAnim.Parabola(start, end, parabolaHeight: 2, v));
+            v => transform.position = ParabolaAnim.Parabola(start, end, height: 2, v));
         }
 
         /// <summary>
@@ -712,7 +712,7 @@ namespace GameCore
         {
             if (!allowShadowCookie) return null;
 
-            var p = Util.assetManager.Misc.Get("shadowCookie")?.transform;
+            var p = Util.assetManager.Misc.Get<GameObject>("shadowCookie")?.transform;
             var res = p?.CloneGameObjectAsChild(transform);
             res.localEulerAngles = new Vector3(90, 0, 0);
             return res;

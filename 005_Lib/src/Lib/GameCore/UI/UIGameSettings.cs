@@ -272,11 +272,11 @@ namespace GameCore
 												//开始重新绑定，交给InputManager，防止由于run()没删除在菜单里触发重置锁死界面
 												button.SetText("请按键...");
 												Util.inputManager.Rebind(action.action, action.index,
-													onStart: () =>
+													onCancel: () =>
 													{
 														button.SetText(GetKeyDisplayText());
 													},
-													onFinish: () => { 
+													onComplete: () => { 
 														button.SetText(GetKeyDisplayText());
 													});
 											})

@@ -47,11 +47,11 @@ namespace GameCore {
 
         protected override void Awake() {
             base.Awake();
-            closeButton.Bind(text: LocalizationUtil.Localize("关闭"), act: Util.inputManager.uiCancelAction, action: () => {
+            closeButton.Bind(text: LocalizationUtil.Localize("关闭"), shortcutInputAction: Util.inputManager.uiCancelAction, action: () => {
                 this.onClickCloseButton?.Invoke();
                 CloseWithAnimation();
             });
-            confirmButton.Bind(text: LocalizationUtil.Localize("确认"), activation: () => {
+            confirmButton.Bind(text: LocalizationUtil.Localize("确认"), getShortcutInputAction: () => {
                 if (Util.uiSelectedGameObject != null && Util.uiSelectedGameObject?.GetComponent<UIInventorySlot>() != null)
                     return Util.inputManager.uiSubmitAction;
                 return null;

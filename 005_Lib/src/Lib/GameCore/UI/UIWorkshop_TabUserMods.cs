@@ -26,7 +26,7 @@ namespace GameCore
 
 			var mods = Util.assetManager.LoadLocalModInfos()?.Where(x => x != null)?.ToArray() ?? Array.Empty<ModInfo>();
 			var orderIds = Util.assetManager.orderedModIds;
-			Util.assetManager.EnsureOrderedModIds(mods.Select(x => x?.id), save: true);
+			Util.assetManager.EnsureOrderedModIds(mods.Select(x => x?.id), saveIfChanged: true);
 			ModInfo[] GetOrderedMods()
 			{
 				return mods
@@ -55,7 +55,7 @@ namespace GameCore
 				Apply,
 				getFallbackIcon,
 				isStale,
-				onPreview: null,
+				onIconResolved: null,
 				mod => Util.assetManager.GetModEnabled(mod.id),
 				null,
 				(modId, offset) =>

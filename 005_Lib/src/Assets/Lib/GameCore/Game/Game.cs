@@ -142,7 +142,7 @@ namespace GameCore
             player?.character?.inventory?.GetSlots()?
             .Select(x => x?.item?.id)?
             .TryConcat(new[] { player.initialCharacterId }) // 角色
-            ?.TryConcat(player?.character?.talent?.GetSkillIdLevels()?.Select(x => x.id)) // 职业已学技能
+            ?.TryConcat(player?.character?.talent?.GetSkillIdLevels()?.Select(x => x.skillId)) // 职业已学技能
             ?.TryConcat(player?.character?.talent?.GetSelectedTalentItemIds()) // 当前可用的天赋配置
             ?.Distinct()
             .Where(x => x != null);
@@ -160,7 +160,7 @@ namespace GameCore
                 {
                     ui.getRestartButtonTextString = () => $"{"新的炼狱已解锁！".Localize()}\n{"回到初始场景".Localize()}";
                 }
-                ui.Refresh(player.character);
+                ui.Refresh(player.character, false);
                 initUI?.Invoke(ui);
             });
         }
@@ -396,10 +396,10 @@ namespace GameCore
                         if (isFinalStage == false)
                         {
                             Util.CreateRewardNpcs(
-                                new IEnumerable<(Item, double)>[] {
+                                Util.TryConcatAll(new IEnumerable<(Item, double)>[] {
                                     info.itemRewards?.Select(x => (x.item, x.count + x.extraCount)),
                                     rewardIdCounts,
-                                    }.TryConcatAll()?.ToArray(),
+                                    })?.ToArray(),
                                 position);
                         }
                     }

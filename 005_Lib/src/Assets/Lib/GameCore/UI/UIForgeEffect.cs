@@ -23,7 +23,7 @@ namespace GameCore
         {
             base.Awake();
 
-            button.Bind(() => CloseWithAnimation());
+            button.Bind(null, () => CloseWithAnimation());
 
             SetupUISlot(uiItemA);
             SetupUISlot(uiItemB);

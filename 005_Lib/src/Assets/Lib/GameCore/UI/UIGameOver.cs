@@ -65,7 +65,7 @@ namespace GameCore
             uiInventoryPanel.inventory = cha.inventory;
             uiInventoryPanel.Refresh();
 
-            UIFactory.Bind(restartButton, getRestartButtonTextString?.Invoke() ?? LocalizationUtil.Localize("初始场景"), onClick: () =>
+            UIFactory.Bind(restartButton, getRestartButtonTextString?.Invoke() ?? LocalizationUtil.Localize("初始场景"), action: () =>
             {
                 var ui = Util.OpenUIOverlay<UICharacterSelect>();
                 var index = ui.characterPanel.characters?.FindLastIndex(x => x.isUnlocked && Util.app?.data?.persistentGame?.player?.discoveredItemIds?.Contains(x.id) == false) ?? -1;
@@ -82,7 +82,7 @@ namespace GameCore
             });
 
             var game = Util.game;
-            UIFactory.Bind(retryButton.SetActive(allowRetry && failedCount >= 1), LocalizationUtil.Localize("重试({0}/{1})").TryFormat(failedCount - 1, maxFailedCount - 1), onClick: () => Util.app.RetryGame())
+            UIFactory.Bind(retryButton.SetActive(allowRetry && failedCount >= 1), LocalizationUtil.Localize("重试({0}/{1})").TryFormat(failedCount - 1, maxFailedCount - 1), action: () => Util.app.RetryGame())
                 .checkInteractable = () => allowRetry && failedCount < maxFailedCount;
 
             uiGeneralButtonGroup.enabled = true;

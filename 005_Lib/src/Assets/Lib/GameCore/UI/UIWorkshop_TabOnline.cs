@@ -365,14 +365,14 @@ namespace GameCore
                             UpdateOnlineDetailView,
                             getFallbackIcon,
                             isStale,
-                            onSpriteLoaded: (modId, sprite) =>
+                            onIconResolved: (modId, sprite) =>
                             {
                                 if (selectedOnlineModId == modId)
                                 {
                                     detailIcon.sprite = sprite;
                                 }
                             },
-                            onCardCreated: (mod, card) =>
+                            onCardReady: (mod, card) =>
                             {
                                 var image = card.iconImage != null ? card.iconImage.transform.FindOrCreateChild<Image>("subscribedCheckmark") : card.transform.FindOrCreateChild<Image>("subscribedCheckmark");
                                 image.raycastTarget = false;

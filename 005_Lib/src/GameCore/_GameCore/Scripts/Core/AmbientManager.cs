@@ -22,7 +22,7 @@ namespace GameCore
 
             if (v)
             {
-                animateAmbientColorRoutine = this.StartAnimateFloat(initialValue: 0, finalValue: 1, duration: 1, deltaTimeFunc: () => Time.unscaledDeltaTime, onUpdate: x =>
+                animateAmbientColorRoutine = this.StartAnimateFloat(startValue: 0, endValue: 1, duration: 1, getDeltaTime: () => Time.unscaledDeltaTime, onGetValue: x =>
                 {
                     this.SetAmbientColor(Color.Lerp(initialAmbientColor, Color.red, x));
                 });
@@ -31,7 +31,7 @@ namespace GameCore
             }
             else
             {
-                animateAmbientColorRoutine = this.StartAnimateFloat(initialValue: 0, finalValue: 1, duration: 0.5f, deltaTimeFunc: () => Time.unscaledDeltaTime, onUpdate: x =>
+                animateAmbientColorRoutine = this.StartAnimateFloat(startValue: 0, endValue: 1, duration: 0.5f, getDeltaTime: () => Time.unscaledDeltaTime, onGetValue: x =>
                 {
                     this.SetAmbientColor(Color.Lerp(RenderSettings.ambientLight, initialAmbientColor, x));
                 });

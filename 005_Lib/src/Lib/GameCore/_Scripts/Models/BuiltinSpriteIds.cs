@@ -9,6 +9,11 @@ namespace GameCore
         public static string ui_unknown => Get();
         public static string ui_noImage => Get();
         public static string ui_stageIcon => Get();
+        public static string ui_settleRating_s => Get();
+        public static string ui_settleRating_aplus => Get();
+        public static string ui_settleRating_a => Get();
+        public static string ui_settleRating_b => Get();
+        public static string ui_settleRating_c => Get();
         public static string ui_dot => Get();
         public static string ui_empty => Get();
         public static string ui_barBg => Get();

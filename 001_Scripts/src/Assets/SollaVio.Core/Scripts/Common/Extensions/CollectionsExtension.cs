@@ -93,6 +93,8 @@ namespace GameCore
 
 		public static double SumSafe(this IEnumerable<double> list) => list?.Sum() ?? 0;
 
+		public static int MaxSafe<T>(this IEnumerable<T> list, Func<T, int> selector) => list?.Select(selector).DefaultIfEmpty().Max() ?? 0;
+
 		public static double SumSafe<T>(this IEnumerable<T> list, Func<T, double> selector, double defaultValue) => list == null ? defaultValue : list.Sum(selector);
 
 		public static bool AddIfNotContains<T>(this List<T> list, T item)
@@ -117,6 +119,13 @@ namespace GameCore
 			var last = list.Count - 1;
 			list[index] = list[last];
 			list.RemoveAt(last);
+		}
+
+		public static int FindLastIndex<T>(this IList<T> list, Func<T, bool> match)
+		{
+			for (var i = (list?.Count ?? 0) - 1; i >= 0; i--)
+				if (match(list[i])) return i;
+			return -1;
 		}
 
 		public static int FindIndex<T>(this IList<T> list, Func<T, bool> match)

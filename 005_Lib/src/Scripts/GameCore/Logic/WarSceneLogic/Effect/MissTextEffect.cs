@@ -35,7 +35,7 @@ public class MissTextEffect : Effect
 
     public static MissTextEffect Spawn(Vector3 position)
     {
-        var effect = Util.assetManager.Misc.Get<GameObject>("missText").GetOrAddComponent<MissTextEffect>().Spawn();
+        var effect = Util.assetManager.Misc.Get<GameObject>("missText").GetOrAddComponent<MissTextEffect>().transform.Spawn().GetComponent<MissTextEffect>();
 
         effect.transform.position = position;
 
