@@ -15,7 +15,7 @@ using Vector3 = UnityEngine.Vector3;
 
 namespace GameCore
 {
-    public class Inventory
+    public partial class Inventory
     {
         [ShowInInspector]
         internal OrderedDictionary<Vector3Int, InventorySlot> slots = new OrderedDictionary<Vector3Int, InventorySlot>();
@@ -154,7 +154,7 @@ namespace GameCore
             }
             else
             {
-                return slots[index];
+                return slots.GetAt(index).Value;
             }
         }
 

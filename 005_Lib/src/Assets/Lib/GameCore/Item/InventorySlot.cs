@@ -17,6 +17,16 @@ namespace GameCore
 		public double itemCount;
 
 
+		public InventorySlot()
+		{
+		}
+
+		public InventorySlot(Item item)
+		{
+			this.item = item;
+			itemCount = item == null ? 0 : 1;
+		}
+
 		public string itemId => item?.id;
 
 		public Vector3Int coord { get; set; }

@@ -154,6 +154,8 @@ namespace GameCore
         public int? maxBuyCountInSingleShop =>
             config != null && config.TryGetFieldValue(ConfigIds.field_maxBuyCountInSingleShop, out var v) ? (int)v : null;
 
+        public GameWorld world => GameWorld.main;
+
         public bool TryGetFieldBool(out bool value)
         {
             value = false;

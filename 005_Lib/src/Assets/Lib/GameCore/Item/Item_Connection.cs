@@ -106,6 +106,13 @@ namespace GameCore
             connectionDirectionOffset += delta;
         }
 
+        public void ClonePortsFrom(Item other)
+        {
+            if (other == null) return;
+            ports = other.ports.Select(x => x.Clone()).ToList();
+            connectionDirectionOffset = other.connectionDirectionOffset;
+        }
+
         /// <summary>
         /// 从快照的接口开始，只把第一个接口旋转i步（跳过和其他接口重合的方向）
         /// </summary>
@@ -347,17 +354,22 @@ namespace GameCore
         static int GetGridDistance(Vector3Int a, Vector3Int b) => Math.Max(Math.Abs(a.x - b.x), Math.Abs(a.y - b.y));
 
         /// <summary>
-        /// 祭品超出了连接根的装备范围
+        /// 连接根接收祭品的范围
+        /// </summary>
+        public double equipRange => GetEquippedFieldNumber(ConfigIds.field_equipRange);
+
+        /// <summary>
+        /// 祭品超出了连接根的接收范围
         /// </summary>
         public bool isOutOfSacrificeRange
         {
             get
             {
                 if (!IsType(ConfigIds.type_Sacrifice)) return false;
-                var range = config.equipRange;
                 var r = root;
-                if (range <= 0 || r == null || r == this || r.ownerInventory != ownerInventory) return false;
-                return GetGridDistance(r.coord, coord) > range;
+                if (r == null || r == this || !r.isConnectionRoot || r.ownerInventory != ownerInventory) return false;
+                var range = r.equipRange;
+                return range > 0 && GetGridDistance(r.coord, coord) > range;
             }
         }
 

@@ -19,6 +19,8 @@ namespace GameCore
 
         public readonly AgsAction onUpgradeStar = new AgsAction();
 
+        public bool UpgradeStar() => UpgradeStar(out int _);
+
         public bool UpgradeStar(out int fromStar)
         {
             fromStar = star;

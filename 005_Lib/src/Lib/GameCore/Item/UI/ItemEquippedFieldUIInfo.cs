@@ -21,7 +21,7 @@ namespace GameCore
         public EquippedFieldGroup equipInfo => this.field?.parentGroup;
         public string iconId
         {
-            get => _iconId ??= field?.fieldConfig?.finalIconId;
+            get => _iconId ??= this.field?.fieldConfig?.finalIconId;
             set => _iconId = value;
         }
 
@@ -33,7 +33,7 @@ namespace GameCore
 
         public float order
         {
-            get => _order ?? field?.orderInUI ?? 0;
+            get => _order ?? this.field?.orderInUI ?? 0;
             set => _order = value;
         }
 
