@@ -53,9 +53,21 @@ public static class HostScene
 {
     public const string name = "Main";
 
+    // The build's AppConfig prefab (Resources/AppConfig): a playtest build, so the demo, release and debugging
+    // gates keep their answers (release-only content stays locked, no cheats unlocked).
+    public static void LoadAppConfig()
+    {
+        var prefab = Resources.Load<GameObject>(nameof(AppConfig));
+        if (prefab.GetComponent<AppConfig>()) return;
+        var config = prefab.AddComponent<AppConfig>();
+        config.versionCode = "0.1.0";
+        config.SetDevelopmentStage(DevelopmentStage.Playtest);
+    }
+
     // The scene: App at the root, holding the managers, the UI root (canvas, event system, camera), the game and the tester.
     public static void Build()
     {
+        LoadAppConfig();
         var app = new GameObject(nameof(App)).AddComponent<App>();
         Child<AssetManager>(app, nameof(AssetManager));
         Child<ConfigManager>(app, nameof(ConfigManager));
