@@ -110,7 +110,7 @@ namespace GameCore
 			var talentData = cha.talentData;
 			var typeId = talentData.typeId;
 			var btnSelItemId = talentData.slotTypeIdToSelectedItemIdDict.GetOrDefault(typeId);
-			var inv = cha.inventory.All(i => i.config.HasType(typeId));
+			var inv = cha.inventory.All(i => i.config.IsType(typeId));
 			var allowSelect = cha.inventory.noInput;
 			Util.OpenUIItemTree(inv, ui =>
 			{
