@@ -59,6 +59,7 @@ namespace GameCore
 	public class TalentData
 	{
 		public int talentPoint;
+		public string typeId;
 		public Dictionary<string, string> slotTypeIdToSelectedItemIdDict = new();
 		public Dictionary<string, double> itemIdToLevelDict = new();
 	}

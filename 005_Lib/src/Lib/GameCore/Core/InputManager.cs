@@ -227,6 +227,18 @@ namespace GameCore
             return lastInputDeviceIsGamepad ? "<Gamepad>/" : "<Keyboard>/";
         }
 
+        public string controllerScheme => "<Gamepad>/";
+
+        /// <summary>设为 controllerScheme 时按手柄输入显示 UI</summary>
+        public string currentInputScheme
+        {
+            get => GetCurrentSchemeName();
+            set
+            {
+                if (value == controllerScheme && Gamepad.current != null) lastInputDevice = Gamepad.current;
+            }
+        }
+
         public IEnumerable<(InputAction action, int index, string displayName)> GetRebindableActionAndDisplayNames()
         {
             return GetRebindableActionAndDisplayNames(GetCurrentSchemeName());
