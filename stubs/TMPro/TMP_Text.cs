@@ -29,6 +29,13 @@ namespace TMPro
 		public TMP_TextInfo textInfo => new TMP_TextInfo(text);
 
 		public void SetText(string sourceText) => text = sourceText;
+		public void SetText(string sourceText, bool syncTextInputBox) => text = sourceText;
+
+		public float alpha
+		{
+			get => color.a;
+			set { var c = color; c.a = value; color = c; }
+		}
 
 		// The text as shown: rich-text tags taken out.
 		public string GetParsedText() => tagRegex.Replace(text ?? "", "");

@@ -235,6 +235,7 @@ namespace UnityEngine
         public bool HasState(int layerIndex, int stateID) => false;
         public void Play(string stateName, int layer = -1, float normalizedTime = float.NegativeInfinity) => m_State = StringToHash(stateName);
         public void Play(int stateNameHash, int layer = -1, float normalizedTime = float.NegativeInfinity) => m_State = stateNameHash;
+        public void CrossFade(int stateHashName, float normalizedTransitionDuration, int layer = -1, float normalizedTimeOffset = float.NegativeInfinity) => Play(stateHashName, layer);
         public void CrossFade(string stateName, float duration, int layer = -1, float normalizedTime = float.NegativeInfinity) => Play(stateName);
         public void CrossFadeInFixedTime(string stateName, float duration, int layer = -1, float fixedTime = 0) => Play(stateName);
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) =>

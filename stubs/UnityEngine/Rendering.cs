@@ -39,6 +39,14 @@ namespace UnityEngine
         Color[] Pixels => m_Pixels ??= new Color[width * height];
         public Color GetPixel(int x, int y) => x >= 0 && y >= 0 && x < width && y < height ? Pixels[y * width + x] : Color.clear;
         public Color[] GetPixels() => (Color[])Pixels.Clone();
+        public Color[] GetPixels(int x, int y, int blockWidth, int blockHeight)
+        {
+            var r = new Color[blockWidth * blockHeight];
+            for (int j = 0; j < blockHeight; j++)
+                for (int i = 0; i < blockWidth; i++)
+                    r[j * blockWidth + i] = GetPixel(x + i, y + j);
+            return r;
+        }
         public void SetPixels(Color[] colors) => m_Pixels = (Color[])colors.Clone();
         public void SetPixels32(Color32[] colors) { m_Pixels = new Color[colors.Length]; for (int i = 0; i < colors.Length; i++) m_Pixels[i] = colors[i]; }
         public void Apply() { }
@@ -96,6 +104,8 @@ namespace UnityEngine
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => Create(texture, rect, pivot, 100);
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit) =>
             Create(texture, rect, pivot, pixelsPerUnit, 0, SpriteMeshType.Tight, Vector4.zero);
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, uint extrude, SpriteMeshType meshType) =>
+            Create(texture, rect, pivot, pixelsPerUnit, extrude, meshType, Vector4.zero);
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, uint extrude, SpriteMeshType meshType, Vector4 border) =>
             new() { texture = texture, rect = rect, pivot = Vector2.Scale(pivot, rect.size), pixelsPerUnit = pixelsPerUnit, border = border, name = texture?.name ?? "" };
     }
@@ -157,6 +167,7 @@ namespace UnityEngine
         public void SetVector(string n, Vector4 v) => m_Values[n] = v;
         public void SetVector(int id, Vector4 v) => SetVector(Shader.IdToName(id), v);
         public Vector4 GetVector(string n) => Get(n, Vector4.zero);
+        public Vector4 GetVector(int id) => GetVector(Shader.IdToName(id));
         public void SetTexture(string n, Texture t) => m_Values[n] = t;
         public void SetTexture(int id, Texture t) => SetTexture(Shader.IdToName(id), t);
         public Texture GetTexture(string n) => Get<Texture>(n, null);
@@ -174,6 +185,7 @@ namespace UnityEngine
         public void SetColor(int id, Color c) => m_Values[id] = c;
         public void SetVector(int id, Vector4 v) => m_Values[id] = v;
         public void SetTexture(int id, Texture t) => m_Values[id] = t;
+        public void SetTexture(string n, Texture t) => m_Values[Shader.PropertyToID(n)] = t;
         public void SetFloatArray(string n, float[] v) => m_Values[Shader.PropertyToID(n)] = v;
         public void SetFloatArray(int id, float[] v) => m_Values[id] = v;
         public void SetVectorArray(string n, Vector4[] v) => m_Values[Shader.PropertyToID(n)] = v;
@@ -316,6 +328,12 @@ namespace UnityEngine
         public RenderTexture targetTexture { get; set; }
         public Rect rect { get; set; } = new(0, 0, 1, 1);
         public void Render() { }
+        public void CopyFrom(Camera other)
+        {
+            (orthographic, orthographicSize, fieldOfView, nearClipPlane, depth) = (other.orthographic, other.orthographicSize, other.fieldOfView, other.nearClipPlane, other.depth);
+            (backgroundColor, cullingMask, targetTexture, rect) = (other.backgroundColor, other.cullingMask, other.targetTexture, other.rect);
+            transform.SetPositionAndRotation(other.transform.position, other.transform.rotation);
+        }
         public float aspect => (float)Screen.width / Screen.height;
         public int pixelWidth => Screen.width;
         public int pixelHeight => Screen.height;
