@@ -42,6 +42,14 @@ namespace GameCore
         public readonly static AgsAction<PlayerCharacter, Item, float> onAnyPlayerSellItem = new();
         public readonly AgsAction onOpen = new();
 
+        /// <summary>要求刷新界面的某些部分 (按 Util.UISectionNames 的名字)</summary>
+        public class RefreshParams
+        {
+            public string[] include;
+            public string[] exclude;
+        }
+        public readonly AgsAction<RefreshParams> onNeedsRefresh = new();
+
         public ScrollRect shopItemPanel => FindChild<ScrollRect>(ref _shopItemPanel);
         public TMP_Text shopTitleText => shopItemPanel.FindChild<TMP_Text>(ref _shopTitleText);
         public UIInventorySlotGroup uiShopItemGroup => shopItemPanel.viewport.FindChildOrAddComponent<UIInventorySlotGroup>(ref _uiShopItemGroup);
@@ -411,6 +419,8 @@ namespace GameCore
         /// 商店当前商品
         /// </summary>
         [ShowMembersInInspector] public Inventory shopInventory => uiShopItemGroup.inventory;
+
+        public ListEnumerable<InventorySlot> productList => new(shopInventory?.GetSlots());
 
         public int currentStageNumber => Util.game?.currentStageNumber ?? 0;
 

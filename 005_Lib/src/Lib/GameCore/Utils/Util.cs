@@ -532,6 +532,14 @@ namespace GameCore
             return LocalizationUtil.Localize("升星了: {0} → {1}").TryFormat(Item.GetStarIconRichText(from, max), Item.GetStarIconRichText(to, max));
         }
 
+        public record UISection(string name);
+
+        /// <summary>界面中可以单独刷新的部分</summary>
+        public static class UISectionNames
+        {
+            public static readonly UISection product = new("product");
+        }
+
         public static string GroupedIdListToUIText(GroupedStringList list)
         {
             if (list == null) return null;

@@ -121,6 +121,8 @@ namespace GameCore
 			list.RemoveAt(last);
 		}
 
+		public static bool TryContains<T>(this IEnumerable<T> list, T item) => list?.Contains(item) == true;
+
 		public static int FindLastIndex<T>(this IList<T> list, Func<T, bool> match)
 		{
 			for (var i = (list?.Count ?? 0) - 1; i >= 0; i--)
