@@ -4,7 +4,7 @@ using UnityEngine;
 
 namespace GameCore
 {
-    public class Buff : Entity
+    public partial class Buff : Entity
     {
         private NumberTextMesh numberText;
 

@@ -7,7 +7,7 @@ using UnityEngine.Rendering;
 
 namespace GameCore
 {
-    public class PlayerCharacter : Character
+    public partial class PlayerCharacter : Character
     {
         public Player player { get; internal set; }
         public double retryCountOnDie => GetVarValueNumber(ConfigIds.field_retryCountOnDie);

@@ -945,6 +945,8 @@ namespace GameCore
         /// </summary>
         public bool HasVar(string id) => varDict.GetVar(id) != null;
 
+        public bool hasAnyBuff => (this as Character)?.buffs?.Count > 0;
+
         /// <summary>
         /// Retrieves a variable of a specified type by its identifier.
         /// </summary>

@@ -11,6 +11,8 @@ namespace GameCore
         public Item selfItem;
         public EquippedField field;
         public bool withAffix, withEnchant;
+        public AgsAction onEquipEnded;
+        public Character selfEntity => selfItem?.ownerCharacter;
 
         void EquipFromSelfItem(Action<EquippedField> processFieldValue,
             Func<EquippedField, string> getOperationUIText = null, bool isFullFields = false)

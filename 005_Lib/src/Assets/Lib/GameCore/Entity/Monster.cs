@@ -2,7 +2,7 @@ using UnityEngine;
 
 namespace GameCore
 {
-    public class Monster : Character
+    public partial class Monster : Character
     {
         protected virtual bool allowEnableUpdate => true;
         protected override void Awake()

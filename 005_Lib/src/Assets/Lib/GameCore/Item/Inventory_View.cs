@@ -17,6 +17,11 @@ namespace GameCore
             return ForceAddItem(item, 1);
         }
 
+        public IEnumerable<Item> EnumerateAllContents()
+        {
+            return GetSlots().Select(x => x.item).Where(x => x != null);
+        }
+
         public IEnumerable<InventorySlot> GetEmptySlots()
         {
             return GetSlots().Where(x => x.isEmpty);

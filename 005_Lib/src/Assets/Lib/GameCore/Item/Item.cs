@@ -131,6 +131,11 @@ namespace GameCore
             return poolIds?.Any(x => IsInPool(x.key)) == true;
         }
 
+        /// <summary>
+        /// 配置的字段表，同种道具共用
+        /// </summary>
+        public OrderedDictionary<string, ConfigFieldValue> varRawDict => config?.fieldDict;
+
         public ConfigAccessor rarityConfig => config?.rarity;
 
         public string rarityId => config?.finalRarityId;

@@ -173,6 +173,8 @@ namespace GameCore
 
         public List<Item> children { get; } = new List<Item>();
 
+        public Item containerItem => parent;
+
         /// <summary>
         /// 连接树的根（角色、武器等），没有连接时为null
         /// </summary>

@@ -79,14 +79,17 @@ namespace GameCore
             }
             if (withPostEquip)
             {
-                PostEquip(group, group, this, withAffix, withEnchant);
+                var onEquipEnded = new AgsAction();
+                PostEquip(group, group.GetFields(), this, withAffix, withEnchant, onEquipEnded);
+                onEquipEnded.Invoke();
             }
             return group;
         }
 
-        static void PostEquip(EquippedFieldGroup target, EquippedFieldGroup source, Item selfItem, bool withAffix, bool withEnchant)
+        static void PostEquip(EquippedFieldGroup target, IEnumerable<EquippedField> fields, Item selfItem, bool withAffix, bool withEnchant,
+            AgsAction onEquipEnded)
         {
-            foreach (var field in source.GetFields().ToArray())
+            foreach (var field in fields.ToArray())
             {
                 field.PostEquip(new ItemPostEquipContext
                 {
@@ -95,6 +98,7 @@ namespace GameCore
                     field = field,
                     withAffix = withAffix,
                     withEnchant = withEnchant,
+                    onEquipEnded = onEquipEnded,
                 });
             }
         }
@@ -118,6 +122,7 @@ namespace GameCore
         public void ReCacheEquipInfo()
         {
             var info = CreateEquipInfoNoConnection(true, true, true, false);
+            var ownFields = info.GetFields().ToArray();
             var hasWeapon = GetWeapons().Any();
             var items = GetTreeItemsForEquip().ToList();
             var itemInfos = items.Select(x => x.CreateEquipInfoNoConnection(true, true, true, false)).ToList();
@@ -126,12 +131,25 @@ namespace GameCore
                 info.EquipFrom(itemInfos[i], filter: f => CanEquipField(f.fieldConfig, config, hasWeapon)
                                                           && f.fieldConfig?.disallowEquipToConnectionRoot != true);
             }
+            var onEquipEnded = new AgsAction();
             for (var i = 0; i < items.Count; i++)
             {
-                PostEquip(info, itemInfos[i], items[i], true, true);
+                PostEquip(info, itemInfos[i].GetFields(), items[i], true, true, onEquipEnded);
             }
-            PostEquip(info, info, this, true, true);
+            PostEquip(info, ownFields, this, true, true, onEquipEnded);
+            var owner = ownerCharacter;
+            if (owner != null && owner.id == id)
+            {
+                foreach (var item in items.Prepend(this))
+                {
+                    owner.onPostEquip.Invoke(new ItemPostEquipContext
+                    {
+                        equipInfo = info, selfItem = item, withAffix = true, withEnchant = true, onEquipEnded = onEquipEnded,
+                    });
+                }
+            }
             equipInfo = info;
+            onEquipEnded.Invoke();
         }
 
         public void EquipTo(VarDict varDict)

@@ -24,6 +24,8 @@ namespace GameCore
 
         public bool isOwnedByPlayer => ownerPlayerCharacter != null;
 
+        public PlayerCharacter sourcePlayer => ownerPlayerCharacter;
+
         public Vector3Int coord => ownerSlot?.coord ?? default;
 
         public double countInSlot => ownerSlot?.item == this ? ownerSlot.itemCount : 0;

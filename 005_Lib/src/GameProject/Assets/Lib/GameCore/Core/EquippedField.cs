@@ -9,7 +9,7 @@ namespace GameCore
 	/// <summary>
 	/// 已装备的字段
 	/// </summary>
-	public class EquippedField
+	public partial class EquippedField
 	{
 		private ConfigAccessor _fieldConfig;
 
