@@ -63,6 +63,11 @@ namespace GameCore
 
         public float pitch { get; set; } = 1;
 
+        /// <summary>
+        /// The source of the music that plays (or fades in).
+        /// </summary>
+        public AudioSource musicSource => music.source;
+
         static float musicVolume => Util.app?.settings?.musicVolume ?? 1;
         static float soundVolume => Util.app?.settings?.soundVolume ?? 1;
 
