@@ -19,6 +19,18 @@ namespace GameCore {
 
         public Action onConfirm;
         public CheckConfirmDelegate checkConfirm;
+        public Action<ConfigAccessor> onSelect;
+        public Action<UIItemTree> init;
+
+        public string title {
+            get => uiInventory.titleText?.text;
+            set => uiInventory.titleText?.SetText(value);
+        }
+
+        public bool allowSelect {
+            get => confirmButton.GetActiveSelf();
+            set => confirmButton.SetActive(value);
+        }
 
         private UIInventoryPanel _uiInventory;
         public UIInventoryPanel uiInventory => this.FindChildOrAddComponent(ref _uiInventory);
@@ -35,11 +47,11 @@ namespace GameCore {
 
         protected override void Awake() {
             base.Awake();
-            closeButton.Bind(text: LocalizationUtil.Localize("关闭"), act: Util.inputManager.uiCancelAction, action: () => {
+            closeButton.Bind(text: LocalizationUtil.Localize("关闭"), shortcutInputAction: Util.inputManager.uiCancelAction, action: () => {
                 this.onClickCloseButton?.Invoke();
                 CloseWithAnimation();
             });
-            confirmButton.Bind(text: LocalizationUtil.Localize("确认"), activation: () => {
+            confirmButton.Bind(text: LocalizationUtil.Localize("确认"), getShortcutInputAction: () => {
                 if (Util.uiSelectedGameObject != null && Util.uiSelectedGameObject?.GetComponent<UIInventorySlot>() != null)
                     return Util.inputManager.uiSubmitAction;
                 return null;
@@ -49,6 +61,7 @@ namespace GameCore {
                     return;
                 }
                 onConfirm?.Invoke();
+                onSelect?.Invoke(selectedItem?.config);
                 CloseWithAnimation();
             });
             uiItemDetail.allowShortcutSelect = true;
@@ -74,6 +87,7 @@ namespace GameCore {
 
         public override void Open() {
             base.Open();
+            init?.Invoke(this);
             Refresh();
             this.StartWaitForEndOfFrame(() => {
                 this.uiInventory.uiInventoryItemGroup.scrollRect.verticalNormalizedPosition = 0.0f;

@@ -156,6 +156,8 @@ namespace GameCore
 
         public static void AddDiscoveredItem(Item item) => AddDiscoveredItem(item?.id);
 
+        public static void AddDiscoveredItem(ConfigAccessor config) => AddDiscoveredItem(config?.id);
+
         public static void AddDiscoveredItem(string itemId)
         {
             if (itemId != null) app?.discoveredItemIds?.Add(itemId);
@@ -528,6 +530,14 @@ namespace GameCore
         public static string FormatSettleInfo_UpgradeStar(int from, int to, int max)
         {
             return LocalizationUtil.Localize("升星了: {0} → {1}").TryFormat(Item.GetStarIconRichText(from, max), Item.GetStarIconRichText(to, max));
+        }
+
+        public record UISection(string name);
+
+        /// <summary>界面中可以单独刷新的部分</summary>
+        public static class UISectionNames
+        {
+            public static readonly UISection product = new("product");
         }
 
         public static string GroupedIdListToUIText(GroupedStringList list)
