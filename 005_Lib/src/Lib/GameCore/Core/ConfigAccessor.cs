@@ -280,6 +280,8 @@ namespace GameCore
 
     public Transform model => Util.assetManager.Model.Get(this.modelId, false)?.transform;
 
+    public bool hasWorldModel => model != null;
+
     [HideInInspector]
     public string inheritId => _inheritId ??= GetFieldDataString(ConfigIds.field_inheritId);
 
