@@ -146,7 +146,7 @@ namespace GameContent
 			internal void InitTakeDamageOnApplyDamage(InitFieldContext ctx) => AddTakeDamageOnNormalAttack(ctx);
 			internal void InitDecreaseHpOnKill_remain1Hp(InitFieldContext ctx) => DecreaseHpOnKill(ctx);
 			internal void InitDecreaseHpOnKill(InitFieldContext ctx) => DecreaseHpOnNormalAttack(ctx);
-			internal void InitSmStateId(InitFieldContext ctx) => ApplyBuffByString(ctx);
+			internal void InitSmStateId(InitFieldContext ctx) => dict[ItemScripts.setCharacterState_onInit].init(ctx);
 			internal void InitReduceTakeDamageByPercent(InitFieldContext ctx) => handlers.Init_damageSpellValueReducation_DamageReducation(ctx);
 			internal void InitIncreaseTakeDamageByPercent(InitFieldContext ctx) => handlers.Init_damageSpellValueIncrease_DamageIncrease(ctx);
 			internal void InitHealTargetOnApplyDamage(InitFieldContext ctx) => handlers.Init_damageSpellValueConvertToHeal_Convert(ctx);
@@ -168,7 +168,7 @@ namespace GameContent
 			internal void InitSpawnUnitUponDeath(InitFieldContext ctx) => handlers.Init_dieCreateEntities_Create(ctx);
 			internal void InitProjectileAngle(InitFieldContext ctx) => handlers.Init_attackArgsChangeToProjectileSpellValueAngle_Angle(ctx);
 			internal void InitServantIds(InitFieldContext ctx) => handlers.Init_summon_SyncSub(ctx);
-			internal void InitServantRegenSpeed(InitFieldContext ctx) => handlers.Init_summon_BindNewCharactersToCustomPool(ctx);
+			internal void InitServantRegenSpeed(InitFieldContext ctx) => dict[ItemScripts.RespawnSubCharacterTimeByRcur_onInit].init(ctx);
 			internal void InitContinuousTakePercentDamageFromBuffApplier(InitFieldContext ctx) => handlers.Init_dot_DOT(ctx);
 			internal void InitContinuousHealthReduction(InitFieldContext ctx) => handlers.Init_damageOverTime_Damage(ctx);
 			internal void InitContinuousHealthRecovery(InitFieldContext ctx) => handlers.Init_heal_Heal(ctx);
@@ -187,7 +187,7 @@ namespace GameContent
 			internal void InitDropItemsInArg0PercentOnKillEnemy(InitFieldContext ctx) => handlers.Init_killRewardsItem_Reward(ctx);
 			internal void InitReduceStatusDurationSecondsOnKill(InitFieldContext ctx) => handlers.Init_killRewardsBuffObtain_Obtain(ctx);
 			internal void InitProjectileAccuracy(InitFieldContext ctx) => handlers.Init_attackArgsInaccuracyMissSpellValue_Miss(ctx);
-			internal void InitIncreaseNegativeStatusDurationPercent(InitFieldContext ctx) => handlers.Init_applyBuffTarget_Apply(ctx);
+			internal void InitIncreaseNegativeStatusDurationPercent(InitFieldContext ctx) => dict[ItemScripts.ExtendRepaytimeByScalar_onInit].init(ctx);
 			internal void InitDoubleDamageTakenChance(InitFieldContext ctx) => handlers.Init_takeDamageChanceDouble_Double(ctx);
 			internal void InitDamageToHealthConversionPercent(InitFieldContext ctx) => handlers.Init_takeDamageConvertToHeal_Convert(ctx);
 			internal void InitStatusIdOnDamage(InitFieldContext ctx) => EfSurgeOfSwallow(ctx);
@@ -195,7 +195,7 @@ namespace GameContent
 			internal void InitPurifyStatusesAtBattleStart(InitFieldContext ctx) => EfConvertDebuffToBuff(ctx);
 			internal void InitEnemyMobSpawnRateMultiplier(InitFieldContext ctx) => EfMobMaxExistingCountPlus(ctx);
 			internal void InitFreeShopItemCount(InitFieldContext ctx) => EfFreeItemPrice(ctx);
-			internal void InitShopWillAppearLowestStarItemsInInventory(InitFieldContext ctx) => EfFreeStarUpgradePrice(ctx);
+			internal void InitShopWillAppearLowestStarItemsInInventory(InitFieldContext ctx) => dict[ItemScripts.ShopAppearPerWaveFor_onInit].init(ctx);
 			internal void InitProjectilesFiredOnDamage(InitFieldContext ctx) => EfKillingSpawnBullet(ctx);
 			internal void InitExtraGainPer100Chips(InitFieldContext ctx) => EfCountToMoney(ctx);
 			internal void InitItemIdOnDamage(InitFieldContext ctx) => EfSurgeOfHp(ctx);
@@ -363,9 +363,9 @@ namespace GameContent
 			internal void InitIncrDamageBasedOnCurMp(InitFieldContext ctx) => an.MpDamage(ctx);
 			internal void InitIncrDamageBasedOnTargetArg0Count(InitFieldContext ctx) => an.TargetItemCountDamage(ctx);
 			internal void InitIncrPercentDamageBasedOnTargetArg0Count(InitFieldContext ctx) => an.BonusDamagePerTargetItem(ctx);
-			internal void InitProjectileId(InitFieldContext ctx) { }
-			internal void InitOnDie_dropMoney(InitFieldContext ctx) { }
-			internal void InitOnDie_dropItems(InitFieldContext ctx) { }
+			internal void InitProjectileId(InitFieldContext ctx) => dict[ItemScripts.damageToProjectile_onInit].init(ctx);
+			internal void InitOnDie_dropMoney(InitFieldContext ctx) => dict[ItemScripts.enemyDropMoney_onInit].init(ctx);
+			internal void InitOnDie_dropItems(InitFieldContext ctx) => dict[ItemScripts.enemyDropItems_onInit].init(ctx);
 			internal void InitUseBossHpBar(InitFieldContext ctx)
 			{
 				var s = new BossHpBarScope { self = ctx.character, ctx = ctx };
@@ -380,10 +380,10 @@ namespace GameContent
 				s.va.Listen(s.self.onProcessNewAttackArgs, s.AddEmitCount);
 				s.va.Listen(s.self.onProcessAttack, s.ApplyDamageModifier);
 			}
-			internal void InitViewRange(InitFieldContext ctx) { }
+			internal void InitViewRange(InitFieldContext ctx) => dict[ItemScripts.visionCircle_onInit].init(ctx);
 			internal void InitModelEffectIds(InitFieldContext ctx) { }
-			internal void InitBodyScale(InitFieldContext ctx) { }
-			internal void InitProjectileRadius(InitFieldContext ctx) { }
+			internal void InitBodyScale(InitFieldContext ctx) => dict[ItemScripts.setBodyRatioToValue_onInit].init(ctx);
+			internal void InitProjectileRadius(InitFieldContext ctx) => dict[ItemScripts.AddProjectileRadius_onInit].init(ctx);
 		}
 	}
 }
