@@ -7,6 +7,7 @@ using System.Threading;
 using GameCore;
 using IngameDebugConsole;
 using UnityEngine;
+using Unity.AI.Navigation;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -64,10 +65,34 @@ public static class HostScene
         config.SetDevelopmentStage(DevelopmentStage.Playtest);
     }
 
+    // What the prefab assets hold beyond blank objects: the components the code gets without creating them,
+    // and RectTransform roots for the UI prefabs.
+    static void FillPrefabs()
+    {
+        var stage = Resources.Load<GameObject>("CorePrefab/stage").transform;
+        if (!stage.Find("border"))
+            Child<NavMeshSurface>(Child<Transform>(stage, "border"), "ground");
+        var player = Resources.Load<GameObject>("CorePrefab/player").transform;
+        if (!player.Find("cam"))
+            Child<Camera>(player, "cam").gameObject.AddComponent<PlayerCamera>();
+        foreach (var category in new[] { "UIOverlay", "UIEffect" })
+            foreach (GameObject ui in ResourcesFileLister.LoadAllDeep(category, typeof(GameObject)))
+                ui.AddComponent<RectTransform>();
+        var title = Resources.Load<GameObject>("UIOverlay/UITitle").transform;
+        if (!title.Find("buttonGroup"))
+        {
+            var button = Child<Button>(Child<RectTransform>(title, "buttonGroup"), "buttonPrefab");
+            button.targetGraphic = button.gameObject.AddComponent<Image>();
+        }
+    }
+
     // The scene: App at the root, holding the managers, the UI root (canvas, event system, camera), the game and the tester.
     public static void Build()
     {
         LoadAppConfig();
+        FillPrefabs();
+        new GameObject(nameof(UpdateManager)).AddComponent<UpdateManager>();
+        new GameObject(nameof(FixedUpdateManager)).AddComponent<FixedUpdateManager>();
         var app = new GameObject(nameof(App)).AddComponent<App>();
         Child<AssetManager>(app, nameof(AssetManager));
         Child<ConfigManager>(app, nameof(ConfigManager));
@@ -84,7 +109,8 @@ public static class HostScene
     static T Child<T>(Component parent, string name) where T : Component
     {
         var go = new GameObject(name);
+        if (parent.transform is RectTransform) go.AddComponent<RectTransform>();
         go.transform.SetParent(parent.transform, false);
-        return go.AddComponent<T>();
+        return go.GetComponent<T>() ?? go.AddComponent<T>();
     }
 }

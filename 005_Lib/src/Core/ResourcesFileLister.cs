@@ -3,13 +3,15 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using UnityEngine;
+using UnityEngine.InputSystem;
 using Object = UnityEngine.Object;
 
 namespace GameCore
 {
     /// <summary>
     /// Loads every asset under Resources/&lt;category&gt; and its sub-folders (Resources.LoadAll reads one folder only).
-    /// A .cfg file comes as a GameTextAsset, an image as its sprite and texture, a prefab as its object.
+    /// A .cfg file comes as a GameTextAsset, an .inputactions file as its InputActionAsset, an image as its sprite and texture,
+    /// a prefab as its object, a material as a blank material.
     /// </summary>
     public static class ResourcesFileLister
     {
@@ -33,6 +35,14 @@ namespace GameCore
                         textAsset.text = File.ReadAllText(file);
                         textAsset.extension = ext;
                         r.Add(textAsset);
+                        break;
+                    case ".inputactions":
+                        var inputAsset = InputActionAsset.FromJson(File.ReadAllText(file));
+                        inputAsset.name = Path.GetFileNameWithoutExtension(file);
+                        r.Add(inputAsset);
+                        break;
+                    case ".mat":
+                        r.Add(new Material((Shader)null) { name = Path.GetFileNameWithoutExtension(file) });
                         break;
                     case ".prefab":
                         r.Add(Resources.Load(path, typeof(GameObject)));
