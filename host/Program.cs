@@ -36,8 +36,16 @@ static class Program
             {
                 if (line.Trim() is "quit" or "exit") break;
                 Debug.Log("> " + line);
-                DebugLogConsole.ExecuteCommand(line);
+                try
+                {
+                    DebugLogConsole.ExecuteCommand(line);
+                }
+                catch (Exception e)
+                {
+                    Debug.LogException(e);
+                }
                 EngineLoop.Tick(framesPerLine);
+                Debug.Log($"[{Util.playerCharacter?.config}] money {Util.player?.money}, stage {Util.game?.currentStageNumber} {Util.stage?.config}, open: {UIOverlay.currentUIOverlay?.GetType().Name}");
             }
             else
             {
@@ -78,6 +86,9 @@ public static class HostScene
         foreach (var category in new[] { "UIOverlay", "UIEffect" })
             foreach (GameObject ui in ResourcesFileLister.LoadAllDeep(category, typeof(GameObject)))
                 ui.AddComponent<RectTransform>();
+        var trigger = Resources.Load<GameObject>("Misc/nextStageTrigger");
+        if (!trigger.GetComponent<BoxCollider>())
+            trigger.AddComponent<BoxCollider>();
         var title = Resources.Load<GameObject>("UIOverlay/UITitle").transform;
         if (!title.Find("buttonGroup"))
         {

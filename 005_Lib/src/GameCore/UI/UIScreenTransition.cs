@@ -84,7 +84,7 @@ namespace GameCore
 
 		public Coroutine Show(Action onFinish = null)
 		{
-			this.Show();
+			ShowHideAnimatorExtension.Show(this);
 			AudioManager.Instance.PlaySound(soundClip);
 			return this.StartWaitForSecondsUnscaled(this.GetShowDuration(), () =>
 			{
@@ -107,7 +107,7 @@ namespace GameCore
 
 		public Coroutine Hide(Action onFinish = null)
 		{
-			this.Hide(() =>
+			ShowHideAnimatorExtension.Hide(this, () =>
 			{
 				onFinish?.Invoke();
 				DestroySelf();
