@@ -11,50 +11,58 @@ using Unity.AI.Navigation;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
+using Object = UnityEngine.Object;
 
 static class Program
 {
-    const int framesPerLine = 60;
-
     static int Main()
     {
         EngineLoop.RegisterScene(HostScene.name, HostScene.Build);
         SceneManager.LoadScene(HostScene.name);
-        EngineLoop.Tick(framesPerLine);
+        var keyboard = new GameObject(nameof(TypedLines)).AddComponent<TypedLines>();
+        Object.DontDestroyOnLoad(keyboard.gameObject);
 
-        var lines = new BlockingCollection<string>();
-        new Thread(() =>
+        var input = new Thread(() =>
         {
             string line;
-            while ((line = Console.ReadLine()) != null) lines.Add(line);
-            lines.CompleteAdding();
-        }) { IsBackground = true }.Start();
+            while ((line = Console.ReadLine()) != null && line.Trim() is not ("quit" or "exit")) keyboard.lines.Enqueue(line);
+        }) { IsBackground = true };
+        input.Start();
 
-        while (!lines.IsCompleted)
+        while (input.IsAlive || keyboard.busy)
         {
-            if (lines.TryTake(out var line, 15))
-            {
-                if (line.Trim() is "quit" or "exit") break;
-                Debug.Log("> " + line);
-                try
-                {
-                    DebugLogConsole.ExecuteCommand(line);
-                }
-                catch (Exception e)
-                {
-                    Debug.LogException(e);
-                }
-                EngineLoop.Tick(framesPerLine);
-                Debug.Log($"[{Util.playerCharacter?.config}] money {Util.player?.money}, stage {Util.game?.currentStageNumber} {Util.stage?.config}, open: {UIOverlay.currentUIOverlay?.GetType().Name}");
-            }
-            else
-            {
-                EngineLoop.Tick();
-            }
+            EngineLoop.Tick();
+            Thread.Sleep(1);
         }
 
         Application.Quit();
         return 0;
+    }
+}
+
+// The keyboard: a typed line goes to the game's debug console during a frame, as Unity's input would; the next
+// line waits a second of frames, after which the state is logged.
+class TypedLines : MonoBehaviour
+{
+    const int framesPerLine = 60;
+
+    public readonly ConcurrentQueue<string> lines = new();
+    int wait = framesPerLine;
+
+    public bool busy => wait > 0 || !lines.IsEmpty;
+
+    void Update()
+    {
+        if (wait > 0)
+        {
+            if (--wait == 0 && Util.game)
+                Debug.Log($"[{Util.playerCharacter?.config}] money {Util.player?.money}, stage {Util.game.currentStageNumber} {Util.stage?.config}, open: {UIOverlay.currentUIOverlay?.GetType().Name}");
+            return;
+        }
+        if (!lines.TryDequeue(out var line)) return;
+        wait = framesPerLine;
+        Debug.Log("> " + line);
+        DebugLogConsole.ExecuteCommand(line);
     }
 }
 
