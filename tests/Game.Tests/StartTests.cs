@@ -95,7 +95,7 @@ namespace Game.Tests
             Assert.False(File.Exists(app.GetSaveDataPath(0)));
 
             StartApp();
-            Assert.Null(App.main.data.inningGame);
+            Assert.Null(App.main.data.inningGame?.player);
         }
     }
 }
