@@ -97,6 +97,24 @@ public static class HostScene
         var trigger = Resources.Load<GameObject>("Misc/nextStageTrigger");
         if (!trigger.GetComponent<BoxCollider>())
             trigger.AddComponent<BoxCollider>();
+        var spawnEffect = Resources.Load<GameObject>("Effect/spawnEffect");
+        if (!spawnEffect.GetComponent<SpriteRenderer>())
+            spawnEffect.AddComponent<SpriteRenderer>();
+        var hud = Resources.Load<GameObject>("UIOverlay/UIHud").transform;
+        if (!hud.Find("passStageProgressBar"))
+        {
+            var slider = Child<Slider>(Child<RectTransform>(hud, "passStageProgressBar"), "slider");
+            slider.fillRect = Child<Image>(slider, "fill").transform as RectTransform;
+        }
+        var shop = Resources.Load<GameObject>("UIOverlay/UIShop").transform;
+        if (!shop.Find("shopItemPanel"))
+        {
+            var panel = Child<ScrollRect>(shop, "shopItemPanel");
+            panel.viewport = Child<RectTransform>(panel, "viewport");
+            var inventoryPanel = Child<RectTransform>(shop, "uiInventoryPanel");
+            Child<AgsScrollRect>(inventoryPanel, "scrollRect");
+            Child<AgsScrollRect>(inventoryPanel, "secondScrollRect");
+        }
         var title = Resources.Load<GameObject>("UIOverlay/UITitle").transform;
         if (!title.Find("buttonGroup"))
         {
