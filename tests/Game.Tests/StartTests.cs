@@ -23,8 +23,9 @@ namespace Game.Tests
             if (Directory.Exists(dataPath)) Directory.Delete(dataPath, true);
         }
 
-        static App StartApp()
+        App StartApp()
         {
+            Directory.CreateDirectory(dataPath);
             EngineLoop.Reset();
             EngineLoop.RegisterScene(HostScene.name, HostScene.Build);
             SceneManager.LoadScene(HostScene.name);
@@ -68,6 +69,40 @@ namespace Game.Tests
             second.LoadDataAndStartStage(3);
             Assert.Contains("slot3Marker", second.unlockedItemIds);
             Assert.Equal(ConfigIds.playerChr_5, Util.playerCharacter.id);
+        }
+
+        [Fact]
+        public void The_built_in_content_and_an_enabled_local_mod_compiled_from_its_scripts_are_loaded()
+        {
+            var modFolder = Path.Combine(dataPath, "UserMods", "TestMod");
+            Directory.CreateDirectory(Path.Combine(modFolder, "Script"));
+            File.WriteAllText(Path.Combine(modFolder, "modinfo.json"), "{\"title\":\"Test Mod\"}");
+            File.WriteAllText(Path.Combine(modFolder, "Script", "Entry.cs"),
+                "namespace TestMod { public class Entry : GameCore.LibEntry { public static int loads; public override void Load() => loads++; } }");
+            File.WriteAllText(App.settingsDataPath, "{\"enabledModIds\":[\"TestMod\"]}");
+
+            var app = StartApp();
+
+            var entries = app.configManager.libEntries;
+            Assert.Contains(entries, x => x is GameContent.MyModEntry);
+            var mod = Assert.Single(entries, x => x.modInfo?.id == "TestMod");
+            Assert.Equal("Test Mod", mod.modInfo.name);
+            Assert.Equal(1, (int)mod.GetType().GetField("loads").GetValue(null));
+            Assert.True(File.Exists(Path.Combine(modFolder, "Script", "__compiled.dll")));
+        }
+
+        [Fact]
+        public void A_mod_whose_scripts_do_not_compile_is_left_out()
+        {
+            var modFolder = Path.Combine(dataPath, "UserMods", "BrokenMod");
+            Directory.CreateDirectory(Path.Combine(modFolder, "Script"));
+            File.WriteAllText(Path.Combine(modFolder, "Script", "Entry.cs"), "namespace BrokenMod { public class Entry : GameCore.LibEntry { int x = \"text\"; } }");
+            File.WriteAllText(App.settingsDataPath, "{\"enabledModIds\":[\"BrokenMod\"]}");
+
+            var app = StartApp();
+
+            Assert.DoesNotContain(app.configManager.libEntries, x => x.modInfo?.id == "BrokenMod");
+            Assert.Contains(app.configManager.libEntries, x => x is GameContent.MyModEntry);
         }
 
         [Fact]

@@ -2,9 +2,11 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Text;
 using Microsoft.CodeAnalysis;
 using Microsoft.CodeAnalysis.CSharp;
 using Microsoft.CodeAnalysis.Emit;
+using Microsoft.CodeAnalysis.Text;
 using UnityEngine;
 
 namespace GameCore
@@ -18,7 +20,7 @@ namespace GameCore
         {
             var parseOptions = new CSharpParseOptions(LanguageVersion.Latest);
             var trees = Directory.GetFiles(folderPath, "*.cs", SearchOption.AllDirectories)
-                .Select(x => CSharpSyntaxTree.ParseText(File.ReadAllText(x), parseOptions, x))
+                .Select(x => CSharpSyntaxTree.ParseText(SourceText.From(File.ReadAllText(x), Encoding.UTF8), parseOptions, x))
                 .ToArray();
             var references = ((AppContext.GetData("TRUSTED_PLATFORM_ASSEMBLIES") as string)?.Split(Path.PathSeparator)).EmptyIfNull()
                 .Concat(AppDomain.CurrentDomain.GetAssemblies().Where(x => !x.IsDynamic).Select(x => x.Location))
