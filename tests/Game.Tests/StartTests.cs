@@ -106,6 +106,29 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void A_leaderboard_score_is_uploaded_for_the_character_and_difficulty_and_the_best_is_kept()
+        {
+            var app = StartApp();
+            app.RestartGame(ConfigIds.playerChr_5);
+            var character = Util.playerCharacter.config;
+            var difficulty = Util.player.difficultyConfig;
+
+            Util.player.AddItem(ConfigIds.item_bestTotalDamage, 500);
+            var first = app.UploadLeaderboardScore(character, difficulty);
+            Assert.True(EngineLoop.RunUntil(() => first.IsCompleted, 100));
+            Assert.True(first.Result.success);
+            Assert.Equal(1, first.Result.rank);
+
+            Util.player.RemoveItem(ConfigIds.item_bestTotalDamage, 400);
+            var second = app.UploadLeaderboardScore(character, difficulty);
+            Assert.True(EngineLoop.RunUntil(() => second.IsCompleted, 100));
+            Assert.False(second.Result.rankChanged);
+
+            var none = app.UploadLeaderboardScore(character, null);
+            Assert.False(none.Result.success);
+        }
+
+        [Fact]
         public void ModifyDataFile_changes_the_saved_file_and_not_the_running_data()
         {
             var app = StartApp();
