@@ -86,7 +86,7 @@ namespace GameContent
 				{
 					var listVar = field.valueGroupedStringList;
 					var sumNum = listVar?.Sum(x => (double?)args.selfItem?.ownerPlayerInventory?.GetItemCount(x.key) * x.count) ?? 0;
-					args.PowerupAll(sumNum, f => f.nameString == x.key);
+					args.PowerupAll(sumNum);
 				}
 			});
 		}
@@ -100,7 +100,7 @@ namespace GameContent
 				{
 					var listVar = field.valueGroupedStringList;
 					var sumNum = listVar?.Sum(x => (double?)args.selfItem?.ownerPlayerInventory?.GetItemCount(x.key) * x.count) ?? 0;
-					args.BoostAll(sumNum, f => f.nameString == x.key);
+					args.BoostAll(sumNum);
 				}
 			});
 		}
@@ -112,7 +112,7 @@ namespace GameContent
 			{
 				var poolName = field.valueString;
 				var sumNum = args.selfItem?.ownerPlayerInventory?.GetItemCount(poolName) ?? 0;
-				args.PowerupAll(sumNum, f => f.nameString == poolName);
+				args.PowerupAll(sumNum);
 			});
 		}
 
@@ -123,7 +123,7 @@ namespace GameContent
 			{
 				var poolName = field.valueString;
 				var sumNum = args.selfItem?.ownerPlayerInventory?.GetItemCount(poolName) ?? 0;
-				args.BoostAll(sumNum, f => f.nameString == poolName);
+				args.BoostAll(sumNum);
 			});
 		}
 

@@ -513,7 +513,7 @@ namespace GameContent
             self.onBuildConnectionResonance.AddListener(() =>
             {
                 if (!self.isEffective) return;
-                Item[] items = self.GetNearbyItems()?.Concat(self)?.ToArray();
+                Item[] items = self.GetNearbyItems()?.Append(self)?.ToArray();
                 string resonanceId = items?.Where(x=>x.resonanceId != null)?.GroupBy(x=>x.resonanceId)?.Where(x=>x != null)?.OrderByDescending(g => g.Count())?.FirstOrDefault()?.Key;
                 if(resonanceId != null)
                     items?.Foreach(x =>
@@ -529,7 +529,7 @@ namespace GameContent
             self.onBuildConnectionResonance.AddListener(() =>
             {
                 if (!self.isEffective) return;
-                Item[] items = self.GetNearbyItems()?.Concat(self)?.ToArray();
+                Item[] items = self.GetNearbyItems()?.Append(self)?.ToArray();
                 string resonanceId = self.parent?.resonanceId;
                 if (resonanceId != null)
                     items?.Foreach(x =>

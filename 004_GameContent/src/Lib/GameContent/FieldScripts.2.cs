@@ -443,7 +443,7 @@ namespace GameContent
 					(Character.ProjectileHitArgs args) =>
 					{
 						self = self.ownerOrSelf;
-						var once = args.projectile.GetOrCreateVar("wasHitMonster", defaultValue: false);
+						var once = args.projectile.GetOrCreateVar("wasHitMonster", false);
 						if (once)
 						{
 							return;
@@ -486,7 +486,7 @@ namespace GameContent
 						{
 							return;
 						}
-						var once = proj.GetOrCreateVar("wasHitMonster", defaultValue: false);
+						var once = proj.GetOrCreateVar("wasHitMonster", false);
 						if (!once)
 						{
 							self.SetItemCount(ConfigIds.item_comboCount, 0);
