@@ -51,8 +51,13 @@ namespace UnityEngine
         // Application.logMessageReceived event and the input devices.
         public static void Reset()
         {
-            foreach (var go in s_GameObjects.ToArray())
-                if (go.m_Transform.m_Parent == null) DestroyNow(go);
+            // Objects made while the others are destroyed (an OnDestroy that asks for a singleton) are destroyed too.
+            for (var count = 0; count != s_GameObjects.Count;)
+            {
+                count = s_GameObjects.Count;
+                foreach (var go in s_GameObjects.ToArray())
+                    if (go.m_Transform.m_Parent == null) DestroyNow(go);
+            }
             s_GameObjects.Clear();
             s_Behaviours.Clear();
             s_Coroutines.Clear();
