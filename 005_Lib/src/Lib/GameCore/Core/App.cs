@@ -66,7 +66,7 @@ namespace GameCore
 
             game.ApplyData(data.inningGame);
             Util.OpenUIOverlay<UITitle>();
-            Debug.Log($"Title: {configManager.configDict.Count} configs, character {Util.playerCharacter?.config}, difficulty {Util.player?.difficultyConfig}");
+            Debug.Log($"Title: {configManager.configDict.Count} configs, character {Util.playerCharacter?.config}, difficulty {Util.player?.difficultyConfig}, saved stage {game.currentStageNumber}");
         }
 
         void Update()
