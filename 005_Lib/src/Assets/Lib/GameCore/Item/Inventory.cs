@@ -154,7 +154,7 @@ namespace GameCore
             }
             else
             {
-                return slots.GetAt(index).Value;
+                return slots[index];
             }
         }
 
