@@ -28,8 +28,6 @@ namespace UnityEngine.Tilemaps
             if (tile == null) tiles.Remove(position);
             else tiles[position] = tile;
         }
-
-        public TileBase GetTile(Vector3Int position) => tiles.GetValueOrDefault(position);
     }
 
     public class TilemapRenderer : Renderer
