@@ -97,6 +97,9 @@ public static class HostScene
         var trigger = Resources.Load<GameObject>("Misc/nextStageTrigger");
         if (!trigger.GetComponent<BoxCollider>())
             trigger.AddComponent<BoxCollider>();
+        var messageStrip = Resources.Load<GameObject>("UIEffect/uiMessageStrip");
+        if (!messageStrip.GetComponent<CanvasGroup>())
+            messageStrip.AddComponent<CanvasGroup>();
         var spawnEffect = Resources.Load<GameObject>("Effect/spawnEffect");
         if (!spawnEffect.GetComponent<SpriteRenderer>())
             spawnEffect.AddComponent<SpriteRenderer>();
