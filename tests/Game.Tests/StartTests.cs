@@ -114,15 +114,13 @@ namespace Game.Tests
             var difficulty = Util.player.difficultyConfig;
 
             Util.player.AddItem(ConfigIds.item_bestTotalDamage, 500);
-            var first = app.UploadLeaderboardScore(character, difficulty);
-            Assert.True(EngineLoop.RunUntil(() => first.IsCompleted, 100));
-            Assert.True(first.Result.success);
-            Assert.Equal(1, first.Result.rank);
+            var first = OnlineTests.InFrame(() => app.UploadLeaderboardScore(character, difficulty));
+            Assert.True(first.success);
+            Assert.Equal(1, first.rank);
 
             Util.player.RemoveItem(ConfigIds.item_bestTotalDamage, 400);
-            var second = app.UploadLeaderboardScore(character, difficulty);
-            Assert.True(EngineLoop.RunUntil(() => second.IsCompleted, 100));
-            Assert.False(second.Result.rankChanged);
+            var second = OnlineTests.InFrame(() => app.UploadLeaderboardScore(character, difficulty));
+            Assert.False(second.rankChanged);
 
             var none = app.UploadLeaderboardScore(character, null);
             Assert.False(none.Result.success);

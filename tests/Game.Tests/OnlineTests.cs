@@ -1,0 +1,202 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using GameContent;
+using GameCore;
+using Steamworks;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+namespace Game.Tests
+{
+    public class OnlineTests : IDisposable
+    {
+        const string redeemItemId = "item_conspiracyDagger";
+
+        readonly string dataPath = Path.Combine(Path.GetTempPath(), "game-online-tests-" + Guid.NewGuid().ToString("N"));
+
+        public OnlineTests()
+        {
+            Environment.SetEnvironmentVariable("GAME_DATA_PATH", dataPath);
+            SetUser(1001);
+        }
+
+        public void Dispose()
+        {
+            EngineLoop.Reset();
+            foreach (var name in new[] { "GAME_DATA_PATH", "GAME_STEAM_USER_ID", "GAME_STEAM_USER_NAME" })
+                Environment.SetEnvironmentVariable(name, null);
+            if (Directory.Exists(dataPath)) Directory.Delete(dataPath, true);
+        }
+
+        static void SetUser(ulong id)
+        {
+            Environment.SetEnvironmentVariable("GAME_STEAM_USER_ID", id.ToString());
+            Environment.SetEnvironmentVariable("GAME_STEAM_USER_NAME", "Player" + id);
+        }
+
+        App StartApp()
+        {
+            Directory.CreateDirectory(dataPath);
+            EngineLoop.Reset();
+            EngineLoop.RegisterScene(HostScene.name, HostScene.Build);
+            SceneManager.LoadScene(HostScene.name);
+            EngineLoop.Tick(5);
+            return App.main;
+        }
+
+        // The game starts its Steam and LeanCloud calls in a frame (a button, an Update), so their awaits go on in the engine loop
+        // (started from the test's thread, outside a frame, they would go on in the thread pool, racing the frames).
+        internal static T InFrame<T>(Func<Task<T>> start)
+        {
+            Task<T> task = null;
+            ThreadManager.EnqueueToMainThread(() => task = start());
+            Assert.True(EngineLoop.RunUntil(() => task?.IsCompleted == true, 300));
+            return task.Result;
+        }
+
+        static void InFrame(Func<Task> start) => InFrame(async () =>
+        {
+            await start();
+            return true;
+        });
+
+        static ModInfo LocalMod(string folder, string title)
+        {
+            var path = Path.Combine(ModUtil.userModRootFolderPath, folder);
+            Directory.CreateDirectory(Path.Combine(path, "Script"));
+            File.WriteAllText(Path.Combine(path, "Script", "Entry.cs"),
+                $"namespace {folder} {{ public class Entry : GameCore.LibEntry {{ public static int loads; public override void Load() => loads++; }} }}");
+            File.WriteAllText(ModUtil.GetModInfoFilePath(path), $"{{\"title\":\"{title}\"}}");
+            return ModUtil.LoadLocalModInfos().Single(x => x.id == folder);
+        }
+
+        // What the upload button of the workshop's user-mods tab does.
+        static (string result, bool needsAgreement) Upload(ModInfo mod)
+        {
+            string result = null;
+            WorkshopUploadModArgs ctx = null;
+            ctx = new WorkshopUploadModArgs
+            {
+                publishedId = mod.publishedId,
+                folderPath = mod.folderPath,
+                iconFilePath = mod.iconFilePath,
+                onSucceed = () => result = "ok",
+                onFailed = err => result = err,
+                onCreateMod = () =>
+                {
+                    mod.publishedId = ctx.publishedId;
+                    mod.Save();
+                },
+            };
+            InFrame(() => WorkshopUtil.UploadMod(ctx));
+            return (result, ctx.userNeedsToAcceptWorkshopLegalAgreement);
+        }
+
+        static List<WorkshopModDetails> Query(WorkshopQueryModsDetailsArgs.QueryType order)
+        {
+            List<WorkshopModDetails> found = null;
+            InFrame(() => WorkshopUtil.QueryMods(new WorkshopQueryModsDetailsArgs
+            {
+                queryType = order,
+                returnLongDescription = true,
+                detailsCallback = x => found = x,
+                onFailed = Assert.Fail,
+            }));
+            return found;
+        }
+
+        static void Subscribe(ulong publishedId, bool subscribe = true) => InFrame(() => WorkshopUtil.SetSubscribedAsync(publishedId, subscribe));
+
+        static void RunScenarioCommand(string id) => InFrame(() =>
+        {
+            ScenarioCommandContext.CreateFromCode(null, id, null).Run();
+            return Task.CompletedTask;
+        });
+
+        [Fact]
+        public void A_mod_uploaded_to_the_Workshop_is_found_by_a_query_and_once_subscribed_is_in_the_mod_list()
+        {
+            StartApp();
+            var mod = LocalMod("Lanterns", "Brighter lanterns");
+
+            // Steam asks the uploader to accept the Workshop legal agreement; the item is published all the same.
+            Assert.Equal(("ok", true), Upload(mod));
+            Assert.NotEqual(0UL, mod.publishedId);
+            var found = Query(WorkshopQueryModsDetailsArgs.QueryType.RankedByPublicationDate);
+            Assert.Equal(mod.publishedId, Assert.Single(found).publishedId);
+            Assert.DoesNotContain(ModUtil.LoadModInfos(), x => x.isOnlineMod);
+
+            Subscribe(mod.publishedId);
+
+            var online = Assert.Single(ModUtil.LoadModInfos(), x => x.isOnlineMod);
+            Assert.Equal(mod.publishedId.ToString(), online.id);
+            Assert.Equal("Brighter lanterns", online.name);
+            Assert.True(File.Exists(Path.Combine(online.folderPath, "Script", "Entry.cs")));
+        }
+
+        [Fact]
+        public void Scores_of_several_players_settled_by_the_game_are_read_back_from_the_leaderboard_in_rank_order()
+        {
+            var app = StartApp();
+            foreach (var (user, score) in new (ulong, double)[] { (1001, 20), (1002, 1500.5), (1003, 1e6) })
+            {
+                SetUser(user);
+                app.RestartGame(ConfigIds.playerChr_5);
+                Util.player.AddItem(ConfigIds.item_bestTotalDamage, score - Util.player.GetItemCount(ConfigIds.item_bestTotalDamage));
+                var info = new SettleInfo();
+                InFrame(() => Util.playerCharacter.SettleForLeaderboard(info));
+                Assert.Equal(1, info.leaderboardRanking);
+            }
+
+            var name = $"leaderboard_totalDamage_{Util.player.difficultyConfig.id}_{ConfigIds.playerChr_5}";
+            LeaderboardFindResult board = InFrame(() => AgsSteamUtil.CreateCallResultAndWait<LeaderboardFindResult_t>(SteamUserStats.FindLeaderboard(name)));
+            Assert.True(board.isSuccess);
+            LeaderboardEntry[] entries = InFrame(() => board.leaderboard.DownloadEntriesGlobal(1, 10));
+            Assert.Equal(new ulong[] { 1003, 1002, 1001 }, entries.Select(x => x.userId));
+            Assert.Equal(new[] { 1, 2, 3 }, entries.Select(x => x.rank));
+            Assert.Equal(new[] { 1e6, 1500.5, 20 }, entries.Select(x => x.score));
+        }
+
+        [Fact]
+        public void The_copied_wishlist_code_unlocks_its_item_and_a_wrong_code_is_refused()
+        {
+            var app = StartApp();
+            app.RestartGame(ConfigIds.playerChr_5);
+            SetUser(1002);
+            RunScenarioCommand(nameof(ScenarioCommandScripts.CopyWishlistRedeemCode));
+            var othersCode = GUIUtility.systemCopyBuffer;
+            SetUser(1001);
+
+            foreach (var wrong in new[] { othersCode, "not a code" })
+            {
+                GUIUtility.systemCopyBuffer = wrong;
+                RunScenarioCommand(nameof(ScenarioCommandScripts.UseWishlistRedeemCode));
+                Assert.DoesNotContain(redeemItemId, app.unlockedItemIds);
+            }
+
+            RunScenarioCommand(nameof(ScenarioCommandScripts.CopyWishlistRedeemCode));
+            Assert.NotEqual(othersCode, GUIUtility.systemCopyBuffer);
+            RunScenarioCommand(nameof(ScenarioCommandScripts.UseWishlistRedeemCode));
+            Assert.Contains(redeemItemId, app.unlockedItemIds);
+        }
+
+        [Fact]
+        public void Copying_the_wishlist_code_leaves_one_redeem_record_per_player_however_often_it_runs()
+        {
+            StartApp();
+            for (int i = 0; i < 2; i++)
+                RunScenarioCommand(nameof(ScenarioCommandScripts.CopyWishlistRedeemCode));
+            StartApp();
+            RunScenarioCommand(nameof(ScenarioCommandScripts.CopyWishlistRedeemCode));
+            SetUser(1002);
+            RunScenarioCommand(nameof(ScenarioCommandScripts.CopyWishlistRedeemCode));
+
+            var records = InFrame(() => new NetQuery<NetWishlistRedeem>().OrderBy(nameof(NetWishlistRedeem.userId)).ToList());
+            Assert.Equal(new[] { "1001", "1002" }, records.Select(x => x.userId));
+        }
+    }
+}
