@@ -198,5 +198,114 @@ namespace Game.Tests
             var records = InFrame(() => new NetQuery<NetWishlistRedeem>().OrderBy(nameof(NetWishlistRedeem.userId)).ToList());
             Assert.Equal(new[] { "1001", "1002" }, records.Select(x => x.userId));
         }
+
+        [Fact]
+        public void Uploading_a_published_mod_again_updates_its_item_and_replaces_the_subscribed_copy()
+        {
+            StartApp();
+            var mod = LocalMod("Lanterns", "Brighter lanterns");
+            Upload(mod);
+            Subscribe(mod.publishedId);
+            File.Delete(Path.Combine(mod.folderPath, "Script", "Entry.cs"));
+            File.WriteAllText(Path.Combine(mod.folderPath, "Script", "Main.cs"), "namespace Lanterns { }");
+            mod.title = "Lanterns 2";
+            mod.Save();
+
+            Assert.Equal("ok", Upload(mod).result);
+
+            Assert.Single(Query(WorkshopQueryModsDetailsArgs.QueryType.RankedByPublicationDate));
+            var online = Assert.Single(ModUtil.LoadSteamModInfos());
+            Assert.Equal("Lanterns 2", online.name);
+            Assert.Equal(new[] { "Main.cs" }, Directory.GetFiles(Path.Combine(online.folderPath, "Script")).Select(Path.GetFileName));
+        }
+
+        [Fact]
+        public void Another_players_mod_is_listed_and_can_be_subscribed_but_an_upload_over_it_is_refused()
+        {
+            StartApp();
+            SetUser(1002);
+            var theirs = LocalMod("Lanterns", "Their lanterns");
+            Upload(theirs);
+            SetUser(1001);
+            var mine = LocalMod("MyLanterns", "My lanterns");
+            mine.publishedId = theirs.publishedId;
+
+            Assert.Equal(EResult.k_EResultAccessDenied.Localize(), Upload(mine).result);
+
+            Assert.Equal(theirs.publishedId, Assert.Single(Query(WorkshopQueryModsDetailsArgs.QueryType.RankedByTrend)).publishedId);
+            Subscribe(theirs.publishedId);
+            Assert.Equal("Their lanterns", Assert.Single(ModUtil.LoadSteamModInfos()).name);
+            List<WorkshopSubscribedModInfo> subscribed = null;
+            InFrame(() => WorkshopUtil.QuerySubscribedMods(x => subscribed = x, Assert.Fail));
+            Assert.True(EngineLoop.RunUntil(() => subscribed != null, 100));
+            var info = Assert.Single(subscribed);
+            Assert.Equal(theirs.publishedId, info.publishedId);
+            Assert.True(info.isInstalled);
+            Assert.True(File.Exists(ModUtil.GetModInfoFilePath(info.folderPath)));
+        }
+
+        [Fact]
+        public void The_online_list_ranks_by_votes_or_date_and_its_count_query_counts_every_mod()
+        {
+            StartApp();
+            var older = LocalMod("Older", "Older");
+            Upload(older);
+            var newer = LocalMod("Newer", "Newer");
+            Upload(newer);
+
+            Assert.True(InFrame(() => WorkshopUtil.VoteUpModAsync(older.publishedId)));
+            Assert.False(InFrame(() => WorkshopUtil.VoteUpModAsync(newer.publishedId + 100)));
+
+            Assert.Equal(new[] { newer.publishedId, older.publishedId },
+                Query(WorkshopQueryModsDetailsArgs.QueryType.RankedByPublicationDate).Select(x => x.publishedId));
+            var byVote = Query(WorkshopQueryModsDetailsArgs.QueryType.RankedByVote);
+            Assert.Equal(new[] { older.publishedId, newer.publishedId }, byVote.Select(x => x.publishedId));
+            Assert.Equal(1u, byVote[0].votesUp);
+            uint count = 0;
+            InFrame(() => WorkshopUtil.QueryMods(new WorkshopQueryModsDetailsArgs { countCallback = x => count = x }));
+            Assert.Equal(2u, count);
+        }
+
+        [Fact]
+        public void An_enabled_subscribed_mod_is_loaded_by_the_next_start_and_leaves_the_enabled_mods_once_unsubscribed()
+        {
+            var app = StartApp();
+            var mod = LocalMod("Lanterns", "Brighter lanterns");
+            Upload(mod);
+            Subscribe(mod.publishedId);
+            Directory.Delete(mod.folderPath, true);
+            var id = mod.publishedId.ToString();
+            app.assetManager.SetModEnabled(id, true);
+            app.SaveSettings();
+
+            app = StartApp();
+            var loaded = Assert.Single(app.configManager.libEntries, x => x.modInfo?.id == id);
+            Assert.True(loaded.modInfo.isOnlineMod);
+            Assert.Equal(1, (int)loaded.GetType().GetField("loads").GetValue(null));
+
+            Subscribe(mod.publishedId, false);
+            Assert.Empty(ModUtil.LoadModInfos());
+            Assert.DoesNotContain(id, ModUtil.enabledModIds);
+        }
+
+        [Fact]
+        public void A_release_build_after_the_wishlist_event_copies_no_code_and_keeps_no_record()
+        {
+            StartApp();
+            Assert.False(Util.isInActivityForRedeemCode);
+            GUIUtility.systemCopyBuffer = "";
+            AppConfig.main.SetDevelopmentStage(DevelopmentStage.Release);
+            try
+            {
+                RunScenarioCommand(nameof(ScenarioCommandScripts.CopyWishlistRedeemCode));
+            }
+            finally
+            {
+                AppConfig.main.SetDevelopmentStage(DevelopmentStage.Playtest);
+            }
+
+            Assert.Equal("", GUIUtility.systemCopyBuffer);
+            Assert.Equal(0, InFrame(() => new NetQuery<NetWishlistRedeem>().Count()));
+        }
     }
 }
