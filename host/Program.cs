@@ -7,45 +7,62 @@ using System.Threading;
 using GameCore;
 using IngameDebugConsole;
 using UnityEngine;
+using Unity.AI.Navigation;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
+using Object = UnityEngine.Object;
 
 static class Program
 {
-    const int framesPerLine = 60;
-
     static int Main()
     {
         EngineLoop.RegisterScene(HostScene.name, HostScene.Build);
         SceneManager.LoadScene(HostScene.name);
-        EngineLoop.Tick(framesPerLine);
+        var keyboard = new GameObject(nameof(TypedLines)).AddComponent<TypedLines>();
+        Object.DontDestroyOnLoad(keyboard.gameObject);
 
-        var lines = new BlockingCollection<string>();
-        new Thread(() =>
+        var input = new Thread(() =>
         {
             string line;
-            while ((line = Console.ReadLine()) != null) lines.Add(line);
-            lines.CompleteAdding();
-        }) { IsBackground = true }.Start();
+            while ((line = Console.ReadLine()) != null && line.Trim() is not ("quit" or "exit")) keyboard.lines.Enqueue(line);
+        }) { IsBackground = true };
+        input.Start();
 
-        while (!lines.IsCompleted)
+        while (input.IsAlive || keyboard.busy)
         {
-            if (lines.TryTake(out var line, 15))
-            {
-                if (line.Trim() is "quit" or "exit") break;
-                Debug.Log("> " + line);
-                DebugLogConsole.ExecuteCommand(line);
-                EngineLoop.Tick(framesPerLine);
-            }
-            else
-            {
-                EngineLoop.Tick();
-            }
+            EngineLoop.Tick();
+            Thread.Sleep(1);
         }
 
         Application.Quit();
         return 0;
+    }
+}
+
+// The keyboard: a typed line goes to the game's debug console during a frame, as Unity's input would; the next
+// line waits a second of frames, after which the state is logged.
+class TypedLines : MonoBehaviour
+{
+    const int framesPerLine = 60;
+
+    public readonly ConcurrentQueue<string> lines = new();
+    int wait = framesPerLine;
+
+    public bool busy => wait > 0 || !lines.IsEmpty;
+
+    void Update()
+    {
+        if (wait > 0)
+        {
+            if (--wait == 0 && Util.game)
+                Debug.Log($"[{Util.playerCharacter?.config}] money {Util.player?.money}, stage {Util.game.currentStageNumber} {Util.stage?.config}, open: {UIOverlay.currentUIOverlay?.GetType().Name}");
+            return;
+        }
+        if (!lines.TryDequeue(out var line)) return;
+        wait = framesPerLine;
+        Debug.Log("> " + line);
+        DebugLogConsole.ExecuteCommand(line);
     }
 }
 
@@ -64,10 +81,55 @@ public static class HostScene
         config.SetDevelopmentStage(DevelopmentStage.Playtest);
     }
 
+    // What the prefab assets hold beyond blank objects: the components the code gets without creating them,
+    // and RectTransform roots for the UI prefabs.
+    static void FillPrefabs()
+    {
+        var stage = Resources.Load<GameObject>("CorePrefab/stage").transform;
+        if (!stage.Find("border"))
+            Child<NavMeshSurface>(Child<Transform>(stage, "border"), "ground");
+        var player = Resources.Load<GameObject>("CorePrefab/player").transform;
+        if (!player.Find("cam"))
+            Child<Camera>(player, "cam").gameObject.AddComponent<PlayerCamera>();
+        foreach (var category in new[] { "UIOverlay", "UIEffect" })
+            foreach (GameObject ui in ResourcesFileLister.LoadAllDeep(category, typeof(GameObject)))
+                ui.AddComponent<RectTransform>();
+        var trigger = Resources.Load<GameObject>("Misc/nextStageTrigger");
+        if (!trigger.GetComponent<BoxCollider>())
+            trigger.AddComponent<BoxCollider>();
+        var spawnEffect = Resources.Load<GameObject>("Effect/spawnEffect");
+        if (!spawnEffect.GetComponent<SpriteRenderer>())
+            spawnEffect.AddComponent<SpriteRenderer>();
+        var hud = Resources.Load<GameObject>("UIOverlay/UIHud").transform;
+        if (!hud.Find("passStageProgressBar"))
+        {
+            var slider = Child<Slider>(Child<RectTransform>(hud, "passStageProgressBar"), "slider");
+            slider.fillRect = Child<Image>(slider, "fill").transform as RectTransform;
+        }
+        var shop = Resources.Load<GameObject>("UIOverlay/UIShop").transform;
+        if (!shop.Find("shopItemPanel"))
+        {
+            var panel = Child<ScrollRect>(shop, "shopItemPanel");
+            panel.viewport = Child<RectTransform>(panel, "viewport");
+            var inventoryPanel = Child<RectTransform>(shop, "uiInventoryPanel");
+            Child<AgsScrollRect>(inventoryPanel, "scrollRect");
+            Child<AgsScrollRect>(inventoryPanel, "secondScrollRect");
+        }
+        var title = Resources.Load<GameObject>("UIOverlay/UITitle").transform;
+        if (!title.Find("buttonGroup"))
+        {
+            var button = Child<Button>(Child<RectTransform>(title, "buttonGroup"), "buttonPrefab");
+            button.targetGraphic = button.gameObject.AddComponent<Image>();
+        }
+    }
+
     // The scene: App at the root, holding the managers, the UI root (canvas, event system, camera), the game and the tester.
     public static void Build()
     {
         LoadAppConfig();
+        FillPrefabs();
+        new GameObject(nameof(UpdateManager)).AddComponent<UpdateManager>();
+        new GameObject(nameof(FixedUpdateManager)).AddComponent<FixedUpdateManager>();
         var app = new GameObject(nameof(App)).AddComponent<App>();
         Child<AssetManager>(app, nameof(AssetManager));
         Child<ConfigManager>(app, nameof(ConfigManager));
@@ -84,7 +146,8 @@ public static class HostScene
     static T Child<T>(Component parent, string name) where T : Component
     {
         var go = new GameObject(name);
+        if (parent.transform is RectTransform) go.AddComponent<RectTransform>();
         go.transform.SetParent(parent.transform, false);
-        return go.AddComponent<T>();
+        return go.GetComponent<T>() ?? go.AddComponent<T>();
     }
 }

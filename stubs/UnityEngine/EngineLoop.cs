@@ -47,12 +47,17 @@ namespace UnityEngine
             return done();
         }
 
-        // Destroys every object and resets time, scenes (not the registered builders), the PlayerPrefs cache and the
-        // Application.logMessageReceived event.
+        // Destroys every object and resets time, scenes (not the registered builders), the PlayerPrefs cache, the
+        // Application.logMessageReceived event and the input devices.
         public static void Reset()
         {
-            foreach (var go in s_GameObjects.ToArray())
-                if (go.m_Transform.m_Parent == null) DestroyNow(go);
+            // Objects made while the others are destroyed (an OnDestroy that asks for a singleton) are destroyed too.
+            for (var count = 0; count != s_GameObjects.Count;)
+            {
+                count = s_GameObjects.Count;
+                foreach (var go in s_GameObjects.ToArray())
+                    if (go.m_Transform.m_Parent == null) DestroyNow(go);
+            }
             s_GameObjects.Clear();
             s_Behaviours.Clear();
             s_Coroutines.Clear();
@@ -63,6 +68,7 @@ namespace UnityEngine
             SceneManager.Reset();
             PlayerPrefs.Reset();
             Application.ResetEvents();
+            UnityEngine.InputSystem.InputSystem.Reset();
         }
 
         // The host tells which function builds a scene (its root objects); SceneManager.LoadScene runs it.
