@@ -646,8 +646,7 @@ namespace GameContent
             var va = ctx.groupedStringListVar;
             VarUtil.Listen(va, self.onBattleStart, () => self.ownerOrSelf.CreateSubCharacters(
                 va,
-                isEnemyOfPlayer: self.isEnemyOfPlayer,
-                onCreate: s =>
+                init: s =>
                 {
                     if (s.isPlayerTeam)
                     {
