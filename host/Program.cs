@@ -11,6 +11,7 @@ using Unity.AI.Navigation;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
+using TMPro;
 using Object = UnityEngine.Object;
 
 static class Program
@@ -91,7 +92,7 @@ public static class HostScene
         var player = Resources.Load<GameObject>("CorePrefab/player").transform;
         if (!player.Find("cam"))
             Child<Camera>(player, "cam").gameObject.AddComponent<PlayerCamera>();
-        foreach (var category in new[] { "UIOverlay", "UIEffect" })
+        foreach (var category in new[] { "UIOverlay", "UIEffect", "UIWidget" })
             foreach (GameObject ui in ResourcesFileLister.LoadAllDeep(category, typeof(GameObject)))
                 ui.AddComponent<RectTransform>();
         var trigger = Resources.Load<GameObject>("Misc/nextStageTrigger");
@@ -111,16 +112,41 @@ public static class HostScene
         {
             var panel = Child<ScrollRect>(shop, "shopItemPanel");
             panel.viewport = Child<RectTransform>(panel, "viewport");
-            var inventoryPanel = Child<RectTransform>(shop, "uiInventoryPanel");
-            Child<AgsScrollRect>(inventoryPanel, "scrollRect");
-            Child<AgsScrollRect>(inventoryPanel, "secondScrollRect");
+            SlotPrefab(Child<RectTransform>(panel.viewport, "uiShopItemGroup"));
+            InventoryPanel(shop);
+            ItemDetail(shop);
         }
-        var title = Resources.Load<GameObject>("UIOverlay/UITitle").transform;
-        if (!title.Find("buttonGroup"))
+    }
+
+    // The inventory panel prefab: two scroll rects, each holding a slot group in its content.
+    static void InventoryPanel(Component parent)
+    {
+        var inventoryPanel = Child<RectTransform>(parent, "uiInventoryPanel");
+        foreach (var name in new[] { "scrollRect", "secondScrollRect" })
         {
-            var button = Child<Button>(Child<RectTransform>(title, "buttonGroup"), "buttonPrefab");
-            button.targetGraphic = button.gameObject.AddComponent<Image>();
+            var scrollRect = Child<AgsScrollRect>(inventoryPanel, name);
+            scrollRect.viewport = Child<RectTransform>(scrollRect, "viewport");
+            scrollRect.content = Child<RectTransform>(scrollRect.viewport, "content");
+            SlotPrefab(Child<RectTransform>(scrollRect.content, "uiInventoryItemGroup"));
         }
+    }
+
+    // The item detail prefab: the description and the field group have layout elements, each field is a button.
+    static void ItemDetail(Component parent)
+    {
+        var itemPrefab = Child<RectTransform>(Child<RectTransform>(Child<RectTransform>(parent, "uiItemDetail"), "itemGroup"), "itemPrefab");
+        Child<TMP_Text>(itemPrefab, "descriptionText").gameObject.AddComponent<LayoutElement>();
+        var fieldInfoGroup = Child<LayoutElement>(itemPrefab, "fieldInfoGroup");
+        var button = Child<Button>(fieldInfoGroup, "fieldInfo");
+        button.targetGraphic = button.gameObject.AddComponent<Image>();
+    }
+
+    // The slot prefab of a slot group: the item icon is an image, the port template an animated image.
+    static void SlotPrefab(Component group)
+    {
+        var content = Child<RectTransform>(Child<RectTransform>(group, "uiSlotPrefab"), "content");
+        Child<Image>(content, "iconImage");
+        Child<Image>(Child<RectTransform>(content, "cellPortGroup"), "cellPortPrefab").gameObject.AddComponent<SpriteAnimator>();
     }
 
     // The scene: App at the root, holding the managers, the UI root (canvas, event system, camera), the game and the tester.

@@ -6,7 +6,7 @@ namespace GameCore
 {
     /// <summary>
     /// Child lookups cached in a field (the name defaults to the calling property's name), and component helpers.
-    /// A required child that is missing (its prefab did not hold it) is created as a plain child object;
+    /// A required child that is missing (its prefab did not hold it) is created as a plain child object (a button with its image);
     /// TryFindChild and the lookups that return a value without a field give null instead.
     /// </summary>
     public static class GameObjectExtension
@@ -35,10 +35,18 @@ namespace GameCore
         {
             if (!parent) return null;
             var child = FindTransform(parent.transform, name, deep);
-            if (!child) return create ? CreateChild<T>(parent, name) : null;
+            if (!child) return create ? AsPrefabHolds(CreateChild<T>(parent, name)) : null;
             var result = child.GetComponent<T>();
             if (result || !create) return result;
-            return typeof(T) == typeof(RectTransform) ? (T)(Component)child.gameObject.AddComponent<RectTransform>() : child.gameObject.AddComponent<T>();
+            return typeof(T) == typeof(RectTransform) ? (T)(Component)child.gameObject.AddComponent<RectTransform>() : AsPrefabHolds(child.gameObject.AddComponent<T>());
+        }
+
+        // A button made for a missing prefab part gets an image as its target graphic, as the prefabs' buttons have.
+        static T AsPrefabHolds<T>(T c) where T : Component
+        {
+            if (c is UnityEngine.UI.Button button && !button.targetGraphic)
+                button.targetGraphic = button.GetComponent<UnityEngine.UI.Graphic>() ?? button.gameObject.AddComponent<UnityEngine.UI.Image>();
+            return c;
         }
 
         static T Cache<T>(ref T field, Component parent, string name, bool deep, bool create) where T : Component
