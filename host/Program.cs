@@ -9,6 +9,7 @@ using IngameDebugConsole;
 using UnityEngine;
 using Unity.AI.Navigation;
 using UnityEngine.EventSystems;
+using UnityEngine.Playables;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using TMPro;
@@ -98,6 +99,15 @@ public static class HostScene
         var trigger = Resources.Load<GameObject>("Misc/nextStageTrigger");
         if (!trigger.GetComponent<BoxCollider>())
             trigger.AddComponent<BoxCollider>();
+        var danger = Resources.Load<GameObject>("UIEffect/UIDanger");
+        if (!danger.GetComponent<PlayableDirector>())
+            danger.AddComponent<PlayableDirector>().duration = 3;
+        var messageStrip = Resources.Load<GameObject>("UIEffect/uiMessageStrip");
+        if (!messageStrip.GetComponent<CanvasGroup>())
+            messageStrip.AddComponent<CanvasGroup>();
+        var settle = Resources.Load<GameObject>("UIEffect/UISettle").transform;
+        if (!settle.Find("panel"))
+            Child<Image>(Child<RectTransform>(Child<RectTransform>(Child<RectTransform>(settle, "panel"), "rateGroup"), "ratePrefab"), "fill");
         var spawnEffect = Resources.Load<GameObject>("Effect/spawnEffect");
         if (!spawnEffect.GetComponent<SpriteRenderer>())
             spawnEffect.AddComponent<SpriteRenderer>();
@@ -156,6 +166,7 @@ public static class HostScene
         FillPrefabs();
         new GameObject(nameof(UpdateManager)).AddComponent<UpdateManager>();
         new GameObject(nameof(FixedUpdateManager)).AddComponent<FixedUpdateManager>();
+        new GameObject(nameof(ThreadManager)).AddComponent<ThreadManager>();
         var app = new GameObject(nameof(App)).AddComponent<App>();
         Child<AssetManager>(app, nameof(AssetManager));
         Child<ConfigManager>(app, nameof(ConfigManager));
