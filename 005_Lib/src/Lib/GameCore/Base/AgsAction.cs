@@ -155,7 +155,8 @@ namespace GameCore
     }
 
     /// <summary>
-    /// Asks every listener in order; the first that returns false vetoes (Invoke returns false).
+    /// Asks the listeners in order; the first that returns true takes the call over (Invoke returns true and the
+    /// caller skips its own work); with none doing so, or none listening, Invoke returns false.
     /// </summary>
     public class InjectEvent : AgsEventBase
     {
@@ -165,8 +166,8 @@ namespace GameCore
         public bool Invoke()
         {
             foreach (Func<bool> call in GetCalls())
-                if (!call()) return false;
-            return true;
+                if (call()) return true;
+            return false;
         }
     }
 
@@ -178,8 +179,8 @@ namespace GameCore
         public bool Invoke(TArg0 arg0)
         {
             foreach (Func<TArg0, bool> call in GetCalls())
-                if (!call(arg0)) return false;
-            return true;
+                if (call(arg0)) return true;
+            return false;
         }
     }
 
@@ -191,8 +192,8 @@ namespace GameCore
         public bool Invoke(TArg0 arg0, TArg1 arg1)
         {
             foreach (Func<TArg0, TArg1, bool> call in GetCalls())
-                if (!call(arg0, arg1)) return false;
-            return true;
+                if (call(arg0, arg1)) return true;
+            return false;
         }
     }
 }
