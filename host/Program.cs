@@ -105,6 +105,20 @@ public static class HostScene
         var messageStrip = Resources.Load<GameObject>("UIEffect/uiMessageStrip");
         if (!messageStrip.GetComponent<CanvasGroup>())
             messageStrip.AddComponent<CanvasGroup>();
+        var gameOverSettle = Resources.Load<GameObject>("UIOverlay/UIGameOverSettle").transform;
+        if (!gameOverSettle.Find("fieldPanel"))
+        {
+            Child<TMP_Text>(gameOverSettle, "titleText");
+            var closeButton = Child<Button>(gameOverSettle, "closeButton");
+            closeButton.targetGraphic = closeButton.gameObject.AddComponent<Image>();
+            var fieldPanel = Child<RectTransform>(gameOverSettle, "fieldPanel");
+            var fieldPrefab = Child<RectTransform>(Child<RectTransform>(fieldPanel, "fieldGroup"), "fieldPrefab");
+            Child<TMP_Text>(fieldPrefab, "labelText");
+            Child<TMP_Text>(fieldPrefab, "valueText");
+            var willUnlockField = Child<RectTransform>(fieldPanel, "willUnlockField");
+            Child<TMP_Text>(willUnlockField, "willUnlockText");
+            Child<TMP_Text>(willUnlockField, "hintText");
+        }
         var settle = Resources.Load<GameObject>("UIEffect/UISettle").transform;
         if (!settle.Find("panel"))
             Child<Image>(Child<RectTransform>(Child<RectTransform>(Child<RectTransform>(settle, "panel"), "rateGroup"), "ratePrefab"), "fill");
@@ -125,6 +139,12 @@ public static class HostScene
             SlotPrefab(Child<RectTransform>(panel.viewport, "uiShopItemGroup"));
             InventoryPanel(shop);
             ItemDetail(shop);
+        }
+        var gameOver = Resources.Load<GameObject>("UIOverlay/UIGameOver").transform;
+        if (!gameOver.Find("uiInventoryPanel"))
+        {
+            InventoryPanel(gameOver);
+            ItemDetail(gameOver);
         }
     }
 
@@ -168,7 +188,11 @@ public static class HostScene
         new GameObject(nameof(FixedUpdateManager)).AddComponent<FixedUpdateManager>();
         new GameObject(nameof(ThreadManager)).AddComponent<ThreadManager>();
         var app = new GameObject(nameof(App)).AddComponent<App>();
-        Child<AssetManager>(app, nameof(AssetManager));
+        var assetManager = Child<AssetManager>(app, nameof(AssetManager));
+        // Its runtime prefab groups hold a blank default: an effect or object without art of its own is made from it.
+        Child<Transform>(Child<Transform>(assetManager, "Effect"), "default");
+        Child<Transform>(Child<Transform>(assetManager, "Misc"), "default");
+        Child<Transform>(Child<Transform>(assetManager, "UIEffect"), "default").gameObject.AddComponent<RectTransform>();
         Child<ConfigManager>(app, nameof(ConfigManager));
         var uiRoot = Child<UIRoot>(app, nameof(UIRoot));
         var canvas = Child<Canvas>(uiRoot, "uiCanvas");
