@@ -105,6 +105,38 @@ public static class HostScene
         var messageStrip = Resources.Load<GameObject>("UIEffect/uiMessageStrip");
         if (!messageStrip.GetComponent<CanvasGroup>())
             messageStrip.AddComponent<CanvasGroup>();
+        var gameMap = Resources.Load<GameObject>("UIOverlay/UIGameMap").transform;
+        if (!gameMap.Find("uiScrollView"))
+        {
+            var scrollView = Child<ScrollRect>(gameMap, "uiScrollView");
+            scrollView.viewport = Child<RectTransform>(scrollView, "viewport");
+            scrollView.content = Child<RectTransform>(scrollView.viewport, "content");
+            var nodePrefab = Child<Button>(Child<LayoutElement>(scrollView.content, "uiNodeGroup"), "uiNodePrefab");
+            nodePrefab.targetGraphic = nodePrefab.gameObject.AddComponent<Image>();
+            Child<RawImage>(Child<RectTransform>(scrollView.content, "uiLineGroup"), "uiLinePrefab");
+            ItemDetail(gameMap, "uiItemDetail");
+        }
+        var itemTree = Resources.Load<GameObject>("UIOverlay/UIItemTree").transform;
+        if (!itemTree.Find("uiInventory"))
+        {
+            InventoryPanel(itemTree, "uiInventory");
+            ItemDetail(itemTree, "uiItemDetail");
+        }
+        var characterSelect = Resources.Load<GameObject>("UIOverlay/UICharacterSelect").transform;
+        if (!characterSelect.Find("characterPanel"))
+        {
+            var characterPanel = Child<RectTransform>(characterSelect, "characterPanel");
+            ItemDetail(characterPanel, "itemDetail");
+            // The character carousel: a portrait card cloned onto each of its points, which are ordered by their canvases.
+            var view = Child<UIAlbumView>(characterPanel, "characterView");
+            view.prefab = Child<RectTransform>(view, "prefab");
+            Child<Image>(view.prefab, "portraitImage");
+            Child<Image>(view.prefab, "weaponImage");
+            view.instanceGroup = Child<RectTransform>(view, "instanceGroup");
+            view.pointGroup = Child<RectTransform>(view, "pointGroup");
+            for (var i = 0; i < 3; i++)
+                Child<Canvas>(view.pointGroup, "point" + i).sortingOrder = i == 1 ? 1 : 0;
+        }
         var gameOverSettle = Resources.Load<GameObject>("UIOverlay/UIGameOverSettle").transform;
         if (!gameOverSettle.Find("fieldPanel"))
         {
@@ -137,24 +169,24 @@ public static class HostScene
             var panel = Child<ScrollRect>(shop, "shopItemPanel");
             panel.viewport = Child<RectTransform>(panel, "viewport");
             SlotPrefab(Child<RectTransform>(panel.viewport, "uiShopItemGroup"));
-            InventoryPanel(shop);
-            ItemDetail(shop);
+            InventoryPanel(shop, "uiInventoryPanel");
+            ItemDetail(shop, "uiItemDetail");
         }
         var gameOver = Resources.Load<GameObject>("UIOverlay/UIGameOver").transform;
         if (!gameOver.Find("uiInventoryPanel"))
         {
-            InventoryPanel(gameOver);
-            ItemDetail(gameOver);
+            InventoryPanel(gameOver, "uiInventoryPanel");
+            ItemDetail(gameOver, "uiItemDetail");
         }
     }
 
     // The inventory panel prefab: two scroll rects, each holding a slot group in its content.
-    static void InventoryPanel(Component parent)
+    static void InventoryPanel(Component parent, string name)
     {
-        var inventoryPanel = Child<RectTransform>(parent, "uiInventoryPanel");
-        foreach (var name in new[] { "scrollRect", "secondScrollRect" })
+        var inventoryPanel = Child<RectTransform>(parent, name);
+        foreach (var scrollRectName in new[] { "scrollRect", "secondScrollRect" })
         {
-            var scrollRect = Child<AgsScrollRect>(inventoryPanel, name);
+            var scrollRect = Child<AgsScrollRect>(inventoryPanel, scrollRectName);
             scrollRect.viewport = Child<RectTransform>(scrollRect, "viewport");
             scrollRect.content = Child<RectTransform>(scrollRect.viewport, "content");
             SlotPrefab(Child<RectTransform>(scrollRect.content, "uiInventoryItemGroup"));
@@ -162,9 +194,9 @@ public static class HostScene
     }
 
     // The item detail prefab: the description and the field group have layout elements, each field is a button.
-    static void ItemDetail(Component parent)
+    static void ItemDetail(Component parent, string name)
     {
-        var itemPrefab = Child<RectTransform>(Child<RectTransform>(Child<RectTransform>(parent, "uiItemDetail"), "itemGroup"), "itemPrefab");
+        var itemPrefab = Child<RectTransform>(Child<RectTransform>(Child<RectTransform>(parent, name), "itemGroup"), "itemPrefab");
         Child<TMP_Text>(itemPrefab, "descriptionText").gameObject.AddComponent<LayoutElement>();
         var fieldInfoGroup = Child<LayoutElement>(itemPrefab, "fieldInfoGroup");
         var button = Child<Button>(fieldInfoGroup, "fieldInfo");
