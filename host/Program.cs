@@ -111,8 +111,7 @@ public static class HostScene
             var scrollView = Child<ScrollRect>(gameMap, "uiScrollView");
             scrollView.viewport = Child<RectTransform>(scrollView, "viewport");
             scrollView.content = Child<RectTransform>(scrollView.viewport, "content");
-            var nodePrefab = Child<Button>(Child<LayoutElement>(scrollView.content, "uiNodeGroup"), "uiNodePrefab");
-            nodePrefab.targetGraphic = nodePrefab.gameObject.AddComponent<Image>();
+            ImageButton(Child<LayoutElement>(scrollView.content, "uiNodeGroup"), "uiNodePrefab");
             Child<RawImage>(Child<RectTransform>(scrollView.content, "uiLineGroup"), "uiLinePrefab");
             ItemDetail(gameMap, "uiItemDetail");
         }
@@ -121,6 +120,25 @@ public static class HostScene
         {
             InventoryPanel(itemTree, "uiInventory");
             ItemDetail(itemTree, "uiItemDetail");
+        }
+        var talent = Resources.Load<GameObject>("UIOverlay/UICharacterInitialInventory").transform;
+        if (!talent.Find("inventoryPanel"))
+        {
+            var panel = Child<RectTransform>(talent, "inventoryPanel");
+            ItemDetail(panel, "itemDetail");
+            ImageButton(panel, "confirmButton");
+            var buttonGroup = Child<RectTransform>(panel, "buttonGroup");
+            foreach (var button in new[] { "weaponButton", "difficultyButton", "skillButton", "armorButton" })
+                ImageButton(buttonGroup, button);
+            Child<Image>(panel, "portraitImage");
+            Child<TMP_Text>(panel, "titleText");
+            Child<TMP_Text>(panel, "descriptionText");
+        }
+        var itemSelector = Resources.Load<GameObject>("UIOverlay/UIItemSelector").transform;
+        if (!itemSelector.Find("uiInventory"))
+        {
+            InventoryPanel(itemSelector, "uiInventory");
+            ItemDetail(itemSelector, "uiItemDetail");
         }
         var characterSelect = Resources.Load<GameObject>("UIOverlay/UICharacterSelect").transform;
         if (!characterSelect.Find("characterPanel"))
@@ -141,8 +159,7 @@ public static class HostScene
         if (!gameOverSettle.Find("fieldPanel"))
         {
             Child<TMP_Text>(gameOverSettle, "titleText");
-            var closeButton = Child<Button>(gameOverSettle, "closeButton");
-            closeButton.targetGraphic = closeButton.gameObject.AddComponent<Image>();
+            ImageButton(gameOverSettle, "closeButton");
             var fieldPanel = Child<RectTransform>(gameOverSettle, "fieldPanel");
             var fieldPrefab = Child<RectTransform>(Child<RectTransform>(fieldPanel, "fieldGroup"), "fieldPrefab");
             Child<TMP_Text>(fieldPrefab, "labelText");
@@ -199,7 +216,13 @@ public static class HostScene
         var itemPrefab = Child<RectTransform>(Child<RectTransform>(Child<RectTransform>(parent, name), "itemGroup"), "itemPrefab");
         Child<TMP_Text>(itemPrefab, "descriptionText").gameObject.AddComponent<LayoutElement>();
         var fieldInfoGroup = Child<LayoutElement>(itemPrefab, "fieldInfoGroup");
-        var button = Child<Button>(fieldInfoGroup, "fieldInfo");
+        ImageButton(fieldInfoGroup, "fieldInfo");
+    }
+
+    // A button as the prefabs hold it: its image is the graphic it tints.
+    static void ImageButton(Component parent, string name)
+    {
+        var button = Child<Button>(parent, name);
         button.targetGraphic = button.gameObject.AddComponent<Image>();
     }
 
