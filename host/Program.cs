@@ -4,6 +4,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Threading;
+using Febucci.UI;
 using GameCore;
 using IngameDebugConsole;
 using UnityEngine;
@@ -139,6 +140,18 @@ public static class HostScene
         {
             InventoryPanel(itemSelector, "uiInventory");
             ItemDetail(itemSelector, "uiItemDetail");
+        }
+        var scenario = Resources.Load<GameObject>("UIOverlay/UIScenario").transform;
+        if (!scenario.Find("textBox_dialogMode"))
+        {
+            // The dialog and story text boxes: their text is animated by a typewriter.
+            foreach (var textBox in new[] { "textBox_dialogMode", "textBox_storyMode" })
+            {
+                var textComp = Child<TMP_Text>(Child<RectTransform>(Child<RectTransform>(scenario, textBox), "textView"), "textComp");
+                textComp.gameObject.AddComponent<TextAnimator_TMP>();
+                textComp.gameObject.AddComponent<TypewriterByCharacter>();
+            }
+            ItemDetail(scenario, "uiItemDetail");
         }
         var characterSelect = Resources.Load<GameObject>("UIOverlay/UICharacterSelect").transform;
         if (!characterSelect.Find("characterPanel"))
