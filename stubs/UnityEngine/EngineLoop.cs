@@ -82,6 +82,7 @@ namespace UnityEngine
             while (Time.NextFixedStep())
             {
                 foreach (var m in s_Behaviours.ToArray()) if (m.m_Started && m.m_OnEnabled && !m.m_Destroyed) SendMessage(m, "FixedUpdate");
+                Physics.SendTriggerMessages();
                 s_FixedSerial++;
                 RunCoroutines(Phase.Fixed);
             }
@@ -286,6 +287,14 @@ namespace UnityEngine
             try { return m.Invoke(target, null); }
             catch (TargetInvocationException e) { Debug.LogException(e.InnerException ?? e); }
             return null;
+        }
+
+        internal static void SendMessage(Object target, string name, object arg)
+        {
+            var m = FindMethod(target.GetType(), name, 1);
+            if (m == null) return;
+            try { m.Invoke(target, new[] { arg }); }
+            catch (TargetInvocationException e) { Debug.LogException(e.InnerException ?? e); }
         }
 
         // ---- coroutines ----

@@ -1,6 +1,6 @@
-// Stand-in for UnityEngine (the Unity engine): colliders, rigidbodies and the Physics queries. Nothing is
-// simulated (no forces, no collision messages); the overlap and cast queries are computed against the
-// sphere, box and capsule colliders of the active objects.
+// Stand-in for UnityEngine (the Unity engine): colliders, rigidbodies and the Physics queries. No forces and no
+// collisions are simulated; the overlap and cast queries are computed against the sphere, box and capsule
+// colliders of the active objects, and each physics step sends the trigger messages of the overlapping pairs.
 using System;
 using System.Collections.Generic;
 
@@ -134,6 +134,40 @@ namespace UnityEngine
         }
 
         static float Gap(Collider c, Vector3 p, float r) => (c.ClosestPoint(p) - p).magnitude - r;
+
+        static HashSet<(Collider, Collider)> s_Touching = new();
+
+        // As Unity's physics step: a pair of colliders of which one is a trigger and one has a Rigidbody (on its
+        // object or a parent) gets OnTriggerEnter when they start to overlap, OnTriggerStay while they do and
+        // OnTriggerExit when they part; the message goes to every MonoBehaviour of both objects, enabled or not.
+        internal static void SendTriggerMessages()
+        {
+            var all = new List<(Collider c, Vector3 p, float r, bool body)>();
+            foreach (var c in Candidates(AllLayers, QueryTriggerInteraction.Collide))
+            {
+                var (p, r) = c.BoundingSphere();
+                all.Add((c, p, r, c.GetComponentInParent<Rigidbody>() != null));
+            }
+            var touching = new HashSet<(Collider, Collider)>();
+            for (int i = 0; i < all.Count; i++)
+                for (int j = i + 1; j < all.Count; j++)
+                {
+                    var (a, b) = (all[i], all[j]);
+                    if (!a.c.isTrigger && !b.c.isTrigger || !a.body && !b.body || a.c.gameObject == b.c.gameObject) continue;
+                    if ((a.p - b.p).magnitude > a.r + b.r) continue;
+                    if (a.r <= b.r ? Gap(b.c, a.p, a.r) <= 0 : Gap(a.c, b.p, b.r) <= 0) touching.Add((a.c, b.c));
+                }
+            foreach (var pair in touching) SendTrigger(pair, s_Touching.Contains(pair) ? "OnTriggerStay" : "OnTriggerEnter");
+            foreach (var pair in s_Touching)
+                if (!touching.Contains(pair) && !pair.Item1.m_Destroyed && !pair.Item2.m_Destroyed) SendTrigger(pair, "OnTriggerExit");
+            s_Touching = touching;
+        }
+
+        static void SendTrigger((Collider a, Collider b) pair, string message)
+        {
+            foreach (var m in pair.a.GetComponents<MonoBehaviour>()) if (!pair.b.m_Destroyed) EngineLoop.SendMessage(m, message, pair.b);
+            foreach (var m in pair.b.GetComponents<MonoBehaviour>()) if (!pair.a.m_Destroyed) EngineLoop.SendMessage(m, message, pair.a);
+        }
 
         public static int OverlapSphereNonAlloc(Vector3 position, float radius, Collider[] results, int layerMask = AllLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
         {
