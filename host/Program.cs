@@ -184,9 +184,12 @@ public static class HostScene
         var settle = Resources.Load<GameObject>("UIEffect/UISettle").transform;
         if (!settle.Find("panel"))
             Child<Image>(Child<RectTransform>(Child<RectTransform>(Child<RectTransform>(settle, "panel"), "rateGroup"), "ratePrefab"), "fill");
-        var spawnEffect = Resources.Load<GameObject>("Effect/spawnEffect");
-        if (!spawnEffect.GetComponent<SpriteRenderer>())
-            spawnEffect.AddComponent<SpriteRenderer>();
+        foreach (var spriteEffect in new[] { "spawnEffect", "itemFlyEffect" })
+        {
+            var effect = Resources.Load<GameObject>("Effect/" + spriteEffect);
+            if (!effect.GetComponent<SpriteRenderer>())
+                effect.AddComponent<SpriteRenderer>();
+        }
         var hud = Resources.Load<GameObject>("UIOverlay/UIHud").transform;
         if (!hud.Find("passStageProgressBar"))
         {
