@@ -11,12 +11,13 @@ using Newtonsoft.Json.Serialization;
 namespace UnityEngine
 {
     // The folder is GAME_RESOURCES_PATH, else the first "Resources" folder found going up from the program.
-    // Text files load as TextAsset, .png as Texture2D/Sprite; there are no prefabs, so a GameObject or
+    // Text files load as TextAsset, .png as Texture2D/Sprite, .wav/.ogg/.mp3 as a silent AudioClip; there are no prefabs, so a GameObject or
     // component asks get a blank placeholder asset, as does a missing sprite or texture.
     public static class Resources
     {
         static readonly Dictionary<(string, Type), Object> s_Cache = new();
         static readonly string[] s_Images = { ".png", ".jpg", ".jpeg", ".bmp", ".tga", ".psd", ".gif" };
+        static readonly string[] s_Audio = { ".wav", ".ogg", ".mp3" };
         static readonly string[] s_NotText = { ".prefab", ".asset", ".mat", ".meta", ".unity", ".wav", ".ogg", ".mp3", ".anim", ".controller" };
 
         internal static string Folder
@@ -77,18 +78,20 @@ namespace UnityEngine
         }
 
         static bool IsImage(string f) => s_Images.Contains(Path.GetExtension(f).ToLowerInvariant());
+        static bool IsAudio(string f) => s_Audio.Contains(Path.GetExtension(f).ToLowerInvariant());
         static bool IsText(string f) => !IsImage(f) && !s_NotText.Contains(Path.GetExtension(f).ToLowerInvariant());
 
         static bool FromFileKind(string f, Type type) =>
-            type == typeof(Object) ? IsText(f) || IsImage(f)
+            type == typeof(Object) ? IsText(f) || IsImage(f) || IsAudio(f)
             : type.IsAssignableFrom(typeof(TextAsset)) ? IsText(f)
             : type.IsAssignableFrom(typeof(Texture2D)) || type == typeof(Sprite) ? IsImage(f)
-            : false;
+            : type == typeof(AudioClip) && IsAudio(f);
 
         static Object FromFile(string f, Type type)
         {
             var name = Path.GetFileNameWithoutExtension(f);
             if (IsText(f) && type.IsAssignableFrom(typeof(TextAsset))) return new TextAsset(File.ReadAllBytes(f)) { name = name };
+            if (IsAudio(f)) return type.IsAssignableFrom(typeof(AudioClip)) ? new AudioClip { name = name } : null;
             if (!IsImage(f)) return null;
             var (w, h) = ImageSize(f);
             var tex = new Texture2D(w, h) { name = name };
