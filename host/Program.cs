@@ -100,6 +100,23 @@ public static class HostScene
         var trigger = Resources.Load<GameObject>("Misc/nextStageTrigger");
         if (!trigger.GetComponent<BoxCollider>())
             trigger.AddComponent<BoxCollider>();
+        // The UI factory's widgets: a button or toggle with its image and text (a toggle shows its state by a
+        // checkmark), a scroll rect with its viewport and content.
+        foreach (var widget in new[] { "uiButton", "uiToggle" })
+        {
+            var button = Resources.Load<GameObject>("UIWidget/" + widget).transform;
+            if (button.GetComponent<Button>()) continue;
+            button.gameObject.AddComponent<Button>().targetGraphic = button.gameObject.AddComponent<Image>();
+            Child<TMP_Text>(button, "text");
+            if (widget == "uiToggle") Child<Image>(button, "checkmark");
+        }
+        var widgetScrollRect = Resources.Load<GameObject>("UIWidget/uiScrollRect");
+        if (!widgetScrollRect.GetComponent<ScrollRect>())
+        {
+            var scrollRect = widgetScrollRect.AddComponent<ScrollRect>();
+            scrollRect.viewport = Child<RectTransform>(scrollRect, "viewport");
+            scrollRect.content = Child<RectTransform>(scrollRect.viewport, "content");
+        }
         var danger = Resources.Load<GameObject>("UIEffect/UIDanger");
         if (!danger.GetComponent<PlayableDirector>())
             danger.AddComponent<PlayableDirector>().duration = 3;
