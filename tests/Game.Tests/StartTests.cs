@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using GameCore;
 using UnityEngine;
@@ -47,6 +48,28 @@ namespace Game.Tests
             Assert.Equal(0, Util.game.currentStageNumber);
             Assert.True(Util.stage.config.IsType(ConfigIds.type_EntryStage));
             Assert.True(File.Exists(app.GetSaveDataPath(0)));
+        }
+
+        [Fact]
+        public void A_typed_StartNextStage_runs_a_battle_and_EndLevelBattle_settles_it_into_the_stats()
+        {
+            var app = StartApp();
+            var exceptions = new List<string>();
+            Application.logMessageReceived += (message, _, type) => { if (type == LogType.Exception) exceptions.Add(message); };
+
+            Assert.True(app.tester.RunCommandCode("RestartGame"));
+            EngineLoop.Tick(5);
+            Assert.True(app.tester.RunCommandCode("StartNextStage"));
+            EngineLoop.Tick(600);
+            Assert.True(Util.stage.config.IsType(ConfigIds.type_BattleStage));
+            Assert.NotEmpty(Util.stage.monsters);
+
+            Assert.True(app.tester.RunCommandCode("EndLevelBattle"));
+            EngineLoop.Tick(60);
+            Assert.Null(Util.game.currentBattle);
+            Assert.Empty(Util.stage.monsters);
+            Assert.Equal(1, app.persistentItemDict[ConfigIds.item_statsBestPassedStageNumber]);
+            Assert.Empty(exceptions);
         }
 
         [Fact]
