@@ -4,13 +4,16 @@
 using System;
 using System.Collections.Concurrent;
 using System.Threading;
+using Febucci.UI;
 using GameCore;
 using IngameDebugConsole;
 using UnityEngine;
 using Unity.AI.Navigation;
 using UnityEngine.EventSystems;
+using UnityEngine.Playables;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
+using TMPro;
 using Object = UnityEngine.Object;
 
 static class Program
@@ -91,18 +94,119 @@ public static class HostScene
         var player = Resources.Load<GameObject>("CorePrefab/player").transform;
         if (!player.Find("cam"))
             Child<Camera>(player, "cam").gameObject.AddComponent<PlayerCamera>();
-        foreach (var category in new[] { "UIOverlay", "UIEffect" })
+        foreach (var category in new[] { "UIOverlay", "UIEffect", "UIWidget" })
             foreach (GameObject ui in ResourcesFileLister.LoadAllDeep(category, typeof(GameObject)))
                 ui.AddComponent<RectTransform>();
         var trigger = Resources.Load<GameObject>("Misc/nextStageTrigger");
         if (!trigger.GetComponent<BoxCollider>())
             trigger.AddComponent<BoxCollider>();
+        // The UI factory's widgets: a button or toggle with its image and text (a toggle shows its state by a
+        // checkmark), a scroll rect with its viewport and content.
+        foreach (var widget in new[] { "uiButton", "uiToggle" })
+        {
+            var button = Resources.Load<GameObject>("UIWidget/" + widget).transform;
+            if (button.GetComponent<Button>()) continue;
+            button.gameObject.AddComponent<Button>().targetGraphic = button.gameObject.AddComponent<Image>();
+            Child<TMP_Text>(button, "text");
+            if (widget == "uiToggle") Child<Image>(button, "checkmark");
+        }
+        var widgetScrollRect = Resources.Load<GameObject>("UIWidget/uiScrollRect");
+        if (!widgetScrollRect.GetComponent<ScrollRect>())
+        {
+            var scrollRect = widgetScrollRect.AddComponent<ScrollRect>();
+            scrollRect.viewport = Child<RectTransform>(scrollRect, "viewport");
+            scrollRect.content = Child<RectTransform>(scrollRect.viewport, "content");
+        }
+        var danger = Resources.Load<GameObject>("UIEffect/UIDanger");
+        if (!danger.GetComponent<PlayableDirector>())
+            danger.AddComponent<PlayableDirector>().duration = 3;
         var messageStrip = Resources.Load<GameObject>("UIEffect/uiMessageStrip");
         if (!messageStrip.GetComponent<CanvasGroup>())
             messageStrip.AddComponent<CanvasGroup>();
-        var spawnEffect = Resources.Load<GameObject>("Effect/spawnEffect");
-        if (!spawnEffect.GetComponent<SpriteRenderer>())
-            spawnEffect.AddComponent<SpriteRenderer>();
+        var gameMap = Resources.Load<GameObject>("UIOverlay/UIGameMap").transform;
+        if (!gameMap.Find("uiScrollView"))
+        {
+            var scrollView = Child<ScrollRect>(gameMap, "uiScrollView");
+            scrollView.viewport = Child<RectTransform>(scrollView, "viewport");
+            scrollView.content = Child<RectTransform>(scrollView.viewport, "content");
+            ImageButton(Child<LayoutElement>(scrollView.content, "uiNodeGroup"), "uiNodePrefab");
+            Child<RawImage>(Child<RectTransform>(scrollView.content, "uiLineGroup"), "uiLinePrefab");
+            ItemDetail(gameMap, "uiItemDetail");
+        }
+        var itemTree = Resources.Load<GameObject>("UIOverlay/UIItemTree").transform;
+        if (!itemTree.Find("uiInventory"))
+        {
+            InventoryPanel(itemTree, "uiInventory");
+            ItemDetail(itemTree, "uiItemDetail");
+        }
+        var talent = Resources.Load<GameObject>("UIOverlay/UICharacterInitialInventory").transform;
+        if (!talent.Find("inventoryPanel"))
+        {
+            var panel = Child<RectTransform>(talent, "inventoryPanel");
+            ItemDetail(panel, "itemDetail");
+            ImageButton(panel, "confirmButton");
+            var buttonGroup = Child<RectTransform>(panel, "buttonGroup");
+            foreach (var button in new[] { "weaponButton", "difficultyButton", "skillButton", "armorButton" })
+                ImageButton(buttonGroup, button);
+            Child<Image>(panel, "portraitImage");
+            Child<TMP_Text>(panel, "titleText");
+            Child<TMP_Text>(panel, "descriptionText");
+        }
+        var itemSelector = Resources.Load<GameObject>("UIOverlay/UIItemSelector").transform;
+        if (!itemSelector.Find("uiInventory"))
+        {
+            InventoryPanel(itemSelector, "uiInventory");
+            ItemDetail(itemSelector, "uiItemDetail");
+        }
+        var scenario = Resources.Load<GameObject>("UIOverlay/UIScenario").transform;
+        if (!scenario.Find("textBox_dialogMode"))
+        {
+            // The dialog and story text boxes: their text is animated by a typewriter.
+            foreach (var textBox in new[] { "textBox_dialogMode", "textBox_storyMode" })
+            {
+                var textComp = Child<TMP_Text>(Child<RectTransform>(Child<RectTransform>(scenario, textBox), "textView"), "textComp");
+                textComp.gameObject.AddComponent<TextAnimator_TMP>();
+                textComp.gameObject.AddComponent<TypewriterByCharacter>();
+            }
+            ItemDetail(scenario, "uiItemDetail");
+        }
+        var characterSelect = Resources.Load<GameObject>("UIOverlay/UICharacterSelect").transform;
+        if (!characterSelect.Find("characterPanel"))
+        {
+            var characterPanel = Child<RectTransform>(characterSelect, "characterPanel");
+            ItemDetail(characterPanel, "itemDetail");
+            // The character carousel: a portrait card cloned onto each of its points, which are ordered by their canvases.
+            var view = Child<UIAlbumView>(characterPanel, "characterView");
+            view.prefab = Child<RectTransform>(view, "prefab");
+            Child<Image>(view.prefab, "portraitImage");
+            Child<Image>(view.prefab, "weaponImage");
+            view.instanceGroup = Child<RectTransform>(view, "instanceGroup");
+            view.pointGroup = Child<RectTransform>(view, "pointGroup");
+            for (var i = 0; i < 3; i++)
+                Child<Canvas>(view.pointGroup, "point" + i).sortingOrder = i == 1 ? 1 : 0;
+        }
+        var gameOverSettle = Resources.Load<GameObject>("UIOverlay/UIGameOverSettle").transform;
+        if (!gameOverSettle.Find("fieldPanel"))
+        {
+            Child<TMP_Text>(gameOverSettle, "titleText");
+            ImageButton(gameOverSettle, "closeButton");
+            var fieldPanel = Child<RectTransform>(gameOverSettle, "fieldPanel");
+            var fieldPrefab = Child<RectTransform>(Child<RectTransform>(fieldPanel, "fieldGroup"), "fieldPrefab");
+            Child<TMP_Text>(fieldPrefab, "labelText");
+            Child<TMP_Text>(fieldPrefab, "valueText");
+            var willUnlockField = Child<RectTransform>(fieldPanel, "willUnlockField");
+            Child<TMP_Text>(willUnlockField, "willUnlockText");
+            Child<TMP_Text>(willUnlockField, "hintText");
+        }
+        var settle = Resources.Load<GameObject>("UIEffect/UISettle").transform;
+        if (!settle.Find("panel"))
+            Child<Image>(Child<RectTransform>(Child<RectTransform>(Child<RectTransform>(settle, "panel"), "rateGroup"), "ratePrefab"), "fill");
+        foreach (var spriteEffect in new[] { "spawnEffect", "itemFlyEffect" })
+        {
+            var effect = Resources.Load<GameObject>("Effect/" + spriteEffect);
+            if (!effect.GetComponent<SpriteRenderer>())
+                effect.AddComponent<SpriteRenderer>();
+        }
         var hud = Resources.Load<GameObject>("UIOverlay/UIHud").transform;
         if (!hud.Find("passStageProgressBar"))
         {
@@ -114,16 +218,53 @@ public static class HostScene
         {
             var panel = Child<ScrollRect>(shop, "shopItemPanel");
             panel.viewport = Child<RectTransform>(panel, "viewport");
-            var inventoryPanel = Child<RectTransform>(shop, "uiInventoryPanel");
-            Child<AgsScrollRect>(inventoryPanel, "scrollRect");
-            Child<AgsScrollRect>(inventoryPanel, "secondScrollRect");
+            SlotPrefab(Child<RectTransform>(panel.viewport, "uiShopItemGroup"));
+            InventoryPanel(shop, "uiInventoryPanel");
+            ItemDetail(shop, "uiItemDetail");
         }
-        var title = Resources.Load<GameObject>("UIOverlay/UITitle").transform;
-        if (!title.Find("buttonGroup"))
+        var gameOver = Resources.Load<GameObject>("UIOverlay/UIGameOver").transform;
+        if (!gameOver.Find("uiInventoryPanel"))
         {
-            var button = Child<Button>(Child<RectTransform>(title, "buttonGroup"), "buttonPrefab");
-            button.targetGraphic = button.gameObject.AddComponent<Image>();
+            InventoryPanel(gameOver, "uiInventoryPanel");
+            ItemDetail(gameOver, "uiItemDetail");
         }
+    }
+
+    // The inventory panel prefab: two scroll rects, each holding a slot group in its content.
+    static void InventoryPanel(Component parent, string name)
+    {
+        var inventoryPanel = Child<RectTransform>(parent, name);
+        foreach (var scrollRectName in new[] { "scrollRect", "secondScrollRect" })
+        {
+            var scrollRect = Child<AgsScrollRect>(inventoryPanel, scrollRectName);
+            scrollRect.viewport = Child<RectTransform>(scrollRect, "viewport");
+            scrollRect.content = Child<RectTransform>(scrollRect.viewport, "content");
+            SlotPrefab(Child<RectTransform>(scrollRect.content, "uiInventoryItemGroup"));
+        }
+    }
+
+    // The item detail prefab: the description and the field group have layout elements, each field is a button.
+    static void ItemDetail(Component parent, string name)
+    {
+        var itemPrefab = Child<RectTransform>(Child<RectTransform>(Child<RectTransform>(parent, name), "itemGroup"), "itemPrefab");
+        Child<TMP_Text>(itemPrefab, "descriptionText").gameObject.AddComponent<LayoutElement>();
+        var fieldInfoGroup = Child<LayoutElement>(itemPrefab, "fieldInfoGroup");
+        ImageButton(fieldInfoGroup, "fieldInfo");
+    }
+
+    // A button as the prefabs hold it: its image is the graphic it tints.
+    static void ImageButton(Component parent, string name)
+    {
+        var button = Child<Button>(parent, name);
+        button.targetGraphic = button.gameObject.AddComponent<Image>();
+    }
+
+    // The slot prefab of a slot group: the item icon is an image, the port template an animated image.
+    static void SlotPrefab(Component group)
+    {
+        var content = Child<RectTransform>(Child<RectTransform>(group, "uiSlotPrefab"), "content");
+        Child<Image>(content, "iconImage");
+        Child<Image>(Child<RectTransform>(content, "cellPortGroup"), "cellPortPrefab").gameObject.AddComponent<SpriteAnimator>();
     }
 
     // The scene: App at the root, holding the managers, the UI root (canvas, event system, camera), the game and the tester.
@@ -133,8 +274,13 @@ public static class HostScene
         FillPrefabs();
         new GameObject(nameof(UpdateManager)).AddComponent<UpdateManager>();
         new GameObject(nameof(FixedUpdateManager)).AddComponent<FixedUpdateManager>();
+        new GameObject(nameof(ThreadManager)).AddComponent<ThreadManager>();
         var app = new GameObject(nameof(App)).AddComponent<App>();
-        Child<AssetManager>(app, nameof(AssetManager));
+        var assetManager = Child<AssetManager>(app, nameof(AssetManager));
+        // Its runtime prefab groups hold a blank default: an effect or object without art of its own is made from it.
+        Child<Transform>(Child<Transform>(assetManager, "Effect"), "default");
+        Child<Transform>(Child<Transform>(assetManager, "Misc"), "default");
+        Child<Transform>(Child<Transform>(assetManager, "UIEffect"), "default").gameObject.AddComponent<RectTransform>();
         Child<ConfigManager>(app, nameof(ConfigManager));
         var uiRoot = Child<UIRoot>(app, nameof(UIRoot));
         var canvas = Child<Canvas>(uiRoot, "uiCanvas");
