@@ -1,11 +1,132 @@
+using System;
+using System.IO;
 using System.Linq;
+using GameContent;
 using GameCore;
+using UnityEngine;
 using Xunit;
 
 namespace Game.Tests
 {
-    public class ConfigScriptTests
+    public class ConfigScriptTests : IDisposable
     {
+        // items that carry fields whose scripts the content mod defines (FieldScripts, joined by FieldInitializers)
+        const string document = @"[type_Field#字段]
+
+[field_inheritId#继承]
+field_inheritId: type_Field
+field_fieldType: ObjId
+
+[field_fieldType#字段类型]
+field_inheritId: type_Field
+field_fieldType: String
+
+[field_maxHp#最大生命]
+field_inheritId: type_Field
+field_fieldType: Number
+
+[field_maxMp#最大法力]
+field_inheritId: type_Field
+field_fieldType: Number
+
+[field_openedPortCount#接口数]
+field_inheritId: type_Field
+field_fieldType: Number
+
+[field_spellEnergyRecoveryAtBattleEnd#战斗结束恢复法力]
+field_inheritId: type_Field
+field_fieldType: Number
+
+[field_bodyScale#体型]
+field_inheritId: type_Field
+field_fieldType: Number
+
+[type_Item#物品]
+
+[type_Entity#实体]
+field_inheritId: type_Item
+
+[type_Character#角色]
+field_inheritId: type_Entity
+
+[chr_hero#勇者]
+field_inheritId: type_Character
+field_maxHp: 100
+field_maxMp: 20
+field_openedPortCount: 4
+
+[item_manaRing#法力戒指]
+field_inheritId: type_Item
+field_openedPortCount: 2
+field_spellEnergyRecoveryAtBattleEnd: 5
+
+[item_giantRing#巨人戒指]
+field_inheritId: type_Item
+field_openedPortCount: 2
+field_bodyScale: 2
+";
+
+        readonly string root = Path.Combine(Path.GetTempPath(), "game-config-script-tests-" + Guid.NewGuid().ToString("N"));
+
+        void LoadDocument()
+        {
+            var configFolder = Path.Combine(root, "Resources", "Config");
+            Directory.CreateDirectory(configFolder);
+            File.WriteAllText(Path.Combine(configFolder, "items.cfg"), document);
+            Directory.CreateDirectory(Path.Combine(root, "Resources", "Entity"));
+            File.WriteAllText(Path.Combine(root, "Resources", "Entity", "type_Entity.prefab"), "");
+            Environment.SetEnvironmentVariable("GAME_RESOURCES_PATH", Path.Combine(root, "Resources"));
+            Environment.SetEnvironmentVariable("GAME_DATA_PATH", Path.Combine(root, "data"));
+            EngineLoop.Reset();
+            HostScene.Build();
+        }
+
+        public void Dispose()
+        {
+            EngineLoop.Reset();
+            Environment.SetEnvironmentVariable("GAME_RESOURCES_PATH", null);
+            Environment.SetEnvironmentVariable("GAME_DATA_PATH", null);
+            if (Directory.Exists(root)) Directory.Delete(root, true);
+        }
+
+        static Character EquipOnHero(string itemId)
+        {
+            var hero = Entity.Create<Character>("chr_hero", Vector3.zero);
+            var inventory = hero.inventoryOrCreate;
+            inventory.allowRefreshConnections = true;
+            inventory.ForceSetItem(new Vector3Int(1, 0, 0), Item.Create(itemId));
+            inventory.RefreshNow();
+            return hero;
+        }
+
+        [Fact]
+        public void The_field_of_an_equipped_item_runs_its_script_on_the_character_event()
+        {
+            LoadDocument();
+            Assert.Equal(5, Util.GetConfig("item_manaRing").GetFieldDouble("field_spellEnergyRecoveryAtBattleEnd"));
+            var fieldScripts = new MyModEntry().GetConfigScripts().OfType<FieldScript>().Where(x => x.id.StartsWith("field_")).ToList();
+            Assert.Equal(337, fieldScripts.Count);
+            Assert.All(fieldScripts, x => Assert.NotNull(x.init));
+            var hero = EquipOnHero("item_manaRing");
+            hero.mp.value = 0;
+
+            hero.onBattleEnd.Invoke();
+            Assert.Equal(5, hero.mp.value);
+            hero.onBattleEnd.Invoke();
+            Assert.Equal(10, hero.mp.value);
+        }
+
+        [Fact]
+        public void A_field_handed_to_a_Lib_Unity_script_sets_the_body_scale()
+        {
+            LoadDocument();
+            Assert.NotNull(FieldScripts.dict[ItemScripts.setBodyRatioToValue_onInit].init);
+
+            var hero = EquipOnHero("item_giantRing");
+
+            Assert.Equal(2f, hero.bodyRatio);
+        }
+
         const string scenarioText =
             "# scenario_shop\r\n" +
             "@设置为对话模式:1\r\n" +

@@ -343,7 +343,7 @@ namespace GameContent
                 var enemies = new List<Character>();
                 VarUtil.Listen(va, self.onProjectileHit, args =>
                 {
-                    if (args?.projectile?.createrCharacter != self)
+                    if (args?.projectile?.owner != self)
                     {
                         return;
                     }
@@ -366,7 +366,7 @@ namespace GameContent
                 var enemies = new List<Character>();
                 VarUtil.Listen(va, self.onProjectileHit, args =>
                 {
-                    if (args?.projectile?.createrCharacter != self)
+                    if (args?.projectile?.owner != self)
                     {
                         return;
                     }
@@ -558,7 +558,7 @@ namespace GameContent
                                         supplyBox.ApplyBuffFromBuff(hurt, UnityEngine.Random.value);
                                         supplyBox.SetVarValueRpc("collectionColor", self.collectionColor);
                                         supplyBox.SetVarValueRpc("killSupplyBoxItemId", killSupplyBoxItemId);
-                                        supplyBox.DestroySelfWithBurnOutEffect(allDurationInSeconds: 20);
+                                        supplyBox.StartWaitForSeconds(20, supplyBox.DestroySelfWithBurnOutEffect);
                                     }
                                 }
 

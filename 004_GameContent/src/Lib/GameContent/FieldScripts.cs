@@ -311,10 +311,7 @@ namespace GameContent
                 {
                     foreach (var targetPos in targetPositions)
                     {
-                        self.skill_namelessMainWeapon.Attack(
-                            attackerPositionOverride: self.position,
-                            attackerDirectionOverride: targetPos - self.position
-                        );
+                        self.skill_namelessMainWeapon.Attack(() => targetPos - self.position);
                     }
                 }
 

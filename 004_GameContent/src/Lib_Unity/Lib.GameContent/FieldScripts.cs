@@ -203,9 +203,9 @@ namespace GameContent
                     va.onChanged.AddListener(() =>
                     {
                         var lits = self.selfLights;
-                        lits.Foreach(c => c.SafeDestroy());
+                        lits.Foreach(c => c.DestroyGameObject());
                         lits.Clear();
-                        va.value.Foreach(strOrCfgTemplate =>
+                        va.value.Select(x => x.key).Foreach(strOrCfgTemplate =>
                         {
                             if (string.IsNullOrEmpty(strOrCfgTemplate)) return;
                             Light2D lit = null;
@@ -741,7 +741,7 @@ namespace GameContent
                         var length = (int)(double)(double)va - allCount;
                         for (var i = 0; i < length; i++)
                         {
-                            var itemCfg = pool?.GetRandomItem();
+                            var itemCfg = pool?.GetRandomElement();
                             if (itemCfg == null) break; 
                             self.CreateSubCharacter(itemCfg.id, self.isEnemyOfPlayer);
                         }
@@ -846,7 +846,7 @@ namespace GameContent
 
                     VarUtil.Listen(va, c.onProcessAttack, (args =>
                     {
-                        var subCh_cond = args._data.TryGetFieldString(ctx.itemEquipField, out var arg0_val) 
+                        var subCh_cond = args._data.TryGetFieldString(ctx.fieldId, out var arg0_val) 
                             ? c.subCharacterList?.Where(x => x?.IsInPool(arg0_val) ?? false).Any()
                             : false;
                         if (subCh_cond != true) return args;

@@ -6,7 +6,7 @@ namespace GameCore {
     /// <summary>
     /// Bar shown above a followed target
     /// </summary>
-    public class BarEffect : Effect {
+    public partial class BarEffect : Effect {
         private static Dictionary<(Transform followTarget, Color color), BarEffect> bars = new Dictionary<(Transform followTarget, Color color), BarEffect>();
 
         public SpriteRenderer bg => this.FindChildOrAddComponent(ref _bgSr, "bg");

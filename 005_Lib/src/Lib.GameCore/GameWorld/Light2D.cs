@@ -3,7 +3,7 @@ using UnityEngine;
 namespace GameCore
 {
     [RequireComponent(typeof(SpriteRenderer))]
-    public class Light2D : TelvirixBehaviour
+    public partial class Light2D : TelvirixBehaviour
     {
         SpriteRenderer _sr;
         SpriteRenderer sr => this.GetOrAddComponent(ref _sr);

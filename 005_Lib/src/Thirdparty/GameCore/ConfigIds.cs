@@ -306,6 +306,10 @@ namespace GameCore
 		public static string field_multiProjectileDamageModifier = Get();
 		public static string field_multiProjectileAdditionalPercentDamage = Get();
 		public static string field_disallowResonanceItemEfficiencyByStar = Get();
+		public static string field_critRate = Get();
+		public static string field_critDamageExtraMul = Get();
+		public static string field_enableMonsterBoostSystem = Get();
+		public static string field_avoidanceRate = Get();
 		public static string npc_shopNpc = Get();
 		public static string npc_slotShopNpc = Get();
 		public static string npc_sealShopNpc = Get();
@@ -332,6 +336,11 @@ namespace GameCore
 		public static string buff_eliteCharacterBoost = Get();
 		public static string buff_theCallOfBlood = Get();
 		public static string buff_deathDance = Get();
+		public static string buff_impact = Get();
+		public static string buff_barrier = Get();
+		public static string buff_hurt_special = Get();
+		public static string buff_collectionReborn = Get();
+		public static string buff_stun = Get();
 		public static string monster_smallKek = Get();
 		public static string monster_supplyBox = Get();
 		public static string item_longbow = Get();

@@ -47,6 +47,11 @@ namespace GameCore
             return CreateSubCharacter(id, true, c => c.atk.value = atk.value);
         }
 
+        public void DropItems(IEnumerable<Item> items)
+        {
+            items?.Where(x => x != null).Foreach(x => Util.DropItem(x, 1, position));
+        }
+
         public BarEffect hpBar => hpBarEffect;
 
         /// <summary>

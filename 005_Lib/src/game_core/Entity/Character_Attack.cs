@@ -336,7 +336,7 @@ namespace GameCore
         #endregion
 
         #region Attack
-        public class AttackArgs
+        public partial class AttackArgs
         {
             // attack
             public double atk;
@@ -684,7 +684,7 @@ namespace GameCore
         [ShowMembersInInspector(foldout = false)]
         public DamageInfo lastApplyDamageInfo { get; private set; }
 
-        public class DamageInfo
+        public partial class DamageInfo
         {
             public ProjectileHitArgs projectileHitArgs;
             public Projectile projectile { get { return projectileHitArgs?.projectile; } }

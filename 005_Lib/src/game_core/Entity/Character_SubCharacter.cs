@@ -85,6 +85,10 @@ namespace GameCore
         public Character CreateSubCharacter(string id, Vector3 pos, bool withEffect = true, System.Action<Character> init = null)
         {
             if (onInjectCreateSubCharacter?.Invoke(id, pos) == true) return null;
+            return CreateSubCharacterUninjected(id, pos, withEffect, init);
+        }
+        Character CreateSubCharacterUninjected(string id, Vector3 pos, bool withEffect, System.Action<Character> init)
+        {
             return Util.stage?.CreateEntity<Character>(id, pos, withEffect, r =>
             {
                 r.master = this;

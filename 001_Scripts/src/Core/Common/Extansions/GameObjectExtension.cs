@@ -141,6 +141,12 @@ namespace GameCore
             return c;
         }
 
+        // shows or hides the child of that name (made if missing)
+        public static void SetActive(this GameObject go, string childName, bool active)
+        {
+            if (go) go.transform.FindOrCreateChild(childName).gameObject.SetActive(active);
+        }
+
         public static bool GetActiveSelf(this Component c) => c && c.gameObject.activeSelf;
 
         public static bool GetActiveSelf(this GameObject go) => go && go.activeSelf;

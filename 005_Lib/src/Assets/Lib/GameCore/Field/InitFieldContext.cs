@@ -7,6 +7,9 @@ namespace GameCore {
     public partial struct InitFieldContext {
         public string key => fieldId;
 
+        // a list field's value (its ids, see VarUtil.ConvertAll)
+        public Var<GroupedStringList> stringListVar => groupedStringListVar;
+
         /// <summary>
         /// The item the field is on: the item itself, or the character's own item.
         /// </summary>

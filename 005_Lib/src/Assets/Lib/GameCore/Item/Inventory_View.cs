@@ -22,6 +22,12 @@ namespace GameCore
             return GetSlots().Select(x => x.item).Where(x => x != null);
         }
 
+        // the items whose id passes: the pool a random one is drawn from
+        public List<Item> GetPoolItems(Func<string, bool> filter)
+        {
+            return EnumerateAllContents().Where(x => filter(x.id)).ToList();
+        }
+
         public IEnumerable<InventorySlot> GetEmptySlots()
         {
             return GetSlots().Where(x => x.isEmpty);

@@ -45,6 +45,12 @@ namespace GameCore
             return item;
         }
 
+        // the item of the id, or drawn from the pool of that id, by the world's seeded random
+        public static Item Generate(GameWorld world, string idOrPoolId)
+        {
+            return world.randomizer.GenerateItemWithFieldsAndLevel(idOrPoolId);
+        }
+
         public static Item CreateFromData(ItemData data)
         {
             if (data == null) return null;

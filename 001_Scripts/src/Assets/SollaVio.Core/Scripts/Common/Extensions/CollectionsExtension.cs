@@ -41,6 +41,8 @@ namespace GameCore
 
 		public static bool IsNotNullOrEmpty<T>(this IEnumerable<T> list) => !list.IsNullOrEmpty();
 
+		public static bool ContainsAny<T>(this ICollection<T> list, params T[] items) => list != null && items.Any(list.Contains);
+
 		public static string JoinStrings<T>(this IEnumerable<T> list, string separator = ", ") => list == null ? "" : string.Join(separator, list);
 
 		public static string JoinStrings<T>(this IEnumerable<T> list, char separator) => list == null ? "" : string.Join(separator, list);

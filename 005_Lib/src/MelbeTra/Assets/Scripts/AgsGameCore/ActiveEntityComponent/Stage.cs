@@ -9,7 +9,7 @@ using Unity.AI.Navigation;
 
 namespace GameCore
 {
-	public class Stage : AgsBehaviour
+	public partial class Stage : AgsBehaviour
 	{
 		public NavMeshSurface navMeshSurface => ground.GetComponent(ref _navMeshSurface);
 		private NavMeshSurface _navMeshSurface;
