@@ -8,7 +8,7 @@ using Xunit;
 namespace Game.Tests
 {
     // The config lookups every job rests on, through the scene's ConfigManager on a small config document.
-    public class ConfigLookupTests : IDisposable
+    public class ConfigLookupTests : TestWorld
     {
         const string document = @"[type_Field#字段]
 
@@ -72,26 +72,7 @@ field_randomWeight: 0
 field_tagIds: tag_food
 ";
 
-        readonly string root = Path.Combine(Path.GetTempPath(), "game-config-lookup-tests-" + Guid.NewGuid().ToString("N"));
-
-        public ConfigLookupTests()
-        {
-            var configFolder = Path.Combine(root, "Resources", "Config");
-            Directory.CreateDirectory(configFolder);
-            File.WriteAllText(Path.Combine(configFolder, "lookup.cfg"), document);
-            Environment.SetEnvironmentVariable("GAME_RESOURCES_PATH", Path.Combine(root, "Resources"));
-            Environment.SetEnvironmentVariable("GAME_DATA_PATH", Path.Combine(root, "data"));
-            EngineLoop.Reset();
-            HostScene.Build();
-        }
-
-        public void Dispose()
-        {
-            EngineLoop.Reset();
-            Environment.SetEnvironmentVariable("GAME_RESOURCES_PATH", null);
-            Environment.SetEnvironmentVariable("GAME_DATA_PATH", null);
-            if (Directory.Exists(root)) Directory.Delete(root, true);
-        }
+        public ConfigLookupTests() => BuildScene(("Config/lookup.cfg", document));
 
         static string[] Ids(System.Collections.Generic.IEnumerable<ConfigAccessor> configs) => configs.Select(x => x.id).OrderBy(x => x).ToArray();
 

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    public class ConfigScriptTests : IDisposable
+    public class ConfigScriptTests : TestWorld
     {
         // items that carry fields whose scripts the content mod defines (FieldScripts, joined by FieldInitializers)
         const string document = @"[type_Field#字段]
@@ -66,28 +66,7 @@ field_openedPortCount: 2
 field_bodyScale: 2
 ";
 
-        readonly string root = Path.Combine(Path.GetTempPath(), "game-config-script-tests-" + Guid.NewGuid().ToString("N"));
-
-        void LoadDocument()
-        {
-            var configFolder = Path.Combine(root, "Resources", "Config");
-            Directory.CreateDirectory(configFolder);
-            File.WriteAllText(Path.Combine(configFolder, "items.cfg"), document);
-            Directory.CreateDirectory(Path.Combine(root, "Resources", "Entity"));
-            File.WriteAllText(Path.Combine(root, "Resources", "Entity", "type_Entity.prefab"), "");
-            Environment.SetEnvironmentVariable("GAME_RESOURCES_PATH", Path.Combine(root, "Resources"));
-            Environment.SetEnvironmentVariable("GAME_DATA_PATH", Path.Combine(root, "data"));
-            EngineLoop.Reset();
-            HostScene.Build();
-        }
-
-        public void Dispose()
-        {
-            EngineLoop.Reset();
-            Environment.SetEnvironmentVariable("GAME_RESOURCES_PATH", null);
-            Environment.SetEnvironmentVariable("GAME_DATA_PATH", null);
-            if (Directory.Exists(root)) Directory.Delete(root, true);
-        }
+        void LoadDocument() => BuildScene(("Config/items.cfg", document), ("Entity/type_Entity.prefab", ""));
 
         static Character EquipOnHero(string itemId)
         {

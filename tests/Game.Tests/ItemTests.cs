@@ -10,7 +10,7 @@ namespace Game.Tests
 {
     // Items made from config data: their place in a character's grid, the connections through their ports,
     // the fields they equip, forging, stars, prices and saving.
-    public class ItemTests : IDisposable
+    public class ItemTests : TestWorld
     {
         const string document = @"[type_Field#字段]
 
@@ -85,26 +85,7 @@ field_recipeIngredientId0: item_herb
 field_recipeIngredientId1: item_water
 ";
 
-        readonly string root = Path.Combine(Path.GetTempPath(), "game-item-tests-" + Guid.NewGuid().ToString("N"));
-
-        public ItemTests()
-        {
-            var configFolder = Path.Combine(root, "Resources", "Config");
-            Directory.CreateDirectory(configFolder);
-            File.WriteAllText(Path.Combine(configFolder, "items.cfg"), document);
-            Environment.SetEnvironmentVariable("GAME_RESOURCES_PATH", Path.Combine(root, "Resources"));
-            Environment.SetEnvironmentVariable("GAME_DATA_PATH", Path.Combine(root, "data"));
-            EngineLoop.Reset();
-            HostScene.Build();
-        }
-
-        public void Dispose()
-        {
-            EngineLoop.Reset();
-            Environment.SetEnvironmentVariable("GAME_RESOURCES_PATH", null);
-            Environment.SetEnvironmentVariable("GAME_DATA_PATH", null);
-            if (Directory.Exists(root)) Directory.Delete(root, true);
-        }
+        public ItemTests() => BuildScene(("Config/items.cfg", document));
 
         static readonly Vector3Int right = new Vector3Int(1, 0, 0);
 

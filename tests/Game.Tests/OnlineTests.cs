@@ -12,40 +12,23 @@ using Xunit;
 
 namespace Game.Tests
 {
-    public class OnlineTests : IDisposable
+    public class OnlineTests : TestWorld
     {
         const string redeemItemId = "item_conspiracyDagger";
 
-        readonly string dataPath = Path.Combine(Path.GetTempPath(), "game-online-tests-" + Guid.NewGuid().ToString("N"));
+        public OnlineTests() => SetUser(1001);
 
-        public OnlineTests()
+        public override void Dispose()
         {
-            Environment.SetEnvironmentVariable("GAME_DATA_PATH", dataPath);
-            SetUser(1001);
-        }
-
-        public void Dispose()
-        {
-            EngineLoop.Reset();
-            foreach (var name in new[] { "GAME_DATA_PATH", "GAME_STEAM_USER_ID", "GAME_STEAM_USER_NAME" })
-                Environment.SetEnvironmentVariable(name, null);
-            if (Directory.Exists(dataPath)) Directory.Delete(dataPath, true);
+            base.Dispose();
+            Environment.SetEnvironmentVariable("GAME_STEAM_USER_ID", null);
+            Environment.SetEnvironmentVariable("GAME_STEAM_USER_NAME", null);
         }
 
         static void SetUser(ulong id)
         {
             Environment.SetEnvironmentVariable("GAME_STEAM_USER_ID", id.ToString());
             Environment.SetEnvironmentVariable("GAME_STEAM_USER_NAME", "Player" + id);
-        }
-
-        App StartApp()
-        {
-            Directory.CreateDirectory(dataPath);
-            EngineLoop.Reset();
-            EngineLoop.RegisterScene(HostScene.name, HostScene.Build);
-            SceneManager.LoadScene(HostScene.name);
-            EngineLoop.Tick(5);
-            return App.main;
         }
 
         // The game starts its Steam and LeanCloud calls in a frame (a button, an Update), so their awaits go on in the engine loop

@@ -8,32 +8,8 @@ using Xunit;
 
 namespace Game.Tests
 {
-    public class StartTests : IDisposable
+    public class StartTests : TestWorld
     {
-        readonly string dataPath = Path.Combine(Path.GetTempPath(), "game-start-tests-" + Guid.NewGuid().ToString("N"));
-
-        public StartTests()
-        {
-            Environment.SetEnvironmentVariable("GAME_DATA_PATH", dataPath);
-        }
-
-        public void Dispose()
-        {
-            EngineLoop.Reset();
-            Environment.SetEnvironmentVariable("GAME_DATA_PATH", null);
-            if (Directory.Exists(dataPath)) Directory.Delete(dataPath, true);
-        }
-
-        App StartApp()
-        {
-            Directory.CreateDirectory(dataPath);
-            EngineLoop.Reset();
-            EngineLoop.RegisterScene(HostScene.name, HostScene.Build);
-            SceneManager.LoadScene(HostScene.name);
-            EngineLoop.Tick(5);
-            return App.main;
-        }
-
         [Fact]
         public void The_start_opens_the_title_and_a_typed_RestartGame_begins_a_run_with_the_chosen_character()
         {
