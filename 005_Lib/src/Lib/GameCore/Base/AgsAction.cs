@@ -88,7 +88,6 @@ namespace GameCore
         protected override Delegate Wrap(Action action) => new Action<T0, T1>((_, _) => action());
         public void AddListener(Action<T0, T1> action, int? executionOrder = null) => Add(action, action, executionOrder);
         public void RemoveListener(Action<T0, T1> action) => Remove(action);
-        public void SetListener(Action<T0, T1> action) => Set(action, action);
 
         public void Invoke(T0 arg0, T1 arg1)
         {
@@ -102,7 +101,6 @@ namespace GameCore
         protected override Delegate Wrap(Action action) => new Action<T0, T1, T2>((_, _, _) => action());
         public void AddListener(Action<T0, T1, T2> action, int? executionOrder = null) => Add(action, action, executionOrder);
         public void RemoveListener(Action<T0, T1, T2> action) => Remove(action);
-        public void SetListener(Action<T0, T1, T2> action) => Set(action, action);
 
         public void Invoke(T0 arg0, T1 arg1, T2 arg2)
         {

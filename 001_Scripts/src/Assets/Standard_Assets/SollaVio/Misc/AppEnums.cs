@@ -10,6 +10,5 @@ namespace GameCore
 
     public enum AppChannelType
     {
-        Steam,
     }
 }

@@ -5,7 +5,6 @@ namespace GameCore
     [Flags]
     public enum PlatformFlags
     {
-        None = 0,
         IsOmniControlSupported = 1,
     }
 

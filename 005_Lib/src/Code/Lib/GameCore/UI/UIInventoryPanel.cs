@@ -195,7 +195,7 @@ namespace GameCore
         public Image bg2 =>
             this.FindChild(ref _bg2);
 
-        public static class BgStyle { public const int Default = 0, Reward = 1; }
+        public static class BgStyle { public const int Reward = 1; }
 
         public int bgStyle
         {

@@ -11,8 +11,6 @@ namespace GameCore
 	{
 		public string id => fieldId;
 
-		public string nameString => fieldConfig?.name;
-
 		private Item _valueItem;
 
 		/// <summary>
