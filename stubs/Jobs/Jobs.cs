@@ -1,5 +1,5 @@
-// Stand-in for Unity's job system (Unity.Jobs, UnityEngine.Jobs, Unity.Collections, Unity.Burst): a scheduled
-// job runs its Execute at once, in a plain loop on the calling thread; Burst compiles nothing.
+// Stand-in for Unity's job system (Unity.Jobs, UnityEngine.Jobs, Unity.Collections, Unity.Burst): the job
+// and array types the game declares; nothing schedules a job, and Burst compiles nothing.
 using System;
 using UnityEngine;
 
@@ -12,8 +12,6 @@ namespace Unity.Burst
 
 namespace Unity.Collections
 {
-    public enum Allocator { Temp, TempJob, Persistent }
-
     [AttributeUsage(AttributeTargets.Field)]
     public class ReadOnlyAttribute : Attribute
     {
@@ -22,8 +20,6 @@ namespace Unity.Collections
     public struct NativeArray<T> where T : struct
     {
         readonly T[] array;
-
-        public NativeArray(T[] array, Allocator allocator) { this.array = (T[])array.Clone(); }
 
         public T this[int index] => array[index];
     }
@@ -41,19 +37,14 @@ namespace Unity.Jobs
 {
     public struct JobHandle
     {
-        public void Complete() { }
     }
 }
 
 namespace UnityEngine.Jobs
 {
-    using Unity.Jobs;
-
     public struct TransformAccess
     {
         readonly Transform transform;
-
-        internal TransformAccess(Transform transform) { this.transform = transform; }
 
         public Vector3 position
         {
@@ -62,26 +53,8 @@ namespace UnityEngine.Jobs
         }
     }
 
-    public struct TransformAccessArray
-    {
-        internal readonly Transform[] transforms;
-
-        public TransformAccessArray(Transform[] transforms) { this.transforms = transforms; }
-    }
-
     public interface IJobParallelForTransform
     {
         void Execute(int index, TransformAccess transform);
-    }
-
-    public static class IJobParallelForTransformExtensions
-    {
-        public static JobHandle Schedule<T>(this T job, TransformAccessArray transforms)
-            where T : struct, IJobParallelForTransform
-        {
-            for (var i = 0; i < transforms.transforms.Length; i++)
-                job.Execute(i, new TransformAccess(transforms.transforms[i]));
-            return default;
-        }
     }
 }

@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine's smaller namespaces: UnityEngine.Rendering, .Serialization, .Scripting,
 // .Profiling, .Assertions, .Internal, .Audio, .Animations, .Sprites, .TextCore(.LowLevel); and in UnityEngine
-// itself Grid and ISerializationCallbackReceiver.
+// itself Grid and ISerializationCallbackReceiver. A namespace that only a using directive of the game names
+// keeps one of its types, empty.
 using System;
 
 namespace UnityEngine
@@ -14,9 +15,8 @@ namespace UnityEngine
 
     public class GridLayout : Behaviour
     {
-        public enum CellSwizzle { XYZ, XZY, YXZ, YZX, ZXY, ZYX }
+        public enum CellSwizzle { XZY }
         public CellSwizzle cellSwizzle { get; set; }
-        public Vector3 cellSize { get; set; } = Vector3.one;
     }
 
     public sealed class Grid : GridLayout { }
@@ -24,9 +24,9 @@ namespace UnityEngine
 
 namespace UnityEngine.Rendering
 {
-    public enum ShadowCastingMode { Off, On, TwoSided, ShadowsOnly }
+    public enum ShadowCastingMode { TwoSided }
     public enum CompareFunction { Disabled, Never, Less, Equal, LessEqual, Greater, NotEqual, GreaterEqual, Always }
-    public enum IndexFormat { UInt16, UInt32 }
+    public enum IndexFormat { UInt32 }
 }
 
 namespace UnityEngine.Serialization
@@ -34,7 +34,6 @@ namespace UnityEngine.Serialization
     [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
     public sealed class FormerlySerializedAsAttribute : Attribute
     {
-        public FormerlySerializedAsAttribute(string oldName) { }
     }
 }
 
@@ -48,8 +47,6 @@ namespace UnityEngine.Profiling
 {
     public static class Profiler
     {
-        public static void BeginSample(string name) { }
-        public static void EndSample() { }
     }
 }
 
@@ -57,7 +54,6 @@ namespace UnityEngine.Assertions
 {
     public static class Assert
     {
-        public static void IsTrue(bool condition, string message = null) { if (!condition) throw new Exception("Assertion failed. Value was False\n" + message); }
     }
 }
 
@@ -74,8 +70,7 @@ namespace UnityEngine.Audio
 
 namespace UnityEngine.Animations
 {
-    [Flags]
-    public enum Axis { None = 0, X = 1, Y = 2, Z = 4 }
+    public enum Axis { }
 }
 
 namespace UnityEngine.Sprites
@@ -108,5 +103,5 @@ namespace UnityEngine.TextCore
 
 namespace UnityEngine.TextCore.LowLevel
 {
-    public enum GlyphRenderMode { SMOOTH_HINTED = 4121, SMOOTH = 4117, RASTER_HINTED = 4122, RASTER = 4118 }
+    public enum GlyphRenderMode { }
 }
