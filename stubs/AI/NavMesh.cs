@@ -2,7 +2,7 @@
 // line to its destination at its speed on the frame loop, obstacles only hold their values.
 namespace UnityEngine.AI
 {
-    public enum ObstacleAvoidanceType { NoObstacleAvoidance, LowQualityObstacleAvoidance, MedQualityObstacleAvoidance, GoodQualityObstacleAvoidance, HighQualityObstacleAvoidance }
+    public enum ObstacleAvoidanceType { NoObstacleAvoidance, LowQualityObstacleAvoidance, HighQualityObstacleAvoidance }
 
     public enum NavMeshObstacleShape { Capsule, Box }
 

@@ -51,7 +51,6 @@ namespace Steamworks
     public struct UGCHandle_t
     {
         public ulong m_UGCHandle;
-        public UGCHandle_t(ulong value) { m_UGCHandle = value; }
     }
 
     public struct SteamLeaderboard_t
@@ -105,7 +104,6 @@ namespace Steamworks
 
     public enum EUGCQuery
     {
-        k_EUGCQuery_RankedByVote = 0,
         k_EUGCQuery_RankedByPublicationDate = 1,
         k_EUGCQuery_RankedByTrend = 3,
         k_EUGCQuery_RankedBySubscriptions = 12,
@@ -146,8 +144,6 @@ namespace Steamworks
     public enum ELeaderboardDisplayType
     {
         k_ELeaderboardDisplayTypeNumeric,
-        k_ELeaderboardDisplayTypeTimeSeconds,
-        k_ELeaderboardDisplayTypeTimeMilliSeconds,
     }
 
     public enum ELeaderboardDataRequest

@@ -15,7 +15,7 @@ namespace UnityEngine.Tilemaps
 
     public class Tilemap : GridLayout
     {
-        public enum Orientation { XY, XZ, YX, YZ, ZX, ZY, Custom }
+        public enum Orientation { XZ, Custom }
 
         Dictionary<Vector3Int, TileBase> tiles = new();
 
@@ -32,8 +32,8 @@ namespace UnityEngine.Tilemaps
 
     public class TilemapRenderer : Renderer
     {
-        public enum SortOrder { BottomLeft, BottomRight, TopLeft, TopRight }
-        public enum DetectChunkCullingBounds { Auto, Manual }
+        public enum SortOrder { TopRight }
+        public enum DetectChunkCullingBounds { Manual }
 
         public SortOrder sortOrder;
         public DetectChunkCullingBounds detectChunkCullingBounds;

@@ -20,7 +20,6 @@ namespace VoxReader.Interfaces
 
     public interface IChunk
     {
-        string Type { get; }
     }
 
     public interface INodeChunk : IChunk

@@ -40,8 +40,6 @@ namespace VoxReader
 
     public static class VoxReader
     {
-        public static IVoxFile Read(string path) => Read(File.ReadAllBytes(path));
-
         public static IVoxFile Read(byte[] bytes)
         {
             var r = new BinaryReader(new MemoryStream(bytes));
@@ -134,7 +132,6 @@ namespace VoxReader
                         break;
                 }
                 chunks.Add(chunk ?? new Chunk());
-                ((Chunk)chunks[^1]).Type = id;
                 r.BaseStream.Position = next;
             }
             if (file.Palette == null)
@@ -180,7 +177,6 @@ namespace VoxReader
 
         class Chunk : IChunk
         {
-            public string Type { get; set; }
         }
 
         class TransformNode : Chunk, ITransformNodeChunk

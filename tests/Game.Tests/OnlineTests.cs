@@ -136,7 +136,8 @@ namespace Game.Tests
             }
 
             var name = $"leaderboard_totalDamage_{Util.player.difficultyConfig.id}_{ConfigIds.playerChr_5}";
-            LeaderboardFindResult board = InFrame(() => AgsSteamUtil.CreateCallResultAndWait<LeaderboardFindResult_t>(SteamUserStats.FindLeaderboard(name)));
+            LeaderboardFindResult board = InFrame(() => AgsSteamUtil.CreateCallResultAndWait<LeaderboardFindResult_t>(
+                SteamUserStats.FindOrCreateLeaderboard(name, ELeaderboardSortMethod.k_ELeaderboardSortMethodDescending, ELeaderboardDisplayType.k_ELeaderboardDisplayTypeNumeric)));
             Assert.True(board.isSuccess);
             LeaderboardEntry[] entries = InFrame(() => board.leaderboard.DownloadEntriesGlobal(1, 10));
             Assert.Equal(new ulong[] { 1003, 1002, 1001 }, entries.Select(x => x.userId));
