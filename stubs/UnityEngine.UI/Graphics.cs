@@ -40,8 +40,6 @@ namespace UnityEngine.UI
 			}
 		}
 
-		public virtual Texture mainTexture => material?.mainTexture;
-
 		// Nothing is drawn: a dirty mesh is never rebuilt.
 		public void SetVerticesDirty() { }
 
@@ -57,16 +55,12 @@ namespace UnityEngine.UI
 		public Sprite sprite { get; set; }
 		public float fillAmount { get => m_FillAmount; set => m_FillAmount = Mathf.Clamp01(value); }
 		public bool preserveAspect { get; set; }
-
-		public override Texture mainTexture => sprite != null ? sprite.texture : base.mainTexture;
 	}
 
 	public class RawImage : MaskableGraphic
 	{
 		public Texture texture { get; set; }
 		public Rect uvRect { get; set; } = new Rect(0, 0, 1, 1);
-
-		public override Texture mainTexture => texture;
 	}
 
 	public class RectMask2D : UIBehaviour

@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.UI (Unity UI): the selectables (Selectable, Button, Slider) and ScrollRect. They hold
-// their values; Button.onClick is invoked by a click or a submit; Selectable keeps the list of enabled selectables.
+// their values (nothing clicks a Button here); Selectable keeps the list of enabled selectables.
 using System.Collections.Generic;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
@@ -8,7 +8,7 @@ namespace UnityEngine.UI
 {
 	public struct Navigation
 	{
-		public enum Mode { None = 0, Horizontal = 1, Vertical = 2, Automatic = 3, Explicit = 4 }
+		public enum Mode { None = 0, Automatic = 3, Explicit = 4 }
 
 		public Mode mode { get; set; }
 		public Selectable selectOnUp { get; set; }
@@ -31,7 +31,7 @@ namespace UnityEngine.UI
 
 	public class Selectable : UIBehaviour
 	{
-		public enum Transition { None, ColorTint, SpriteSwap, Animation }
+		public enum Transition { None, ColorTint, SpriteSwap }
 
 		static readonly List<Selectable> s_Selectables = new();
 
@@ -43,11 +43,6 @@ namespace UnityEngine.UI
 		public SpriteState spriteState { get; set; }
 		public ColorBlock colors { get; set; } = new ColorBlock { disabledColor = new Color(0.78f, 0.78f, 0.78f, 0.5f) };
 		public Graphic targetGraphic { get; set; }
-		public Image image
-		{
-			get => targetGraphic as Image;
-			set => targetGraphic = value;
-		}
 
 		void Awake()
 		{
@@ -68,25 +63,13 @@ namespace UnityEngine.UI
 					return false;
 			return true;
 		}
-
-		public void Select() => EventSystem.current?.SetSelectedGameObject(gameObject);
 	}
 
-	public class Button : Selectable, IPointerClickHandler, ISubmitHandler
+	public class Button : Selectable
 	{
 		public class ButtonClickedEvent : UnityEvent { }
 
 		public ButtonClickedEvent onClick { get; set; } = new();
-
-		void Press()
-		{
-			if (isActiveAndEnabled && IsInteractable())
-				onClick.Invoke();
-		}
-
-		public void OnPointerClick(PointerEventData eventData) => Press();
-
-		public void OnSubmit(BaseEventData eventData) => Press();
 	}
 
 	public class Slider : Selectable

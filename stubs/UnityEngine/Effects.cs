@@ -7,24 +7,23 @@ using UnityEngine.Rendering;
 
 namespace UnityEngine
 {
-    public enum ParticleSystemSimulationSpace { Local, World, Custom }
+    public enum ParticleSystemSimulationSpace { Local, World }
     public enum ParticleSystemAnimationMode { Grid, Sprites }
-    public enum ParticleSystemRenderSpace { View, World, Local, Facing, Velocity }
-    public enum ParticleSystemRenderMode { Billboard, Stretch, HorizontalBillboard, VerticalBillboard, Mesh, None }
+    public enum ParticleSystemRenderSpace { View, Local }
+    public enum ParticleSystemRenderMode { Billboard, HorizontalBillboard }
 
     [RequireComponent(typeof(ParticleSystemRenderer))]
     public sealed class ParticleSystem : Component
     {
         MinMaxCurve m_StartSize = 1, m_StartLifetime = 5, m_StartSpeed = 5, m_StartRotation = 0, m_FrameOverTime = 0;
         MinMaxGradient m_ColorOverLifetime = new(Color.white);
-        bool m_Loop = true, m_Emission = true, m_Shape = true, m_Color, m_Sheet, m_PlayOnAwake = true;
+        bool m_Loop = true, m_Emission = true, m_Shape = true, m_Color, m_Sheet;
         int m_MaxParticles = 1000, m_Count;
-        float m_Duration = 5, m_RateOverDistance;
+        float m_RateOverDistance;
         ParticleSystemSimulationSpace m_Space;
         ParticleSystemAnimationMode m_SheetMode;
         Vector3 m_ShapeScale = Vector3.one;
         List<Sprite> m_Sprites = new();
-        bool m_Playing;
 
         public MainModule main => new(this);
         public EmissionModule emission => new(this);
@@ -32,13 +31,6 @@ namespace UnityEngine
         public ColorOverLifetimeModule colorOverLifetime => new(this);
         public TextureSheetAnimationModule textureSheetAnimation => new(this);
 
-        public bool isPlaying => m_Playing;
-        public float time { get; set; }
-
-        public void Play() => Play(true);
-        public void Play(bool withChildren) { m_Playing = true; if (withChildren) Children(p => p.m_Playing = true); }
-        public void Stop(bool withChildren = true) { m_Playing = false; if (withChildren) Children(p => p.m_Playing = false); }
-        public void Pause() => m_Playing = false;
         public void Clear() => Clear(true);
         public void Clear(bool withChildren) { m_Count = 0; if (withChildren) Children(p => p.m_Count = 0); }
         public void Emit(int count) => m_Count = Math.Min(m_MaxParticles, m_Count + count);
@@ -52,17 +44,10 @@ namespace UnityEngine
         public struct MinMaxCurve
         {
             public ParticleSystemCurveMode mode;
-            public float constant, constantMin, constantMax, curveMultiplier;
+            public float constant, constantMax, curveMultiplier;
             public AnimationCurve curve;
             public MinMaxCurve(float constant) : this() { this.constant = constant; constantMax = constant; mode = ParticleSystemCurveMode.Constant; }
-            public MinMaxCurve(float min, float max) : this() { constantMin = min; constantMax = max; constant = max; mode = ParticleSystemCurveMode.TwoConstants; }
             public MinMaxCurve(float multiplier, AnimationCurve curve) : this() { curveMultiplier = multiplier; this.curve = curve; mode = ParticleSystemCurveMode.Curve; }
-            public float Evaluate(float t) => mode switch
-            {
-                ParticleSystemCurveMode.Curve => (curve?.Evaluate(t) ?? 0) * curveMultiplier,
-                ParticleSystemCurveMode.TwoConstants => Mathf.Lerp(constantMin, constantMax, t),
-                _ => constant,
-            };
             public static implicit operator MinMaxCurve(float constant) => new(constant);
         }
 
@@ -72,15 +57,12 @@ namespace UnityEngine
             public Gradient gradient;
             public MinMaxGradient(Color color) : this() { this.color = color; }
             public MinMaxGradient(Gradient gradient) : this() { this.gradient = gradient; }
-            public Color Evaluate(float t) => gradient?.Evaluate(t) ?? color;
-            public static implicit operator MinMaxGradient(Color color) => new(color);
-            public static implicit operator MinMaxGradient(Gradient gradient) => new(gradient);
         }
 
         public struct EmitParams
         {
-            public Vector3 position, velocity, rotation3D;
-            public float startSize, startLifetime, rotation, angularVelocity;
+            public Vector3 position, rotation3D;
+            public float startSize, startLifetime, rotation;
             public Color32 startColor;
         }
 
@@ -93,8 +75,6 @@ namespace UnityEngine
             public MinMaxCurve startSpeed { get => s.m_StartSpeed; set => s.m_StartSpeed = value; }
             public MinMaxCurve startRotation { get => s.m_StartRotation; set => s.m_StartRotation = value; }
             public bool loop { get => s.m_Loop; set => s.m_Loop = value; }
-            public bool playOnAwake { get => s.m_PlayOnAwake; set => s.m_PlayOnAwake = value; }
-            public float duration { get => s.m_Duration; set => s.m_Duration = value; }
             public int maxParticles { get => s.m_MaxParticles; set => s.m_MaxParticles = value; }
             public ParticleSystemSimulationSpace simulationSpace { get => s.m_Space; set => s.m_Space = value; }
         }
@@ -131,18 +111,16 @@ namespace UnityEngine
             public ParticleSystemAnimationMode mode { get => s.m_SheetMode; set => s.m_SheetMode = value; }
             public MinMaxCurve frameOverTime { get => s.m_FrameOverTime; set => s.m_FrameOverTime = value; }
             public void AddSprite(Sprite sprite) => s.m_Sprites.Add(sprite);
-            public Sprite GetSprite(int index) => s.m_Sprites[index];
         }
     }
 
-    public enum ParticleSystemCurveMode { Constant, Curve, TwoCurves, TwoConstants }
+    public enum ParticleSystemCurveMode { Constant, Curve }
 
     public sealed class ParticleSystemRenderer : Renderer
     {
         public float maxParticleSize { get; set; } = 0.5f;
         public ParticleSystemRenderMode renderMode { get; set; }
         public ParticleSystemRenderSpace alignment { get; set; }
-        public Mesh mesh { get; set; }
     }
 
     // ---- animation ----
@@ -160,7 +138,6 @@ namespace UnityEngine
                 return l;
             }
         }
-        public float frameRate { get; set; } = 60;
         public WrapMode wrapMode { get; set; }
         public bool legacy { get; set; }
         public void SetCurve(string relativePath, Type type, string propertyName, AnimationCurve curve)
@@ -191,15 +168,13 @@ namespace UnityEngine
     public struct AnimatorStateInfo
     {
         public int fullPathHash, shortNameHash;
-        public float normalizedTime, length, speed;
-        public bool loop;
+        public float normalizedTime, speed;
         public bool IsName(string name) { var h = Animator.StringToHash(name); return h == shortNameHash || h == fullPathHash; }
     }
 
     public struct AnimatorClipInfo
     {
         public AnimationClip clip { get; internal set; }
-        public float weight { get; internal set; }
     }
 
 
@@ -209,7 +184,7 @@ namespace UnityEngine
         public int nameHash => Animator.StringToHash(name);
     }
 
-    public enum AvatarIKGoal { LeftFoot, RightFoot, LeftHand, RightHand }
+    public enum AvatarIKGoal { }
 
     public sealed class Animator : Behaviour
     {
@@ -236,24 +211,15 @@ namespace UnityEngine
         public void Play(string stateName, int layer = -1, float normalizedTime = float.NegativeInfinity) => m_State = StringToHash(stateName);
         public void Play(int stateNameHash, int layer = -1, float normalizedTime = float.NegativeInfinity) => m_State = stateNameHash;
         public void CrossFade(int stateHashName, float normalizedTransitionDuration, int layer = -1, float normalizedTimeOffset = float.NegativeInfinity) => Play(stateHashName, layer);
-        public void CrossFade(string stateName, float duration, int layer = -1, float normalizedTime = float.NegativeInfinity) => Play(stateName);
         public void CrossFadeInFixedTime(string stateName, float duration, int layer = -1, float fixedTime = 0) => Play(stateName);
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) =>
             new() { shortNameHash = m_State, fullPathHash = m_State, normalizedTime = 1, speed = speed };
         public AnimatorClipInfo[] GetCurrentAnimatorClipInfo(int layerIndex) => Array.Empty<AnimatorClipInfo>();
-        public void Update(float deltaTime) { }
-        public void Rebind() => m_Params.Clear();
 
-        public void SetTrigger(string name) => m_Params[StringToHash(name)] = true;
         public void SetTrigger(int id) => m_Params[id] = true;
         public void ResetTrigger(string name) => m_Params.Remove(StringToHash(name));
-        public void ResetTrigger(int id) => m_Params.Remove(id);
-        public void SetBool(string name, bool v) => m_Params[StringToHash(name)] = v;
         public void SetBool(int id, bool v) => m_Params[id] = v;
-        public void SetFloat(string name, float v) => m_Params[StringToHash(name)] = v;
         public void SetFloat(int id, float v) => m_Params[id] = v;
-        public float GetFloat(string name) => GetFloat(StringToHash(name));
-        public float GetFloat(int id) => m_Params.TryGetValue(id, out var v) && v is float f ? f : 0;
 
         public void SetIKPosition(AvatarIKGoal goal, Vector3 goalPosition) { }
         public void SetIKPositionWeight(AvatarIKGoal goal, float value) { }
@@ -283,8 +249,6 @@ namespace UnityEngine
     {
         readonly List<AnimationState> m_States = new();
         public AnimationClip clip { get; set; }
-        public WrapMode wrapMode { get; set; }
-        public bool isPlaying => m_States.Exists(s => s.enabled);
         public AnimationState this[string name] => m_States.Find(s => s.name == name);
 
         public void AddClip(AnimationClip clip, string newName)
@@ -297,7 +261,6 @@ namespace UnityEngine
 
         public bool Play() => clip != null && Play(clip.name);
         public bool Play(string animation) => Play(animation, PlayMode.StopSameLayer);
-        public bool Play(PlayMode mode) => clip != null && Play(clip.name, mode);
         public bool Play(string animation, PlayMode mode)
         {
             var s = this[animation];
@@ -308,16 +271,13 @@ namespace UnityEngine
             return true;
         }
         public void CrossFade(string animation, float fadeLength = 0.3f, PlayMode mode = PlayMode.StopSameLayer) => Play(animation, mode);
-        public void Stop() { foreach (var s in m_States) { s.enabled = false; s.time = 0; } }
-        public void Stop(string name) { var s = this[name]; if (s != null) { s.enabled = false; s.time = 0; } }
         public void Rewind() { foreach (var s in m_States) s.time = 0; }
-        public void Rewind(string name) { var s = this[name]; if (s != null) s.time = 0; }
         public IEnumerator GetEnumerator() => m_States.ToArray().GetEnumerator();
     }
 
     // ---- audio ----
 
-    public enum AudioType { UNKNOWN = 0, ACC = 1, AIFF = 2, IT = 10, MOD = 12, MPEG = 13, OGGVORBIS = 14, S3M = 17, WAV = 20, XM = 21, XMA = 22, VAG = 23, AUDIOQUEUE = 24 }
+    public enum AudioType { MPEG = 13, OGGVORBIS = 14 }
 
     public sealed class AudioClip : Object
     {

@@ -54,7 +54,7 @@ namespace UnityEngine
         internal GUILayoutOption(float value) { this.value = value; }
     }
 
-    public enum EventType { MouseDown = 0, MouseUp = 1, MouseMove = 2, MouseDrag = 3, KeyDown = 4, KeyUp = 5, ScrollWheel = 6, Repaint = 7, Layout = 8 }
+    public enum EventType { MouseDown = 0, MouseUp = 1, Repaint = 7 }
 
     public sealed class Event
     {
@@ -140,7 +140,7 @@ namespace UnityEngine
         }
     }
 
-    public enum FocusType { Keyboard = 1, Passive = 2 }
+    public enum FocusType { Passive = 2 }
 
     public static class GUIUtility
     {

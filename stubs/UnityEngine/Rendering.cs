@@ -4,11 +4,11 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum WrapMode { Once = 1, Loop = 2, PingPong = 4, Default = 0, ClampForever = 8, Clamp = 1 }
-    public enum FilterMode { Point, Bilinear, Trilinear }
-    public enum TextureWrapMode { Repeat, Clamp, Mirror, MirrorOnce }
-    public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
-    public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
+    public enum WrapMode { PingPong = 4 }
+    public enum FilterMode { Point, Bilinear }
+    public enum TextureWrapMode { Repeat }
+    public enum TextureFormat { RGBA32 = 4 }
+    public enum TextAnchor { UpperLeft, MiddleLeft, MiddleCenter, LowerLeft }
 
     public class Texture : Object
     {
@@ -68,7 +68,7 @@ namespace UnityEngine
         }
     }
 
-    public enum RenderTextureFormat { ARGB32 = 0, Depth = 1, ARGBHalf = 2, Default = 7, DefaultHDR = 9 }
+    public enum RenderTextureFormat { Default = 7 }
 
     public class RenderTexture : Texture
     {
@@ -293,7 +293,7 @@ namespace UnityEngine
 
     public class MeshRenderer : Renderer { }
 
-    public enum SpriteDrawMode { Simple, Sliced, Tiled }
+    public enum SpriteDrawMode { Simple, Tiled }
     public enum SpriteSortPoint { Center, Pivot }
 
     public sealed class SpriteRenderer : Renderer
@@ -434,7 +434,7 @@ namespace UnityEngine
         public static Color ambientLight { get; set; } = new(0.2f, 0.2f, 0.2f, 1);
     }
 
-    public enum LODFadeMode { None, CrossFade, SpeedTree }
+    public enum LODFadeMode { None, CrossFade }
 
     public struct LOD
     {
