@@ -36,7 +36,6 @@ namespace UnityEngine
         }
 
         public static T Load<T>(string path) where T : Object => Load(path, typeof(T)) as T;
-        public static Object Load(string path) => Load(path, typeof(Object));
 
         public static Object Load(string path, Type type)
         {
@@ -46,21 +45,6 @@ namespace UnityEngine
             o = file != null ? FromFile(file, type) : Placeholder(Path.GetFileName(path), type);
             if (o != null) s_Cache[key] = o;
             return o;
-        }
-
-        public static T[] LoadAll<T>(string path) where T : Object
-        {
-            var dir = Folder == null ? null : Path.Combine(Folder, path);
-            if (dir == null || !Directory.Exists(dir)) return Array.Empty<T>();
-            var l = new List<T>();
-            foreach (var f in Directory.GetFiles(dir).OrderBy(f => f, StringComparer.Ordinal))
-            {
-                if (f.EndsWith(".meta")) continue;
-                var key = (f, typeof(T));
-                if (!s_Cache.TryGetValue(key, out var o) || !o) o = s_Cache[key] = FromFile(f, typeof(T));
-                if (o is T t) l.Add(t);
-            }
-            return l.ToArray();
         }
 
         static string Find(string path, Type type)
@@ -135,12 +119,6 @@ namespace UnityEngine
 
         public static string ToJson(object obj) => ToJson(obj, false);
         public static string ToJson(object obj, bool prettyPrint) => obj == null ? "" : JsonConvert.SerializeObject(obj, Settings(prettyPrint));
-        public static T FromJson<T>(string json) => (T)FromJson(json, typeof(T));
-        public static object FromJson(string json, Type type)
-        {
-            if (typeof(Object).IsAssignableFrom(type)) throw new ArgumentException("Cannot deserialize JSON to new instances of type '" + type.Name + "'.");
-            return string.IsNullOrEmpty(json) ? Activator.CreateInstance(type, true) : JsonConvert.DeserializeObject(json, type, Settings(false));
-        }
         public static void FromJsonOverwrite(string json, object objectToOverwrite)
         {
             if (!string.IsNullOrEmpty(json)) JsonConvert.PopulateObject(json, objectToOverwrite, Settings(false));

@@ -117,8 +117,7 @@ namespace UnityEngine
             if (type == typeof(Transform)) return m_Transform;
             if (type == typeof(RectTransform)) return ToRectTransform();
             foreach (RequireComponent r in type.GetCustomAttributes(typeof(RequireComponent), true))
-                foreach (var req in new[] { r.m_Type0, r.m_Type1, r.m_Type2 })
-                    if (req != null && GetComponent(req) == null) AddComponent(req, lifecycle);
+                if (GetComponent(r.m_Type0) == null) AddComponent(r.m_Type0, lifecycle);
             var c = (Component)Activator.CreateInstance(type, true);
             c.m_GameObject = this;
             m_Components.Add(c);
