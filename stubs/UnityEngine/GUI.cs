@@ -7,11 +7,9 @@ namespace UnityEngine
     public sealed class GUIContent
     {
         public string text, tooltip;
-        public Texture image;
         public GUIContent() { }
         public GUIContent(string text) { this.text = text; }
         public GUIContent(string text, string tooltip) { this.text = text; this.tooltip = tooltip; }
-        public GUIContent(Texture image) { this.image = image; }
     }
 
     public sealed class GUIStyleState
@@ -39,7 +37,6 @@ namespace UnityEngine
         public bool richText { get; set; } = true;
         public RectOffset padding { get; set; } = new();
         public GUIStyleState normal { get; set; } = new();
-        public GUIStyleState active { get; set; } = new();
         public Vector2 CalcSize(GUIContent content) => new((content?.text?.Length ?? 0) * Math.Max(fontSize, 12) * 0.6f, Math.Max(fontSize, 12) * 1.5f);
     }
 
@@ -62,7 +59,6 @@ namespace UnityEngine
         public EventType type { get; set; }
         public Vector2 mousePosition { get; set; }
         public int button { get; set; }
-        public KeyCode keyCode { get; set; }
     }
 
     public static class GUI
@@ -76,19 +72,11 @@ namespace UnityEngine
         public static Matrix4x4 matrix { get; set; } = Matrix4x4.identity;
 
         public static void Label(Rect position, string text) { }
-        public static void Label(Rect position, string text, GUIStyle style) { }
         public static void Label(Rect position, GUIContent content) { }
         public static void Label(Rect position, GUIContent content, GUIStyle style) { }
-        public static void Box(Rect position, string text) { }
-        public static void Box(Rect position, GUIContent content) { }
         public static void Box(Rect position, string text, GUIStyle style) { }
-        public static bool Button(Rect position, string text) => false;
         public static bool Button(Rect position, string text, GUIStyle style) => false;
-        public static bool Button(Rect position, GUIContent content) => false;
-        public static bool Button(Rect position, GUIContent content, GUIStyle style) => false;
         public static Rect Window(int id, Rect clientRect, WindowFunction func, string text) => clientRect;
-        public static Rect Window(int id, Rect clientRect, WindowFunction func, GUIContent content) => clientRect;
-        public static void DrawTexture(Rect position, Texture image) { }
         public static void DrawTextureWithTexCoords(Rect position, Texture image, Rect texCoords) { }
         public static void SetNextControlName(string name) { }
         public static string GetNameOfFocusedControl() => "";
@@ -101,34 +89,24 @@ namespace UnityEngine
         public static GUILayoutOption Height(float height) => new(height);
 
         public static void Label(string text, params GUILayoutOption[] options) { }
-        public static void Label(string text, GUIStyle style, params GUILayoutOption[] options) { }
         public static void Label(GUIContent content, GUILayoutOption[] options = null) { }
         public static void Box(string text, params GUILayoutOption[] options) { }
-        public static void Box(GUIContent content, params GUILayoutOption[] options) { }
-        public static void Box(Texture image, params GUILayoutOption[] options) { }
         public static bool Button(string text, params GUILayoutOption[] options) => false;
-        public static bool Button(string text, GUIStyle style, params GUILayoutOption[] options) => false;
-        public static bool Button(GUIContent content, params GUILayoutOption[] options) => false;
-        public static bool Button(GUIContent content, GUIStyle style, params GUILayoutOption[] options) => false;
         public static bool Toggle(bool value, string text, params GUILayoutOption[] options) => value;
         public static string TextField(string text, params GUILayoutOption[] options) => text;
         public static float HorizontalSlider(float value, float leftValue, float rightValue, params GUILayoutOption[] options) => value;
         public static void Space(float pixels) { }
         public static void FlexibleSpace() { }
         public static void BeginHorizontal(params GUILayoutOption[] options) { }
-        public static void BeginHorizontal(GUIStyle style, params GUILayoutOption[] options) { }
         public static void EndHorizontal() { }
         public static void BeginVertical(params GUILayoutOption[] options) { }
-        public static void BeginVertical(GUIStyle style, params GUILayoutOption[] options) { }
         public static void EndVertical() { }
         public static Vector2 BeginScrollView(Vector2 scrollPosition, params GUILayoutOption[] options) => scrollPosition;
-        public static Vector2 BeginScrollView(Vector2 scrollPosition, GUIStyle style, params GUILayoutOption[] options) => scrollPosition;
         public static void EndScrollView() { }
 
         public sealed class HorizontalScope : IDisposable
         {
             public HorizontalScope(params GUILayoutOption[] options) { }
-            public HorizontalScope(GUIStyle style, params GUILayoutOption[] options) { }
             public void Dispose() { }
         }
 
