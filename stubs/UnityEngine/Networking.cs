@@ -11,7 +11,6 @@ namespace UnityEngine.Networking
     public class DownloadHandler : IDisposable
     {
         internal byte[] m_Data;
-        public byte[] data => m_Data;
         public string text => m_Data == null ? null : System.Text.Encoding.UTF8.GetString(m_Data);
         public bool isDone { get; internal set; }
         internal virtual void Received() { }
@@ -36,7 +35,6 @@ namespace UnityEngine.Networking
     {
         public AudioClip audioClip { get; private set; }
         internal override void Received() => audioClip = new AudioClip();
-        public static AudioClip GetContent(UnityWebRequest www) => (www.downloadHandler as DownloadHandlerAudioClip)?.audioClip;
     }
 
     public sealed class UnityWebRequestAsyncOperation : AsyncOperation { }
@@ -57,8 +55,6 @@ namespace UnityEngine.Networking
         public Result result { get; private set; }
         public string error { get; private set; }
         public bool isDone { get; private set; }
-        public float downloadProgress => isDone ? 1 : 0;
-        public int timeout { get; set; }
 
         public static UnityWebRequest Get(string uri) => new(uri, kHttpVerbGET, new DownloadHandlerBuffer());
 

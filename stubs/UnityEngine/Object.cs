@@ -41,10 +41,6 @@ namespace UnityEngine
 
         public static T Instantiate<T>(T original) where T : Object => (T)Cloner.Clone(original, null, false, null, null);
         public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Cloner.Clone(original, parent, false, null, null);
-        public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object =>
-            (T)Cloner.Clone(original, parent, worldPositionStays, null, null);
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object =>
-            (T)Cloner.Clone(original, null, false, position, rotation);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object =>
             (T)Cloner.Clone(original, parent, false, position, rotation);
 
@@ -66,10 +62,6 @@ namespace UnityEngine
 
         public GameObject() : this("New Game Object") { }
         public GameObject(string name) : this(name, true) { }
-        public GameObject(string name, params Type[] components) : this(name, true)
-        {
-            foreach (var t in components) AddComponent(t);
-        }
 
         internal GameObject(string name, bool register)
         {
@@ -81,7 +73,6 @@ namespace UnityEngine
             if (register) { m_Scene = SceneManager.CreationScene; EngineLoop.Register(this); }
         }
 
-        public GameObject gameObject => this;
         public Transform transform => m_Transform;
         public int layer { get; set; }
         public Scene scene => new(m_Scene);
@@ -145,14 +136,7 @@ namespace UnityEngine
         }
         public T GetComponent<T>() => GetComponent(typeof(T)) is T t ? t : default;
         public bool TryGetComponent<T>(out T component) { component = GetComponent<T>(); return component != null; }
-        public bool TryGetComponent(Type type, out Component component) { component = GetComponent(type); return component != null; }
 
-        public Component[] GetComponents(Type type)
-        {
-            var l = new List<Component>();
-            foreach (var c in m_Components) if (type.IsInstanceOfType(c) && !c.m_Destroyed) l.Add(c);
-            return l.ToArray();
-        }
         public T[] GetComponents<T>() { var l = new List<T>(); GetComponents(l); return l.ToArray(); }
         public void GetComponents<T>(List<T> results)
         {
@@ -187,12 +171,6 @@ namespace UnityEngine
                 foreach (var ch in go.m_Transform.m_Children.ToArray()) Collect(ch.m_GameObject, inactive, r);
             }
         }
-        public Component[] GetComponentsInChildren(Type type, bool includeInactive = false)
-        {
-            var l = new List<Component>();
-            GetComponentsInChildren(includeInactive, l);
-            return l.FindAll(type.IsInstanceOfType).ToArray();
-        }
 
         public T GetComponentInParent<T>(bool includeInactive = false) => (T)(object)GetComponentInParent(typeof(T), includeInactive);
         public Component GetComponentInParent(Type type, bool includeInactive = false)
@@ -216,24 +194,6 @@ namespace UnityEngine
                 foreach (var c in t.m_GameObject.m_Components) if (c is T x && !c.m_Destroyed) results.Add(x);
             }
         }
-
-        // Finds an active object by name, or by a path "root/child/...".
-        public static GameObject Find(string name)
-        {
-            if (string.IsNullOrEmpty(name)) return null;
-            var path = name.TrimStart('/');
-            var slash = path.IndexOf('/');
-            foreach (var go in EngineLoop.AllGameObjects())
-            {
-                if (!go.activeInHierarchy) continue;
-                if (slash < 0) { if (go.name == path) return go; continue; }
-                if (go.m_Transform.m_Parent != null || go.name != path[..slash]) continue;
-                var t = go.m_Transform.Find(path[(slash + 1)..]);
-                if (t != null && t.gameObject.activeInHierarchy) return t.gameObject;
-            }
-            return null;
-        }
-
     }
 
 
@@ -247,20 +207,12 @@ namespace UnityEngine
         public Component GetComponent(Type type) => m_GameObject.GetComponent(type);
         public T GetComponent<T>() => m_GameObject.GetComponent<T>();
         public bool TryGetComponent<T>(out T component) => m_GameObject.TryGetComponent(out component);
-        public bool TryGetComponent(Type type, out Component component) => m_GameObject.TryGetComponent(type, out component);
-        public Component[] GetComponents(Type type) => m_GameObject.GetComponents(type);
         public T[] GetComponents<T>() => m_GameObject.GetComponents<T>();
-        public void GetComponents<T>(List<T> results) => m_GameObject.GetComponents(results);
         public T GetComponentInChildren<T>(bool includeInactive = false) => m_GameObject.GetComponentInChildren<T>(includeInactive);
-        public Component GetComponentInChildren(Type type, bool includeInactive = false) => m_GameObject.GetComponentInChildren(type, includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => m_GameObject.GetComponentsInChildren<T>(includeInactive);
         public void GetComponentsInChildren<T>(List<T> results) => m_GameObject.GetComponentsInChildren(results);
-        public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) => m_GameObject.GetComponentsInChildren(includeInactive, results);
-        public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) => m_GameObject.GetComponentsInChildren(type, includeInactive);
         public T GetComponentInParent<T>(bool includeInactive = false) => m_GameObject.GetComponentInParent<T>(includeInactive);
-        public Component GetComponentInParent(Type type, bool includeInactive = false) => m_GameObject.GetComponentInParent(type, includeInactive);
         public T[] GetComponentsInParent<T>(bool includeInactive = false) => m_GameObject.GetComponentsInParent<T>(includeInactive);
-        public void GetComponentsInParent<T>(bool includeInactive, List<T> results) => m_GameObject.GetComponentsInParent(includeInactive, results);
     }
 
     public class Behaviour : Component
@@ -301,7 +253,6 @@ namespace UnityEngine
                 return s.Length > 0 && s[0] == '\uFEFF' ? s[1..] : s;
             }
         }
-        public byte[] bytes => m_Bytes;
         public override string ToString() => text;
     }
 }

@@ -76,7 +76,7 @@ namespace Game.Tests
             EngineLoop.Reset();
             var model = Object.Instantiate(LoadEffectPrefab());
             var frames = model.GetComponent<SpriteAnimator>().animations[0].frames;
-            var image = new GameObject("icon", typeof(RectTransform)).AddComponent<Image>();
+            var image = new GameObject("icon").AddComponent<RectTransform>().gameObject.AddComponent<Image>();
             Assert.True(image.SetModel(model.transform));
 
             Time.timeScale = 0;
@@ -139,7 +139,7 @@ namespace Game.Tests
         public void A_tab_group_makes_one_button_per_option_and_reuses_them_when_the_options_change()
         {
             EngineLoop.Reset();
-            var tabs = new GameObject("uiTabGroup", typeof(RectTransform)).AddComponent<UITabGroup>();
+            var tabs = new GameObject("uiTabGroup").AddComponent<RectTransform>().gameObject.AddComponent<UITabGroup>();
             var chosen = new List<string>();
             TabOption Option(string name) => TabOption.Create(name, () => chosen.Add(name));
 
