@@ -6,11 +6,7 @@ namespace UnityEngine.Pool
 {
     public interface IObjectPool<T> where T : class
     {
-        int CountInactive { get; }
-        T Get();
-        PooledObject<T> Get(out T v);
         void Release(T element);
-        void Clear();
     }
 
     public struct PooledObject<T> : IDisposable where T : class
@@ -75,9 +71,7 @@ namespace UnityEngine.Pool
     public class CollectionPool<TCollection, TItem> where TCollection : class, ICollection<TItem>, new()
     {
         static readonly ObjectPool<TCollection> s_Pool = new(() => new TCollection(), null, l => l.Clear());
-        public static TCollection Get() => s_Pool.Get();
         public static PooledObject<TCollection> Get(out TCollection value) => s_Pool.Get(out value);
-        public static void Release(TCollection toRelease) => s_Pool.Release(toRelease);
     }
 
     public class ListPool<T> : CollectionPool<List<T>, T> { }

@@ -10,11 +10,6 @@ namespace UnityEngine
         public float r, g, b, a;
         public Color(float r, float g, float b, float a) { this.r = r; this.g = g; this.b = b; this.a = a; }
         public Color(float r, float g, float b) : this(r, g, b, 1) { }
-        public float this[int i]
-        {
-            get => i == 0 ? r : i == 1 ? g : i == 2 ? b : a;
-            set { if (i == 0) r = value; else if (i == 1) g = value; else if (i == 2) b = value; else a = value; }
-        }
         public static Color white => new(1, 1, 1, 1);
         public static Color black => new(0, 0, 0, 1);
         public static Color clear => new(0, 0, 0, 0);
@@ -22,14 +17,9 @@ namespace UnityEngine
         public static Color green => new(0, 1, 0, 1);
         public static Color yellow => new(1, 0.92156863f, 0.015686275f, 1);
         public static Color gray => new(0.5f, 0.5f, 0.5f, 1);
-        public float grayscale => 0.299f * r + 0.587f * g + 0.114f * b;
         public static Color Lerp(Color x, Color y, float t) { t = Mathf.Clamp01(t); return new(x.r + (y.r - x.r) * t, x.g + (y.g - x.g) * t, x.b + (y.b - x.b) * t, x.a + (y.a - x.a) * t); }
-        public static Color operator +(Color x, Color y) => new(x.r + y.r, x.g + y.g, x.b + y.b, x.a + y.a);
-        public static Color operator -(Color x, Color y) => new(x.r - y.r, x.g - y.g, x.b - y.b, x.a - y.a);
         public static Color operator *(Color x, Color y) => new(x.r * y.r, x.g * y.g, x.b * y.b, x.a * y.a);
         public static Color operator *(Color x, float f) => new(x.r * f, x.g * f, x.b * f, x.a * f);
-        public static Color operator *(float f, Color x) => x * f;
-        public static Color operator /(Color x, float f) => new(x.r / f, x.g / f, x.b / f, x.a / f);
         public static bool operator ==(Color x, Color y) => ((Vector4)x - (Vector4)y).sqrMagnitude < 1e-10f;
         public static bool operator !=(Color x, Color y) => !(x == y);
         public static implicit operator Vector4(Color c) => new(c.r, c.g, c.b, c.a);
@@ -56,7 +46,6 @@ namespace UnityEngine
         public float x, y, width, height;
         public Rect(float x, float y, float width, float height) { this.x = x; this.y = y; this.width = width; this.height = height; }
         public Rect(Vector2 position, Vector2 size) : this(position.x, position.y, size.x, size.y) { }
-        public static Rect zero => new(0, 0, 0, 0);
         public Vector2 position { get => new(x, y); set { x = value.x; y = value.y; } }
         public Vector2 size { get => new(width, height); set { width = value.x; height = value.y; } }
         public Vector2 center { get => new(x + width / 2, y + height / 2); set { x = value.x - width / 2; y = value.y - height / 2; } }
@@ -67,7 +56,6 @@ namespace UnityEngine
         public float xMax { get => x + width; set => width = value - x; }
         public float yMax { get => y + height; set => height = value - y; }
         public bool Contains(Vector2 p) => p.x >= xMin && p.x < xMax && p.y >= yMin && p.y < yMax;
-        public bool Contains(Vector3 p) => Contains((Vector2)p);
         public bool Overlaps(Rect o) => o.xMax > xMin && o.xMin < xMax && o.yMax > yMin && o.yMin < yMax;
         public static bool operator ==(Rect a, Rect b) => a.x == b.x && a.y == b.y && a.width == b.width && a.height == b.height;
         public static bool operator !=(Rect a, Rect b) => !(a == b);
@@ -84,14 +72,10 @@ namespace UnityEngine
         public RectInt(Vector2Int position, Vector2Int size) : this(position.x, position.y, size.x, size.y) { }
         public Vector2Int position { get => new(x, y); set { x = value.x; y = value.y; } }
         public Vector2Int size { get => new(width, height); set { width = value.x; height = value.y; } }
-        public Vector2Int min => new(xMin, yMin);
-        public Vector2Int max => new(xMax, yMax);
         public int xMin => Math.Min(x, x + width);
         public int yMin => Math.Min(y, y + height);
         public int xMax => Math.Max(x, x + width);
         public int yMax => Math.Max(y, y + height);
-        public Vector2 center => new(x + width / 2f, y + height / 2f);
-        public bool Contains(Vector2Int p) => p.x >= xMin && p.y >= yMin && p.x < xMax && p.y < yMax;
         public bool Overlaps(RectInt o) => o.xMin < xMax && o.xMax > xMin && o.yMin < yMax && o.yMax > yMin;
         public override string ToString() => $"(x:{x}, y:{y}, width:{width}, height:{height})";
     }
@@ -102,8 +86,6 @@ namespace UnityEngine
         public int left, right, top, bottom;
         public RectOffset() { }
         public RectOffset(int left, int right, int top, int bottom) { this.left = left; this.right = right; this.top = top; this.bottom = bottom; }
-        public int horizontal => left + right;
-        public int vertical => top + bottom;
     }
 
     public struct Bounds
@@ -130,7 +112,7 @@ namespace UnityEngine
         public override string ToString() => $"Center: {m_Center}, Extents: {m_Extents}";
     }
 
-    // Xorshift128, seeded by InitState; the state can be saved and restored.
+    // Xorshift128, seeded from the clock.
     public static class Random
     {
         [Serializable]
@@ -146,10 +128,6 @@ namespace UnityEngine
             uint d = c * 1812433253u + 1;
             return new State { s0 = (int)a, s1 = (int)b, s2 = (int)c, s3 = (int)d };
         }
-
-        public static void InitState(int seed) => s = Seed(seed);
-        public static State state { get => s; set => s = value; }
-        internal static void Reset() => s = Seed(Environment.TickCount);
 
         static uint Next()
         {
@@ -213,7 +191,6 @@ namespace UnityEngine
         public WrapMode preWrapMode { get; set; }
         public WrapMode postWrapMode { get; set; }
         void Sort() => m_Keys.Sort((a, b) => a.time.CompareTo(b.time));
-        public int AddKey(float time, float value) => AddKey(new Keyframe(time, value));
         public int AddKey(Keyframe k) { m_Keys.Add(k); Sort(); return m_Keys.IndexOf(k); }
 
         public float Evaluate(float t)
@@ -261,23 +238,6 @@ namespace UnityEngine
     {
         public GradientColorKey[] colorKeys { get; set; } = { new(Color.white, 0), new(Color.white, 1) };
         public GradientAlphaKey[] alphaKeys { get; set; } = { new(1, 0), new(1, 1) };
-
-        public Color Evaluate(float t)
-        {
-            var c = Pick(colorKeys, k => k.time, (k0, k1, u) => Color.Lerp(k0.color, k1.color, u), t);
-            c.a = Pick(alphaKeys, k => k.time, (k0, k1, u) => new Color(0, 0, 0, Mathf.Lerp(k0.alpha, k1.alpha, u)), t).a;
-            return c;
-        }
-
-        static Color Pick<K>(K[] keys, Func<K, float> time, Func<K, K, float, Color> lerp, float t)
-        {
-            if (keys == null || keys.Length == 0) return Color.white;
-            if (t <= time(keys[0])) return lerp(keys[0], keys[0], 0);
-            for (int i = 1; i < keys.Length; i++)
-                if (t <= time(keys[i]))
-                    return lerp(keys[i - 1], keys[i], Mathf.InverseLerp(time(keys[i - 1]), time(keys[i]), t));
-            return lerp(keys[^1], keys[^1], 0);
-        }
     }
 
     [Serializable]
