@@ -48,7 +48,6 @@ namespace UnityEngine
             return r;
         }
         public void SetPixels(Color[] colors) => m_Pixels = (Color[])colors.Clone();
-        public void SetPixels32(Color32[] colors) { m_Pixels = new Color[colors.Length]; for (int i = 0; i < colors.Length; i++) m_Pixels[i] = colors[i]; }
         public void Apply() { }
 
         // Lays the textures out in one row (no real packing: the pixels are not copied); returns their UV rects.
@@ -76,8 +75,6 @@ namespace UnityEngine
         public static RenderTexture active { get; set; }
         public static RenderTexture GetTemporary(int width, int height, int depthBuffer = 0, RenderTextureFormat format = RenderTextureFormat.Default) => new(width, height, depthBuffer);
         public static void ReleaseTemporary(RenderTexture temp) { }
-        public bool Create() => true;
-        public void Release() { }
     }
 
     public sealed class Sprite : Object
@@ -126,7 +123,6 @@ namespace UnityEngine
             lock (s_Ids) { if (!s_Ids.TryGetValue(name, out var id)) s_Ids[name] = id = s_Ids.Count + 1; return id; }
         }
         internal static string IdToName(int id) { lock (s_Ids) foreach (var kv in s_Ids) if (kv.Value == id) return kv.Key; return id.ToString(); }
-        public static void SetGlobalFloat(string name, float value) { }
         public static void SetGlobalFloat(int nameID, float value) { }
     }
 
@@ -157,7 +153,6 @@ namespace UnityEngine
         public float GetFloat(string n) => Get(n, 0f);
         public float GetFloat(int id) => GetFloat(Shader.IdToName(id));
         public void SetInt(string n, int i) => m_Values[n] = (float)i;
-        public void SetInt(int id, int i) => SetInt(Shader.IdToName(id), i);
         public void SetFloatArray(string n, float[] v) => m_Values[n] = v;
         public void SetFloatArray(int id, float[] v) => SetFloatArray(Shader.IdToName(id), v);
         public float[] GetFloatArray(int id) => Get<float[]>(Shader.IdToName(id), null);
@@ -177,18 +172,12 @@ namespace UnityEngine
     public sealed class MaterialPropertyBlock
     {
         readonly Dictionary<int, object> m_Values = new();
-        public void Clear() => m_Values.Clear();
-        public bool isEmpty => m_Values.Count == 0;
-        public void SetFloat(string n, float f) => m_Values[Shader.PropertyToID(n)] = f;
         public void SetFloat(int id, float f) => m_Values[id] = f;
         public void SetColor(string n, Color c) => m_Values[Shader.PropertyToID(n)] = c;
         public void SetColor(int id, Color c) => m_Values[id] = c;
         public void SetVector(int id, Vector4 v) => m_Values[id] = v;
-        public void SetTexture(int id, Texture t) => m_Values[id] = t;
         public void SetTexture(string n, Texture t) => m_Values[Shader.PropertyToID(n)] = t;
-        public void SetFloatArray(string n, float[] v) => m_Values[Shader.PropertyToID(n)] = v;
         public void SetFloatArray(int id, float[] v) => m_Values[id] = v;
-        public void SetVectorArray(string n, Vector4[] v) => m_Values[Shader.PropertyToID(n)] = v;
         public void SetVectorArray(int id, Vector4[] v) => m_Values[id] = v;
         public void SetInt(int id, int i) => m_Values[id] = (float)i;
         public bool HasProperty(int id) => m_Values.ContainsKey(id);
@@ -209,7 +198,6 @@ namespace UnityEngine
         public int[] triangles { get; set; } = Array.Empty<int>();
         public Bounds bounds { get; set; }
         public Rendering.IndexFormat indexFormat { get; set; }
-        public int vertexCount => vertices.Length;
         public int subMeshCount { get; set; } = 1;
 
         // Merges the meshes into this one, their vertices moved by each instance's matrix (one sub-mesh when mergeSubMeshes).
@@ -233,7 +221,6 @@ namespace UnityEngine
         public void SetVertices(List<Vector3> v) => vertices = v.ToArray();
         public void SetUVs(int channel, List<Vector2> v) { if (channel == 0) uv = v.ToArray(); }
         public void SetTriangles(List<int> t, int submesh) => triangles = t.ToArray();
-        public void SetTriangles(int[] t, int submesh) => triangles = (int[])t.Clone();
         public void RecalculateBounds()
         {
             if (vertices.Length == 0) { bounds = default; return; }
@@ -300,8 +287,6 @@ namespace UnityEngine
     {
         public Sprite sprite { get; set; }
         public Color color { get; set; } = Color.white;
-        public bool flipX { get; set; }
-        public bool flipY { get; set; }
         public SpriteDrawMode drawMode { get; set; }
         public SpriteSortPoint spriteSortPoint { get; set; }
         public Vector2 size { get; set; }
@@ -309,9 +294,6 @@ namespace UnityEngine
 
     public sealed class TrailRenderer : Renderer
     {
-        public float time { get; set; } = 5;
-        public Color startColor { get; set; } = Color.white;
-        public Color endColor { get; set; } = Color.white;
         public void Clear() { }
     }
 
@@ -374,8 +356,6 @@ namespace UnityEngine
         Vector3 m_Normal;
         float m_Distance;
         public Plane(Vector3 inNormal, Vector3 inPoint) { m_Normal = inNormal.normalized; m_Distance = -Vector3.Dot(m_Normal, inPoint); }
-        public Vector3 normal => m_Normal;
-        public float distance => m_Distance;
         public bool Raycast(Ray ray, out float enter)
         {
             var d = Vector3.Dot(ray.direction, m_Normal);
@@ -386,11 +366,8 @@ namespace UnityEngine
         }
     }
 
-    public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
-
     public sealed class Canvas : Behaviour
     {
-        public RenderMode renderMode { get; set; }
         public Camera worldCamera { get; set; }
         public int sortingOrder { get; set; }
         public string sortingLayerName { get; set; } = "Default";
@@ -414,10 +391,7 @@ namespace UnityEngine
 
     public static class Graphics
     {
-        public static void Blit(Texture source, RenderTexture dest) { }
         public static void Blit(Texture source, RenderTexture dest, Material mat) { }
-        public static void DrawTexture(Rect screenRect, Texture texture) { }
-        public static void DrawTexture(Rect screenRect, Texture texture, Material mat) { }
         public static void DrawTexture(Rect screenRect, Texture texture, Rect sourceRect, int leftBorder, int rightBorder, int topBorder, int bottomBorder, Color color, Material mat) { }
     }
 
@@ -452,8 +426,6 @@ namespace UnityEngine
         LOD[] m_LODs = Array.Empty<LOD>();
         public bool animateCrossFading { get; set; }
         public LODFadeMode fadeMode { get; set; }
-        public bool enabled { get; set; } = true;
-        public int lodCount => m_LODs.Length;
         public void SetLODs(LOD[] lods) => m_LODs = (LOD[])lods.Clone();
         public void RecalculateBounds() { }
     }

@@ -13,7 +13,6 @@ namespace UnityEngine.SceneManagement
     {
         public string name;
         public int buildIndex;
-        public bool isLoaded = true;
     }
 
     public struct Scene : IEquatable<Scene>
@@ -23,9 +22,7 @@ namespace UnityEngine.SceneManagement
         public string name => m_Data?.name;
         public string path => m_Data == null ? "" : "Assets/Scenes/" + m_Data.name + ".unity";
         public int buildIndex => m_Data?.buildIndex ?? -1;
-        public bool isLoaded => m_Data != null && m_Data.isLoaded;
         public int handle => m_Data?.GetHashCode() ?? 0;
-        public bool IsValid() => m_Data != null;
 
         public GameObject[] GetRootGameObjects()
         {
@@ -78,9 +75,6 @@ namespace UnityEngine.SceneManagement
         public static Scene GetSceneByName(string name) => new(s_Loaded.Find(s => s.name == name));
 
         public static void LoadScene(string sceneName, LoadSceneMode mode = LoadSceneMode.Single) => LoadSceneAsync(sceneName, mode);
-        public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode = LoadSceneMode.Single) => LoadSceneAsync(sceneBuildIndex, mode);
-        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex, LoadSceneMode mode = LoadSceneMode.Single) =>
-            sceneBuildIndex >= 0 && sceneBuildIndex < s_Registered.Count ? LoadSceneAsync(s_Registered[sceneBuildIndex].name, mode) : Missing(sceneBuildIndex.ToString());
 
         public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode = LoadSceneMode.Single)
         {
@@ -124,7 +118,6 @@ namespace UnityEngine.SceneManagement
 
         static void Unload(SceneData s)
         {
-            s.isLoaded = false;
             s_Loaded.Remove(s);
         }
 
