@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine (the Unity engine): Time, Debug, Application, PlayerPrefs, Resources, Screen,
+// Stand-in for UnityEngine (the Unity engine): Time, Debug, Application, PlayerPrefs, Screen,
 // Input (nothing pressed) and the enums that go with them.
 using System;
 using System.Collections.Generic;

@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine (the Unity engine): colliders, rigidbodies and the Physics queries. No forces and no
-// collisions are simulated; the overlap and cast queries are computed against the sphere, box and capsule
+// collisions are simulated; the overlap and cast queries are computed against the sphere and box
 // colliders of the active objects, and each physics step sends the trigger messages of the overlapping pairs.
 using System;
 using System.Collections.Generic;
