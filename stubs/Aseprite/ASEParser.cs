@@ -38,7 +38,7 @@ namespace Aseprite
 
     public class AseSliceKey
     {
-        public int frame, x, y, width, height;
+        public int frame;
     }
 
     public static class ASEParser
@@ -182,11 +182,8 @@ namespace Aseprite
                             var slice = new AseSlice { name = ReadString(r) };
                             for (var k = 0; k < keyCount; k++)
                             {
-                                var key = new AseSliceKey
-                                {
-                                    frame = (int)r.ReadUInt32(), x = r.ReadInt32(), y = r.ReadInt32(),
-                                    width = (int)r.ReadUInt32(), height = (int)r.ReadUInt32()
-                                };
+                                var key = new AseSliceKey { frame = (int)r.ReadUInt32() };
+                                r.ReadBytes(16);
                                 if ((flags & 1) != 0) r.ReadBytes(16);
                                 if ((flags & 2) != 0) r.ReadBytes(8);
                                 slice.keys.Add(key);

@@ -168,7 +168,6 @@ namespace Steamworks
     public struct SteamUGCDetails_t
     {
         public PublishedFileId_t m_nPublishedFileId;
-        public EResult m_eResult;
         public string m_rgchTitle;
         public string m_rgchDescription;
         public string m_rgchTags;
@@ -207,12 +206,10 @@ namespace Steamworks
 
     public struct RemoteStorageSubscribePublishedFileResult_t
     {
-        public EResult m_eResult;
     }
 
     public struct RemoteStorageUnsubscribePublishedFileResult_t
     {
-        public EResult m_eResult;
     }
 
     public struct LeaderboardFindResult_t

@@ -168,7 +168,7 @@ namespace UnityEngine
     public struct AnimatorStateInfo
     {
         public int fullPathHash, shortNameHash;
-        public float normalizedTime, speed;
+        public float normalizedTime;
         public bool IsName(string name) { var h = Animator.StringToHash(name); return h == shortNameHash || h == fullPathHash; }
     }
 
@@ -213,7 +213,7 @@ namespace UnityEngine
         public void CrossFade(int stateHashName, float normalizedTransitionDuration, int layer = -1, float normalizedTimeOffset = float.NegativeInfinity) => Play(stateHashName, layer);
         public void CrossFadeInFixedTime(string stateName, float duration, int layer = -1, float fixedTime = 0) => Play(stateName);
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) =>
-            new() { shortNameHash = m_State, fullPathHash = m_State, normalizedTime = 1, speed = speed };
+            new() { shortNameHash = m_State, fullPathHash = m_State, normalizedTime = 1 };
         public AnimatorClipInfo[] GetCurrentAnimatorClipInfo(int layerIndex) => Array.Empty<AnimatorClipInfo>();
 
         public void SetTrigger(int id) => m_Params[id] = true;
@@ -239,9 +239,7 @@ namespace UnityEngine
         public float time { get; set; }
         public float normalizedTime { get => length > 0 ? time / length : 0; set => time = value * length; }
         public float speed { get; set; } = 1;
-        public float weight { get; set; }
         public float length => clip?.length ?? 0;
-        public WrapMode wrapMode { get; set; }
     }
 
     // Legacy animation: keeps its clips and which is "playing"; no time passes in a state.
@@ -254,7 +252,7 @@ namespace UnityEngine
         public void AddClip(AnimationClip clip, string newName)
         {
             RemoveClip(newName);
-            m_States.Add(new AnimationState { clip = clip, name = newName, wrapMode = clip.wrapMode });
+            m_States.Add(new AnimationState { clip = clip, name = newName });
         }
         void RemoveClip(string clipName) => m_States.RemoveAll(s => s.name == clipName);
         public AnimationClip GetClip(string name) => this[name]?.clip;
@@ -267,7 +265,6 @@ namespace UnityEngine
             if (s == null) return false;
             foreach (var o in m_States) if (o != s) o.enabled = false;
             s.enabled = true;
-            s.weight = 1;
             return true;
         }
         public void CrossFade(string animation, float fadeLength = 0.3f, PlayMode mode = PlayMode.StopSameLayer) => Play(animation, mode);

@@ -12,7 +12,6 @@ namespace UnityEngine.Networking
     {
         internal byte[] m_Data;
         public string text => m_Data == null ? null : System.Text.Encoding.UTF8.GetString(m_Data);
-        public bool isDone { get; internal set; }
         internal virtual void Received() { }
         public void Dispose() { }
     }
@@ -69,7 +68,6 @@ namespace UnityEngine.Networking
                     downloadHandler ??= new DownloadHandlerBuffer();
                     downloadHandler.m_Data = data;
                     downloadHandler.Received();
-                    downloadHandler.isDone = true;
                 }
             }
             catch (Exception e)
