@@ -12,11 +12,10 @@ namespace UnityEngine.InputSystem
 	{
 		public static ReadOnlyArray<InputDevice> devices => default;
 
-		public static event Action<InputDevice, InputDeviceChange> onDeviceChange;
+		// No device comes or goes, so no change is ever reported.
+		public static event Action<InputDevice, InputDeviceChange> onDeviceChange { add { } remove { } }
 
 		public static void DisableDevice(InputDevice device, bool keepSendingEvents = false) => device.enabled = false;
-
-		internal static void Reset() => onDeviceChange = null;
 	}
 
 	public class InputControl

@@ -17,11 +17,10 @@ namespace Unity.Collections
     {
     }
 
+    // Nothing allocates one here: no job is scheduled.
     public struct NativeArray<T> where T : struct
     {
-        readonly T[] array;
-
-        public T this[int index] => array[index];
+        public T this[int index] => throw new InvalidOperationException("The NativeArray has not been allocated");
     }
 }
 
@@ -42,14 +41,13 @@ namespace Unity.Jobs
 
 namespace UnityEngine.Jobs
 {
+    // Only the job system hands one out, and nothing schedules a job here.
     public struct TransformAccess
     {
-        readonly Transform transform;
-
         public Vector3 position
         {
-            get => transform.position;
-            set => transform.position = value;
+            get => throw new InvalidOperationException("No job is running");
+            set => throw new InvalidOperationException("No job is running");
         }
     }
 
