@@ -1,46 +1,97 @@
 // Stand-in for UnityEngine.InputSystem (Unity's Input System package): the device list and the device and
-// control types the game asks about. No hardware is read, so the device list stays empty.
+// control types the game asks about. No hardware is read: a caller adds a device (InputSystem.AddDevice<T>)
+// and actuates its controls (LowLevel.InputState.Change).
 using System;
 using System.Collections.Generic;
+using UnityEngine.InputSystem.Controls;
 using UnityEngine.InputSystem.Utilities;
 
 namespace UnityEngine.InputSystem
 {
-	public enum InputDeviceChange { Disconnected }
+	public enum InputDeviceChange { Added, Disconnected }
 
 	public static class InputSystem
 	{
-		public static ReadOnlyArray<InputDevice> devices => default;
+		static readonly List<InputDevice> deviceList = new();
 
-		// No device comes or goes, so no change is ever reported.
-		public static event Action<InputDevice, InputDeviceChange> onDeviceChange { add { } remove { } }
+		public static ReadOnlyArray<InputDevice> devices => new(deviceList);
+
+		public static event Action<InputDevice, InputDeviceChange> onDeviceChange;
+
+		public static TDevice AddDevice<TDevice>() where TDevice : InputDevice, new()
+		{
+			var device = new TDevice();
+			deviceList.Add(device);
+			if (device is Gamepad pad)
+				Gamepad.current = pad;
+			onDeviceChange?.Invoke(device, InputDeviceChange.Added);
+			return device;
+		}
 
 		public static void DisableDevice(InputDevice device, bool keepSendingEvents = false) => device.enabled = false;
+
+		internal static void Reset()
+		{
+			deviceList.Clear();
+			onDeviceChange = null;
+			Gamepad.current = null;
+			RebindingOperation.running.Clear();
+		}
 	}
 
 	public class InputControl
 	{
-		public bool IsPressed() => false;
+		public string name { get; }
+		public InputDevice device { get; internal set; }
+		public string path => $"<{device?.GetType().Name}>/{name}";
+		internal object value;
+
+		public InputControl(string name) => this.name = name;
+
+		public bool IsPressed() => device?.enabled != false && magnitude >= 0.5f;
+
+		internal virtual float magnitude => value is float f ? Math.Abs(f) : 0;
 	}
 
 	public class InputDevice : InputControl
 	{
+		readonly List<InputControl> controls = new();
 		public bool enabled { get; internal set; } = true;
 
-		public ReadOnlyArray<InputControl> allControls => default;
+		public ReadOnlyArray<InputControl> allControls => new(controls);
+
+		public InputDevice(params InputControl[] controls) : base(null)
+		{
+			device = this;
+			foreach (var c in controls)
+			{
+				c.device = this;
+				this.controls.Add(c);
+			}
+		}
+
+		public InputControl this[string controlName] => controls.Find(x => x.name == controlName);
 	}
 
-	public class Keyboard : InputDevice { }
+	public class Keyboard : InputDevice
+	{
+		public Keyboard() : base(new ButtonControl("anyKey"), new ButtonControl("escape"), new ButtonControl("enter"), new ButtonControl("space")) { }
+	}
 
-	public class Mouse : InputDevice { }
+	public class Mouse : InputDevice
+	{
+		public Mouse() : base(new ButtonControl("leftButton"), new ButtonControl("rightButton"), new Vector2Control("position"), new Vector2Control("delta")) { }
+	}
 
 	public class Gamepad : InputDevice
 	{
-		public static Gamepad current { get; }
+		public static Gamepad current { get; internal set; }
 
 		public float lowFrequencyMotorSpeed { get; private set; }
 		public float highFrequencyMotorSpeed { get; private set; }
 		public bool hapticsPaused { get; private set; }
+
+		public Gamepad() : base(new ButtonControl("buttonSouth"), new ButtonControl("buttonEast"), new ButtonControl("start"), new Vector2Control("leftStick"), new Vector2Control("dpad")) { }
 
 		public void SetMotorSpeeds(float lowFrequency, float highFrequency)
 		{
@@ -60,11 +111,22 @@ namespace UnityEngine.InputSystem
 
 namespace UnityEngine.InputSystem.Controls
 {
-	public class AxisControl : InputControl { }
+	public class AxisControl : InputControl
+	{
+		public AxisControl(string name) : base(name) { }
+	}
 
-	public class ButtonControl : AxisControl { }
+	public class ButtonControl : AxisControl
+	{
+		public ButtonControl(string name) : base(name) { }
+	}
 
-	public class Vector2Control : InputControl { }
+	public class Vector2Control : InputControl
+	{
+		public Vector2Control(string name) : base(name) { }
+
+		internal override float magnitude => value is Vector2 v ? v.magnitude : 0;
+	}
 }
 
 namespace UnityEngine.InputSystem.HID
@@ -77,11 +139,17 @@ namespace UnityEngine.InputSystem.DualShock
 	public class DualShockGamepad : Gamepad { }
 }
 
-// Only named by the game's using directives.
 namespace UnityEngine.InputSystem.LowLevel
 {
 	public static class InputState
 	{
+		// Driving (the host or a test): sets a control's value (a float for buttons and axes, a Vector2 for sticks).
+		public static void Change<TValue>(InputControl control, TValue value) where TValue : struct
+		{
+			control.value = value;
+			if (control.IsPressed())
+				RebindingOperation.OnControlActuated(control);
+		}
 	}
 }
 
