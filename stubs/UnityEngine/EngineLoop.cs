@@ -1,6 +1,6 @@
 // Stand-in for UnityEngine (the Unity engine): the frame loop Unity runs. The host calls Tick/RunUntil;
 // it calls the message methods (Awake, OnEnable, Start, Update, ...) by reflection as Unity does,
-// runs coroutines, deferred Destroy, scene loads and the main-thread continuations of async code.
+// runs coroutines, Invoke, deferred Destroy, scene loads and the main-thread continuations of async code.
 using System;
 using System.Collections;
 using System.Collections.Concurrent;
@@ -17,10 +17,13 @@ namespace UnityEngine
         static readonly List<MonoBehaviour> s_Behaviours = new();
         static readonly List<Coroutine> s_Coroutines = new();
         static readonly List<(Object obj, float time)> s_Destroys = new();
+        static readonly List<InvokeEntry> s_Invokes = new();
         static readonly Dictionary<(Type, string, int), MethodInfo> s_Methods = new();
         static readonly LoopContext s_Context = new();
         static int s_FixedSerial, s_EndSerial;
         static List<Component> s_Deferred;
+
+        class InvokeEntry { public MonoBehaviour owner; public string method; public float time, repeat; public bool cancelled; }
 
         enum Phase { Fixed, Update, EndOfFrame }
 
@@ -59,6 +62,7 @@ namespace UnityEngine
             s_Behaviours.Clear();
             s_Coroutines.Clear();
             s_Destroys.Clear();
+            s_Invokes.Clear();
             s_Context.Clear();
             Time.Reset();
             SceneManager.Reset();
@@ -84,6 +88,7 @@ namespace UnityEngine
             Time.EndFixed();
             RunStarts();
             foreach (var m in s_Behaviours.ToArray()) if (m.m_Started && m.m_OnEnabled && !m.m_Destroyed) SendMessage(m, "Update");
+            RunInvokes();
             RunCoroutines(Phase.Update);
             s_Context.Drain();
             foreach (var m in s_Behaviours.ToArray()) if (m.m_Started && m.m_OnEnabled && !m.m_Destroyed) SendMessage(m, "LateUpdate");
@@ -227,6 +232,7 @@ namespace UnityEngine
         {
             if (c is not MonoBehaviour m) return;
             StopCoroutines(m, null);
+            CancelInvoke(m, null);
             if (m.m_OnEnabled) { m.m_OnEnabled = false; SendMessage(m, "OnDisable"); }
             if (m.m_Awoken) SendMessage(m, "OnDestroy");
         }
@@ -242,6 +248,7 @@ namespace UnityEngine
                     if (c is MonoBehaviour m)
                     {
                         StopCoroutines(m, null);
+                        CancelInvoke(m, null);
                         if (m.m_OnEnabled) { m.m_OnEnabled = false; SendMessage(m, "OnDisable"); }
                     }
             foreach (var g in all)
@@ -352,6 +359,28 @@ namespace UnityEngine
                 co.m_WaitUntil = y is WaitForSeconds w ? Time.time + w.m_Seconds : 0;
                 return;
             }
+        }
+
+        // ---- Invoke ----
+
+        internal static void AddInvoke(MonoBehaviour owner, string method, float time, float repeat) =>
+            s_Invokes.Add(new InvokeEntry { owner = owner, method = method, time = Time.time + time, repeat = repeat });
+
+        internal static void CancelInvoke(MonoBehaviour owner, string method)
+        {
+            foreach (var i in s_Invokes) if (i.owner == (object)owner && (method == null || i.method == method)) i.cancelled = true;
+        }
+
+        static void RunInvokes()
+        {
+            foreach (var i in s_Invokes.ToArray())
+            {
+                if (i.cancelled || i.owner.m_Destroyed) { i.cancelled = true; continue; }
+                if (Time.time < i.time) continue;
+                if (i.repeat > 0) i.time += i.repeat; else i.cancelled = true;
+                SendMessage(i.owner, i.method);
+            }
+            s_Invokes.RemoveAll(i => i.cancelled);
         }
 
         // Continuations of async code (await in a MonoBehaviour) run on the loop's thread, once per frame.
