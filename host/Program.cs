@@ -185,6 +185,16 @@ public static class HostScene
             for (var i = 0; i < 3; i++)
                 Child<Canvas>(view.pointGroup, "point" + i).sortingOrder = i == 1 ? 1 : 0;
         }
+        var pause = Resources.Load<GameObject>("UIOverlay/UIPause").transform;
+        if (!pause.Find("uiTabGroup"))
+        {
+            var panels = Child<RectTransform>(Child<UITabGroup>(pause, "uiTabGroup"), "panelContainer");
+            foreach (var panel in new[] { nameof(UIGalleryPanel), nameof(UIPauseScreenSystemPanel) })
+                Child<RectTransform>(panels, panel);
+            var inventoryPanel = Child<RectTransform>(panels, nameof(UIPausePlayerInventoryPanel));
+            InventoryPanel(inventoryPanel, "uiInventoryPanel");
+            ItemDetail(inventoryPanel, "uiItemDetail");
+        }
         var gameOverSettle = Resources.Load<GameObject>("UIOverlay/UIGameOverSettle").transform;
         if (!gameOverSettle.Find("fieldPanel"))
         {

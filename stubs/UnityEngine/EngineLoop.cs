@@ -47,8 +47,8 @@ namespace UnityEngine
             return done();
         }
 
-        // Destroys every object and resets time, scenes (not the registered builders), the PlayerPrefs cache and the
-        // Application.logMessageReceived event.
+        // Destroys every object and resets time, scenes (not the registered builders), the PlayerPrefs cache, the
+        // Application.logMessageReceived event and the input devices.
         public static void Reset()
         {
             // Objects made while the others are destroyed (an OnDestroy that asks for a singleton) are destroyed too.
@@ -68,6 +68,7 @@ namespace UnityEngine
             SceneManager.Reset();
             PlayerPrefs.Reset();
             Application.ResetEvents();
+            UnityEngine.InputSystem.InputSystem.Reset();
         }
 
         // The host tells which function builds a scene (its root objects); SceneManager.LoadScene runs it.

@@ -27,6 +27,20 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void The_pause_action_pressed_in_a_run_opens_the_pause_screen()
+        {
+            var app = StartApp();
+            Assert.True(app.tester.RunCommandCode("RestartGame"));
+            EngineLoop.Tick(60);
+            Assert.IsType<UIHud>(UIOverlay.currentUIOverlay);
+
+            Util.inputManager.pauseAction.Tap();
+            EngineLoop.Tick(120);
+
+            Assert.IsType<UIPause>(UIOverlay.currentUIOverlay);
+        }
+
+        [Fact]
         public void A_typed_StartNextStage_runs_a_battle_and_EndLevelBattle_settles_it_into_the_stats()
         {
             var app = StartApp();

@@ -99,13 +99,14 @@ namespace GameCore
         public static Transform FindOrCreateChild(this Component c, string name) => Find<Transform>(c, name, false, true);
 
         /// <summary>
-        /// The component on the object itself, else the child of that name.
+        /// The component of the child of that name, else the one on the object itself, else a new child.
         /// </summary>
         public static T GetComponentOrFind<T>(this Component c, ref T field, string name, bool deep) where T : Component
         {
             if (field) return field;
             if (!c) return null;
-            field = c.GetComponent<T>();
+            field = Find<T>(c, name, deep, false);
+            if (!field) field = c.GetComponent<T>();
             return field ? field : Cache(ref field, c, name, deep, true);
         }
 
