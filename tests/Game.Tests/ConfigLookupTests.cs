@@ -10,17 +10,7 @@ namespace Game.Tests
     // The config lookups every job rests on, through the scene's ConfigManager on a small config document.
     public class ConfigLookupTests : TestWorld
     {
-        const string document = @"[type_Field#字段]
-
-[field_inheritId#继承]
-field_inheritId: type_Field
-field_fieldType: ObjId
-
-[field_fieldType#字段类型]
-field_inheritId: type_Field
-field_fieldType: String
-
-[field_order#顺序]
+        const string document = baseFields + @"[field_order#顺序]
 field_inheritId: type_Field
 field_fieldType: Number
 

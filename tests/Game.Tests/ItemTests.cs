@@ -12,17 +12,7 @@ namespace Game.Tests
     // the fields they equip, forging, stars, prices and saving.
     public class ItemTests : TestWorld
     {
-        const string document = @"[type_Field#字段]
-
-[field_inheritId#继承]
-field_inheritId: type_Field
-field_fieldType: ObjId
-
-[field_fieldType#字段类型]
-field_inheritId: type_Field
-field_fieldType: String
-
-[field_maxHp#最大生命]
+        const string document = baseFields + @"[field_maxHp#最大生命]
 field_inheritId: type_Field
 field_fieldType: Number
 

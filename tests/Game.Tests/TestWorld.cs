@@ -13,6 +13,19 @@ namespace Game.Tests
         readonly string root = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
         protected string dataPath => Path.Combine(root, "data");
 
+        // The fields every config document stands on: a config's parent and a field's value type.
+        protected const string baseFields = @"[type_Field#字段]
+
+[field_inheritId#继承]
+field_inheritId: type_Field
+field_fieldType: ObjId
+
+[field_fieldType#字段类型]
+field_inheritId: type_Field
+field_fieldType: String
+
+";
+
         protected TestWorld() => Environment.SetEnvironmentVariable("GAME_DATA_PATH", dataPath);
 
         protected void BuildScene(params (string path, string text)[] resources)
