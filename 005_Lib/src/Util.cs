@@ -434,14 +434,19 @@ namespace GameCore
                 try
                 {
                     var logPath = Application.persistentDataPath + "/feedbackLog.txt";
+                    var prevLogFile = await UploadFile(logPath);
                     File.WriteAllText(logPath, LogManager.Instance?.GetAllLogsAsString());
+                    var saveFile = await UploadFile(app?.GetSaveDataPath());
                     var feedback = new NetFeedback
                     {
                         text = text,
                         appVersion = fullAppVersionCode,
                         playerNickname = playerNickname,
+                        saveDataGuid = saveFile?.netId,
                         developmentStage = appConfig?.developmentStage.ToString(),
+                        saveFile = saveFile,
                         logFile = await UploadFile(logPath),
+                        prevLogFile = prevLogFile,
                     };
                     await feedback.UpdateToServer();
                     OpenUIMessageStrip("反馈已提交".Localize());

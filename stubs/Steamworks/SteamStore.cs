@@ -1,5 +1,5 @@
 // Stand-in for Steamworks (Steamworks.NET): the local Steam's data, kept under Application.persistentDataPath/.steam/:
-//   steam.json                   leaderboards, and per user (by Steam id) subscriptions, votes and achievements
+//   steam.json                   leaderboards, and per user (by Steam id) persona name, subscriptions, votes and achievements
 //   workshop/<id>/item.json      a Workshop item (title, description, tags, owner, times, visibility, children)
 //   workshop/<id>/content/       the item's content folder (a copy of the uploaded folder); subscribed items are installed here
 //   workshop/<id>/preview.<ext>  the item's preview image
@@ -102,11 +102,18 @@ namespace Steamworks
         public Dictionary<ulong, SteamUserData> users = new Dictionary<ulong, SteamUserData>();
         public List<SteamLeaderboardData> leaderboards = new List<SteamLeaderboardData>();
 
-        public SteamUserData User() => users.TryGetValue(SteamStore.userId, out var user) ? user : users[SteamStore.userId] = new SteamUserData();
+        // The local user's data, which keeps the user's persona name.
+        public SteamUserData User()
+        {
+            var user = users.TryGetValue(SteamStore.userId, out var found) ? found : users[SteamStore.userId] = new SteamUserData();
+            user.name = SteamStore.userName;
+            return user;
+        }
     }
 
     internal class SteamUserData
     {
+        public string name;
         public List<ulong> subscribed = new List<ulong>();
         public Dictionary<ulong, bool> votes = new Dictionary<ulong, bool>();
         public List<string> achievements = new List<string>();

@@ -136,7 +136,7 @@ field_bodyScale: 2
             Assert.Equal("scenario_shop", option.parent.parent.id);
             Assert.Equal(1, option.indexInParent);
 
-            Assert.Equal("@选项:Buy,{跳转:shop}{获得:item_a,2}", option.ToString());
+            Assert.Equal("@选项:Buy,{跳转:shop},{获得:item_a,2}", option.ToString());
             var written = scenario.ToString();
             var again = ScenarioDocData.Parse(written).scenarios.Single();
             Assert.Equal(written, again.ToString());
@@ -163,6 +163,16 @@ field_bodyScale: 2
             Assert.False(node.isCommand);
             Assert.Null(node.commandId);
             Assert.Equal("Note: one, two", node.ToString());
+        }
+
+        [Fact]
+        public void A_command_node_writes_back_as_written_with_a_quoted_argument_that_holds_commas()
+        {
+            var node = new ScenarioNodeData("@give:{item:sword,2},\"a, b\"");
+
+            Assert.Equal(new[] { "item:sword,2", "a, b" }, node.args);
+            Assert.Equal("@give:{item:sword,2},\"a, b\"", node.ToString());
+            Assert.Equal(node.args, new ScenarioNodeData(node.ToString()).args);
         }
     }
 }

@@ -139,6 +139,7 @@ field_recipeIngredientId1: item_water
 
             Assert.True(herb.CanForge(water));
             Assert.False(herb.CanForge(Item.Create("item_herb")));
+            Assert.False(herb.CanForge(Item.Create("item_withoutConfig")));
             Assert.True(herb.TryForgeWithEffect(new HashSet<Item> { water }));
 
             Assert.Equal("item_potion", inventory.GetItem(Vector3Int.zero)?.id);

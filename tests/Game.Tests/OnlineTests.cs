@@ -106,8 +106,8 @@ namespace Game.Tests
             StartApp();
             var mod = LocalMod("Lanterns", "Brighter lanterns");
 
-            // Steam asks the uploader to accept the Workshop legal agreement; the item is published all the same.
-            Assert.Equal(("ok", true), Upload(mod));
+            // The local user has accepted the Workshop legal agreement: no legal page opens.
+            Assert.Equal(("ok", false), Upload(mod));
             Assert.NotEqual(0UL, mod.publishedId);
             var found = Query(WorkshopQueryModsDetailsArgs.QueryType.RankedByPublicationDate);
             Assert.Equal(mod.publishedId, Assert.Single(found).publishedId);
@@ -122,7 +122,7 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void Scores_of_several_players_settled_by_the_game_are_read_back_from_the_leaderboard_in_rank_order()
+        public void Scores_of_several_players_settled_by_the_game_are_shown_by_the_leaderboard_screen_with_rank_name_and_score()
         {
             var app = StartApp();
             foreach (var (user, score) in new (ulong, double)[] { (1001, 20), (1002, 1500.5), (1003, 1e6) })
@@ -135,14 +135,34 @@ namespace Game.Tests
                 Assert.Equal(1, info.leaderboardRanking);
             }
 
-            var name = $"leaderboard_totalDamage_{Util.player.difficultyConfig.id}_{ConfigIds.playerChr_5}";
-            LeaderboardFindResult board = InFrame(() => AgsSteamUtil.CreateCallResultAndWait<LeaderboardFindResult_t>(
-                SteamUserStats.FindOrCreateLeaderboard(name, ELeaderboardSortMethod.k_ELeaderboardSortMethodDescending, ELeaderboardDisplayType.k_ELeaderboardDisplayTypeNumeric)));
-            Assert.True(board.isSuccess);
-            LeaderboardEntry[] entries = InFrame(() => board.leaderboard.DownloadEntriesGlobal(1, 10));
-            Assert.Equal(new ulong[] { 1003, 1002, 1001 }, entries.Select(x => x.userId));
-            Assert.Equal(new[] { 1, 2, 3 }, entries.Select(x => x.rank));
-            Assert.Equal(new[] { 1e6, 1500.5, 20 }, entries.Select(x => x.score));
+            InFrame(() => app.OpenUILeaderboard());
+            var board = Assert.IsType<UIGenericWindow>(UIOverlay.currentUIOverlay);
+            Assert.Contains("总伤害排行\n1. Player1003  1M\n2. Player1002  1500.5\n3. Player1001  20", board.GetComponentsInChildren<TMPro.TMP_Text>().Select(x => x.text));
+        }
+
+        [Fact]
+        public void A_feedback_goes_up_with_the_save_file_and_the_log_of_the_feedback_before()
+        {
+            var app = StartApp();
+            app.RestartGame(ConfigIds.playerChr_5);
+            foreach (var text in new[] { "first", "second" })
+            {
+                var window = Util.OpenUIFeedback();
+                window.GetComponentInChildren<TMPro.TMP_InputField>().text = text;
+                InFrame(() =>
+                {
+                    window.GetComponentsInChildren<UIButton>().Single(x => x.textString == "提交").Click();
+                    return Task.CompletedTask;
+                });
+            }
+
+            var sent = InFrame(() => new NetQuery<NetFeedback>().OrderBy("createdAt").ToList());
+            Assert.Equal(new[] { "first", "second" }, sent.Select(x => x.text));
+            static string Read(NetFile file) => File.ReadAllText(new Uri(file.url).LocalPath);
+            Assert.All(sent, x => Assert.Equal(x.saveFile.netId, x.saveDataGuid));
+            Assert.Equal(File.ReadAllText(app.GetSaveDataPath()), Read(sent[1].saveFile));
+            Assert.Null(sent[0].prevLogFile);
+            Assert.Equal(Read(sent[0].logFile), Read(sent[1].prevLogFile));
         }
 
         [Fact]

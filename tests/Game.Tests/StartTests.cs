@@ -85,6 +85,18 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void An_item_that_doubles_the_money_adds_as_much_money_as_there_was()
+        {
+            var app = StartApp();
+            app.RestartGame(ConfigIds.playerChr_4);
+            Util.player.AddItem(ConfigIds.item_moneyItem, 9999);
+
+            Util.playerCharacter.UseItem(nameof(GameContent.ItemScripts.item_doubleMoney));
+
+            Assert.Equal(19998, Util.player.money);
+        }
+
+        [Fact]
         public void The_built_in_content_and_an_enabled_local_mod_compiled_from_its_scripts_are_loaded()
         {
             var modFolder = Path.Combine(dataPath, "UserMods", "TestMod");

@@ -266,9 +266,25 @@ namespace GameCore
             UIScreenTransition.FadeIn(AppEntry.ReloadApp);
         }
 
-        public void OpenUILeaderboard()
+        /// <summary>
+        /// Shows the board of the current character and difficulty: rank, name and score of its first entries.
+        /// </summary>
+        public async Task OpenUILeaderboard()
         {
-            Util.OpenUIMessageStrip("排行榜暂不可用".Localize(), 1);
+            var characterConfig = Util.playerCharacter?.config;
+            var difficultyConfig = Util.player?.difficultyConfig;
+            var leaderboardConfig = Util.GetConfig(difficultyConfig?.leaderboardId, false);
+            LeaderboardFindResult found = default;
+            if (characterConfig != null && leaderboardConfig != null && AgsSteamManager.inited)
+                found = await FindLeaderboard(leaderboardConfig, difficultyConfig, characterConfig);
+            if (!found.isSuccess)
+            {
+                Util.OpenUIMessageStrip("排行榜暂不可用".Localize(), 1);
+                return;
+            }
+            LeaderboardEntry[] entries = await found.leaderboard.DownloadEntriesGlobal(1, 10);
+            Util.OpenUIMessageBox(entries.Select(x => $"{x.rank}. {SteamFriends.GetFriendPersonaName(new CSteamID(x.userId))}  {Util.FormatCount(x.score)}")
+                .Prepend(leaderboardConfig.finalDisplayName).JoinStrings("\n"));
         }
 
         #endregion
@@ -284,12 +300,9 @@ namespace GameCore
             if (!AgsSteamManager.inited)
                 return new UploadLeaderboardResult { message = "Steam is not running" };
 
-            var name = $"{leaderboardConfig.id}_{difficultyConfig.id}_{characterConfig.id}";
-            var sort = leaderboardConfig.isDescending ? ELeaderboardSortMethod.k_ELeaderboardSortMethodDescending : ELeaderboardSortMethod.k_ELeaderboardSortMethodAscending;
-            LeaderboardFindResult found = await AgsSteamUtil.CreateCallResultAndWait<LeaderboardFindResult_t>(
-                SteamUserStats.FindOrCreateLeaderboard(name, sort, ELeaderboardDisplayType.k_ELeaderboardDisplayTypeNumeric));
+            var found = await FindLeaderboard(leaderboardConfig, difficultyConfig, characterConfig);
             if (!found.isSuccess)
-                return new UploadLeaderboardResult { message = $"Leaderboard '{name}' not found" };
+                return new UploadLeaderboardResult { message = $"Leaderboard '{leaderboardConfig.id}_{difficultyConfig.id}_{characterConfig.id}' not found" };
 
             var uploaded = await found.leaderboard.UploadScoreKeepBest(Util.player?.GetItemCount(scoreItemId) ?? 0);
             return new UploadLeaderboardResult
@@ -298,6 +311,14 @@ namespace GameCore
                 rank = uploaded.globalRankNew,
                 rankChanged = uploaded.isChanged && uploaded.globalRankNew != uploaded.globalRankPrevious,
             };
+        }
+
+        static async Task<LeaderboardFindResult> FindLeaderboard(ConfigAccessor leaderboardConfig, ConfigAccessor difficultyConfig, ConfigAccessor characterConfig)
+        {
+            var name = $"{leaderboardConfig.id}_{difficultyConfig.id}_{characterConfig.id}";
+            var sort = leaderboardConfig.isDescending ? ELeaderboardSortMethod.k_ELeaderboardSortMethodDescending : ELeaderboardSortMethod.k_ELeaderboardSortMethodAscending;
+            return await AgsSteamUtil.CreateCallResultAndWait<LeaderboardFindResult_t>(
+                SteamUserStats.FindOrCreateLeaderboard(name, sort, ELeaderboardDisplayType.k_ELeaderboardDisplayTypeNumeric));
         }
 
         public async Task UploadLeaderboardScoreIfExists()

@@ -38,7 +38,7 @@ namespace GameCore
 
         public void MultiplyItemCountAndShowUIUseItemMessage(string itemId, double mul)
         {
-            var add = user.GetItemCount(itemId) * mul;
+            var add = user.GetItemCount(itemId) * (mul - 1);
             AddItemAndShowUIUseItemMessage(itemId, add, LocalizationUtil.Localize("数量x{0}").TryFormat(mul));
         }
     }

@@ -67,7 +67,13 @@ namespace GameCore {
         public string ToCode() =>
             args.IsNullOrEmpty()
                 ? commandId
-                : Command.CreateCommand(commandId, args.Select(Command.Parse).ToList()).code;
+                : commandId + ":" + args.Select(ArgToCode).JoinStrings(",");
+
+        // 命令写在{}里，读回来不是原文的参数加引号
+        static string ArgToCode(string arg) {
+            var cmd = Command.Parse(arg);
+            return cmd?.code != arg ? "\"" + arg + "\"" : cmd?.isCommand == true ? "{" + arg + "}" : arg;
+        }
 
         public override string ToString() => isCommand ? commandMark + ToCode() : text;
     }

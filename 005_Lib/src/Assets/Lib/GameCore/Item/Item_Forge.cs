@@ -123,7 +123,7 @@ namespace GameCore
         {
             var dict = Util.configManager?.ingredientToRecipeDict;
             if (dict == null) return null;
-            return items.SelectMany(x => x.config?.inheritChain?.Keys.EmptyIfNull())
+            return items.SelectManyOrEmpty(x => x.config?.inheritChain?.Keys)
                 .SelectManyOrEmpty(dict.Get)
                 .Distinct()
                 .FirstOrDefault(recipe => MatchRecipe(recipe, items));
