@@ -82,6 +82,7 @@ namespace Game.Tests
             second.LoadDataAndStartStage(3);
             Assert.Contains("slot3Marker", second.unlockedItemIds);
             Assert.Equal(ConfigIds.playerChr_5, Util.playerCharacter.id);
+            Assert.Equal(1, Util.playerCharacter.inventory.GetItemCount(Util.player.difficultyId));
         }
 
         [Fact]
