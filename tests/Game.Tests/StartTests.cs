@@ -82,6 +82,19 @@ namespace Game.Tests
             second.LoadDataAndStartStage(3);
             Assert.Contains("slot3Marker", second.unlockedItemIds);
             Assert.Equal(ConfigIds.playerChr_5, Util.playerCharacter.id);
+            Assert.Equal(1, Util.playerCharacter.inventory.GetItemCount(Util.player.difficultyId));
+        }
+
+        [Fact]
+        public void An_item_that_doubles_the_money_adds_as_much_money_as_there_was()
+        {
+            var app = StartApp();
+            app.RestartGame(ConfigIds.playerChr_4);
+            Util.player.AddItem(ConfigIds.item_moneyItem, 9999);
+
+            Util.playerCharacter.UseItem(nameof(GameContent.ItemScripts.item_doubleMoney));
+
+            Assert.Equal(19998, Util.player.money);
         }
 
         [Fact]
