@@ -101,7 +101,7 @@ public static class HostScene
         if (!trigger.GetComponent<BoxCollider>())
             trigger.AddComponent<BoxCollider>();
         // The UI factory's widgets: a button or toggle with its image and text (a toggle shows its state by a
-        // checkmark), a scroll rect with its viewport and content.
+        // checkmark, a button sizes itself by its layout element), a scroll rect with its viewport and content.
         foreach (var widget in new[] { "uiButton", "uiToggle" })
         {
             var button = Resources.Load<GameObject>("UIWidget/" + widget).transform;
@@ -109,6 +109,14 @@ public static class HostScene
             button.gameObject.AddComponent<Button>().targetGraphic = button.gameObject.AddComponent<Image>();
             Child<TMP_Text>(button, "text");
             if (widget == "uiToggle") Child<Image>(button, "checkmark");
+            else button.gameObject.AddComponent<LayoutElement>();
+        }
+        // A labeled field lays out its label and its field group in a row, and the group its field.
+        var labeledField = Resources.Load<GameObject>("UIWidget/uiLabeledField");
+        if (!labeledField.GetComponent<HorizontalLayoutGroup>())
+        {
+            labeledField.AddComponent<HorizontalLayoutGroup>();
+            Child<HorizontalLayoutGroup>(labeledField.transform, "fieldGroup");
         }
         var widgetScrollRect = Resources.Load<GameObject>("UIWidget/uiScrollRect");
         if (!widgetScrollRect.GetComponent<ScrollRect>())
@@ -189,8 +197,9 @@ public static class HostScene
         if (!pause.Find("uiTabGroup"))
         {
             var panels = Child<RectTransform>(Child<UITabGroup>(pause, "uiTabGroup"), "panelContainer");
-            foreach (var panel in new[] { nameof(UIGalleryPanel), nameof(UIPauseScreenSystemPanel) })
-                Child<RectTransform>(panels, panel);
+            GalleryPanel(panels, nameof(UIGalleryPanel));
+            var systemPanels = Child<RectTransform>(Child<UITabGroup>(Child<RectTransform>(panels, nameof(UIPauseScreenSystemPanel)), "uiTabGroup"), "panelContainer");
+            SettingsPanel(systemPanels, nameof(UIGameSettingsPanel));
             var inventoryPanel = Child<RectTransform>(panels, nameof(UIPausePlayerInventoryPanel));
             InventoryPanel(inventoryPanel, "uiInventoryPanel");
             ItemDetail(inventoryPanel, "uiItemDetail");
@@ -211,7 +220,7 @@ public static class HostScene
         var settle = Resources.Load<GameObject>("UIEffect/UISettle").transform;
         if (!settle.Find("panel"))
             Child<Image>(Child<RectTransform>(Child<RectTransform>(Child<RectTransform>(settle, "panel"), "rateGroup"), "ratePrefab"), "fill");
-        foreach (var spriteEffect in new[] { "spawnEffect", "itemFlyEffect" })
+        foreach (var spriteEffect in new[] { "spawnEffect", "itemFlyEffect", "dialogBubble" })
         {
             var effect = Resources.Load<GameObject>("Effect/" + spriteEffect);
             if (!effect.GetComponent<SpriteRenderer>())
@@ -232,18 +241,58 @@ public static class HostScene
             InventoryPanel(shop, "uiInventoryPanel");
             ItemDetail(shop, "uiItemDetail");
         }
-        var gameOver = Resources.Load<GameObject>("UIOverlay/UIGameOver").transform;
-        if (!gameOver.Find("uiInventoryPanel"))
+        foreach (var inventoryOverlay in new[] { "UIGameOver", "UIInventoryOverlay" })
         {
-            InventoryPanel(gameOver, "uiInventoryPanel");
-            ItemDetail(gameOver, "uiItemDetail");
+            var overlay = Resources.Load<GameObject>("UIOverlay/" + inventoryOverlay).transform;
+            if (overlay.Find("uiInventoryPanel")) continue;
+            InventoryPanel(overlay, "uiInventoryPanel");
+            ItemDetail(overlay, "uiItemDetail");
+        }
+        var gallery = Resources.Load<GameObject>("UIOverlay/UIGalleryOverlay").transform;
+        if (!gallery.Find("uiGalleryPanel"))
+            GalleryPanel(gallery, "uiGalleryPanel");
+        var settings = Resources.Load<GameObject>("UIOverlay/UIGameSettings").transform;
+        if (!settings.Find("uiGameSettingsPanel"))
+        {
+            Child<TMP_Text>(settings, "titleText");
+            ImageButton(settings, "closeButton");
+            SettingsPanel(settings, "uiGameSettingsPanel");
+        }
+        // Each reward is a slot showing its item detail, outlined by the detail's background when selected.
+        var rewardSelector = Resources.Load<GameObject>("UIOverlay/UIRewardSelector").transform;
+        if (!rewardSelector.Find("uiSlotGroup"))
+            Child<Image>(ItemDetail(SlotPrefab(Child<RectTransform>(rewardSelector, "uiSlotGroup")), "uiItemDetail"), "bg");
+        // The reward, forge and lottery screens close on a click anywhere: the screen is a button.
+        var rewardEffect = Resources.Load<GameObject>("UIOverlay/UIItemRewardEffect").transform;
+        if (!rewardEffect.GetComponent<Button>())
+        {
+            ImageButton(rewardEffect.gameObject.AddComponent<Button>());
+            SlotPrefab(Child<RectTransform>(rewardEffect, "uiSlotGroup"));
+        }
+        var forge = Resources.Load<GameObject>("UIOverlay/UIForgeEffect").transform;
+        if (!forge.GetComponent<Button>())
+        {
+            ImageButton(forge.gameObject.AddComponent<Button>());
+            foreach (var slot in new[] { "uiItemA", "uiItemB", "uiResultItem" })
+                SlotPrefab(forge, slot);
+        }
+        var lotteryWheel = Resources.Load<GameObject>("UIOverlay/UILotteryWheelOverlay").transform;
+        if (!lotteryWheel.GetComponent<Button>())
+            ImageButton(lotteryWheel.gameObject.AddComponent<Button>());
+        // The use-item effect: a timeline plays it and ends it; the item's slot holds its ghost.
+        var useItem = Resources.Load<GameObject>("UIEffect/UIUseItem").transform;
+        if (!useItem.GetComponent<PlayableDirector>())
+        {
+            useItem.gameObject.AddComponent<PlayableDirector>().duration = 2;
+            SlotPrefab(SlotPrefab(useItem, "uiSlot"), "uiSlotGhost");
         }
     }
 
-    // The inventory panel prefab: two scroll rects, each holding a slot group in its content.
+    // The inventory panel prefab: two scroll rects, each holding a slot group in its content, and the slot that follows a drag.
     static void InventoryPanel(Component parent, string name)
     {
         var inventoryPanel = Child<RectTransform>(parent, name);
+        SlotPrefab(inventoryPanel, "draggingUIItem");
         foreach (var scrollRectName in new[] { "scrollRect", "secondScrollRect" })
         {
             var scrollRect = Child<AgsScrollRect>(inventoryPanel, scrollRectName);
@@ -254,28 +303,42 @@ public static class HostScene
     }
 
     // The item detail prefab: the description and the field group have layout elements, each field is a button.
-    static void ItemDetail(Component parent, string name)
+    static RectTransform ItemDetail(Component parent, string name)
     {
-        var itemPrefab = Child<RectTransform>(Child<RectTransform>(Child<RectTransform>(parent, name), "itemGroup"), "itemPrefab");
+        var itemDetail = Child<RectTransform>(parent, name);
+        var itemPrefab = Child<RectTransform>(Child<RectTransform>(itemDetail, "itemGroup"), "itemPrefab");
         Child<TMP_Text>(itemPrefab, "descriptionText").gameObject.AddComponent<LayoutElement>();
         var fieldInfoGroup = Child<LayoutElement>(itemPrefab, "fieldInfoGroup");
         ImageButton(fieldInfoGroup, "fieldInfo");
+        return itemDetail;
     }
 
     // A button as the prefabs hold it: its image is the graphic it tints.
-    static void ImageButton(Component parent, string name)
-    {
-        var button = Child<Button>(parent, name);
-        button.targetGraphic = button.gameObject.AddComponent<Image>();
-    }
+    static void ImageButton(Component parent, string name) => ImageButton(Child<Button>(parent, name));
+
+    static void ImageButton(Button button) => button.targetGraphic = button.gameObject.AddComponent<Image>();
 
     // The slot prefab of a slot group: the item icon is an image, the port template an animated image.
-    static void SlotPrefab(Component group)
+    static RectTransform SlotPrefab(Component group, string name = "uiSlotPrefab")
     {
-        var content = Child<RectTransform>(Child<RectTransform>(group, "uiSlotPrefab"), "content");
+        var slot = Child<RectTransform>(group, name);
+        var content = Child<RectTransform>(slot, "content");
         Child<Image>(content, "iconImage");
         Child<Image>(Child<RectTransform>(content, "cellPortGroup"), "cellPortPrefab").gameObject.AddComponent<SpriteAnimator>();
+        return slot;
     }
+
+    // The gallery panel: the inventory panel of all items and their detail.
+    static void GalleryPanel(Component parent, string name)
+    {
+        var panel = Child<RectTransform>(parent, name);
+        InventoryPanel(panel, "uiInventoryPanel");
+        ItemDetail(panel, "uiItemDetail");
+    }
+
+    // The settings panel: its tab group shows each tab in the one container "default".
+    static void SettingsPanel(Component parent, string name) =>
+        Child<RectTransform>(Child<RectTransform>(Child<UITabGroup>(Child<RectTransform>(parent, name), "uiTabGroup"), "panelContainer"), "default");
 
     // The scene: App at the root, holding the managers, the UI root (canvas, event system, camera), the game and the tester.
     public static void Build()

@@ -75,7 +75,8 @@ field_recipeIngredientId0: item_herb
 field_recipeIngredientId1: item_water
 ";
 
-        public ItemTests() => BuildScene(("Config/items.cfg", document));
+        // Forging shows the forge screen, whose slots draw with the UI sprite material.
+        public ItemTests() => BuildScene(("Config/items.cfg", document), ("UIOverlay/UIForgeEffect.prefab", ""), ("Material/uiSprite.mat", ""));
 
         static readonly Vector3Int right = new Vector3Int(1, 0, 0);
 
@@ -141,6 +142,7 @@ field_recipeIngredientId1: item_water
             Assert.False(herb.CanForge(Item.Create("item_herb")));
             Assert.True(herb.TryForgeWithEffect(new HashSet<Item> { water }));
 
+            Assert.Equal("item_potion", (UIOverlay.currentUIOverlay as UIForgeEffect)?.uiResultItem.item?.id);
             Assert.Equal("item_potion", inventory.GetItem(Vector3Int.zero)?.id);
             Assert.Null(inventory.GetItem(right));
             Assert.Equal(0, inventory.GetItemCount("item_herb"));

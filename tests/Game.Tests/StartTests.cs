@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using GameCore;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -82,6 +83,21 @@ namespace Game.Tests
             second.LoadDataAndStartStage(3);
             Assert.Contains("slot3Marker", second.unlockedItemIds);
             Assert.Equal(ConfigIds.playerChr_5, Util.playerCharacter.id);
+        }
+
+        [Fact]
+        public void A_music_volume_picked_in_the_settings_screen_is_saved_when_it_closes_and_read_back_at_the_next_start()
+        {
+            StartApp();
+            var settings = Util.OpenUIOverlay<UIGameSettings>();
+            UIButton Button(Component parent, string text) => parent.GetComponentsInChildren<UIButton>().First(x => x.textString == text);
+            Button(settings.uiGameSettingsPanel.uiTabGroup.buttonGroup, "音频").Click();
+            settings.GetComponentsInChildren<UILabeledField>().First(x => x.label.text == "音乐音量").field.GetComponent<UIButton>().Click();
+            Button(UIOverlay.currentUIOverlay, "20%").Click();
+            settings.Close();
+            EngineLoop.Tick();
+
+            Assert.Equal(0.2f, StartApp().musicVolume);
         }
 
         [Fact]

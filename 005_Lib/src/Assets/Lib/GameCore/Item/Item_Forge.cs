@@ -176,9 +176,10 @@ namespace GameCore
 
             if (others.Count == 1 && CanUpgradeStarBy(others[0]))
             {
+                var before = Clone();
                 RemoveForgeMaterial(others[0]);
                 UpgradeStar(out int _);
-                Util.PlaySound(SoundIds.forge);
+                Util.OpenUIForgeEffect(before, others[0], this, null);
                 return true;
             }
 
@@ -189,7 +190,7 @@ namespace GameCore
             var resultCoord = coord;
             others.Foreach(RemoveForgeMaterial);
             inv.ForceSetItem(resultCoord, result);
-            Util.PlaySound(SoundIds.forge);
+            Util.OpenUIForgeEffect(this, others[0], result, null);
             return true;
         }
 
