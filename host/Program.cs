@@ -152,6 +152,13 @@ public static class HostScene
             Child<TMP_Text>(panel, "titleText");
             Child<TMP_Text>(panel, "descriptionText");
         }
+        var inventoryOverlay = Resources.Load<GameObject>("UIOverlay/UIInventoryOverlay").transform;
+        if (!inventoryOverlay.Find("uiInventoryPanel"))
+        {
+            InventoryPanel(inventoryOverlay, "uiInventoryPanel");
+            ItemDetail(inventoryOverlay, "uiItemDetail");
+            ImageButton(inventoryOverlay, "closeButton");
+        }
         var itemSelector = Resources.Load<GameObject>("UIOverlay/UIItemSelector").transform;
         if (!itemSelector.Find("uiInventory"))
         {
@@ -211,11 +218,53 @@ public static class HostScene
         var settle = Resources.Load<GameObject>("UIEffect/UISettle").transform;
         if (!settle.Find("panel"))
             Child<Image>(Child<RectTransform>(Child<RectTransform>(Child<RectTransform>(settle, "panel"), "rateGroup"), "ratePrefab"), "fill");
-        foreach (var spriteEffect in new[] { "spawnEffect", "itemFlyEffect" })
+        foreach (var spriteEffect in new[] { "spawnEffect", "itemFlyEffect", "dialogBubble" })
         {
             var effect = Resources.Load<GameObject>("Effect/" + spriteEffect);
             if (!effect.GetComponent<SpriteRenderer>())
                 effect.AddComponent<SpriteRenderer>();
+        }
+        // The lottery wheel: the overlay is its own close button, the wheel spins by itself to the chosen segment,
+        // each segment shows an icon and a count.
+        var lotteryWheel = Resources.Load<GameObject>("UIOverlay/UILotteryWheelOverlay").transform;
+        if (!lotteryWheel.GetComponent<Button>())
+        {
+            lotteryWheel.gameObject.AddComponent<Button>().targetGraphic = lotteryWheel.gameObject.AddComponent<Image>();
+            var wheel = Child<UILotteryWheel>(Child<RectTransform>(lotteryWheel, "panel"), "uiLotteryWheel");
+            wheel.enableAutoPlay = true;
+            var segment = Child<RectTransform>(Child<RectTransform>(wheel, "itemGroup"), "itemPrefab");
+            Child<Image>(segment, "icon");
+            Child<TMP_Text>(segment, "countText");
+        }
+        // The item reward effect: the overlay is its own button; the reward slots, a title and a description.
+        var rewardEffect = Resources.Load<GameObject>("UIOverlay/UIItemRewardEffect").transform;
+        if (!rewardEffect.GetComponent<Button>())
+        {
+            rewardEffect.gameObject.AddComponent<Button>().targetGraphic = rewardEffect.gameObject.AddComponent<Image>();
+            SlotPrefab(Child<RectTransform>(rewardEffect, "uiSlotGroup"));
+            Child<TMP_Text>(rewardEffect, "titleText");
+            Child<TMP_Text>(rewardEffect, "descriptionText");
+        }
+        // The reward selector: the slots to choose from, each with its detail, and its buttons.
+        var rewardSelector = Resources.Load<GameObject>("UIOverlay/UIRewardSelector").transform;
+        if (!rewardSelector.Find("uiSlotGroup"))
+        {
+            var slotGroup = Child<RectTransform>(rewardSelector, "uiSlotGroup");
+            SlotPrefab(slotGroup);
+            ItemDetail(slotGroup.Find("uiSlotPrefab"), "uiItemDetail");
+            var buttonGroup = Child<RectTransform>(rewardSelector, "buttonGroup");
+            foreach (var button in new[] { "confirmButton", "cancelButton", "inventoryButton" })
+                ImageButton(buttonGroup, button);
+            Child<TMP_Text>(rewardSelector, "titleText");
+        }
+        // The use-item effect: the used item's slot with its ghost and the message, ended by its director.
+        var useItem = Resources.Load<GameObject>("UIEffect/UIUseItem").transform;
+        if (!useItem.GetComponent<PlayableDirector>())
+        {
+            useItem.gameObject.AddComponent<PlayableDirector>().duration = 2;
+            SlotPrefab(useItem, "uiSlot");
+            SlotPrefab(useItem.Find("uiSlot"), "uiSlotGhost");
+            Child<TMP_Text>(useItem, "descriptionText");
         }
         var hud = Resources.Load<GameObject>("UIOverlay/UIHud").transform;
         if (!hud.Find("passStageProgressBar"))
@@ -270,9 +319,9 @@ public static class HostScene
     }
 
     // The slot prefab of a slot group: the item icon is an image, the port template an animated image.
-    static void SlotPrefab(Component group)
+    static void SlotPrefab(Component group, string name = "uiSlotPrefab")
     {
-        var content = Child<RectTransform>(Child<RectTransform>(group, "uiSlotPrefab"), "content");
+        var content = Child<RectTransform>(Child<RectTransform>(group, name), "content");
         Child<Image>(content, "iconImage");
         Child<Image>(Child<RectTransform>(content, "cellPortGroup"), "cellPortPrefab").gameObject.AddComponent<SpriteAnimator>();
     }

@@ -251,6 +251,7 @@ namespace GameCore
         {
             var list = items?.Where(x => x.item != null && x.count > 0).ToList();
             if (list.IsNullOrEmpty() || stage == null) return null;
+            if (list.Count == 1 && list[0].item.config?.isNpc == true) return stage.CreateEntity<Npc>(list[0].item.id, center);
             return CreateUIRewardSelectorNpc(list, center);
         }
 
@@ -309,7 +310,7 @@ namespace GameCore
                 ui.SetItems(items.ToArray());
                 ui.onConfirm = uiSlot =>
                 {
-                    var item = uiSlot?.slot?.item;
+                    var item = uiSlot?.item;
                     if (item == null || player?.AddItem(item, 1) != true) return;
                     AddDiscoveredItem(item);
                     onFinish?.Invoke();

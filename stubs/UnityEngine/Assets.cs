@@ -11,7 +11,7 @@ using Newtonsoft.Json.Serialization;
 namespace UnityEngine
 {
     // The folder is GAME_RESOURCES_PATH, else the first "Resources" folder found going up from the program.
-    // Text files load as TextAsset, .png as Texture2D/Sprite, .wav/.ogg/.mp3 as a silent AudioClip; there are no prefabs, so a GameObject or
+    // Text files load as TextAsset, .png as Texture2D/Sprite (with their pixels), .wav/.ogg/.mp3 as a silent AudioClip; there are no prefabs, so a GameObject or
     // component asks get a blank placeholder asset, as does a missing sprite or texture.
     public static class Resources
     {
@@ -77,21 +77,13 @@ namespace UnityEngine
             if (IsText(f) && type.IsAssignableFrom(typeof(TextAsset))) return new TextAsset(File.ReadAllBytes(f)) { name = name };
             if (IsAudio(f)) return type.IsAssignableFrom(typeof(AudioClip)) ? new AudioClip { name = name } : null;
             if (!IsImage(f)) return null;
-            var (w, h) = ImageSize(f);
-            var tex = new Texture2D(w, h) { name = name };
+            var tex = new Texture2D(1, 1) { name = name };
+            tex.LoadImage(File.ReadAllBytes(f));
+            var (w, h) = (tex.width, tex.height);
             if (type != typeof(Sprite)) return type.IsAssignableFrom(typeof(Texture2D)) ? tex : null;
             var s = Sprite.Create(tex, new Rect(0, 0, w, h), new Vector2(0.5f, 0.5f));
             s.name = name;
             return s;
-        }
-
-        static (int, int) ImageSize(string f)
-        {
-            var b = new byte[24];
-            using (var s = File.OpenRead(f)) s.ReadExactly(b, 0, Math.Min(24, (int)s.Length));
-            if (b[1] == 'P' && b[2] == 'N' && b[3] == 'G')
-                return ((b[16] << 24) | (b[17] << 16) | (b[18] << 8) | b[19], (b[20] << 24) | (b[21] << 16) | (b[22] << 8) | b[23]);
-            return (1, 1);
         }
 
         static Object Placeholder(string name, Type type)

@@ -26,13 +26,20 @@ namespace UnityEngine
         static Texture2D s_White;
         public static Texture2D whiteTexture => s_White ??= new Texture2D(4, 4) { name = "White" };
 
-        // Reads the size from a PNG header; the pixels themselves are not decoded.
+        // Decodes the image (StbImageSharp) into its pixels, the bottom row first as Unity keeps them.
         public bool LoadImage(byte[] data)
         {
-            if (data == null || data.Length < 24 || data[1] != 'P' || data[2] != 'N' || data[3] != 'G') return false;
-            width = (data[16] << 24) | (data[17] << 16) | (data[18] << 8) | data[19];
-            height = (data[20] << 24) | (data[21] << 16) | (data[22] << 8) | data[23];
-            m_Pixels = null;
+            if (data == null || !StbImageSharp.ImageInfo.FromStream(new System.IO.MemoryStream(data)).HasValue) return false;
+            var image = StbImageSharp.ImageResult.FromMemory(data, StbImageSharp.ColorComponents.RedGreenBlueAlpha);
+            width = image.Width;
+            height = image.Height;
+            m_Pixels = new Color[width * height];
+            for (int y = 0; y < height; y++)
+                for (int x = 0; x < width; x++)
+                {
+                    var i = ((height - 1 - y) * width + x) * 4;
+                    m_Pixels[y * width + x] = new Color32(image.Data[i], image.Data[i + 1], image.Data[i + 2], image.Data[i + 3]);
+                }
             return true;
         }
 
