@@ -160,6 +160,13 @@ public static class HostScene
             Child<TMP_Text>(panel, "titleText");
             Child<TMP_Text>(panel, "descriptionText");
         }
+        var inventoryOverlay = Resources.Load<GameObject>("UIOverlay/UIInventoryOverlay").transform;
+        if (!inventoryOverlay.Find("uiInventoryPanel"))
+        {
+            InventoryPanel(inventoryOverlay, "uiInventoryPanel");
+            ItemDetail(inventoryOverlay, "uiItemDetail");
+            ImageButton(inventoryOverlay, "closeButton");
+        }
         var itemSelector = Resources.Load<GameObject>("UIOverlay/UIItemSelector").transform;
         if (!itemSelector.Find("uiInventory"))
         {
@@ -226,6 +233,45 @@ public static class HostScene
             if (!effect.GetComponent<SpriteRenderer>())
                 effect.AddComponent<SpriteRenderer>();
         }
+        // The lottery wheel: the overlay is its own close button, the wheel spins by itself to the chosen segment,
+        // each segment shows an icon and a count.
+        var lotteryWheel = Resources.Load<GameObject>("UIOverlay/UILotteryWheelOverlay").transform;
+        if (!lotteryWheel.GetComponent<Button>())
+        {
+            ImageButton(lotteryWheel.gameObject.AddComponent<Button>());
+            var wheel = Child<UILotteryWheel>(Child<RectTransform>(lotteryWheel, "panel"), "uiLotteryWheel");
+            wheel.enableAutoPlay = true;
+            var segment = Child<RectTransform>(Child<RectTransform>(wheel, "itemGroup"), "itemPrefab");
+            Child<Image>(segment, "icon");
+            Child<TMP_Text>(segment, "countText");
+        }
+        // The item reward effect: the overlay is its own button; the reward slots, a title and a description.
+        var rewardEffect = Resources.Load<GameObject>("UIOverlay/UIItemRewardEffect").transform;
+        if (!rewardEffect.GetComponent<Button>())
+        {
+            ImageButton(rewardEffect.gameObject.AddComponent<Button>());
+            SlotPrefab(Child<RectTransform>(rewardEffect, "uiSlotGroup"));
+            Child<TMP_Text>(rewardEffect, "titleText");
+            Child<TMP_Text>(rewardEffect, "descriptionText");
+        }
+        // The reward selector: the slots to choose from, each with its detail, and its buttons.
+        var rewardSelector = Resources.Load<GameObject>("UIOverlay/UIRewardSelector").transform;
+        if (!rewardSelector.Find("uiSlotGroup"))
+        {
+            ItemDetail(SlotPrefab(Child<RectTransform>(rewardSelector, "uiSlotGroup")), "uiItemDetail");
+            var buttonGroup = Child<RectTransform>(rewardSelector, "buttonGroup");
+            foreach (var button in new[] { "confirmButton", "cancelButton", "inventoryButton" })
+                ImageButton(buttonGroup, button);
+            Child<TMP_Text>(rewardSelector, "titleText");
+        }
+        // The use-item effect: the used item's slot with its ghost and the message, ended by its director.
+        var useItem = Resources.Load<GameObject>("UIEffect/UIUseItem").transform;
+        if (!useItem.GetComponent<PlayableDirector>())
+        {
+            useItem.gameObject.AddComponent<PlayableDirector>().duration = 2;
+            SlotPrefab(SlotPrefab(useItem, "uiSlot"), "uiSlotGhost");
+            Child<TMP_Text>(useItem, "descriptionText");
+        }
         var hud = Resources.Load<GameObject>("UIOverlay/UIHud").transform;
         if (!hud.Find("passStageProgressBar"))
         {
@@ -241,12 +287,11 @@ public static class HostScene
             InventoryPanel(shop, "uiInventoryPanel");
             ItemDetail(shop, "uiItemDetail");
         }
-        foreach (var inventoryOverlay in new[] { "UIGameOver", "UIInventoryOverlay" })
+        var gameOver = Resources.Load<GameObject>("UIOverlay/UIGameOver").transform;
+        if (!gameOver.Find("uiInventoryPanel"))
         {
-            var overlay = Resources.Load<GameObject>("UIOverlay/" + inventoryOverlay).transform;
-            if (overlay.Find("uiInventoryPanel")) continue;
-            InventoryPanel(overlay, "uiInventoryPanel");
-            ItemDetail(overlay, "uiItemDetail");
+            InventoryPanel(gameOver, "uiInventoryPanel");
+            ItemDetail(gameOver, "uiItemDetail");
         }
         var gallery = Resources.Load<GameObject>("UIOverlay/UIGalleryOverlay").transform;
         if (!gallery.Find("uiGalleryPanel"))
@@ -258,33 +303,13 @@ public static class HostScene
             ImageButton(settings, "closeButton");
             SettingsPanel(settings, "uiGameSettingsPanel");
         }
-        // Each reward is a slot showing its item detail, outlined by the detail's background when selected.
-        var rewardSelector = Resources.Load<GameObject>("UIOverlay/UIRewardSelector").transform;
-        if (!rewardSelector.Find("uiSlotGroup"))
-            Child<Image>(ItemDetail(SlotPrefab(Child<RectTransform>(rewardSelector, "uiSlotGroup")), "uiItemDetail"), "bg");
-        // The reward, forge and lottery screens close on a click anywhere: the screen is a button.
-        var rewardEffect = Resources.Load<GameObject>("UIOverlay/UIItemRewardEffect").transform;
-        if (!rewardEffect.GetComponent<Button>())
-        {
-            ImageButton(rewardEffect.gameObject.AddComponent<Button>());
-            SlotPrefab(Child<RectTransform>(rewardEffect, "uiSlotGroup"));
-        }
+        // The forge screen closes on a click anywhere: the screen is a button.
         var forge = Resources.Load<GameObject>("UIOverlay/UIForgeEffect").transform;
         if (!forge.GetComponent<Button>())
         {
             ImageButton(forge.gameObject.AddComponent<Button>());
             foreach (var slot in new[] { "uiItemA", "uiItemB", "uiResultItem" })
                 SlotPrefab(forge, slot);
-        }
-        var lotteryWheel = Resources.Load<GameObject>("UIOverlay/UILotteryWheelOverlay").transform;
-        if (!lotteryWheel.GetComponent<Button>())
-            ImageButton(lotteryWheel.gameObject.AddComponent<Button>());
-        // The use-item effect: a timeline plays it and ends it; the item's slot holds its ghost.
-        var useItem = Resources.Load<GameObject>("UIEffect/UIUseItem").transform;
-        if (!useItem.GetComponent<PlayableDirector>())
-        {
-            useItem.gameObject.AddComponent<PlayableDirector>().duration = 2;
-            SlotPrefab(SlotPrefab(useItem, "uiSlot"), "uiSlotGhost");
         }
     }
 
