@@ -11,7 +11,7 @@ namespace GameCore
     /// <summary>
     /// Loads every asset under Resources/&lt;category&gt; and its sub-folders (Resources.LoadAll reads one folder only).
     /// A .cfg file comes as a GameTextAsset, an .inputactions file as its InputActionAsset, an image as its sprite and texture,
-    /// a prefab as its object, a material as a blank material.
+    /// a prefab as its object, a material as a blank material, an .ldtk level file as the prefab the game's LDtk loader builds.
     /// </summary>
     public static class ResourcesFileLister
     {
@@ -46,6 +46,9 @@ namespace GameCore
                         break;
                     case ".prefab":
                         r.Add(Resources.Load(path, typeof(GameObject)));
+                        break;
+                    case ".ldtk":
+                        r.AddRange(AssetManager.main.GetOrLoadAllExternalFile(file));
                         break;
                     case ".png":
                         r.Add(Resources.Load(path, typeof(Sprite)));
