@@ -1,0 +1,127 @@
+using System.Collections.Generic;
+using System.Linq;
+using GameCore;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    // The jobs of a run on the shipped Resources: the battle, a game mode's goal, talents, a stage built from its
+    // LDtk level and a retry after death. No config or resource may be missing on their way.
+    public class ShippedDataTests : TestWorld
+    {
+        readonly List<string> errors = new();
+
+        App Start(string characterId)
+        {
+            var app = StartApp();
+            Application.logMessageReceived += (message, _, type) => { if (type is LogType.Error or LogType.Exception) errors.Add(message); };
+            Assert.True(app.tester.RunCommandCode(characterId));
+            Assert.True(app.tester.RunCommandCode("RestartGame"));
+            EngineLoop.Tick(5);
+            return app;
+        }
+
+        [Fact]
+        public void The_starting_weapon_shoots_the_stage_mobs_dead_their_attacks_hurt_the_player_and_a_dash_moves_him()
+        {
+            var app = Start(ConfigIds.playerChr_4);
+            var character = Util.playerCharacter;
+            Assert.Equal("item_longbow", Assert.Single(character.weaponList).selfItem.id);
+
+            app.settings.autoShoot = true;
+            Assert.True(app.tester.RunCommandCode("StartNextStage"));
+            EngineLoop.Tick(60);
+            Assert.True(app.tester.RunCommandCode("SpawnMonster300"));
+            Assert.Contains(Util.stage.monsters, x => x.id == "monster_smallKek");
+            EngineLoop.Tick(600);
+
+            Assert.True(character.killCountInStage > 0);
+            Assert.True(character.hp.value < character.maxHp.value);
+            var start = character.position;
+            character.moveDirection = Vector3.right;
+            character.Dash();
+            character.moveDirection = Vector3.zero;
+            EngineLoop.Tick(30);
+            Assert.True(Vector3.Distance(start, character.position) > 2);
+            Assert.Empty(errors);
+        }
+
+        [Fact]
+        public void Reaching_the_game_mode_goal_brings_the_holy_light_trigger_and_its_touch_ends_the_battle()
+        {
+            var app = Start("playerChr_2");
+            Assert.Equal("gameMode_survive", Util.playerCharacter.gameModeId);
+            Assert.True(app.tester.RunCommandCode("StartNextStage"));
+            EngineLoop.Tick(300);
+            Assert.True(app.tester.RunCommandCode("AddBattleTime30"));
+            EngineLoop.Tick(300);
+
+            var trigger = Util.game.holyLightTrigger;
+            Assert.NotNull(trigger);
+            trigger.onPlayerEnter(Util.playerCharacter);
+            EngineLoop.Tick(300);
+
+            Assert.Null(Util.game.currentBattle);
+            Assert.Empty(Util.stage.monsters);
+            Assert.Empty(errors);
+        }
+
+        [Fact]
+        public void Talent_points_are_spent_on_the_talent_trees_and_the_difficulty_tree_lists_the_difficulties()
+        {
+            var app = Start(ConfigIds.playerChr_5);
+            var character = Util.playerCharacter;
+            Assert.True(app.tester.RunCommandCode("AddTalentPoint100"));
+            foreach (var typeId in new[] { ConfigIds.type_Weapon, ConfigIds.type_Skill, ConfigIds.type_Armor })
+            {
+                var talent = character.GetTalentInventory(typeId).GetSlots().First().item;
+                Assert.True(talent.LearnTalentTraverse(character.talentData, out _));
+            }
+            Assert.Equal(97, character.talentData.talentPoint);
+
+            Assert.True(app.tester.RunCommandCode("OpenGameMap"));
+            EngineLoop.Tick(120);
+            var tree = Assert.IsType<UIItemTree>(UIOverlay.currentUIOverlay);
+            Assert.Equal(new[] { "difficulty_1", "difficulty_a_3" }, tree.uiSlots.Values.Select(x => x.item.id).OrderBy(x => x));
+            Assert.Empty(errors);
+        }
+
+        [Fact]
+        public void A_battle_stage_is_built_from_its_ldtk_level_with_the_level_objects()
+        {
+            var app = Start(ConfigIds.playerChr_4);
+            Assert.True(app.tester.RunCommandCode("StartNextStage"));
+            EngineLoop.Tick(60);
+
+            Assert.NotNull(Util.stage.transform.Find("stage_clearing"));
+            Assert.Equal(new Vector3(20, 1, 20), Util.stage.size);
+            var objects = Util.stage.entities.OfType<EnvObject>().OrderBy(x => x.id).ToList();
+            Assert.Equal(new[] { "grass", "tree" }, objects.Select(x => x.id));
+            Assert.True(objects[0].isDecoration);
+            Assert.NotNull(objects[1].model.sprite);
+            Assert.Empty(errors);
+        }
+
+        [Fact]
+        public void A_death_with_a_retry_left_offers_the_retry_and_the_next_one_ends_the_run()
+        {
+            var app = Start(ConfigIds.playerChr_4);
+            Assert.Equal(2, Util.game.maxFailedCount);
+            Assert.True(app.tester.RunCommandCode("StartNextStage"));
+            EngineLoop.Tick(60);
+            Assert.True(app.tester.RunCommandCode("Die"));
+            EngineLoop.Tick(400);
+            Assert.IsType<UIGenericWindow>(UIOverlay.currentUIOverlay);
+
+            app.RetryGame();
+            EngineLoop.Tick(120);
+            Assert.IsType<UIHud>(UIOverlay.currentUIOverlay);
+            Assert.True(app.tester.RunCommandCode("Die"));
+            EngineLoop.Tick(400);
+            Assert.Equal(2, Util.game.failedCount);
+            Assert.IsType<UIGameOverSettle>(UIOverlay.currentUIOverlay);
+            Assert.Empty(errors);
+        }
+    }
+}
