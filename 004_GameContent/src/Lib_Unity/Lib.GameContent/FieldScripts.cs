@@ -996,6 +996,7 @@ namespace GameContent
                     var va = ctx.numberVar;
                     var arg0 = ctx.GetGenericArgString(0);
                     double.TryParse(arg0, out var reqCount);
+                    if (reqCount <= 0) reqCount = 100; // the field's name: per 100 chips, where no Arg0 gives the count
                     
                     double counter = 0;
                     var muteEvent = false;

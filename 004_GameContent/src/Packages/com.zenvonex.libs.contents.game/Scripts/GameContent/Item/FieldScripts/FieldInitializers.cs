@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.Linq;
 using GameCore;
 using UnityEngine;
 
@@ -13,10 +15,46 @@ namespace GameContent
 			readonly FieldScriptHandlers handlers = new FieldScriptHandlers();
 			readonly an an = new an();
 
-			internal void InitContinueRecoverArmorCount(InitFieldContext ctx) { }
-			internal void InitContinueRecoverArmorCountPercent(InitFieldContext ctx) { }
-			internal void InitIncrMpPercentOnTakeDamage(InitFieldContext ctx) { }
-			internal void InitAttackWithMaster(InitFieldContext ctx) { }
+			internal void InitContinueRecoverArmorCount(InitFieldContext ctx)
+			{
+				var self = ctx.character;
+				var va = ctx.numberVar;
+				va.IntervalUpdate(self, () => RecoverArmor(self, va));
+			}
+			internal void InitContinueRecoverArmorCountPercent(InitFieldContext ctx)
+			{
+				var self = ctx.character;
+				var va = ctx.numberVar;
+				va.IntervalUpdate(self, () => RecoverArmor(self, self.armor * va));
+			}
+			// armor each second, up to the armor field (a negative count takes it away)
+			static void RecoverArmor(Character self, double count)
+			{
+				var room = self.armor - self.currentArmor;
+				if (count > 0 && room > 0) self.AddItem(ConfigIds.item_armor, Math.Min(count, room));
+				else if (count < 0 && self.currentArmor > 0) self.RemoveItem(ConfigIds.item_armor, Math.Min(-count, self.currentArmor));
+			}
+			internal void InitIncrMpPercentOnTakeDamage(InitFieldContext ctx)
+			{
+				var self = ctx.character;
+				var va = ctx.numberVar;
+				va.Listen(self.onTakeDamage, args =>
+				{
+					if (args.damage > 0) self.IncreaseMp(self.maxMp * va);
+				});
+			}
+			internal void InitAttackWithMaster(InitFieldContext ctx)
+			{
+				var self = ctx.character;
+				var va = ctx.numberVar;
+				Action attack = () =>
+				{
+					if (va > 0 && !self.isDied && self.master != null)
+						self.Attack(() => (self.master.aimPosition ?? self.master.targetPosition) - self.position);
+				};
+				self.onSubCharacterCreatedByMaster.AddListener(master => master.onAttackPerform.AddListener(attack));
+				self.onDestroy.AddListener(() => self.master?.onAttackPerform.RemoveListener(attack));
+			}
 			internal void InitFollowMasterTarget(InitFieldContext ctx) => InitField13(ctx);
 			internal void InitParrySplitCount(InitFieldContext ctx) => InitField14(ctx);
 			internal void InitParryExplodeRange(InitFieldContext ctx) => InitField15(ctx);
@@ -58,9 +96,9 @@ namespace GameContent
 			internal void InitDisallowBattleEndMoneyReward(InitFieldContext ctx) => InitField69(ctx);
 			internal void InitEnchantAroundItemIds(InitFieldContext ctx) => OnConnectSubItemEnchant(ctx);
 			internal void InitEnchantItemIdsOnSeal(InitFieldContext ctx) => OnSealSlotConnectItemEnchant(ctx);
-			internal void InitEnchantOnSealActive(InitFieldContext ctx) => OnConnectEmptyWithAdjEnchant(ctx);
+			internal void InitEnchantOnSealActive(InitFieldContext ctx) => ctx.item.onBuildConnectionEnchant.AddListener(new EnchantConnectionScope { self = ctx.item, va = ctx.configFieldValue }.EnchantConnection);
 			internal void InitEnchantLinkedItemIds(InitFieldContext ctx) => OnSealSlotConnectParentItemEnchant(ctx);
-			internal void InitEnchantItemIds(InitFieldContext ctx) => OnSealSlotConnectParentEnchant(ctx);
+			internal void InitEnchantItemIds(InitFieldContext ctx) => ctx.item.onBuildConnectionEnchant.AddListener(() => ctx.item.OnEnchantToItem(null, ctx.configFieldValue));
 			internal void InitItemIdAtBattleStart(InitFieldContext ctx) => OnTakeSacrifice_EnterBattle(ctx);
 			internal void InitItemIdAtInStage1(InitFieldContext ctx) => OnTakeSacrificeOnStageStart(ctx);
 			internal void InitAmmoCost(InitFieldContext ctx) => OnTakeSubItem(ctx);
@@ -104,23 +142,30 @@ namespace GameContent
 			internal void InitHalveBasedOnItemCount(InitFieldContext ctx) => MultiplyHalfForEquipped(ctx);
 			internal void InitPowerupBasedOnItemCount(InitFieldContext ctx) => PowerupForEquipped(ctx);
 			internal void InitBoostBasedOnItemCount(InitFieldContext ctx) => BoostForEquipped(ctx);
-			internal void InitHalveBasedOnNearbyItemCount(InitFieldContext ctx) => PowerupForEquippedPool(ctx);
-			internal void InitPowerupBasedOnItemsSold(InitFieldContext ctx) => BoostForEquippedPool(ctx);
-			internal void InitBoostBasedOnItemsSold(InitFieldContext ctx) => PowerupForEquippedName(ctx);
-			internal void InitPowerupBasedOnLinkedToThisItemCount(InitFieldContext ctx) => BoostForEquippedName(ctx);
-			internal void InitBoostBasedOnLinkedToThisItemCount(InitFieldContext ctx) => PowerupForChildPool(ctx);
-			internal void InitPowerupBasedOnLinkedItemTotalStarCount(InitFieldContext ctx) => BoostForChildPool(ctx);
-			internal void InitBoostBasedOnLinkedItemTotalStarCount(InitFieldContext ctx) => MultiplyForEnemyStar(ctx);
-			internal void InitPowerupBasedOnLinkedItemTotalPrice(InitFieldContext ctx) => MultiplyForSameStarItem(ctx);
-			internal void InitPowerupBasedOnSurroundingItemsTotalPrice(InitFieldContext ctx) => MultiplyForPriceHundreds(ctx);
-			internal void InitPowerupBasedOnSurroundingItemCount(InitFieldContext ctx) => BoostForPriceHundreds(ctx);
-			internal void InitBoostBasedOnSurroundingItemCount(InitFieldContext ctx) => MultiplyOneForLowPrice(ctx);
-			internal void InitBoostBasedOnLinkedItemTotalPrice(InitFieldContext ctx) => PowerupForParentPool(ctx);
-			internal void InitPowerupBasedOnLinkedItemCount(InitFieldContext ctx) => BoostForParentPool(ctx);
-			internal void InitBoostBasedOnLinkedItemCount(InitFieldContext ctx) => PowerupForSharedStringListItem(ctx);
-			internal void InitPowerupBasedOnBuyItemCount(InitFieldContext ctx) => BoostForSharedStringListItem(ctx);
-			internal void InitBoostBasedOnBuyItemCount(InitFieldContext ctx) => PowerupForSharedVarItem(ctx);
-			internal void InitPowerupBasedOnSellItemCount(InitFieldContext ctx) => BoostForSharedVarItem(ctx);
+			internal void InitHalveBasedOnNearbyItemCount(InitFieldContext ctx) => ctx.equippedField.OnPostEquip(a => a.MultiplyAll(Math.Pow(0.5, a.selfItem?.GetNearbyItems(x => x?.IsInPool(a.field.valueString) ?? false)?.Count() ?? 0), null, true));
+			internal void InitPowerupBasedOnItemsSold(InitFieldContext ctx) => ctx.equippedField.OnPostEquip(a => a.PowerupAll(SellCount(a)));
+			internal void InitBoostBasedOnItemsSold(InitFieldContext ctx) => ctx.equippedField.OnPostEquip(a => a.BoostAll(SellCount(a)));
+			internal void InitPowerupBasedOnLinkedToThisItemCount(InitFieldContext ctx) => PowerupForChildPool(ctx);
+			internal void InitBoostBasedOnLinkedToThisItemCount(InitFieldContext ctx) => BoostForChildPool(ctx);
+			internal void InitPowerupBasedOnLinkedItemTotalStarCount(InitFieldContext ctx) => ctx.equippedField.OnPostEquip(a => a.PowerupAll(ParentsInPool(a).Sum(x => x.star)));
+			internal void InitBoostBasedOnLinkedItemTotalStarCount(InitFieldContext ctx) => ctx.equippedField.OnPostEquip(a => a.BoostAll(ParentsInPool(a).Sum(x => x.star)));
+			internal void InitPowerupBasedOnLinkedItemTotalPrice(InitFieldContext ctx) => ctx.equippedField.OnPostEquip(a => a.PowerupAll(ParentsInPool(a).Sum(x => x.price)));
+			internal void InitPowerupBasedOnSurroundingItemsTotalPrice(InitFieldContext ctx) => ctx.equippedField.OnPostEquip(a => a.PowerupAll(SurroundingInPool(a).Sum(x => x.price)));
+			internal void InitPowerupBasedOnSurroundingItemCount(InitFieldContext ctx) => ctx.equippedField.OnPostEquip(a => a.PowerupAll(SurroundingInPool(a).Count()));
+			internal void InitBoostBasedOnSurroundingItemCount(InitFieldContext ctx) => ctx.equippedField.OnPostEquip(a => a.BoostAll(SurroundingInPool(a).Count()));
+			internal void InitBoostBasedOnLinkedItemTotalPrice(InitFieldContext ctx) => ctx.equippedField.OnPostEquip(a => a.BoostAll(ParentsInPool(a).Sum(x => x.price)));
+			internal void InitPowerupBasedOnLinkedItemCount(InitFieldContext ctx) => PowerupForParentPool(ctx);
+			internal void InitBoostBasedOnLinkedItemCount(InitFieldContext ctx) => BoostForParentPool(ctx);
+			internal void InitPowerupBasedOnBuyItemCount(InitFieldContext ctx) => ctx.equippedField.OnPostEquip(a => a.PowerupAll(BuyCount(a)));
+			internal void InitBoostBasedOnBuyItemCount(InitFieldContext ctx) => ctx.equippedField.OnPostEquip(a => a.BoostAll(BuyCount(a)));
+			internal void InitPowerupBasedOnSellItemCount(InitFieldContext ctx) => ctx.equippedField.OnPostEquip(a => a.PowerupAll(SellCount(a)));
+
+			// the counts of the Lib_Unity ItemOnEquip* scripts, for a field of an item: those scripts hang on ctx.character, which an EquippedField has not
+			static double SellCount(ItemPostEquipContext a) => a.selfItem?.ownerPlayerInventory?.itemSellCountDict?.TryGetValue(a.field.valueString) ?? 0;
+			static double BuyCount(ItemPostEquipContext a) => a.selfItem?.ownerPlayerInventory?.itemBuyCountDict?.TryGetValue(a.field.valueString) ?? 0;
+			static IEnumerable<Item> ParentsInPool(ItemPostEquipContext a) => a.selfItem?.GetParentItems(x => x?.IsInPool(a.field.valueString) ?? false) ?? Enumerable.Empty<Item>();
+			static IEnumerable<Item> SurroundingInPool(ItemPostEquipContext a) => a.selfItem?.GetSurroundingItems(x => x?.IsInPool(a.field.valueString) ?? false) ?? Enumerable.Empty<Item>();
+
 			internal void InitProjectileMuzzleSwingRotate(InitFieldContext ctx) => DoubleSubProjectile(ctx);
 			internal void InitProjectileRandomWarp(InitFieldContext ctx) => WarpForProjectileEachRange(ctx);
 			internal void InitPercentPowerupAllFields(InitFieldContext ctx) => PowerupForPassedVelocitySpeed(ctx);
@@ -197,7 +242,7 @@ namespace GameContent
 			internal void InitFreeShopItemCount(InitFieldContext ctx) => EfFreeItemPrice(ctx);
 			internal void InitShopWillAppearLowestStarItemsInInventory(InitFieldContext ctx) => dict[ItemScripts.ShopAppearPerWaveFor_onInit].init(ctx);
 			internal void InitProjectilesFiredOnDamage(InitFieldContext ctx) => EfKillingSpawnBullet(ctx);
-			internal void InitExtraGainPer100Chips(InitFieldContext ctx) => EfCountToMoney(ctx);
+			internal void InitExtraGainPer100Chips(InitFieldContext ctx) => dict[ItemScripts.CountOfItemReward_onInit].init(ctx);
 			internal void InitItemIdOnDamage(InitFieldContext ctx) => EfSurgeOfHp(ctx);
 			internal void InitEquivalentItemsOnDamage(InitFieldContext ctx) => EfSurgeItem(ctx);
 			internal void InitContinueConsumeMoney10AndGainArmor(InitFieldContext ctx) => EfAbsorbArmour(ctx);
@@ -297,7 +342,7 @@ namespace GameContent
 			internal void InitAdditionalDamagePercentToTargetWithArg0(InitFieldContext ctx) => an.BonusDamagePerTargetItemOnApply(ctx);
 			internal void InitExtendDurationOfStatusArg0Percent(InitFieldContext ctx) => an.ExtendBuffDuration(ctx);
 			internal void InitMaxStatusArg0(InitFieldContext ctx) => an.IncreaseBuffMaxCount(ctx);
-			internal void InitApplyStatusArg1ToTargetsInRangeArg0OnDamage(InitFieldContext ctx) => an.SpreadBuffOnTakeDamage(ctx);
+			internal void InitApplyStatusArg1ToTargetsInRangeArg0OnDamage(InitFieldContext ctx) => ctx.numberVar.Listen(ctx.character.onTakeDamage, new DamagedBuffScope { self = ctx.character, arg0 = ctx.GetGenericArgNumber(0), arg1 = ctx.GetGenericArgString(1), va = ctx.numberVar, enemies = new List<Character>() }.OnDamaged);
 			internal void InitItemIdEveryArg0Seconds(InitFieldContext ctx) => an.AddItemsOnInterval(ctx);
 			internal void InitItemIdPeriodicallyEveryArg0Seconds(InitFieldContext ctx) => an.AddItemsOnIntervalSecondary(ctx);
 			internal void InitSpellEnergyRecoveryPeriodicallyEveryArg0Seconds(InitFieldContext ctx) => an.RestoreMpOnInterval(ctx);
@@ -381,7 +426,16 @@ namespace GameContent
 				s.va.Listen(s.self.onProcessAttack, s.ApplyDamageModifier);
 			}
 			internal void InitViewRange(InitFieldContext ctx) => dict[ItemScripts.visionCircle_onInit].init(ctx);
-			internal void InitModelEffectIds(InitFieldContext ctx) { }
+			internal void InitModelEffectIds(InitFieldContext ctx)
+			{
+				var self = ctx.character;
+				var va = ctx.groupedStringListVar;
+				va.onChanged.AddListener((v, last) =>
+				{
+					last?.Foreach(x => self.model?.RemoveEffect(x.key));
+					v?.Foreach(x => self.model?.AddEffect(x.key));
+				});
+			}
 			internal void InitBodyScale(InitFieldContext ctx) => dict[ItemScripts.setBodyRatioToValue_onInit].init(ctx);
 			internal void InitProjectileRadius(InitFieldContext ctx) => dict[ItemScripts.AddProjectileRadius_onInit].init(ctx);
 		}
