@@ -35,6 +35,9 @@ namespace UnityEngine
             }
         }
 
+        // A new world (EngineLoop.Reset) loads its assets anew: the prefabs of the last one hold what that world added.
+        internal static void Reset() => s_Cache.Clear();
+
         public static T Load<T>(string path) where T : Object => Load(path, typeof(T)) as T;
 
         public static Object Load(string path, Type type)

@@ -67,6 +67,7 @@ namespace UnityEngine
             Time.Reset();
             SceneManager.Reset();
             PlayerPrefs.Reset();
+            Resources.Reset();
             Application.ResetEvents();
             UnityEngine.InputSystem.InputSystem.Reset();
         }
