@@ -1,8 +1,11 @@
 // The host: what Unity does for the game and no more. It builds the game's scene (the root objects with the
-// game's own components, as the scene file would hold them), loads it, runs the engine stand-in's frames, and
-// hands each line typed on standard input to the game's debug console (the Tester runs it). The log goes to the console.
+// game's own components, as the scene file would hold them), loads it, runs the engine stand-in's frames, delivers
+// the player's input typed on standard input, and hands the other lines to the game's debug console (the Tester runs
+// them). The log goes to the console.
 using System;
 using System.Collections.Concurrent;
+using System.Globalization;
+using System.Linq;
 using System.Threading;
 using Febucci.UI;
 using GameCore;
@@ -10,6 +13,9 @@ using IngameDebugConsole;
 using UnityEngine;
 using Unity.AI.Navigation;
 using UnityEngine.EventSystems;
+using UnityEngine.InputSystem;
+using UnityEngine.InputSystem.Controls;
+using UnityEngine.InputSystem.LowLevel;
 using UnityEngine.Playables;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -43,14 +49,17 @@ static class Program
     }
 }
 
-// The keyboard: a typed line goes to the game's debug console during a frame, as Unity's input would; the next
-// line waits a second of frames, after which the state is logged.
+// The player's keyboard, mouse and gamepad: a typed line is the player's input (press, hold, release, click, drag,
+// point, copy) or goes to the game's debug console, during a frame, as Unity's input would. The next line waits a
+// second of frames, one frame after a line that only changes what is held or where (hold, release, point, copy),
+// or the time a `wait` line asks; then the state is logged.
 class TypedLines : MonoBehaviour
 {
     const int framesPerLine = 60;
 
     public readonly ConcurrentQueue<string> lines = new();
     int wait = framesPerLine;
+    InputControl tapped;
 
     public bool busy => wait > 0 || !lines.IsEmpty;
 
@@ -58,14 +67,119 @@ class TypedLines : MonoBehaviour
     {
         if (wait > 0)
         {
-            if (--wait == 0 && Util.game)
-                Debug.Log($"[{Util.playerCharacter?.config}] money {Util.player?.money}, stage {Util.game.currentStageNumber} {Util.stage?.config}, open: {UIOverlay.currentUIOverlay?.GetType().Name}");
+            if (--wait == 0)
+            {
+                Actuate(tapped, null);
+                tapped = null;
+                LogState();
+            }
             return;
         }
         if (!lines.TryDequeue(out var line)) return;
         wait = framesPerLine;
         Debug.Log("> " + line);
-        DebugLogConsole.ExecuteCommand(line);
+        if (Play(line.Trim()) is { } frames) wait = frames;
+        else DebugLogConsole.ExecuteCommand(line);
+    }
+
+    // The lines a player's input is typed as, giving the frames to wait; null for any other line.
+    int? Play(string line)
+    {
+        var words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+        float Number(int i) => float.Parse(words[i], CultureInfo.InvariantCulture);
+        switch (words.FirstOrDefault(), words.Length)
+        {
+            case ("press", 2):
+                var action = Action(words[1]);
+                tapped = Actuate(Control(action), 1f);
+                action.Tap();
+                return framesPerLine;
+            case ("hold", 2 or 4):
+                action = Action(words[1]);
+                var value = words.Length == 4 ? new Vector2(Number(2), Number(3)) : (Vector2?)null;
+                Actuate(Control(action), value ?? (object)1f);
+                if (value is { } vector) action.SetValue(vector);
+                else action.Press();
+                return 1;
+            case ("release", 2):
+                action = Action(words[1]);
+                Actuate(Control(action), null);
+                action.Release();
+                return 1;
+            case ("click", 2):
+                EventSystem.current.Click(Find(words[1]));
+                return framesPerLine;
+            case ("drag", 3):
+                EventSystem.current.Drag(Find(words[1]), Find(words[2]));
+                return framesPerLine;
+            case ("point", 3):
+                Input.mousePosition = new Vector3(Number(1), Number(2));
+                return 1;
+            case ("copy", > 1):
+                GUIUtility.systemCopyBuffer = line.Substring(line.IndexOf(' ') + 1).Trim();
+                return 1;
+            case ("wait", 2):
+                return Math.Max(1, Mathf.CeilToInt(Number(1) / Time.fixedDeltaTime));
+        }
+        return null;
+    }
+
+    // "Map/Action" or an action name of Resources/Misc/gameInput.inputactions.
+    static InputAction Action(string name) =>
+        Util.inputManager.asset.FindAction(name) ?? throw new ArgumentException("No input action " + name);
+
+    // The control a player works the action with: its keyboard or mouse binding, else its gamepad binding, on that
+    // device (plugged in when first used; a key the device does not list is its anyKey).
+    static InputControl Control(InputAction action)
+    {
+        var paths = action.bindings.Select(x => x.path).Where(x => x?.StartsWith('<') == true).ToList();
+        var path = paths.FirstOrDefault(x => !x.StartsWith("<Gamepad>")) ?? paths.FirstOrDefault();
+        InputDevice device = path == null ? null
+            : path.StartsWith("<Keyboard>") ? Device<Keyboard>() : path.StartsWith("<Mouse>") ? Device<Mouse>() : Device<Gamepad>();
+        return device?[path.Substring(path.IndexOf('/') + 1)] ?? device?["anyKey"];
+    }
+
+    static T Device<T>() where T : InputDevice, new() => InputSystem.devices.OfType<T>().FirstOrDefault() ?? InputSystem.AddDevice<T>();
+
+    // Puts the control down with the value (a button with any value), or up with none.
+    static InputControl Actuate(InputControl control, object value)
+    {
+        if (control is Vector2Control) InputState.Change(control, value as Vector2? ?? (value == null ? Vector2.zero : Vector2.one));
+        else if (control != null) InputState.Change(control, value == null ? 0f : 1f);
+        return control;
+    }
+
+    // NAME or NAME#N: the N-th (from 1, in hierarchy order) active object so named in the topmost open screen that has one.
+    static GameObject Find(string target)
+    {
+        var name = target.Split('#')[0];
+        var n = target.Contains('#') ? int.Parse(target.Substring(name.Length + 1)) : 1;
+        foreach (var screen in Enumerable.Reverse(UIOverlay.allEnabledOverlays))
+            if (screen && screen.GetComponentsInChildren<Transform>().Where(x => x.name == name).ElementAtOrDefault(n - 1) is { } found)
+                return found.gameObject;
+        throw new ArgumentException($"No {target} in the open screens");
+    }
+
+    // The player's character, money and stage, the open screen and what can be clicked or dragged in it.
+    static void LogState()
+    {
+        if (!Util.game) return;
+        var character = Util.playerCharacter;
+        var screen = UIOverlay.currentUIOverlay;
+        var state = $"[{character?.config}] hp {character?.hp.value}/{character?.maxHp.value} at {character?.position}, money {Util.player?.money}, stage {Util.game.currentStageNumber} {Util.stage?.config}, open: {screen?.GetType().Name}";
+        if (screen)
+        {
+            var all = screen.GetComponentsInChildren<Transform>();
+            var names = all.Where(x => x.GetComponent<UIInventorySlot>() || x.GetComponent<Button>() is { } button && button.isActiveAndEnabled && button.IsInteractable())
+                .Select(x =>
+                {
+                    var same = all.Where(y => y.name == x.name).ToList();
+                    var text = x.GetComponent<UIInventorySlot>()?.ToString() ?? x.GetComponent<UIButton>()?.textString ?? x.GetComponentInChildren<TMP_Text>()?.text;
+                    return (same.Count > 1 ? $"{x.name}#{same.IndexOf(x) + 1}" : x.name) + (string.IsNullOrEmpty(text) ? "" : $" \"{text}\"");
+                });
+            state += "; click/drag: " + string.Join(", ", names);
+        }
+        Debug.Log(state);
     }
 }
 
@@ -99,7 +213,7 @@ public static class HostScene
                 ui.AddComponent<RectTransform>();
         var trigger = Resources.Load<GameObject>("Misc/nextStageTrigger");
         if (!trigger.GetComponent<BoxCollider>())
-            trigger.AddComponent<BoxCollider>();
+            trigger.AddComponent<BoxCollider>().isTrigger = true;
         // The UI factory's widgets: a button or toggle with its image and text (a toggle shows its state by a
         // checkmark), a scroll rect with its viewport and content.
         foreach (var widget in new[] { "uiButton", "uiToggle" })

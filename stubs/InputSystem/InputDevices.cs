@@ -91,7 +91,7 @@ namespace UnityEngine.InputSystem
 		public float highFrequencyMotorSpeed { get; private set; }
 		public bool hapticsPaused { get; private set; }
 
-		public Gamepad() : base(new ButtonControl("buttonSouth"), new ButtonControl("buttonEast"), new ButtonControl("start"), new Vector2Control("leftStick"), new Vector2Control("dpad")) { }
+		public Gamepad() : base(new ButtonControl("buttonSouth"), new ButtonControl("buttonEast"), new ButtonControl("start"), new Vector2Control("leftStick"), new Vector2Control("rightStick"), new Vector2Control("dpad")) { }
 
 		public void SetMotorSpeeds(float lowFrequency, float highFrequency)
 		{

@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.UI (Unity UI): the selectables (Selectable, Button, Slider) and ScrollRect. They hold
-// their values (nothing clicks a Button here); Selectable keeps the list of enabled selectables.
+// their values; a Button clicked by the pointer calls its onClick; Selectable keeps the list of enabled selectables.
 using System.Collections.Generic;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
@@ -65,11 +65,17 @@ namespace UnityEngine.UI
 		}
 	}
 
-	public class Button : Selectable
+	public class Button : Selectable, IPointerClickHandler
 	{
 		public class ButtonClickedEvent : UnityEvent { }
 
 		public ButtonClickedEvent onClick { get; set; } = new();
+
+		public void OnPointerClick(PointerEventData eventData)
+		{
+			if (isActiveAndEnabled && IsInteractable())
+				onClick.Invoke();
+		}
 	}
 
 	public class Slider : Selectable

@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine (the Unity engine): Time, Debug, Application, PlayerPrefs, Screen,
-// Input (nothing pressed) and the enums that go with them.
+// Input (no key pressed; the mouse is where the host puts it) and the enums that go with them.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -182,7 +182,7 @@ namespace UnityEngine
         public static float dpi => 96;
     }
 
-    // Legacy input: no device here, so nothing is ever pressed.
+    // Legacy input: no key or button is ever pressed; the mouse position is what the host sets (screen pixels).
     public static class Input
     {
         public static bool GetKey(KeyCode key) => false;
@@ -193,7 +193,7 @@ namespace UnityEngine
         public static bool GetMouseButtonUp(int button) => false;
         public static bool anyKey => false;
         public static bool anyKeyDown => false;
-        public static Vector3 mousePosition => Vector3.zero;
+        public static Vector3 mousePosition { get; set; }
         public static Vector2 mouseScrollDelta => Vector2.zero;
     }
 

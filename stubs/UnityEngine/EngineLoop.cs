@@ -82,7 +82,7 @@ namespace UnityEngine
             while (Time.NextFixedStep())
             {
                 foreach (var m in s_Behaviours.ToArray()) if (m.m_Started && m.m_OnEnabled && !m.m_Destroyed) SendMessage(m, "FixedUpdate");
-                Physics.SendTriggerMessages();
+                Physics.Step();
                 s_FixedSerial++;
                 RunCoroutines(Phase.Fixed);
             }

@@ -19,6 +19,7 @@ namespace UnityEngine.Events
     public class UnityEvent : UnityEventBase
     {
         public void AddListener(UnityAction call) => Add(call);
+        public void Invoke() { foreach (UnityAction c in Calls) c(); }
     }
 
     [Serializable]

@@ -1,6 +1,7 @@
-// Stand-in for UnityEngine (the Unity engine): colliders, rigidbodies and the Physics queries. No forces and no
-// collisions are simulated; the overlap and cast queries are computed against the sphere and box
-// colliders of the active objects, and each physics step sends the trigger messages of the overlapping pairs.
+// Stand-in for UnityEngine (the Unity engine): colliders, rigidbodies and the Physics queries. No forces are
+// simulated and no collision pushes bodies apart: each physics step moves a rigidbody by its velocity and sends the
+// trigger and collision messages of the overlapping pairs; the overlap and cast queries are computed against the
+// sphere and box colliders of the active objects.
 using System;
 using System.Collections.Generic;
 
@@ -71,6 +72,8 @@ namespace UnityEngine
 
     public sealed class Rigidbody : Component
     {
+        internal static readonly List<Rigidbody> s_All = new();
+        public Rigidbody() { lock (s_All) s_All.Add(this); }
         public Vector3 position { get => transform.position; set => transform.position = value; }
         public Vector3 velocity { get; set; }
         public bool useGravity { get; set; } = true;
@@ -81,6 +84,7 @@ namespace UnityEngine
         public void Sleep() => velocity = Vector3.zero;
     }
 
+    // The other collider of a pair in contact.
     public class Collision
     {
         public Collider collider { get; internal set; }
@@ -122,36 +126,51 @@ namespace UnityEngine
 
         static HashSet<(Collider, Collider)> s_Touching = new();
 
-        // As Unity's physics step: a pair of colliders of which one is a trigger and one has a Rigidbody (on its
-        // object or a parent) gets OnTriggerEnter when they start to overlap, OnTriggerStay while they do and
-        // OnTriggerExit when they part; the message goes to every MonoBehaviour of both objects, enabled or not.
-        internal static void SendTriggerMessages()
+        // As Unity's physics step: each rigidbody moves by its velocity (the frozen axes kept), then the overlapping
+        // pairs of colliders where one has a Rigidbody (on its object or a parent; the colliders of one body are one
+        // shape and touch nothing of their own) get their messages: a pair with a
+        // trigger gets OnTriggerEnter when they start to overlap, OnTriggerStay while they do and OnTriggerExit when they
+        // part; two solid colliders get OnCollisionEnter/Stay/Exit with a Collision that names the other collider. The
+        // message goes to every MonoBehaviour of both objects, enabled or not.
+        internal static void Step()
         {
-            var all = new List<(Collider c, Vector3 p, float r, bool body)>();
+            Rigidbody[] bodies;
+            lock (Rigidbody.s_All) { Rigidbody.s_All.RemoveAll(b => b.m_Destroyed); bodies = Rigidbody.s_All.ToArray(); }
+            foreach (var b in bodies)
+                if (b.gameObject.activeInHierarchy && b.velocity != Vector3.zero)
+                {
+                    var move = b.velocity * Time.fixedDeltaTime;
+                    if ((b.constraints & RigidbodyConstraints.FreezePositionY) != 0) move.y = 0;
+                    b.position += move;
+                }
+            var all = new List<(Collider c, Vector3 p, float r, Rigidbody body)>();
             foreach (var c in Candidates(AllLayers, QueryTriggerInteraction.Collide))
             {
                 var (p, r) = c.BoundingSphere();
-                all.Add((c, p, r, c.GetComponentInParent<Rigidbody>() != null));
+                all.Add((c, p, r, c.GetComponentInParent<Rigidbody>()));
             }
             var touching = new HashSet<(Collider, Collider)>();
             for (int i = 0; i < all.Count; i++)
                 for (int j = i + 1; j < all.Count; j++)
                 {
                     var (a, b) = (all[i], all[j]);
-                    if (!a.c.isTrigger && !b.c.isTrigger || !a.body && !b.body || a.c.gameObject == b.c.gameObject) continue;
+                    if (a.body == null && b.body == null || a.body == b.body || a.c.gameObject == b.c.gameObject) continue;
                     if ((a.p - b.p).magnitude > a.r + b.r) continue;
                     if (a.r <= b.r ? Gap(b.c, a.p, a.r) <= 0 : Gap(a.c, b.p, b.r) <= 0) touching.Add((a.c, b.c));
                 }
-            foreach (var pair in touching) SendTrigger(pair, s_Touching.Contains(pair) ? "OnTriggerStay" : "OnTriggerEnter");
+            foreach (var pair in touching) Send(pair, s_Touching.Contains(pair) ? "Stay" : "Enter");
             foreach (var pair in s_Touching)
-                if (!touching.Contains(pair) && !pair.Item1.m_Destroyed && !pair.Item2.m_Destroyed) SendTrigger(pair, "OnTriggerExit");
+                if (!touching.Contains(pair) && !pair.Item1.m_Destroyed && !pair.Item2.m_Destroyed) Send(pair, "Exit");
             s_Touching = touching;
         }
 
-        static void SendTrigger((Collider a, Collider b) pair, string message)
+        static void Send((Collider a, Collider b) pair, string phase)
         {
-            foreach (var m in pair.a.GetComponents<MonoBehaviour>()) if (!pair.b.m_Destroyed) EngineLoop.SendMessage(m, message, pair.b);
-            foreach (var m in pair.b.GetComponents<MonoBehaviour>()) if (!pair.a.m_Destroyed) EngineLoop.SendMessage(m, message, pair.a);
+            var trigger = pair.a.isTrigger || pair.b.isTrigger;
+            var message = (trigger ? "OnTrigger" : "OnCollision") + phase;
+            object Other(Collider c) => trigger ? c : new Collision { collider = c };
+            foreach (var m in pair.a.GetComponents<MonoBehaviour>()) if (!pair.b.m_Destroyed) EngineLoop.SendMessage(m, message, Other(pair.b));
+            foreach (var m in pair.b.GetComponents<MonoBehaviour>()) if (!pair.a.m_Destroyed) EngineLoop.SendMessage(m, message, Other(pair.a));
         }
 
         public static int OverlapSphereNonAlloc(Vector3 position, float radius, Collider[] results, int layerMask = AllLayers, QueryTriggerInteraction q = QueryTriggerInteraction.UseGlobal)
