@@ -127,11 +127,11 @@ namespace UnityEngine
         static HashSet<(Collider, Collider)> s_Touching = new();
 
         // As Unity's physics step: each rigidbody moves by its velocity (the frozen axes kept), then the overlapping
-        // pairs of colliders where one has a Rigidbody (on its object or a parent; the colliders of one body are one
-        // shape and touch nothing of their own) get their messages: a pair with a
-        // trigger gets OnTriggerEnter when they start to overlap, OnTriggerStay while they do and OnTriggerExit when they
-        // part; two solid colliders get OnCollisionEnter/Stay/Exit with a Collision that names the other collider. The
-        // message goes to every MonoBehaviour of both objects, enabled or not.
+        // pairs of colliders where one has a Rigidbody (on its object or a parent; the colliders of one body do not
+        // touch each other) get their messages: a pair with a trigger gets OnTriggerEnter when they start to overlap,
+        // OnTriggerStay while they do and OnTriggerExit when they part; two solid colliders get OnCollisionEnter/Stay/
+        // Exit with a Collision that names the other collider. The message goes to every MonoBehaviour of both
+        // objects, enabled or not.
         internal static void Step()
         {
             Rigidbody[] bodies;
