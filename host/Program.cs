@@ -208,6 +208,10 @@ public static class HostScene
         var player = Resources.Load<GameObject>("CorePrefab/player").transform;
         if (!player.Find("cam"))
             Child<Camera>(player, "cam").gameObject.AddComponent<PlayerCamera>();
+        // The player character's footstep dust, which its walk emits.
+        var playerCharacter = Resources.Load<GameObject>("Entity/type_PlayerCharacter").transform;
+        if (!playerCharacter.Find("footstep"))
+            Child<ParticleSystem>(playerCharacter, "footstep");
         foreach (var category in new[] { "UIOverlay", "UIEffect", "UIWidget" })
             foreach (GameObject ui in ResourcesFileLister.LoadAllDeep(category, typeof(GameObject)))
                 ui.AddComponent<RectTransform>();

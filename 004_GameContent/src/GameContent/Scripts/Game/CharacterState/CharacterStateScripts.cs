@@ -76,6 +76,7 @@ namespace GameContent
 
         public static CharacterStateScript chaState_move = Define((cha, s) =>
         {
+            s.update = cha.UpdateMove;
             s.SetTransition(chaState_idle.id, () => cha.moveDirection.magnitude < 0.1f);
             s.SetTransition(chaState_die.id, () => cha.isDied);
         });
