@@ -160,13 +160,16 @@ class TypedLines : MonoBehaviour
         throw new ArgumentException($"No {target} in the open screens");
     }
 
-    // The player's character, money and stage, the open screen and what can be clicked or dragged in it.
+    // The player's character, money and stage (in a battle its time, monsters, kills and damage), the open screen and
+    // what can be clicked or dragged in it.
     static void LogState()
     {
         if (!Util.game) return;
         var character = Util.playerCharacter;
         var screen = UIOverlay.currentUIOverlay;
         var state = $"[{character?.config}] hp {character?.hp.value}/{character?.maxHp.value} at {character?.position}, money {Util.player?.money}, stage {Util.game.currentStageNumber} {Util.stage?.config}, open: {screen?.GetType().Name}";
+        if (Util.game.isBattling)
+            state += $", battle {Util.game.battleTime:0.0}s: monsters {Util.stage?.monsters.Count}, kills {character?.killCountInStage}, damage {character?.totalDamageInStage:0}";
         if (screen)
         {
             var all = screen.GetComponentsInChildren<Transform>();
@@ -207,7 +210,12 @@ public static class HostScene
             Child<NavMeshSurface>(Child<Transform>(stage, "border"), "ground");
         var player = Resources.Load<GameObject>("CorePrefab/player").transform;
         if (!player.Find("cam"))
-            Child<Camera>(player, "cam").gameObject.AddComponent<PlayerCamera>();
+        {
+            // The camera looks down on the ground at 45 degrees (its follow keeps it 50 units back along its view).
+            var cam = Child<Camera>(player, "cam");
+            cam.gameObject.AddComponent<PlayerCamera>();
+            cam.transform.localRotation = Quaternion.Euler(45, 0, 0);
+        }
         // The player character's footstep dust, which its walk emits.
         var playerCharacter = Resources.Load<GameObject>("Entity/type_PlayerCharacter").transform;
         if (!playerCharacter.Find("footstep"))
@@ -461,10 +469,11 @@ public static class HostScene
 
     static void ImageButton(Button button) => button.targetGraphic = button.gameObject.AddComponent<Image>();
 
-    // The slot prefab of a slot group: the item icon is an image, the port template an animated image.
+    // The slot prefab of a slot group: a button (a click selects it), the item icon an image, the port template an animated image.
     static RectTransform SlotPrefab(Component group, string name = "uiSlotPrefab")
     {
         var slot = Child<RectTransform>(group, name);
+        ImageButton(slot.gameObject.AddComponent<Button>());
         var content = Child<RectTransform>(slot, "content");
         Child<Image>(content, "iconImage");
         Child<Image>(Child<RectTransform>(content, "cellPortGroup"), "cellPortPrefab").gameObject.AddComponent<SpriteAnimator>();
