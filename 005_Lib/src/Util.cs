@@ -115,7 +115,7 @@ namespace GameCore
             var psr = ps.GetComponent<ParticleSystemRenderer>();
             psr.renderMode = ParticleSystemRenderMode.HorizontalBillboard;
             psr.sortingOrder = -3;
-            psr.sharedMaterial = assetManager.Material.Get("bloodSplash");
+            psr.sharedMaterial = assetManager.Material.Get("bloodSplash", instanced: true);
                         
             var main = ps.main;
             main.startLifetime = 60f;

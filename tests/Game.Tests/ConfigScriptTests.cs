@@ -96,6 +96,70 @@ field_bodyScale: 2
             Assert.Equal(2f, hero.bodyRatio);
         }
 
+        // an item whose field (a mod's, running the content body PowerupForEquippedName) powers up its fields named
+        // after the item it counts in the player's inventory
+        const string powerupDocument = baseFields + @"[field_maxHp#最大生命]
+field_inheritId: type_Field
+field_fieldType: Number
+
+[field_openedPortCount#接口数]
+field_inheritId: type_Field
+field_fieldType: Number
+
+[field_gemBonus#item_gem]
+field_inheritId: type_Field
+field_fieldType: Number
+
+[field_powerupByName#按名强化]
+field_inheritId: type_Field
+field_fieldType: ObjId
+
+[type_Item#物品]
+
+[type_Entity#实体]
+field_inheritId: type_Item
+
+[type_Character#角色]
+field_inheritId: type_Entity
+
+[type_PlayerCharacter#玩家角色]
+field_inheritId: type_Character
+
+[chr_hero#勇者]
+field_inheritId: type_PlayerCharacter
+field_maxHp: 100
+field_openedPortCount: 4
+
+[item_gem#宝石]
+field_inheritId: type_Item
+
+[item_amp#增幅器]
+field_inheritId: type_Item
+field_openedPortCount: 2
+field_maxHp: 10
+field_gemBonus: 5
+field_powerupByName: item_gem
+";
+
+        [Fact]
+        public void A_powerup_by_name_multiplies_only_the_fields_named_after_the_counted_item()
+        {
+            BuildScene(("Config/items.cfg", powerupDocument), ("Entity/type_Entity.prefab", ""));
+            Singleton<ScriptManager>.Instance.fieldScripts["field_powerupByName"] =
+                new FieldScript("field_powerupByName") { objectType = typeof(EquippedField), init = FieldScripts.PowerupForEquippedName };
+            var hero = Entity.Create<PlayerCharacter>("chr_hero", Vector3.zero);
+            var inventory = hero.inventoryOrCreate;
+            inventory.allowRefreshConnections = true;
+            inventory.ForceSetItem(new Vector3Int(5, 5, 0), Item.Create("item_gem"));
+            inventory.ForceSetItem(new Vector3Int(7, 5, 0), Item.Create("item_gem"));
+            inventory.ForceSetItem(new Vector3Int(1, 0, 0), Item.Create("item_amp"));
+            inventory.RefreshNow();
+
+            var heroItem = inventory.GetItem(Vector3Int.zero);
+            Assert.Equal(110, heroItem.GetEquippedFieldNumber("field_maxHp"));
+            Assert.Equal(15, heroItem.GetEquippedFieldNumber("field_gemBonus"));
+        }
+
         const string scenarioText =
             "# scenario_shop\r\n" +
             "@设置为对话模式:1\r\n" +

@@ -169,6 +169,38 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void A_difficulty_picked_in_the_tree_applies_to_the_run_its_confirm_rebuilds()
+        {
+            var app = StartApp();
+            Assert.True(app.tester.RunCommandCode("RestartGame"));
+            EngineLoop.Tick(5);
+            app.unlockedItemIds.Add("difficulty_a_3");
+
+            Assert.True(app.tester.RunCommandCode("OpenGameMap"));
+            Assert.True(EngineLoop.RunUntil(() => UIOverlay.currentUIOverlay is UIItemTree, 300));
+            var tree = (UIItemTree)UIOverlay.currentUIOverlay;
+            Assert.Equal("difficulty_a_3", tree.selectedItem?.id);
+            tree.confirmButton.GetComponent<UIButton>().Click();
+
+            Assert.Equal("difficulty_a_3", Util.player.difficultyConfig.id);
+        }
+
+        [Fact]
+        public void The_damage_of_a_scenario_takes_the_armor_first()
+        {
+            var app = StartApp();
+            app.RestartGame(ConfigIds.playerChr_4);
+            var character = Util.playerCharacter;
+            character.AddItem(ConfigIds.item_armor, 3);
+            EngineLoop.Tick(60);
+
+            ScenarioCommandContext.CreateFromCode(null, "TakeDamage:10", null).Run();
+
+            Assert.Equal(0, character.GetItemCount(ConfigIds.item_armor));
+            Assert.Equal(character.maxHp.value - 7, character.hp.value);
+        }
+
+        [Fact]
         public void ModifyDataFile_changes_the_saved_file_and_not_the_running_data()
         {
             var app = StartApp();

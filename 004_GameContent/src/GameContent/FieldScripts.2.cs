@@ -86,7 +86,7 @@ namespace GameContent
 				{
 					var listVar = field.valueGroupedStringList;
 					var sumNum = listVar?.Sum(x => (double?)args.selfItem?.ownerPlayerInventory?.GetItemCount(x.key) * x.count) ?? 0;
-					args.PowerupAll(sumNum);
+					args.PowerupAll(sumNum, f => f.nameString == x.key);
 				}
 			});
 		}
@@ -100,7 +100,7 @@ namespace GameContent
 				{
 					var listVar = field.valueGroupedStringList;
 					var sumNum = listVar?.Sum(x => (double?)args.selfItem?.ownerPlayerInventory?.GetItemCount(x.key) * x.count) ?? 0;
-					args.BoostAll(sumNum);
+					args.BoostAll(sumNum, f => f.nameString == x.key);
 				}
 			});
 		}
@@ -112,7 +112,7 @@ namespace GameContent
 			{
 				var poolName = field.valueString;
 				var sumNum = args.selfItem?.ownerPlayerInventory?.GetItemCount(poolName) ?? 0;
-				args.PowerupAll(sumNum);
+				args.PowerupAll(sumNum, f => f.nameString == poolName);
 			});
 		}
 
@@ -123,7 +123,7 @@ namespace GameContent
 			{
 				var poolName = field.valueString;
 				var sumNum = args.selfItem?.ownerPlayerInventory?.GetItemCount(poolName) ?? 0;
-				args.BoostAll(sumNum);
+				args.BoostAll(sumNum, f => f.nameString == poolName);
 			});
 		}
 

@@ -558,7 +558,7 @@ namespace GameContent
                                         supplyBox.ApplyBuffFromBuff(hurt, UnityEngine.Random.value);
                                         supplyBox.SetVarValueRpc("collectionColor", self.collectionColor);
                                         supplyBox.SetVarValueRpc("killSupplyBoxItemId", killSupplyBoxItemId);
-                                        supplyBox.StartWaitForSeconds(20, supplyBox.DestroySelfWithBurnOutEffect);
+                                        supplyBox.DestroySelfWithBurnOutEffect(allDurationInSeconds: 20);
                                     }
                                 }
 

@@ -149,7 +149,7 @@ namespace GameCore
                             ?.configs
                             ?.Select(cfg => new AssetInfo { id = cfg.id ?? "", loadedAsset = cfg })
                         : extension is ".csv"
-                            ? new Func<CsvTable, IEnumerable<AssetInfo>>(csv =>
+                            ? CsvTable.Parse(text).With(csv =>
                             {
                                 var headers = csv?.GetHeaders();
                                 var headerIndexDict = headers?
@@ -171,7 +171,9 @@ namespace GameCore
                                     .Select(x => x.Value)
                                     .ToHashSet();
                                 return csv?.GetContentRows()?.ToArray()
-                                    ?.Select(row =>
+                                    .With(rows => rows == null
+                                        ? null
+                                        : rows.Select(row =>
                                         {
                                             var cfg = new ConfigData
                                             {
@@ -199,8 +201,8 @@ namespace GameCore
                                             }
 
                                             return new AssetInfo { id = cfg.id ?? "", loadedAsset = cfg };
-                                        })?.ToList();
-                            })(CsvTable.Parse(text))
+                                        }))?.ToList();
+                            })
                             : null;
             })
                 .Where(x => x != null)
@@ -372,7 +374,7 @@ namespace GameCore
             GetOrCreateDict(ref _Scenario, dict =>
             {
                 dict.loadAllInfos = () => LoadAllAssetInfos(dict.categoryId)?
-                    .SelectManyOrEmpty(x => ScenarioDocData.Parse((x.asset as TextAsset)?.text, x.id).scenarios.Foreach(ScenarioCommandUtil.ResolveNameRef))
+                    .SelectManyOrEmpty(x => ScenarioDocData.Parse((x.asset as TextAsset)?.text, x.id).scenarios.With(s => s.Foreach(ScenarioCommandUtil.ResolveNameRef)))
                     .Select(sce => new AssetInfo
                     {
                         id = sce.id,
@@ -656,7 +658,7 @@ namespace GameCore
 
         public List<string> enabledModIds => ModUtil.enabledModIds;
 
-        public List<string> orderedModIds => ModUtil.orderedModIds;
+        public List<string> orderedModIds { get => ModUtil.orderedModIds; set => Util.appSettings.orderedModIds = value; }
 
         public static string templateModId => ModUtil.templateModId;
 
@@ -674,7 +676,7 @@ namespace GameCore
 
         static bool IsValidModId(string id) => ModUtil.IsValidModId(id);
 
-        public bool EnsureOrderedModIds(IEnumerable<string> modIds, bool saveIfChanged = true)
+        public bool EnsureOrderedModIds(IEnumerable<string> modIds, bool save = true)
         {
             if (modIds == null) return false;
             var changed = false;
@@ -686,7 +688,7 @@ namespace GameCore
                 changed = true;
             }
 
-            if (changed && saveIfChanged) Util.app.SaveSettings();
+            if (changed && save) Util.app.SaveSettings();
             return changed;
         }
 

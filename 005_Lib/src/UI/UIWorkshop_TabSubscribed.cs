@@ -107,7 +107,7 @@ namespace GameCore
                         merged.Insert(blockPos, id);
                     }
 
-                    Util.appSettings.orderedModIds = merged;
+                    Util.assetManager.orderedModIds = merged;
                 }
             }
 

@@ -50,7 +50,7 @@ namespace GameContent
                 {
                     ctx.descriptionItem = item;
                     ctx.preparedObj = item;
-                    ctx.interactable = UIShop.CheckBuyItem(player.inventory, player.data?.GetOrCreateShoppingData(cmd.id), item, out var failedReason);
+                    ctx.interactable = UIShop.CheckBuyItem(player.inventory, player.data?.GetOrCreateShoppingData(cmd.id), item, out var failedReason, ignoreReach: false);
                     ctx.description = LocalizationUtil.Localize("{0}(需要:{1}){2}").TryFormat(item?.iconRichTextAndDisplayNameWithAffix, item?.priceRichText, !ctx.interactable ? "\n" + failedReason : null);
                 }
             };
@@ -62,7 +62,7 @@ namespace GameContent
                     return;
 
                 var player = playerCharacter;
-                UIMessageStrip.Show(LocalizationUtil.Localize("获得了{0}，减少{1}").TryFormat(item.iconRichTextAndDisplayNameWithAffix, item.priceRichText), 0.5f);
+                UIMessageStrip.Show(LocalizationUtil.Localize("获得了{0}，减少{1}").TryFormat(item.iconRichTextAndDisplayNameWithAffix, item.priceRichText), showTime: 0.5f);
 
                 player.RemoveItem(ConfigIds.item_moneyItem, (int)item.price);
                 ctx.AddItem(item, 1);
@@ -81,7 +81,7 @@ namespace GameContent
 
             cmd.run = ctx =>
             {
-                player?.character?.TakeDamage(ctx.preparedNumber, null);
+                player?.character?.TakeDamage(ctx.preparedNumber, fromCharacter: null, considerArmor: true, considerReceiveDmgMultiDict: true);
             };
         });
 
@@ -256,7 +256,7 @@ namespace GameContent
 
                     if (ctx.AddItem(item, count))
                     {
-                        UIMessageStrip.Show(LocalizationUtil.Localize("获得了{0}x{1}").TryFormat(item?.iconRichTextAndDisplayNameWithAffix, count), 0.5f);
+                        UIMessageStrip.Show(LocalizationUtil.Localize("获得了{0}x{1}").TryFormat(item?.iconRichTextAndDisplayNameWithAffix, count), showTime: 0.5f);
                     }
                 }
             };
@@ -283,7 +283,7 @@ namespace GameContent
 
                     var config = GetConfig(id);
                     player.RemoveItem(id, count);
-                    UIMessageStrip.Show(LocalizationUtil.Localize("失去了{0}x{1}").TryFormat(config?.iconRichTextAndDisplayName, count), 0.5f);
+                    UIMessageStrip.Show(LocalizationUtil.Localize("失去了{0}x{1}").TryFormat(config?.iconRichTextAndDisplayName, count), showTime: 0.5f);
                 }
             };
         });
@@ -311,7 +311,7 @@ namespace GameContent
 
                 player.RemoveItem(ConfigIds.item_lostMoney, owned);
                 player.AddItem(ConfigIds.item_moneyItem, targetAmount);
-                UIMessageStrip.Show(LocalizationUtil.Localize("筹码转换完成：{0}x{1}").TryFormat(GetConfig(ConfigIds.item_moneyItem)?.iconRichTextAndDisplayName, FormatCount(targetAmount)), 0.5f);
+                UIMessageStrip.Show(LocalizationUtil.Localize("筹码转换完成：{0}x{1}").TryFormat(GetConfig(ConfigIds.item_moneyItem)?.iconRichTextAndDisplayName, FormatCount(targetAmount)), showTime: 0.5f);
             };
         });
 
@@ -526,7 +526,7 @@ namespace GameContent
                     var (id, count) = pair;
                     var config = GetConfig(id);
                     player.RemoveItem(id, count);
-                    UIMessageStrip.Show(LocalizationUtil.Localize("失去了{0}x{1}").TryFormat(config?.iconRichTextAndDisplayName, count), 0.5f);
+                    UIMessageStrip.Show(LocalizationUtil.Localize("失去了{0}x{1}").TryFormat(config?.iconRichTextAndDisplayName, count), showTime: 0.5f);
                 }
             };
         });

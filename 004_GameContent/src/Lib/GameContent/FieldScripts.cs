@@ -311,7 +311,10 @@ namespace GameContent
                 {
                     foreach (var targetPos in targetPositions)
                     {
-                        self.skill_namelessMainWeapon.Attack(() => targetPos - self.position);
+                        self.skill_namelessMainWeapon.Attack(
+                            attackerPositionOverride: self.position,
+                            attackerDirectionOverride: targetPos - self.position
+                        );
                     }
                 }
 
@@ -643,7 +646,8 @@ namespace GameContent
             var va = ctx.groupedStringListVar;
             VarUtil.Listen(va, self.onBattleStart, () => self.ownerOrSelf.CreateSubCharacters(
                 va,
-                init: s =>
+                isEnemyOfPlayer: self.isEnemyOfPlayer,
+                onCreate: s =>
                 {
                     if (s.isPlayerTeam)
                     {

@@ -846,7 +846,7 @@ namespace GameContent
 
                     VarUtil.Listen(va, c.onProcessAttack, (args =>
                     {
-                        var subCh_cond = args._data.TryGetFieldString(ctx.fieldId, out var arg0_val) 
+                        var subCh_cond = args._data.TryGetFieldString(ctx.itemEquipField, out var arg0_val) 
                             ? c.subCharacterList?.Where(x => x?.IsInPool(arg0_val) ?? false).Any()
                             : false;
                         if (subCh_cond != true) return args;

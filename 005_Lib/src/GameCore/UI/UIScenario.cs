@@ -84,7 +84,7 @@ namespace GameCore
 		/// <summary>
 		/// 打开 UI 并开始运行剧本
 		/// </summary>
-		public void OpenAndRun(string scenarioId, Npc npc = null, bool isDialogMode = false)
+		public void OpenAndRun(string scenarioId, Npc npc, bool isDialogMode = false)
 		{
 			this.scenarioId = scenarioId;
 			this.npc = npc;
@@ -112,6 +112,21 @@ namespace GameCore
 
 			Open();
 		}
+
+		/// <summary>
+		/// 打开 UI 并开始运行剧本; 剧本结束时调用 onFinish; skipDialogAfterSelectOption 时选了选项后不再显示对话
+		/// </summary>
+		public void OpenAndRun(string scenarioId, Action onFinish = null, bool skipDialogAfterSelectOption = false)
+		{
+			this.onFinish = onFinish;
+			this.skipDialogAfterSelectOption = skipDialogAfterSelectOption;
+			selectedOption = false;
+			OpenAndRun(scenarioId, (Npc)null);
+		}
+
+		Action onFinish;
+		bool skipDialogAfterSelectOption;
+		bool selectedOption;
 
 		void InitAsEnding()
 		{
@@ -178,6 +193,10 @@ namespace GameCore
 			base.Close();
 			StopAllCoroutines();
 			isRunning = false;
+			var finish = onFinish;
+			onFinish = null;
+			skipDialogAfterSelectOption = false;
+			finish?.Invoke();
 		}
 
 
@@ -245,6 +264,8 @@ namespace GameCore
 					{
 						yield return null;
 					}
+					if (skipDialogAfterSelectOption && selectedOption)
+						continue;
 					yield return textBox.SayRoutine(LocalizationUtil.Localize(node.text), !isDialogMode);
 				}
 
@@ -342,6 +363,7 @@ namespace GameCore
 						{
 							option.action?.Invoke();
 							optionGroup.SetActive(false);
+							selectedOption = true;
 						}
 					);
 					ui.shortcutIsSelectOnly = true;

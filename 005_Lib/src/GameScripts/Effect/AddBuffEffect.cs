@@ -85,7 +85,7 @@ namespace GameCore {
             }
             var effect = Spawn<AddBuffEffect>("addBuffEffect", followTsm.position);
             effect.modelSr.sprite = sprite;
-            effect.scale = sprite.GetScaleByPixelsPerUnit();
+            effect.scale = GetScaleByPixelsPerUnit(sprite);
             effect.followTsm = followTsm;
             followTsmToEffect[followTsm] = effect;
 

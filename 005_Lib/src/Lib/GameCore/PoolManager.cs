@@ -115,6 +115,11 @@ internal static class PoolManagerUtil
         return Singleton<PoolManager>.Instance.Spawn(prefab, position, parent);
     }
 
+    public static T Spawn<T>(this T prefab) where T : Component
+    {
+        return Spawn(prefab.transform, (Transform)null).GetComponent<T>();
+    }
+
     public static void Recycle(this Transform instance)
     {
         Singleton<PoolManager>.Instance?.Recycle(instance);

@@ -294,6 +294,16 @@ namespace GameCore
         {
             Attack(getDir, false);
         }
+        /// <summary>
+        /// 从 attackerPositionOverride 朝 attackerDirectionOverride 攻击 (代替自身的位置和朝向)
+        /// </summary>
+        public void Attack(Vector3 attackerPositionOverride, Vector3 attackerDirectionOverride)
+        {
+            var lastArgs = currentAttackArgs;
+            Attack(() => attackerDirectionOverride);
+            if (currentAttackArgs != lastArgs)
+                currentAttackArgs.getMuzzlePositionBase = () => attackerPositionOverride.SetY(.5f) + attackerDirectionOverride.SetY(0).normalized * .5f;
+        }
         public void Attack(Func<Vector3> getDir, bool forceAttack)
         {
             this.InvokeEvents(onAttemptAttack, owner?.onAttemptAttack, getDir, forceAttack);

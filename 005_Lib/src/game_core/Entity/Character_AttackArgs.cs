@@ -62,6 +62,8 @@ namespace GameCore
         {
             // keywords of the damage (KWs_char), set by what makes it
             public readonly HashSet<string> kw = new HashSet<string>();
+            // taken without the take-damage process (only the armor, unless ignoreDefense)
+            public bool ignoreTakeDamageProcess;
         }
 
         // the attack args as the equipment's fields shape them: the projectile a sub character made for it fires

@@ -104,7 +104,7 @@ namespace GameCore
             if (isDied) return false;
             if (isInInvincibleTime && !args.ignoreInvincible) return false;
 
-            args = onProcessTakeDamage?.Invoke(args) ?? args;
+            args = args.ignoreTakeDamageProcess ? ProcessTakeDamageWithArmor(args) : onProcessTakeDamage?.Invoke(args) ?? args;
             lastAttacker = args.attacker;
             if (!args.ignoreDefense) args.damage -= defense;
             DecreaseHp(args);

@@ -68,6 +68,18 @@ namespace GameCore
                 }
             }
         }
+        /// <summary>
+        /// isEnemyOfPlayer: 子角色的阵营 (敌人在 Monster 层, 否则在 Player 层)
+        /// </summary>
+        public void CreateSubCharacters(GroupedStringList list, bool isEnemyOfPlayer, System.Action<Character> onCreate)
+        {
+            CreateSubCharacters(list, init: r =>
+            {
+                if (r.isEnemyOfPlayer != isEnemyOfPlayer)
+                    r.layer = isEnemyOfPlayer ? GameLayer.Monster.index : GameLayer.Player.index;
+                onCreate?.Invoke(r);
+            });
+        }
         public Character CreateSubCharacter(string id, bool withEffect = true, System.Action<Character> init = null)
         {
             return CreateSubCharacter(id, position + colliderRadius * Random.insideUnitSphere.SetY(0).normalized, withEffect, init);

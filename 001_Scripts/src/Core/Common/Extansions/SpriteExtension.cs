@@ -26,6 +26,8 @@ namespace GameCore
             return result;
         }
 
+        public static float GetScaleByPixelsPerUnit(this Sprite sprite) => Util.GetScaleByPixelsPerUnit(sprite);
+
         public static Vector2 GetPercentPivot(this Sprite obj)
         {
             return obj.pivot.Divide(obj.rect.size);

@@ -73,7 +73,7 @@ namespace GameCore {
                 return true;
             }
             confirmButton
-                .Bind(shortcutInputAction: Util.inputManager.func2Action, action: () => {
+                .Bind(act: Util.inputManager.func2Action, action: () => {
                     setButtonsActive(false);
                     onConfirm?.Invoke(selectedUISlot);
                     if (allowCloseOnConfirm) CloseWithAnimation();
@@ -81,7 +81,7 @@ namespace GameCore {
                 .SetActive(true);
 
             cancelButton
-                .Bind(shortcutInputAction: Util.inputManager.uiCancelAction, action: () => {
+                .Bind(act: Util.inputManager.uiCancelAction, action: () => {
                     setButtonsActive(false);
                     onCancel?.Invoke();
                     CloseWithAnimation();

@@ -44,6 +44,15 @@ namespace GameCore
             return Get<T>(id, logError);
         }
 
+        /// <summary>
+        /// instanced: a copy of the asset of its own, not the shared one
+        /// </summary>
+        public T Get(string id, bool instanced, bool logError = true)
+        {
+            var asset = Get(id, logError);
+            return instanced && asset is UnityEngine.Object o && o != null ? (T)(object)UnityEngine.Object.Instantiate(o) : asset;
+        }
+
         public virtual T2 Get<T2>(string id, bool logError = true)
         {
             return Get(id, typeof(T2), logError) is T2 t ? t : default;

@@ -833,6 +833,15 @@ namespace GameCore
       return found;
     }
 
+    /// <summary>
+    /// The string this config holds for the equipped field's id.
+    /// </summary>
+    public bool TryGetFieldString(EquippedField field, out string r)
+    {
+      r = null;
+      return field != null && TryGetFieldString(field.fieldId, out r);
+    }
+
     public ConfigFieldValue GetFieldValue(string id, ConfigFieldValue defaultValue = default)
     {
       if (this.fieldDictIncludeAbstract.TryGetValue(id, out var v))

@@ -364,6 +364,14 @@ namespace GameCore
             DestroySelf();
         }
 
+        /// <summary>
+        /// Burns out and destroys the entity when allDurationInSeconds have passed.
+        /// </summary>
+        public void DestroySelfWithBurnOutEffect(float allDurationInSeconds)
+        {
+            this.StartWaitForSeconds(allDurationInSeconds, DestroySelfWithBurnOutEffect);
+        }
+
         protected virtual void OnDestroy()
         {
             onDestroy?.Invoke();
@@ -387,7 +395,7 @@ namespace GameCore
             if (duration > 0) yield return new WaitForSeconds(duration);
             if (this == null) yield break;
             this.SetActive(true);
-            model.StartAnimateFadeIn(0.5f);
+            model.StartAnimateFadeIn();
         }
 
         /// <summary>

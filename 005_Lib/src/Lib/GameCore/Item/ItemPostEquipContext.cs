@@ -59,6 +59,23 @@ namespace GameCore
             PowerupAll(v * 0.1, getOperationUIText, isFullFields);
         }
 
+        /// <summary>
+        /// Powers up only the fields that pass the filter; the others are left out of this equip.
+        /// </summary>
+        public void PowerupAll(double v, Func<EquippedField, bool> filter)
+        {
+            EquipFromSelfItem(f =>
+            {
+                if (filter(f)) f.Multiply(v);
+                else f.ClearValue();
+            });
+        }
+
+        public void BoostAll(double v, Func<EquippedField, bool> filter)
+        {
+            PowerupAll(v * 0.1, filter);
+        }
+
         public void ExhaustAll(double v, int threshold = 0)
         {
             if (v <= threshold)

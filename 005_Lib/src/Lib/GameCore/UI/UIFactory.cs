@@ -11,7 +11,15 @@ namespace GameCore
 {
     public static class UIFactory
     {
-        public static UIButton Bind(this Button btn, string text, System.Action action) => btn.Bind(text, (InputAction)null, action);
+        public static UIButton Bind(this Button btn, string text, System.Action onClick) => btn.Bind(text, (InputAction)null, onClick);
+
+        public static UIButton Bind(this Button btn, System.Action onClick) => btn.Bind((string)null, onClick);
+
+        public static UIButton Bind(this Button btn, InputAction act, System.Action action, string text = null) => btn.Bind(text, act, action);
+
+        public static UIButton Bind(this Button btn, System.Func<InputAction> activation, System.Action action, string text = null) => btn.Bind(text, activation, action);
+
+        public static UIButton Bind(this Button btn, System.Func<InputAction> getShortcutInputAction, System.Action listener) => btn.Bind((string)null, getShortcutInputAction, listener);
 
         public static UIButton Bind(this Button btn, string text, InputAction shortcutInputAction, System.Action action) => btn.Bind(text, () => shortcutInputAction, action);
 

@@ -1,7 +1,17 @@
 namespace GameCore
 {
+    using System;
+    using System.Collections.Generic;
     using UnityEngine;
     using UnityEngine.UI;
+
+    /// <summary>
+    /// What a generic window is opened with.
+    /// </summary>
+    public class UIGenericWindowArgs
+    {
+        public Func<IEnumerable<Component>> getContentWidgets;
+    }
 
     public class UIGenericWindow : UIOverlay
     {

@@ -433,7 +433,7 @@ namespace GameCore
                 RefreshTalentProgressBar();
             }
 
-            UIButton btn = button == null ? null : UIFactory.Bind(button, null, getShortcutInputAction, Click);
+            UIButton btn = button == null ? null : UIFactory.Bind(button, getShortcutInputAction: getShortcutInputAction, listener: Click);
             if (btn)
             {
                 btn.allowShortcutText = allowShortcutText;

@@ -35,7 +35,7 @@ namespace GameCore {
 
         protected override void Awake() {
             base.Awake();
-            button.Bind(null, Util.inputManager.uiSubmitAction, action: () => CloseWithAnimation(onClose));
+            button.Bind(act: Util.inputManager.uiSubmitAction, action: () => CloseWithAnimation(onClose));
             SetTitle(null);
             SetDescription(null);
         }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -21,6 +22,21 @@ namespace GameCore {
         public CheckConfirmDelegate checkConfirm;
         public Action<ConfigAccessor> onSelect;
         public Action<UIItemTree> init;
+
+        /// <summary>
+        /// 树的主人, 显示的余额 (灵识点) 是它的
+        /// </summary>
+        public PlayerCharacter cash;
+
+        /// <summary>
+        /// 有值时, 确认 (onConfirm 之前) 把选中的道具记为天赋数据中它那一类的选择
+        /// </summary>
+        public TalentData talentData;
+
+        /// <summary>
+        /// 显示 cash 的余额 (灵识点)
+        /// </summary>
+        public bool isAddBalanceEffect;
 
         public string title {
             get => uiInventory.titleText?.text;
@@ -47,11 +63,11 @@ namespace GameCore {
 
         protected override void Awake() {
             base.Awake();
-            closeButton.Bind(text: LocalizationUtil.Localize("关闭"), shortcutInputAction: Util.inputManager.uiCancelAction, action: () => {
+            closeButton.Bind(text: LocalizationUtil.Localize("关闭"), act: Util.inputManager.uiCancelAction, action: () => {
                 this.onClickCloseButton?.Invoke();
                 CloseWithAnimation();
             });
-            confirmButton.Bind(text: LocalizationUtil.Localize("确认"), getShortcutInputAction: () => {
+            confirmButton.Bind(text: LocalizationUtil.Localize("确认"), activation: () => {
                 if (Util.uiSelectedGameObject != null && Util.uiSelectedGameObject?.GetComponent<UIInventorySlot>() != null)
                     return Util.inputManager.uiSubmitAction;
                 return null;
@@ -60,6 +76,7 @@ namespace GameCore {
                     Util.OpenUIErrorMessageStrip(reason.AddRichTagColor(ThemeColors.red));
                     return;
                 }
+                SelectInTalentData(selectedItem);
                 onConfirm?.Invoke();
                 onSelect?.Invoke(selectedItem?.config);
                 CloseWithAnimation();
@@ -96,6 +113,14 @@ namespace GameCore {
 
         public void Refresh() {
             uiInventory.Refresh();
+            if (isAddBalanceEffect && cash != null)
+                uiInventory.infoText.SetText(LocalizationUtil.Localize("{0}灵识点:{1}").TryFormat(BuiltinSpriteIds.ui_talentPoint.AddRichTagSpriteName(), cash.talentData?.talentPoint));
+        }
+
+        void SelectInTalentData(Item item) {
+            var typeId = item == null ? null : talentData?.slotTypeIdToSelectedItemIdDict.Keys.FirstOrDefault(x => item.IsType(x));
+            if (typeId != null)
+                talentData.slotTypeIdToSelectedItemIdDict[typeId] = item.id;
         }
 
         public void SetAsPreview() {

@@ -23,7 +23,7 @@ namespace GameCore {
 
         protected override void Awake() {
             base.Awake();
-            closeButton.Bind(null, Util.inputManager.uiSubmitAction, action: () => CloseWithAnimation());
+            closeButton.Bind(act: Util.inputManager.uiSubmitAction, action: () => CloseWithAnimation());
         }
 
         public override void Close() {

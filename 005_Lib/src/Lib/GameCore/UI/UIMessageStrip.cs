@@ -24,8 +24,10 @@ namespace GameCore {
 
         float enabledTime;
         float offset;
+        float? showTime;
         private void OnEnable() {
             enabledTime = Time.unscaledTime;
+            showTime = null;
         }
 
         public void SetText(string t) {
@@ -34,7 +36,7 @@ namespace GameCore {
 
         private void LateUpdate() {
             var t = Time.unscaledTime - enabledTime;
-            t /= duration;
+            t /= showTime ?? duration;
             rectTransform.anchoredPosition = Vector2.Lerp(rectTransform.anchoredPosition, new Vector2(0.0f, AnimationCurves.easeInOut.Evaluate(t) * 50.0f + 20.0f * offset), Time.unscaledDeltaTime * 12.0f);
             canvasGroup.alpha = alphaCurve.Evaluate(t);
             if (t >= 5) {
@@ -58,6 +60,15 @@ namespace GameCore {
             strips.Add(m);
 
             Util.PlaySound(SoundIds.uiMessageStrip);
+            return m;
+        }
+
+        /// <summary>
+        /// showTime: 这条消息显示的秒数 (代替 duration)
+        /// </summary>
+        public static UIMessageStrip Show(string message, float showTime, float normalizedPosX = 0.5f) {
+            var m = Show(message, normalizedPosX);
+            m.showTime = showTime;
             return m;
         }
     }

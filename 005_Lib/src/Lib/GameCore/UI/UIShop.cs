@@ -393,6 +393,14 @@ namespace GameCore
             return true;
         }
 
+        /// <summary>
+        /// ignoreReach: 不检查购买上限
+        /// </summary>
+        public static bool CheckBuyItem(Inventory inventory, ShoppingData shoppingData, Item item, out string reason, bool ignoreAddItemCheck = false, bool ignoreReach = false)
+        {
+            return CheckBuyItem(inventory, ignoreReach ? null : shoppingData, item, out reason, ignoreAddItemCheck);
+        }
+
         bool Buy(Vector3Int buyCoord, ref Vector3Int? destCoord)
         {
             var slot = shopInventory.GetSlot(buyCoord);
@@ -473,6 +481,16 @@ namespace GameCore
                 x.coord = i * Vector3Int.right;
             })
             .Select(x => x.GetData()).ToList();
+
+        /// <summary>
+        /// 作为玩家的商店打开: 玩家的库存, 可以卖出, 首次进货
+        /// </summary>
+        public void OpenUI()
+        {
+            playerInventory = Util.playerInventory;
+            allowPlayerSell = true;
+            TryInitialRestock();
+        }
 
         public void TryInitialRestock()
         {

@@ -26,7 +26,7 @@ namespace GameCore
 
 			var mods = Util.assetManager.LoadLocalModInfos()?.Where(x => x != null)?.ToArray() ?? Array.Empty<ModInfo>();
 			var orderIds = Util.assetManager.orderedModIds;
-			Util.assetManager.EnsureOrderedModIds(mods.Select(x => x?.id), saveIfChanged: true);
+			Util.assetManager.EnsureOrderedModIds(mods.Select(x => x?.id), save: true);
 			ModInfo[] GetOrderedMods()
 			{
 				return mods

@@ -198,6 +198,8 @@ namespace GameCore
         public static IEnumerable<ConfigAccessor> GetConfigs(string typeId, bool checkAppear = false, int? stageNumber = null, Func<ConfigAccessor, bool> filter = null)
             => GetNonAbstractDerivedConfigs(GetConfig(typeId, false)).Where(x => CheckConfig(x, checkAppear, stageNumber, filter));
 
+        public static IEnumerable<ConfigAccessor> GetConfigs(string typeId, Func<ConfigAccessor, bool> filter, bool checkAppear) => GetConfigs(typeId, checkAppear, null, filter);
+
         public static IEnumerable<ConfigAccessor> GetConfigsInPool(string poolId, Func<ConfigAccessor, bool> filter = null) => GetConfigsInPool(poolId, null, filter);
 
         /// <summary>池中所有可出现的非抽象配置; 池可以是id, 类型, 标签, 共鸣或稀有度</summary>
@@ -242,7 +244,7 @@ namespace GameCore
             return true;
         }
 
-        public static float GetScaleByPixelsPerUnit(this Sprite sprite)
+        public static float GetScaleByPixelsPerUnit(Sprite sprite)
         {
             return (sprite?.pixelsPerUnit ?? 32) / 32f;
         }
@@ -595,14 +597,14 @@ namespace GameCore
             {
                 OpenUIOverlayWithTransition<UIShop>(ui =>
                 {
-                    ui.playerInventory = playerInventory; ui.allowPlayerSell = true; ui.TryInitialRestock();
+                    ui.OpenUI();
                     init?.Invoke(ui);
                 });
                 return;
             }
             OpenUIOverlay<UIShop>(ui =>
             {
-                ui.playerInventory = playerInventory; ui.allowPlayerSell = true; ui.TryInitialRestock();
+                ui.OpenUI();
                 init?.Invoke(ui);
             });
         }
@@ -835,6 +837,20 @@ namespace GameCore
             if (e == null) return true;
             if (e.isDied) return true;
             return false;
+        }
+        /// <summary>
+        /// 受到伤害: considerArmor 时防御和护甲抵挡, considerReceiveDmgMultiDict 时经过受伤处理 (增减伤, 闪避).
+        /// 同类型参数的实例方法 TakeDamage(damage, attacker, ignoreInvincible, ignoreDefense) 已占用, 所以是扩展方法
+        /// </summary>
+        public static bool TakeDamage(this Character e, double damage, Character fromCharacter, bool considerArmor, bool considerReceiveDmgMultiDict)
+        {
+            return e.TakeDamage(new Character.DamageInfo
+            {
+                damage = damage,
+                attacker = fromCharacter,
+                ignoreDefense = !considerArmor,
+                ignoreTakeDamageProcess = !considerReceiveDmgMultiDict,
+            });
         }
         public static Coroutine OpenUIScenarioAndRun(string id, Npc npc, Action<UIScenario> init = null)
         {

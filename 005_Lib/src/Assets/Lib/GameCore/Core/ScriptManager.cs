@@ -39,13 +39,13 @@ namespace GameCore {
         public Dictionary<(string commandId, int argCount), ScenarioCommandScript> scenarioCommandScripts => _scenarioCommandScripts ?? (_scenarioCommandScripts =
             Util.configManager.configScripts
                 .Select(x => x.Value as ScenarioCommandScript).Where(x => x != null)
-                .ToDictionarySafe(x => (x.id, x.argCount), x => x, false)
+                .ToDictionarySafe(x => (x.id, x.argCount), x => x)
                     ?? new Dictionary<(string commandId, int argCount), ScenarioCommandScript>());
 
         static Dictionary<string, T> CreateScriptDict<T>() where T : ConfigScript =>
             Util.configManager.configScripts
                 .Select(x => x.Value as T).Where(x => x != null)
-                .ToDictionarySafe(x => x.id, x => x, false) ?? new();
+                .ToDictionarySafe(x => x.id, x => x) ?? new();
 
         Dictionary<string, FieldScript> CreateFieldScripts() {
             var ret = CreateScriptDict<FieldScript>();

@@ -121,7 +121,7 @@ namespace GameCore
         public int GetMaxStageNumber(ConfigAccessor difficultyConfig) => difficultyConfig?.TryGetFieldNumber(ConfigIds.field_maxStageNumber, out var maxStageNumber) == true ? (int)(double)maxStageNumber : maxStageNumberInStageConfigs;
 
         int maxStageNumberInStageConfigs => _maxStageNumberInStageConfigs ??= GetMaxStageNumberInStageConfigs();
-        int GetMaxStageNumberInStageConfigs() => Util.GetConfigs(ConfigIds.type_Stage).Where(x => x.randomWeight > 0).MaxSafe(x => Mathf.Max(x.appearInStageNumber, x.GetFieldInt(ConfigIds.field_maxAppearInStageNumber)));
+        int GetMaxStageNumberInStageConfigs() => Util.GetConfigs(ConfigIds.type_Stage, null, true).Where(x => x.randomWeight > 0).MaxSafe(x => Mathf.Max(x.appearInStageNumber, x.GetFieldInt(ConfigIds.field_maxAppearInStageNumber)));
         public ConfigAccessor difficultyConfig => player?.difficultyConfig;
 
         public void RecordWinGameStats()
@@ -160,7 +160,7 @@ namespace GameCore
                 {
                     ui.getRestartButtonTextString = () => $"{"新的炼狱已解锁！".Localize()}\n{"回到初始场景".Localize()}";
                 }
-                ui.Refresh(player.character, false);
+                ui.Refresh(player.character);
                 initUI?.Invoke(ui);
             });
         }
@@ -396,10 +396,10 @@ namespace GameCore
                         if (isFinalStage == false)
                         {
                             Util.CreateRewardNpcs(
-                                Util.TryConcatAll(new IEnumerable<(Item, double)>[] {
+                                new IEnumerable<(Item, double)>[] {
                                     info.itemRewards?.Select(x => (x.item, x.count + x.extraCount)),
                                     rewardIdCounts,
-                                    })?.ToArray(),
+                                    }.TryConcatAll()?.ToArray(),
                                 position);
                         }
                     }

@@ -376,7 +376,7 @@ namespace GameCore
 			else if (cfg.IsType(ConfigIds.type_Scenario))
 			{
 				var ui = Util.CreateUIOverlay<UIScenario>();
-				ui.OpenAndRun(cfg.id);
+				ui.OpenAndRun(cfg.id, onFinish: null, skipDialogAfterSelectOption: false);
 				return true;
 			}
 			else if (cfg.IsType(ConfigIds.type_Buff))
@@ -561,7 +561,9 @@ namespace GameCore
 			var idx = scenarios.FindIndex(x => x.id == curId) + delta;
 			idx = Mathf.Clamp(idx, 0, scenarios.Count - 1);
 			ui.OpenAndRun(
-				scenarios.Elem(idx)?.id
+				scenarios.Elem(idx)?.id,
+				onFinish: null,
+				skipDialogAfterSelectOption: false
 			);
 		}
 	}

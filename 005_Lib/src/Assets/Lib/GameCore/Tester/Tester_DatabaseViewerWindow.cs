@@ -181,7 +181,7 @@ namespace GameCore
 							},
 							new System.Func<object>[] {
 								() => "关卡奖励经验",
-								() => GameFormulas.GetStageRewardExp(selectedStageNumber, selectedDifficulty?.expMul ?? 1, false, false),
+								() => GameFormulas.GetStageRewardExp(selectedStageNumber, selectedDifficulty?.expMul ?? 1, false),
 								() => GameFormulas.GetAllStageRewardExp(selectedStageNumber, selectedDifficulty?.expMul ?? 1),
 							},
 							new System.Func<object>[]{

@@ -23,7 +23,7 @@ namespace GameCore
         {
             base.Awake();
 
-            button.Bind(null, () => CloseWithAnimation());
+            button.Bind(() => CloseWithAnimation());
 
             SetupUISlot(uiItemA);
             SetupUISlot(uiItemB);

@@ -64,7 +64,7 @@ namespace GameCore
 
         private void Awake()
         {
-            UIFactory.Bind(button, null, () => onClick?.Invoke()).allowSetHighlighted = false;
+            UIFactory.Bind(button, onClick: () => onClick?.Invoke()).allowSetHighlighted = false;
         }
 
         public void OnSelect(BaseEventData eventData)

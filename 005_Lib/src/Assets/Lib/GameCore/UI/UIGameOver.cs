@@ -48,6 +48,8 @@ namespace GameCore
             return uiSettle;
         }
 
+        public void Refresh(PlayerCharacter cha) => Refresh(cha, false);
+
         public void Refresh(PlayerCharacter cha, bool allowRetry, int failedCount = 0, int maxFailedCount = 0)
         {
             Singleton<AudioManager>.Instance.PauseMusic();
@@ -65,7 +67,7 @@ namespace GameCore
             uiInventoryPanel.inventory = cha.inventory;
             uiInventoryPanel.Refresh();
 
-            UIFactory.Bind(restartButton, getRestartButtonTextString?.Invoke() ?? LocalizationUtil.Localize("初始场景"), action: () =>
+            UIFactory.Bind(restartButton, getRestartButtonTextString?.Invoke() ?? LocalizationUtil.Localize("初始场景"), onClick: () =>
             {
                 var ui = Util.OpenUIOverlay<UICharacterSelect>();
                 var index = ui.characterPanel.characters?.FindLastIndex(x => x.isUnlocked && Util.app?.data?.persistentGame?.player?.discoveredItemIds?.Contains(x.id) == false) ?? -1;
@@ -82,7 +84,7 @@ namespace GameCore
             });
 
             var game = Util.game;
-            UIFactory.Bind(retryButton.SetActive(allowRetry && failedCount >= 1), LocalizationUtil.Localize("重试({0}/{1})").TryFormat(failedCount - 1, maxFailedCount - 1), action: () => Util.app.RetryGame())
+            UIFactory.Bind(retryButton.SetActive(allowRetry && failedCount >= 1), LocalizationUtil.Localize("重试({0}/{1})").TryFormat(failedCount - 1, maxFailedCount - 1), onClick: () => Util.app.RetryGame())
                 .checkInteractable = () => allowRetry && failedCount < maxFailedCount;
 
             uiGeneralButtonGroup.enabled = true;

@@ -233,12 +233,19 @@ namespace GameCore
 			});
 		}
 
-		public static UIGenericWindow OpenUITextOptions(string msg, IList<(string text, Action action)> options)
+		public static void OpenUITextOptions(string msg, IList<(string text, Action action)> options)
 		{
 			UIGenericWindow? w = null;
-			w = Util.OpenUIGenericWindow(GetContentWidgets().ToArray());
-			Util.SetSelectedUI(w?.panel?.GetChild(1)?.GetChild(0)?.gameObject);
-			return w;
+			w = Util.OpenUIGenericWindow(new()
+			{
+				getContentWidgets = GetContentWidgets
+			}, () => 
+			{
+				if (w)
+				{
+					Util.SetSelectedUI(w?.panel?.GetChild(1)?.GetChild(0)?.gameObject);
+				}
+			});
 
 			IEnumerable<Component> GetContentWidgets()
 			{
@@ -270,7 +277,11 @@ namespace GameCore
 				? new[] { (LocalizationUtil.Localize("确认"), onClick) }
 				: new[] { (LocalizationUtil.Localize("确认"), onClick), (LocalizationUtil.Localize("取消"), onCancel) });
 
-		public static UIGenericWindow OpenUIMessageBox(string msg, params IList<(string name, Action action)> options) => OpenUITextOptions(msg, options);
+		public static UIGenericWindow OpenUIMessageBox(string msg, params IList<(string name, Action action)> options)
+		{
+			OpenUITextOptions(msg, options);
+			return UIOverlay.currentUIOverlay as UIGenericWindow;
+		}
 
 		/// <summary>把窗口移到屏幕右侧作为操作菜单, 只能通过选项关闭</summary>
 		public static UIGenericWindow SetToRightMenu(UIGenericWindow w)
@@ -346,6 +357,14 @@ namespace GameCore
 		}
 		public static string gameConfigPath => AssetManager.GetEditorExternalResourcesPath("Config");
 
+		/// <summary>配置目录下的 json 数据, 按文件名</summary>
+		public static Dictionary<string, JToken> OpenJsonData()
+		{
+			return Directory.Exists(gameConfigPath)
+				? Directory.GetFiles(gameConfigPath, "*.json").ToDictionary(Path.GetFileNameWithoutExtension, x => JToken.Parse(File.ReadAllText(x)))
+				: new();
+		}
+
 		/// <summary>已加载的所有配置数据的副本</summary>
 		public static IEnumerable<ConfigData> result => GetConfigs().Select(x => x.configData.Clone());
 
@@ -355,6 +374,7 @@ namespace GameCore
 			string fieldId_category = ConfigIds.field_fileName;
 
 			List<string> r = new();
+			var jDataDict = Util.OpenJsonData();
 			Util.result.GroupBy(x => x.GetFieldString(fieldId_category)).ToList().ForEach(g =>
 			{
 				var fileNameNoEx = g.Key;

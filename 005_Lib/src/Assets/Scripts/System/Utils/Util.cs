@@ -244,6 +244,16 @@ namespace GameCore
             return w;
         }
 
+        /// <summary>
+        /// 窗口的内容由 args.getContentWidgets 生成; onOpen 在窗口打开后的下一帧调用
+        /// </summary>
+        public static UIGenericWindow OpenUIGenericWindow(UIGenericWindowArgs args, Action onOpen = null)
+        {
+            var w = OpenUIGenericWindow(args?.getContentWidgets?.Invoke()?.ToArray());
+            w.StartWaitForFrames(1, onOpen);
+            return w;
+        }
+
         public static UIMessageStrip OpenUIMessageStrip(string message, float normalizedPosX = 0.5f) => UIMessageStrip.Show(message, normalizedPosX);
 
         public static UIMessageStrip OpenUIErrorMessageStrip(string message, float normalizedPosX = 0.5f)
@@ -370,7 +380,6 @@ namespace GameCore
                 {
                     w.onSelect += cfg =>
                     {
-                        talentData.slotTypeIdToSelectedItemIdDict[typeId] = cfg?.id;
                         onSelect?.Invoke(cfg);
                     };
                     init?.Invoke(w);
@@ -382,6 +391,9 @@ namespace GameCore
         {
             return OpenUIItemTree((tree) =>
             {
+                tree.cash = cha;
+                tree.talentData = isTalentTree ? cha.talentData : null;
+                tree.isAddBalanceEffect = isTalentTree;
                 tree.title = title;
                 tree.inventory = inventory;
                 init?.Invoke(tree);

@@ -413,6 +413,8 @@ namespace GameCore
 
         Coroutine animateAlphaCoroutine;
 
+        public void StartAnimateFadeIn() => StartAnimateFadeIn(0.5f);
+
         public void StartAnimateFadeIn(float duration)
         {
             RestartAnimateAlpha(duration, t => Mathf.Lerp(0, 1, t));

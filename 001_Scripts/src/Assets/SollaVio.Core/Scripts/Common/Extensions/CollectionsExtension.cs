@@ -12,11 +12,10 @@ namespace GameCore
 	/// </summary>
 	public static class CollectionsExtension
 	{
-		public static IEnumerable<T> Foreach<T>(this IEnumerable<T> list, Action<T> action)
+		public static void Foreach<T>(this IEnumerable<T> list, Action<T> action)
 		{
-			if (list == null) return null;
+			if (list == null) return;
 			foreach (var x in list) action(x);
-			return list;
 		}
 
 		public static IEnumerable<T> Foreach<T>(this IEnumerable<T> list, Action<T, int> action)
@@ -57,12 +56,14 @@ namespace GameCore
 
 		public static IEnumerable<T> TryConcat<T>(this IEnumerable<T> list, IEnumerable<T> other) => list.EmptyIfNull().Concat(other.EmptyIfNull());
 
+		public static IEnumerable<T> TryConcatAll<T>(this IEnumerable<IEnumerable<T>> lists) => lists.SelectManyOrEmpty(x => x);
+
 		public static IEnumerable<T> TryCast<T>(this IEnumerable list) => list == null ? Enumerable.Empty<T>() : list.Cast<object>().Select(x => x is T t ? t : default);
 
 		/// <summary>
 		/// Skips null keys; of equal keys the first stays, or the last if overwrite.
 		/// </summary>
-		public static Dictionary<TKey, TValue> ToDictionarySafe<T, TKey, TValue>(this IEnumerable<T> list, Func<T, TKey> keySelector, Func<T, TValue> valueSelector, bool overwrite)
+		public static Dictionary<TKey, TValue> ToDictionarySafe<T, TKey, TValue>(this IEnumerable<T> list, Func<T, TKey> keySelector, Func<T, TValue> valueSelector, bool overwrite = false)
 		{
 			if (list == null) return null;
 			var dict = new Dictionary<TKey, TValue>();

@@ -80,6 +80,14 @@ namespace GameCore
 			return obj;
 		}
 
+		/// <summary>
+		/// What func makes of obj (default for null).
+		/// </summary>
+		public static TResult With<T, TResult>(this T obj, Func<T, TResult> func)
+		{
+			return obj != null ? func(obj) : default;
+		}
+
 		static bool IsNull(object obj) => obj == null || (obj is UnityEngine.Object o && !o);
 
 		public static TResult IfNotNull<T, TResult>(this T obj, Func<T, TResult> func) => IsNull(obj) ? default : func(obj);

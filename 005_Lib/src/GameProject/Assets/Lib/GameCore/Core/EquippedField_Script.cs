@@ -11,6 +11,8 @@ namespace GameCore
 	{
 		public string id => fieldId;
 
+		public string nameString => fieldConfig?.name;
+
 		private Item _valueItem;
 
 		/// <summary>

@@ -35,7 +35,7 @@ public class MissTextEffect : Effect
 
     public static MissTextEffect Spawn(Vector3 position)
     {
-        var effect = Util.assetManager.Misc.Get<GameObject>("missText").GetOrAddComponent<MissTextEffect>().transform.Spawn().GetComponent<MissTextEffect>();
+        var effect = Util.assetManager.Misc.Get<GameObject>("missText").GetOrAddComponent<MissTextEffect>().Spawn();
 
         effect.transform.position = position;
 

@@ -201,6 +201,11 @@ namespace GameCore
             return a + (b - a) * t;
         }
 
+        public static double GetStageRewardExp(double stageNumber, double expMul, bool hasBoss)
+        {
+            return GetStageRewardExp(stageNumber, expMul, hasBoss, false);
+        }
+
         public static double GetStageRewardExp(double stageNumber, double expMul, bool hasBoss, bool hasElite)
         {
             double num = 2.0;
