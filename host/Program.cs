@@ -160,8 +160,8 @@ class TypedLines : MonoBehaviour
         throw new ArgumentException($"No {target} in the open screens");
     }
 
-    // The player's character, money and stage (in a battle its time, monsters, kills and damage), the open screen and
-    // what can be clicked or dragged in it.
+    // The player's character, money and stage (in a battle its time, monsters, kills and damage; the NPCs there and
+    // where they stand), the open screen and what can be clicked or dragged in it.
     static void LogState()
     {
         if (!Util.game) return;
@@ -170,6 +170,8 @@ class TypedLines : MonoBehaviour
         var state = $"[{character?.config}] hp {character?.hp.value}/{character?.maxHp.value} at {character?.position}, money {Util.player?.money}, stage {Util.game.currentStageNumber} {Util.stage?.config}, open: {screen?.GetType().Name}";
         if (Util.game.isBattling)
             state += $", battle {Util.game.battleTime:0.0}s: monsters {Util.stage?.monsters.Count}, kills {character?.killCountInStage}, damage {character?.totalDamageInStage:0}";
+        if (Util.stage?.npcs.Where(x => x).Select(x => $"{x.config} at {x.position}").ToList() is { Count: > 0 } npcs)
+            state += ", npcs: " + string.Join(", ", npcs);
         if (screen)
         {
             var all = screen.GetComponentsInChildren<Transform>();
