@@ -38,9 +38,11 @@ static class Program
         }) { IsBackground = true };
         input.Start();
 
+        // The game's time runs while a line plays (a line takes a second, `wait` the time it names), and stands
+        // still while the player types the next.
         while (input.IsAlive || keyboard.busy)
         {
-            EngineLoop.Tick();
+            if (keyboard.busy) EngineLoop.Tick();
             Thread.Sleep(1);
         }
 
