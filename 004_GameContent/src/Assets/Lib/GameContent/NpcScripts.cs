@@ -218,7 +218,7 @@ namespace GameContent
 
             public IEnumerator OpenUIScenario()
             {
-                yield return Util.OpenUIScenarioAndRun(null, npc, x => uiScenario = x);
+                yield return Util.OpenUIScenarioAndRun(ConfigIds.scenario_shop_tutorial, npc, x => uiScenario = x);
                 uiScenario.SetPortrait("portrait_shopNpc");
             }
 
