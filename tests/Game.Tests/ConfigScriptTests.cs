@@ -238,5 +238,18 @@ field_powerupByName: item_gem
             Assert.Equal("@give:{item:sword,2},\"a, b\"", node.ToString());
             Assert.Equal(node.args, new ScenarioNodeData(node.ToString()).args);
         }
+
+        [Fact]
+        public void An_option_whose_command_argument_holds_quotes_resolves_to_the_command_with_that_argument()
+        {
+            StartApp();
+            var scenario = ScenarioDocData.Parse("## start\n@选项:Go,{标题:'她说\"好, 的\"'}\n", "scenario_mod").scenarios.Single();
+
+            ScenarioCommandUtil.ResolveNameRef(scenario);
+
+            var title = new ScenarioNodeData(scenario.sections[0].nodes[0].args[1], true);
+            Assert.Equal(nameof(GameContent.ScenarioCommandScripts.SetTitle), title.commandId);
+            Assert.Equal(new[] { "她说\"好, 的\"" }, title.args);
+        }
     }
 }

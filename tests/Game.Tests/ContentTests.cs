@@ -45,6 +45,18 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void A_chest_offers_only_items_the_inventory_can_take_and_adds_the_chosen_one()
+        {
+            var app = StartRun();
+            var items = Util.CreateItemsForItemBox(100, new System.Random(1));
+
+            Assert.NotEmpty(items);
+            Assert.All(items, x => Assert.True(Util.playerInventory.CheckAddItem(x.id, 1, out _), x.id));
+            Assert.True(Util.playerCharacter.AddItem(items[0], 1));
+            Assert.Empty(errors);
+        }
+
+        [Fact]
         public void The_demonic_wheel_spins_eight_prizes_and_gives_the_one_it_stops_on()
         {
             var app = StartRun();

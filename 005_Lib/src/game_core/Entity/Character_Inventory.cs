@@ -128,7 +128,7 @@ namespace GameCore
         {
             reason = null;
             if (cfg?.isBuff == true) return true;
-            return inventory?.CheckAddItem(id, count, out reason, isForce) == true;
+            return inventory?.CheckAddItem(cfg?.id, count, out reason, isForce) == true;
         }
         public bool WillExceedMaxItemCount(string id, double addCount, out string reason)
         {

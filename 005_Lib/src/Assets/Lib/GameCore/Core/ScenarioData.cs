@@ -69,10 +69,11 @@ namespace GameCore {
                 ? commandId
                 : commandId + ":" + args.Select(ArgToCode).JoinStrings(",");
 
-        // 命令写在{}里，读回来不是原文的参数加引号
+        // 命令写在{}里，读回来不是原文的参数加上它不含的引号
         static string ArgToCode(string arg) {
             var cmd = Command.Parse(arg);
-            return cmd?.code != arg ? "\"" + arg + "\"" : cmd?.isCommand == true ? "{" + arg + "}" : arg;
+            var quote = arg.Contains('"') ? "'" : "\"";
+            return cmd?.code != arg ? quote + arg + quote : cmd?.isCommand == true ? "{" + arg + "}" : arg;
         }
 
         public override string ToString() => isCommand ? commandMark + ToCode() : text;
