@@ -163,7 +163,8 @@ class TypedLines : MonoBehaviour
     }
 
     // The player's character, money and stage (in a battle its time, monsters, kills and damage; the NPCs there and
-    // where they stand), the open screen and what can be clicked or dragged in it.
+    // where they stand), the open screen (a talent tree's balance), the message strips shown, and what can be clicked
+    // or dragged in the screen (a talent with its level).
     static void LogState()
     {
         if (!Util.game) return;
@@ -174,6 +175,10 @@ class TypedLines : MonoBehaviour
             state += $", battle {Util.game.battleTime:0.0}s: monsters {Util.stage?.monsters.Count}, kills {character?.killCountInStage}, damage {character?.totalDamageInStage:0}";
         if (Util.stage?.npcs.Where(x => x).Select(x => $"{x.config} at {x.position}").ToList() is { Count: > 0 } npcs)
             state += ", npcs: " + string.Join(", ", npcs);
+        if (screen is UIItemTree { isAddBalanceEffect: true } tree)
+            state += ", " + tree.uiInventory.infoText.text;
+        if (Util.player?.uiRoot.uiCanvas.GetComponentsInChildren<UIMessageStrip>().Where(x => x.canvasGroup.alpha > 0).Select(x => $"\"{x.text.text}\"").ToList() is { Count: > 0 } messages)
+            state += ", messages: " + string.Join(", ", messages);
         if (screen)
         {
             var all = screen.GetComponentsInChildren<Transform>();
@@ -181,7 +186,7 @@ class TypedLines : MonoBehaviour
                 .Select(x =>
                 {
                     var same = all.Where(y => y.name == x.name).ToList();
-                    var text = x.GetComponent<UIInventorySlot>()?.ToString() ?? x.GetComponent<UIButton>()?.textString ?? x.GetComponentInChildren<TMP_Text>()?.text;
+                    var text = x.GetComponent<UIInventorySlot>() is { item: { isTalent: true, maxTalentLevel: > 0 } } slot ? $"{slot} lv {slot.item.talentLevel}/{slot.item.maxTalentLevel}" : x.GetComponent<UIInventorySlot>()?.ToString() ?? x.GetComponent<UIButton>()?.textString ?? x.GetComponentInChildren<TMP_Text>()?.text;
                     return (same.Count > 1 ? $"{x.name}#{same.IndexOf(x) + 1}" : x.name) + (string.IsNullOrEmpty(text) ? "" : $" \"{text}\"");
                 });
             state += "; click/drag: " + string.Join(", ", names);

@@ -88,6 +88,28 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void A_talent_tree_learns_a_talent_for_a_point_and_refuses_to_pick_it_unlearned()
+        {
+            var app = Start(ConfigIds.playerChr_4);
+            var talentData = Util.playerCharacter.talentData;
+            Assert.True(app.tester.RunCommandCode("AddTalentPoint100"));
+            var tree = Util.OpenUIItemTree(Util.playerCharacter, ConfigIds.type_Weapon, null, true);
+            EngineLoop.Tick(5);
+            var confirm = tree.confirmButton.GetComponent<UIButton>();
+            confirm.Click();
+            Assert.Same(tree, UIOverlay.currentUIOverlay);
+            Assert.Null(talentData.slotTypeIdToSelectedItemIdDict[ConfigIds.type_Weapon]);
+
+            Util.inputManager.func3Action.Tap();
+            EngineLoop.Tick(5);
+            Assert.Equal(99, talentData.talentPoint);
+            Assert.Equal(1, tree.selectedItem.talentLevel);
+            confirm.Click();
+            Assert.Equal("item_crossbow", talentData.slotTypeIdToSelectedItemIdDict[ConfigIds.type_Weapon]);
+            Assert.Empty(errors);
+        }
+
+        [Fact]
         public void A_battle_stage_is_built_from_its_ldtk_level_with_the_level_objects()
         {
             var app = Start(ConfigIds.playerChr_4);

@@ -180,6 +180,8 @@ namespace Game.Tests
             Assert.True(EngineLoop.RunUntil(() => UIOverlay.currentUIOverlay is UIItemTree, 300));
             var tree = (UIItemTree)UIOverlay.currentUIOverlay;
             Assert.Equal("difficulty_a_3", tree.selectedItem?.id);
+            Assert.True(app.tester.RunCommandCode("AddTalentPoint100"));
+            Assert.True(tree.selectedItem.LearnTalentTraverse(Util.playerCharacter.talentData, out _));
             tree.confirmButton.GetComponent<UIButton>().Click();
 
             Assert.Equal("difficulty_a_3", Util.player.difficultyConfig.id);

@@ -389,15 +389,19 @@ namespace GameCore
 
         static UIItemTree OpenUIItemTree(PlayerCharacter cha, Inventory inventory, string title, bool isTalentTree, Action<UIItemTree> init = null)
         {
-            return OpenUIItemTree((tree) =>
+            UIItemTree r = null;
+            AddTalentToUIStack(cha, isTalentTree, title, inventory, (tree) =>
             {
+                r = tree;
                 tree.cash = cha;
                 tree.talentData = isTalentTree ? cha.talentData : null;
                 tree.isAddBalanceEffect = isTalentTree;
                 tree.title = title;
                 tree.inventory = inventory;
+                tree.checkConfirm = (out string reason) => { reason = null; return tree.selectedItem?.CanSelectTalent(out reason) == true; };
                 init?.Invoke(tree);
             });
+            return r;
         }
 
         public static UIItemTree OpenUIItemTree(Action<UIItemTree> init = null)
