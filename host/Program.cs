@@ -40,13 +40,15 @@ static class Program
 
         // The game's time runs while a line plays (a line takes a second, `wait` the time it names), and stands
         // still while the player types the next.
-        while (input.IsAlive || keyboard.busy)
+        while ((input.IsAlive || keyboard.busy) && !EngineLoop.hasQuit)
         {
             if (keyboard.busy) EngineLoop.Tick();
             Thread.Sleep(1);
         }
 
+        // The program ends when the game quits (its quit handlers ran at the end of a frame), or after `quit`.
         Application.Quit();
+        EngineLoop.Tick();
         return 0;
     }
 }
@@ -108,6 +110,11 @@ class TypedLines : MonoBehaviour
                 Actuate(Control(action), null);
                 action.Release();
                 return 1;
+            case ("key", 2):
+                var key = Device<Keyboard>()[words[1]] ?? throw new ArgumentException("No key " + words[1]);
+                TapBoundActions(key.path);
+                tapped = Actuate(key, 1f);
+                return framesPerLine;
             case ("click", 2):
                 EventSystem.current.Click(Find(words[1]));
                 return framesPerLine;
@@ -120,6 +127,10 @@ class TypedLines : MonoBehaviour
             case ("copy", > 1):
                 GUIUtility.systemCopyBuffer = line.Substring(line.IndexOf(' ') + 1).Trim();
                 return 1;
+            case ("type", > 2):
+                var field = Find(words[1]).GetComponent<TMP_InputField>() ?? throw new ArgumentException(words[1] + " is no input field");
+                field.text = line.Substring(line.IndexOf(words[1], words[0].Length) + words[1].Length).Trim();
+                return 1;
             case ("wait", 2):
                 return Math.Max(1, Mathf.CeilToInt(Number(1) / Time.fixedDeltaTime));
         }
@@ -130,15 +141,27 @@ class TypedLines : MonoBehaviour
     static InputAction Action(string name) =>
         Util.inputManager.asset.FindAction(name) ?? throw new ArgumentException("No input action " + name);
 
-    // The control a player works the action with: its keyboard or mouse binding, else its gamepad binding, on that
-    // device (plugged in when first used; a key the device does not list is its anyKey).
+    // The control a player works the action with: its keyboard or mouse binding, else its gamepad binding (as
+    // rebound), on that device (plugged in when first used).
     static InputControl Control(InputAction action)
     {
-        var paths = action.bindings.Select(x => x.path).Where(x => x?.StartsWith('<') == true).ToList();
+        var paths = action.bindings.Select(x => x.effectivePath).Where(x => x?.StartsWith('<') == true).ToList();
         var path = paths.FirstOrDefault(x => !x.StartsWith("<Gamepad>")) ?? paths.FirstOrDefault();
         InputDevice device = path == null ? null
             : path.StartsWith("<Keyboard>") ? Device<Keyboard>() : path.StartsWith("<Mouse>") ? Device<Mouse>() : Device<Gamepad>();
-        return device?[path.Substring(path.IndexOf('/') + 1)] ?? device?["anyKey"];
+        return device?[path.Substring(path.IndexOf('/') + 1)];
+    }
+
+    // A key tapped taps the actions bound to it; a key of a composite (WASD) gives its direction for that frame.
+    static void TapBoundActions(string keyPath)
+    {
+        foreach (var action in Util.inputManager.asset)
+            foreach (var binding in action.bindings.Where(x => x.effectivePath == keyPath))
+            {
+                if (!binding.isPartOfComposite) action.Tap();
+                else action.SetValue(binding.name switch { "up" => new Vector2(0, 1), "down" => new Vector2(0, -1), "left" => new Vector2(-1, 0), _ => new Vector2(1, 0) });
+                action.Release();
+            }
     }
 
     static T Device<T>() where T : InputDevice, new() => InputSystem.devices.OfType<T>().FirstOrDefault() ?? InputSystem.AddDevice<T>();
@@ -177,11 +200,12 @@ class TypedLines : MonoBehaviour
         if (screen)
         {
             var all = screen.GetComponentsInChildren<Transform>();
-            var names = all.Where(x => x.GetComponent<UIInventorySlot>() || x.GetComponent<Button>() is { } button && button.isActiveAndEnabled && button.IsInteractable())
+            var names = all.Where(x => x.GetComponent<UIInventorySlot>() || x.GetComponent<Button>() is { } button && button.isActiveAndEnabled && button.IsInteractable()
+                    || x.GetComponent<TMP_InputField>()?.isActiveAndEnabled == true)
                 .Select(x =>
                 {
                     var same = all.Where(y => y.name == x.name).ToList();
-                    var text = x.GetComponent<UIInventorySlot>()?.ToString() ?? x.GetComponent<UIButton>()?.textString ?? x.GetComponentInChildren<TMP_Text>()?.text;
+                    var text = x.GetComponent<UIInventorySlot>()?.ToString() ?? x.GetComponent<UIButton>()?.textString ?? x.GetComponent<TMP_InputField>()?.text ?? x.GetComponentInChildren<TMP_Text>()?.text;
                     return (same.Count > 1 ? $"{x.name}#{same.IndexOf(x) + 1}" : x.name) + (string.IsNullOrEmpty(text) ? "" : $" \"{text}\"");
                 });
             state += "; click/drag: " + string.Join(", ", names);

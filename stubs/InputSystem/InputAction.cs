@@ -16,11 +16,15 @@ namespace UnityEngine.InputSystem
 		public string path;
 		public string overridePath;
 		public bool isComposite;
+		public bool isPartOfComposite;
+
+		// The path the action is bound to: a rebinding's override, else the path of the asset.
+		public string effectivePath => overridePath ?? path;
 
 		// The control's name as shown to a player: "<Keyboard>/space" is "Space", "<Mouse>/leftButton" is "LMB".
 		public string ToDisplayString()
 		{
-			var p = overridePath ?? path;
+			var p = effectivePath;
 			if (string.IsNullOrEmpty(p))
 				return "";
 			var control = p.Substring(p.LastIndexOf('/') + 1);

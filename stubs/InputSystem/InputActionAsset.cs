@@ -31,6 +31,7 @@ namespace UnityEngine.InputSystem
 						name = (string)b["name"],
 						path = (string)b["path"],
 						isComposite = (bool?)b["isComposite"] ?? false,
+						isPartOfComposite = (bool?)b["isPartOfComposite"] ?? false,
 					};
 					asset.actions.FirstOrDefault(x => x.mapName == mapName && x.name == (string)b["action"])?.bindingList.Add(binding);
 				}

@@ -3,6 +3,7 @@
 // and actuates its controls (LowLevel.InputState.Change).
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine.InputSystem.Controls;
 using UnityEngine.InputSystem.Utilities;
 
@@ -73,9 +74,18 @@ namespace UnityEngine.InputSystem
 		public InputControl this[string controlName] => controls.Find(x => x.name == controlName);
 	}
 
+	// The keys a player has, by their control names ("<Keyboard>/2"): letters, digits, function keys, arrows, modifiers
+	// and the other keys the game binds.
 	public class Keyboard : InputDevice
 	{
-		public Keyboard() : base(new ButtonControl("anyKey"), new ButtonControl("escape"), new ButtonControl("enter"), new ButtonControl("space")) { }
+		static readonly string[] keys = "abcdefghijklmnopqrstuvwxyz".Select(x => x.ToString())
+			.Concat(Enumerable.Range(0, 10).Select(x => x.ToString()))
+			.Concat(Enumerable.Range(1, 12).Select(x => "f" + x))
+			.Concat(new[] { "upArrow", "downArrow", "leftArrow", "rightArrow", "leftShift", "rightShift", "leftCtrl", "rightCtrl",
+				"leftAlt", "rightAlt", "leftMeta", "rightMeta", "escape", "enter", "space", "tab" })
+			.ToArray();
+
+		public Keyboard() : base(keys.Select(x => (InputControl)new ButtonControl(x)).ToArray()) { }
 	}
 
 	public class Mouse : InputDevice

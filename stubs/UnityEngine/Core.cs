@@ -137,12 +137,8 @@ namespace UnityEngine
 
         public static void OpenURL(string url) => Debug.Log("OpenURL: " + url);
 
-        public static void Quit()
-        {
-            foreach (var g in EngineLoop.AllGameObjects())
-                foreach (var c in g.m_Components.ToArray())
-                    if (c is MonoBehaviour m) EngineLoop.SendMessage(m, "OnApplicationQuit");
-        }
+        // As in a player: the game quits at the end of the frame, once OnApplicationQuit is sent (EngineLoop.hasQuit).
+        public static void Quit() => EngineLoop.AskQuit();
     }
 
     // Kept in <persistentDataPath>/PlayerPrefs.json, written on each change.

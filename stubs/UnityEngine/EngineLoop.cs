@@ -22,6 +22,10 @@ namespace UnityEngine
         static readonly LoopContext s_Context = new();
         static int s_FixedSerial, s_EndSerial;
         static List<Component> s_Deferred;
+        static bool s_QuitAsked;
+
+        // Application.Quit was called and its frame has ended: the quit handlers ran and no frame runs any more.
+        public static bool hasQuit { get; private set; }
 
         class InvokeEntry { public MonoBehaviour owner; public string method; public float time, repeat; public bool cancelled; }
 
@@ -32,7 +36,7 @@ namespace UnityEngine
         {
             var previous = SynchronizationContext.Current;
             SynchronizationContext.SetSynchronizationContext(s_Context);
-            try { for (int i = 0; i < frames; i++) Frame(); }
+            try { for (int i = 0; i < frames && !hasQuit; i++) Frame(); }
             finally { SynchronizationContext.SetSynchronizationContext(previous); }
         }
 
@@ -48,7 +52,7 @@ namespace UnityEngine
         }
 
         // Destroys every object and resets time, scenes (not the registered builders), the PlayerPrefs cache, the
-        // Application.logMessageReceived event and the input devices.
+        // Application.logMessageReceived event, the input devices and a quit.
         public static void Reset()
         {
             // Objects made while the others are destroyed (an OnDestroy that asks for a singleton) are destroyed too.
@@ -70,6 +74,7 @@ namespace UnityEngine
             Resources.Reset();
             Application.ResetEvents();
             UnityEngine.InputSystem.InputSystem.Reset();
+            s_QuitAsked = hasQuit = false;
         }
 
         // The host tells which function builds a scene (its root objects); SceneManager.LoadScene runs it.
@@ -101,6 +106,17 @@ namespace UnityEngine
             s_GameObjects.RemoveAll(g => g.m_Destroyed);
             s_Behaviours.RemoveAll(m => m.m_Destroyed);
             s_Coroutines.RemoveAll(c => c.m_Done);
+            if (s_QuitAsked) Quit();
+        }
+
+        internal static void AskQuit() => s_QuitAsked = true;
+
+        static void Quit()
+        {
+            hasQuit = true;
+            foreach (var g in AllGameObjects())
+                foreach (var c in g.m_Components.ToArray())
+                    if (c is MonoBehaviour m) SendMessage(m, "OnApplicationQuit");
         }
 
         static void RunStarts()

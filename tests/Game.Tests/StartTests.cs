@@ -4,6 +4,8 @@ using System.IO;
 using System.Linq;
 using GameCore;
 using UnityEngine;
+using UnityEngine.InputSystem;
+using UnityEngine.InputSystem.LowLevel;
 using UnityEngine.SceneManagement;
 using Xunit;
 
@@ -111,6 +113,41 @@ namespace Game.Tests
             EngineLoop.Tick();
 
             Assert.Equal(0.2f, StartApp().musicVolume);
+        }
+
+        [Fact]
+        public void A_key_pressed_to_rebind_in_the_settings_screen_is_shown_and_bound_again_at_the_next_start()
+        {
+            StartApp();
+            var settings = Util.OpenUIOverlay<UIGameSettings>();
+            settings.GetComponentsInChildren<UIButton>().First(x => x.textString == "按键").Click();
+            var up = settings.GetComponentsInChildren<UILabeledField>().First(x => x.label.text == "上").field.GetComponent<UIButton>();
+            up.Click();
+            InputState.Change(InputSystem.AddDevice<Keyboard>()["i"], 1f);
+            Assert.Equal("I", up.textString);
+
+            StartApp();
+            Assert.Contains(Util.inputManager.uiNavigateAction.bindings, x => x.name == "up" && x.effectivePath == "<Keyboard>/i");
+        }
+
+        [Fact]
+        public void Quitting_from_the_pause_screen_writes_the_save_and_no_frame_runs_after()
+        {
+            var app = StartApp();
+            app.RestartGame(ConfigIds.playerChr_5);
+            File.Delete(app.GetSaveDataPath(0));
+            Util.inputManager.pauseAction.Tap();
+            EngineLoop.Tick(120);
+            UIButton Button(string text) => UIOverlay.currentUIOverlay.GetComponentsInChildren<UIButton>().First(x => x.textString == text);
+            Button("系统").Click();
+            Button("退出游戏").Click();
+            Button("确认").Click();
+            var frame = Time.frameCount;
+            EngineLoop.Tick(5);
+
+            Assert.True(File.Exists(app.GetSaveDataPath(0)));
+            Assert.True(EngineLoop.hasQuit);
+            Assert.Equal(frame + 1, Time.frameCount);
         }
 
         [Fact]
