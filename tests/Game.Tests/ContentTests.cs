@@ -107,6 +107,56 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void An_item_linked_to_the_character_raises_its_max_hp_and_an_active_seal_enchants_more()
+        {
+            var app = StartRun();
+            var maxHp = Util.playerCharacter.maxHp.value;
+
+            Util.player.AddItem("item_redMushroom", 1);
+            EngineLoop.Tick(5);
+            Assert.True(Util.playerInventory.GetItem("item_redMushroom").isEffective);
+            Assert.Equal(maxHp + 5, Util.playerCharacter.maxHp.value);
+
+            Assert.True(app.tester.RunCommandCode("seal_dot"));
+            EngineLoop.Tick(5);
+            Assert.NotEmpty(Util.playerInventory.GetItem("seal_dot").itemsOnSeal);
+            Assert.Equal(maxHp + 15, Util.playerCharacter.maxHp.value);
+            Assert.Empty(errors);
+        }
+
+        [Fact]
+        public void The_statue_takes_the_gold_only_for_a_star_gained()
+        {
+            var app = StartRun();
+            Util.player.AddItem(ConfigIds.item_moneyItem, 100);
+            UIScenario Talk()
+            {
+                Util.stage.CreateEntity<Npc>("npc_statue", Util.playerCharacter.position).Interact(Util.playerCharacter);
+                var scenario = Open<UIScenario>();
+                scenario.textBox.autoplay = true;
+                EngineLoop.RunUntil(() => scenario.menuOptions.Count == 4, 300);
+                return scenario;
+            }
+
+            var statue = Talk();
+            Assert.False(statue.menuOptions[0].interactable);
+            statue.Close();
+
+            Util.player.AddItem("item_goldHammer", 1);
+            Talk().menuOptions[0].action();
+            var selector = Open<UIItemSelector>();
+            var hammer = Util.playerInventory.GetItem("item_goldHammer");
+            selector.onConfirm(selector.uiInventory.uiInventoryItemGroup.uiSlots.Values.Single(x => x.item == hammer));
+            Assert.Equal(100, Util.player.money);
+            Open<UIItemRewardEffect>().button.GetComponent<UIButton>().Click();
+            EngineLoop.RunUntil(() => Util.player.money < 100, 300);
+
+            Assert.Equal(1, hammer.star);
+            Assert.Equal(50, Util.player.money);
+            Assert.Empty(errors);
+        }
+
+        [Fact]
         public void Talking_to_the_shop_npc_runs_its_scenario_whose_option_opens_the_shop()
         {
             var app = StartRun();

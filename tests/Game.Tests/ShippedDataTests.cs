@@ -104,6 +104,27 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void The_gallery_lists_each_entry_once_and_no_system_config_and_pages_through_without_a_missing_resource()
+        {
+            var app = Start(ConfigIds.playerChr_4);
+            var ids = UIGalleryPanel.GetInfo().itemIdCounts.Select(x => x.itemId).ToList();
+            Assert.Equal(ids.Distinct(), ids);
+            Assert.Contains("skill_sharpEye", ids);
+            Assert.DoesNotContain(ids, x => new[] { ConfigIds.item_moneyItem, ConfigIds.item_bestTotalDamage, "difficulty_1", "difficulty_a_3" }.Contains(x));
+
+            Util.OpenUIOverlayWithTransition<UIGalleryOverlay>();
+            EngineLoop.RunUntil(() => UIOverlay.currentUIOverlay is UIGalleryOverlay, 300);
+            var pages = ((UIGalleryOverlay)UIOverlay.currentUIOverlay).uiGalleryPanel.uiPageTurner;
+            Assert.True(pages.pageCount > 1);
+            for (var i = 1; i < pages.pageCount; i++)
+            {
+                pages.Move(1);
+                EngineLoop.Tick(10);
+            }
+            Assert.Empty(errors);
+        }
+
+        [Fact]
         public void A_death_with_a_retry_left_offers_the_retry_and_the_next_one_ends_the_run()
         {
             var app = Start(ConfigIds.playerChr_4);

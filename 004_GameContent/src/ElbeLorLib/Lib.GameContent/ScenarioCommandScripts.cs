@@ -551,6 +551,11 @@ namespace GameContent
 
         public static ScenarioCommandScript SelectItemAndUpgradeStar = Define("选择物品并升星", "ConfigId?", cmd =>
         {
+            cmd.prepare = ctx =>
+            {
+                ctx.interactable = playerInventory?.GetSlots().Any(x => x?.item?.canUpgradeStar == true && (!ctx.arg0.IsNotNullOrEmpty() || x.item.IsType(ctx.arg0))) == true;
+            };
+
             cmd.run = ctx =>
             {
                 ctx.waiting = true;
