@@ -61,7 +61,7 @@ namespace GameCore
         public void RefreshItems()
         {
             slots = character?.inventory?.GetSlots()
-                ?.Where(x => x?.coord.z == Inventory.notOccupyInventoryDepth && x.item != null && x.item.config?.hideInHUD != true && x.item.config?.hideInUI != true)
+                ?.Where(x => x?.coord.z == Inventory.notOccupyInventoryDepth && x.item != null && x.item.config?.hideInHUD != true)
                 .ToList();
             itemGroup.Refresh(slots, x => x.item?.config, x => x.itemCount, x => 1);
         }
