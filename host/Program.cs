@@ -169,7 +169,7 @@ class TypedLines : MonoBehaviour
         if (!Util.game) return;
         var character = Util.playerCharacter;
         var screen = UIOverlay.currentUIOverlay;
-        var state = $"[{character?.config}] hp {character?.hp.value}/{character?.maxHp.value} at {character?.position}, money {Util.player?.money}, stage {Util.game.currentStageNumber} {Util.stage?.config}, open: {screen?.GetType().Name}";
+        var state = $"[{character?.config}] hp {character?.hp.value}/{character?.maxHp.value}, mp {character?.mp.value}/{character?.maxMp.value} at {character?.position}, money {Util.player?.money}, stage {Util.game.currentStageNumber} {Util.stage?.config}, open: {screen?.GetType().Name}";
         if (Util.game.isBattling)
             state += $", battle {Util.game.battleTime:0.0}s: monsters {Util.stage?.monsters.Count}, kills {character?.killCountInStage}, damage {character?.totalDamageInStage:0}";
         if (Util.stage?.npcs.Where(x => x).Select(x => $"{x.config} at {x.position}").ToList() is { Count: > 0 } npcs)

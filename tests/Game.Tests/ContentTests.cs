@@ -133,6 +133,8 @@ namespace Game.Tests
 
             app.tester.RunCommandCode("RunEndingScenario");
             EngineLoop.RunUntil(() => won, 3000);
+            // The last stage is an elite battle: its end, run by the command outside a frame, awaits a 2 s slow-down that frames finish.
+            EngineLoop.Tick(150);
 
             Assert.True(won);
             Assert.Contains(UIOverlay.allEnabledOverlays, x => x is UIGameOver);

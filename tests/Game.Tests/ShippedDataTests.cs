@@ -48,6 +48,62 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void Three_dashes_spend_the_stamina_and_it_comes_back_for_a_fourth_a_few_seconds_later()
+        {
+            Start(ConfigIds.playerChr_4);
+            var character = Util.playerCharacter;
+            bool DashMoves(Vector3 direction)
+            {
+                var start = character.position;
+                character.moveDirection = direction;
+                character.Dash();
+                character.moveDirection = Vector3.zero;
+                EngineLoop.Tick(30);
+                return Vector3.Distance(start, character.position) > 2;
+            }
+            Assert.True(DashMoves(Vector3.right));
+            Assert.True(DashMoves(Vector3.left));
+            Assert.True(DashMoves(Vector3.right));
+
+            EngineLoop.Tick(150);
+            Assert.True(DashMoves(Vector3.left));
+            Assert.Empty(errors);
+        }
+
+        [Fact]
+        public void The_smith_holding_attack_reaches_his_kill_goal_in_a_first_stage_battle()
+        {
+            var app = Start(ConfigIds.playerChr_5);
+            Assert.Equal("gameMode_reachKillCount", Util.playerCharacter.gameModeId);
+            Assert.True(app.tester.RunCommandCode("StartNextStage"));
+            Util.inputManager.attackAction.Press();
+
+            Assert.True(EngineLoop.RunUntil(() => Util.game.hasHolyLightTrigger, 90 * 50));
+            Assert.True(Util.playerCharacter.killCountInStage >= 30);
+            Assert.Empty(errors);
+        }
+
+        [Fact]
+        public void The_crossbows_attacks_spend_mp_and_it_comes_back()
+        {
+            var app = Start(ConfigIds.playerChr_4);
+            Assert.True(app.tester.RunCommandCode("item_crossbow"));
+            Assert.True(app.tester.RunCommandCode("StartNextStage"));
+            EngineLoop.Tick(60);
+            var character = Util.playerCharacter;
+            Assert.Contains(character.weaponList, x => x.selfItem.id == "item_crossbow");
+            Util.inputManager.attackAction.Press();
+            EngineLoop.Tick(300);
+            var mp = character.mp.value;
+            Assert.True(mp < character.maxMp.value);
+
+            Util.inputManager.attackAction.Release();
+            EngineLoop.Tick(150);
+            Assert.True(character.mp.value > mp);
+            Assert.Empty(errors);
+        }
+
+        [Fact]
         public void Reaching_the_game_mode_goal_brings_the_holy_light_trigger_and_its_touch_ends_the_battle()
         {
             var app = Start("playerChr_2");
@@ -100,6 +156,36 @@ namespace Game.Tests
             Assert.Equal(new[] { "grass", "tree" }, objects.Select(x => x.id));
             Assert.True(objects[0].isDecoration);
             Assert.NotNull(objects[1].model.sprite);
+            Assert.Empty(errors);
+        }
+
+        [Fact]
+        public void The_last_stage_of_each_difficulty_is_a_battle_and_winning_it_records_the_win_in_the_save()
+        {
+            var app = Start("playerChr_2");
+            var game = Util.game;
+            foreach (var difficulty in Util.GetConfigs(ConfigIds.type_DifficultyItem))
+            {
+                Util.player.difficultyId = difficulty.id;
+                for (var seed = 0; seed < 20; seed++)
+                {
+                    var map = GameMapData.CreateMap(seed, game.maxStageNumber + 1, 0, game.stageCountPerChapter);
+                    Assert.All(map.nodesOrCreate.Values.Where(x => x.stageNumber == game.maxStageNumber), x => Assert.True(x.isBattleStage));
+                }
+            }
+
+            Util.player.difficultyId = "difficulty_1";
+            game.RecreateGameMap();
+            Assert.True(app.tester.RunCommandCode("StartEndStage"));
+            EngineLoop.Tick(300);
+            Assert.True(app.tester.RunCommandCode("AddBattleTime30"));
+            Assert.True(app.tester.RunCommandCode("AddBattleTime30"));
+            EngineLoop.Tick(300);
+            game.holyLightTrigger.onPlayerEnter(Util.playerCharacter);
+            EngineLoop.Tick(300);
+
+            Assert.Null(game.currentBattle);
+            Assert.Equal(1, Util.persistentPlayerData.itemIdToWinGameCount.TryGetValue("difficulty_1"));
             Assert.Empty(errors);
         }
 
