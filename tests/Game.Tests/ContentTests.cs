@@ -187,6 +187,37 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void Leaving_the_road_side_event_ends_its_screen_and_the_next_stage_is_fought_from_the_hud()
+        {
+            var app = StartRun();
+            var map = Util.game.gameMap;
+            GameMapNodeData Next(string configId)
+            {
+                var node = map.nodesOrCreate[map.currentNode.nextNodeInstanceIds[0]];
+                node.configId = configId;
+                return node;
+            }
+            Util.game.ExploreStage(Next("stage_scenario"));
+            var scenario = Open<UIScenario>();
+            Assert.Equal("scenario_traveler", scenario.scenarioId);
+            scenario.textBox.autoplay = true;
+            EngineLoop.RunUntil(() => scenario.menuOptions.Count > 0, 600);
+            EngineLoop.Tick(5);
+            // 离开 of the trade, 出发 or 空手出发 of the fight
+            scenario.menuOptions.Last().action();
+
+            var battle = Next("stage_mob");
+            Open<UIGameMap>().CloseWithTransition(() => Util.game.ExploreStage(battle));
+            EngineLoop.RunUntil(() => Util.game.currentBattle != null, 300);
+            Util.inputManager.attackAction.Press();
+            EngineLoop.Tick(300);
+
+            Assert.IsType<UIHud>(UIOverlay.currentUIOverlay);
+            Assert.True(Util.playerCharacter.totalDamageInStage > 0);
+            Assert.Empty(errors);
+        }
+
+        [Fact]
         public void The_ending_scenario_wins_the_game()
         {
             var app = StartRun();
