@@ -210,10 +210,10 @@ namespace Game.Tests
             Open<UIGameMap>().CloseWithTransition(() => Util.game.ExploreStage(battle));
             EngineLoop.RunUntil(() => Util.game.currentBattle != null, 300);
             Util.inputManager.attackAction.Press();
-            EngineLoop.Tick(300);
+            // the stage's monsters spawn around the map and walk up to the player
+            Assert.True(EngineLoop.RunUntil(() => Util.playerCharacter.totalDamageInStage > 0, 1500));
 
             Assert.IsType<UIHud>(UIOverlay.currentUIOverlay);
-            Assert.True(Util.playerCharacter.totalDamageInStage > 0);
             Assert.Empty(errors);
         }
 
