@@ -108,18 +108,21 @@ namespace GameCore
 
                     layer.EntityInstances?.Foreach((entity, i) =>
                     {
-                        // get tileset
-                        var tilesetId = entity.Tile.TilesetUid;
-                        var tileset = GetTileset(tilesetId);
+                        if (entity.Tile != null)
+                        {
+                            // get tileset
+                            var tilesetId = entity.Tile.TilesetUid;
+                            var tileset = GetTileset(tilesetId);
 
-                        var pivot = new Vector2(entity.Pivot[0], entity.Pivot[1]); // [0.0, 1.0]
-                        pivot.y = 1 - pivot.y; // Unity's pivot is bottom-left, LDtk's pivot is top-left
-                        var tileSize = new Vector2(entity.Tile.W, entity.Tile.H);
-                        var tilePos = new Vector2(entity.Tile.X, entity.Tile.Y); // it not exists, error will occur
+                            var pivot = new Vector2(entity.Pivot[0], entity.Pivot[1]); // [0.0, 1.0]
+                            pivot.y = 1 - pivot.y; // Unity's pivot is bottom-left, LDtk's pivot is top-left
+                            var tileSize = new Vector2(entity.Tile.W, entity.Tile.H);
+                            var tilePos = new Vector2(entity.Tile.X, entity.Tile.Y); // only read when the tile exists
 
-                        // handle pivot
-                        if (pivot.y == 0f) pivot.y += pixelsPerUnit * 0.3f / tileSize.y;
-                        var tile = GetOrCreateTile(entity.Identifier, tilesetId, tilePos, tileSize, pivot);
+                            // handle pivot
+                            if (pivot.y == 0f) pivot.y += pixelsPerUnit * 0.3f / tileSize.y;
+                            var tile = GetOrCreateTile(entity.Identifier, tilesetId, tilePos, tileSize, pivot);
+                        }
 
                         // set position
                         var p = new Vector3((float)entity.Px[0], (float)(level.PxHei - entity.Px[1])) /
