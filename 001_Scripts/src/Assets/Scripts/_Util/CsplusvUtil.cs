@@ -127,7 +127,7 @@ namespace GameCore
                     var text = rows[i][j];
                     if (text != null)
                     {
-                        if (text.Contains(",") || text.Contains("\"") || text.Contains("\n"))
+                        if (text.Contains(",") || text.IndexOf(delimiter) >= 0 || text.Contains("\"") || text.Contains("\n"))
                         {
                             text = "\"" + text.Replace("\"", "\"\"") + "\"";
                         }
