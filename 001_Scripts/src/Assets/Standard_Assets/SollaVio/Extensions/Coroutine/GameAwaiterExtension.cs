@@ -37,6 +37,8 @@ namespace GameCore
                     throw task.Exception;
                 yield return null;
             }
+            if (task.Exception != null)
+                throw task.Exception;
         }
 
         public static async Task WaitCoroutine(IEnumerator coroutine)
