@@ -66,12 +66,18 @@ namespace GameCore
         {
             if (isMainThread) return func();
             var source = new TaskCompletionSource<T>();
-            EnqueueToMainThread(() => func().ContinueWith(t =>
+            EnqueueToMainThread(() =>
             {
-                if (t.IsFaulted) source.SetException(t.Exception.InnerExceptions);
-                else if (t.IsCanceled) source.SetCanceled();
-                else source.SetResult(t.Result);
-            }));
+                Task<T> task;
+                try { task = func(); }
+                catch (Exception e) { source.SetException(e); return; }
+                task.ContinueWith(t =>
+                {
+                    if (t.IsFaulted) source.SetException(t.Exception.InnerExceptions);
+                    else if (t.IsCanceled) source.SetCanceled();
+                    else source.SetResult(t.Result);
+                });
+            });
             return source.Task;
         }
 
