@@ -115,7 +115,7 @@ namespace GameCore
 
 		public static object InvokeMethod(Type type, string methodName, Type[] paramTypes, object[] args, bool throwError = true)
 		{
-			return InvokeMethod(type, null, methodName, paramTypes?.Length ?? 0, paramTypes, (x, _) => args[x], throwError);
+			return InvokeMethod(type, null, methodName, paramTypes?.Length ?? 0, paramTypes, (x, _) => x < args.Length ? args[x] : null, throwError);
 		}
 
 		public static object InvokeMethod(Type type, object obj, string methodName, int parameterCount, Type[] paramTypes, Func<int, Type, object> getArg, bool throwError = true)
