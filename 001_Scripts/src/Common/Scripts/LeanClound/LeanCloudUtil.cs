@@ -159,8 +159,8 @@ namespace GameCore {
                         rawFile = rawFile
                     };
                 } else if (x is LCObject rawNetObj) {
-                    x = Activator.CreateInstance(type.GetGenericArguments().FirstOrDefault()) as NetObj;
-                    (x as NetObj).rawObject = rawNetObj;
+                    var elementType = type.GetGenericArguments().FirstOrDefault();
+                    x = rawNetObj.Deserialize(elementType, () => Activator.CreateInstance(elementType)) as NetObj;
                 }
 
                 list.Add(x);
