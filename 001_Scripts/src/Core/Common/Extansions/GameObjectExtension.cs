@@ -122,7 +122,7 @@ namespace GameCore
                 if (parent.transform is RectTransform) go.AddComponent<RectTransform>();
                 go.transform.SetParent(parent.transform, false);
             }
-            if (typeof(T) == typeof(RectTransform)) return (T)(Component)go.AddComponent<RectTransform>();
+            if (typeof(T) == typeof(RectTransform) && !(go.transform is RectTransform)) return (T)(Component)go.AddComponent<RectTransform>();
             return go.transform as T ?? go.AddComponent<T>();
         }
 
