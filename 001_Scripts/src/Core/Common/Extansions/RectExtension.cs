@@ -64,6 +64,10 @@ namespace GameCore
 			return new Rect((Vector2)at.position - size / 2, size);
 		}
 
-		public static void SetWorldRect(this Camera cam, Rect rect, Transform at) => at.position = new Vector3(rect.center.x, rect.center.y, at.position.z);
+		public static void SetWorldRect(this Camera cam, Rect rect, Transform at)
+		{
+			cam.orthographicSize = rect.height / 2;
+			at.position = new Vector3(rect.center.x, rect.center.y, at.position.z);
+		}
 	}
 }
