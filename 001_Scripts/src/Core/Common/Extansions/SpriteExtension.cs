@@ -7,7 +7,7 @@ namespace GameCore
     public static class SpriteExtension
     {
         private static List<Vector2> physicsShapeBuffer = new List<Vector2>();
-        private static Dictionary<Sprite, Mesh> spriteToMeshDict = new Dictionary<Sprite, Mesh>();
+        private static Dictionary<(Sprite, Matrix4x4?, float), Mesh> spriteToMeshDict = new Dictionary<(Sprite, Matrix4x4?, float), Mesh>();
         private static List<Vector2> shapeBuffer = new List<Vector2>();
         private static Dictionary<Sprite, Rect> spriteToUVRectDict = new Dictionary<Sprite, Rect>();
         public static Bounds GetBoundsFromPhysicsShape(this Sprite sprite)
@@ -41,13 +41,14 @@ namespace GameCore
             }
 
             Mesh mesh;
-            if (spriteToMeshDict.TryGetValue(sprite, out mesh) && mesh != null)
+            var key = (sprite, transform, thickness);
+            if (spriteToMeshDict.TryGetValue(key, out mesh) && mesh != null)
             {
                 return mesh;
             }
 
             mesh = sprite.CreatePolygonMesh(transform, thickness);
-            spriteToMeshDict[sprite] = mesh;
+            spriteToMeshDict[key] = mesh;
             return mesh;
         }
 
