@@ -7,7 +7,7 @@ namespace GameCore
     {
         public static string ToPrettyTimeSpan(this DateTime date)
         {
-            var ts = DateTime.Now.Subtract(date);
+            var ts = date.Kind == DateTimeKind.Utc ? DateTime.UtcNow.Subtract(date) : DateTime.Now.Subtract(date);
 
             if (ts.TotalMinutes < 1)
                 return "刚刚";
