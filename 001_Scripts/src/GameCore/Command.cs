@@ -2,6 +2,7 @@
 
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 using UnityEngine;
@@ -122,7 +123,11 @@ namespace GameCore
             m_children![index] = child;
         }
 
-        public virtual void AddChild(T cmd) => InsertChild(childCount, cmd);
+        public virtual void AddChild(T cmd)
+        {
+            ((Command<T>)cmd.parent)?.RemoveChild(cmd);
+            InsertChild(childCount, cmd);
+        }
         public virtual void InsertChild(int index, T cmd)
         {
             if (m_children == null)
@@ -295,9 +300,9 @@ namespace GameCore
                         addCommaAfterSplice = true;
                 }
 
-                // a group containing only commands is written as commands separated by ';'
+                // an unnamed group containing only commands is written as commands separated by ';'
                 var forceWrapInBracket = false;
-                if (isHomogeneous && isGroup) {
+                if (isHomogeneous && isGroup && string.IsNullOrEmpty(name)) {
                     forceWrapInBracket = true;
                 }
 
@@ -502,7 +507,7 @@ namespace GameCore
         public static List<T> ParseMultiple(string code)
         {
             return Command<T>
-                .SplitByBracket(code)
+                .SplitByBracket(code == null ? code : Command<T>.RemoveComments(code))
                 .ToList()
                 // some code like (a,); or a;b;; are legit code and we care about them, but we dont create commmand with null/empty string
                 .Where(x=> x is not null && String.IsNullOrWhiteSpace(x.Trim()) == false)
@@ -818,7 +823,7 @@ namespace GameCore
         public static implicit operator bool(Command<T> v) => v == null ? default : v.valueBool;
         public static implicit operator Command<T>?(string? v) => (Command<T>?)Command<T>.Parse(v);
         public static implicit operator Command<T>(int v) => (Command<T>?)Command<T>.Parse(v.ToString());
-        public static implicit operator Command<T>(float v) => (Command<T>?)Command<T>.Parse(v.ToString());
+        public static implicit operator Command<T>(float v) => (Command<T>?)Command<T>.Parse(v.ToString(CultureInfo.InvariantCulture));
         public static implicit operator Command<T>(bool v) => (Command<T>?)Command<T>.Parse(v.ToString().ToLower());
         #endregion
         #region misc
@@ -826,7 +831,7 @@ namespace GameCore
         #endregion
         static float TryParseFloat(string str, float defaultValue = 0.0f)
         {
-            if (!float.TryParse(str, out float result))
+            if (!float.TryParse(str, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out float result))
                 result = defaultValue;
             return result;
         }
