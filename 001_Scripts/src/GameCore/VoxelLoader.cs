@@ -311,7 +311,7 @@ namespace GameCore
 				childTsm?.SetParent(thisVoxTransform?.transform);
 				ApplyTransform(childTsm, childData, settings);
 			}
-			if(voxData.ModelId.HasValue)
+			if(voxData.ModelId.HasValue && thisVoxTransform != null)
 				models[voxData.ModelId.Value] = thisVoxTransform;
 			return thisVoxTransform;
 		}
@@ -358,7 +358,7 @@ namespace GameCore
 				#region Emission
 
 				var emissionColors = indices.Where(x => materials.TryGetValue(x - 1).materialType == VoxMaterial.Type._emit)
-					.Select(x => voxData.Palatte[x].SetA(materials.TryGetValue(x - 1).materialWeight)).ToArray();
+					.Select(x => voxData.Palatte[x - 1].SetA(materials.TryGetValue(x - 1).materialWeight)).ToArray();
 
 				if (emissionColors.Length > 0)
 				{
