@@ -66,6 +66,7 @@ namespace GameCore
 					}
 				}
 				if (c == null) continue;
+				if (!(c is MonoBehaviour)) continue;
 				if (c is PrefabInstance) continue;
 				if (instance == null) continue;
 				var c2 = instance.GetOrAddComponent(c.GetType());
