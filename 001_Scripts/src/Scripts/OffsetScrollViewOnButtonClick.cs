@@ -28,7 +28,7 @@ namespace GameCore
                 while(t > 0)
                 {
                     t -= Time.unscaledDeltaTime;
-                    scrollRect.normalizedPosition = Vector2.Lerp(scrollRect.normalizedPosition, destPos, Time.deltaTime * 8);
+                    scrollRect.normalizedPosition = Vector2.Lerp(scrollRect.normalizedPosition, destPos, Time.unscaledDeltaTime * 8);
                     await Task.Yield();
                 }
             });
