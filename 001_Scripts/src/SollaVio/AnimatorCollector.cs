@@ -169,6 +169,7 @@ namespace GameCore
             public override float normalizedTime => component.GetCurrentAnimatorStateInfo(0).normalizedTime;
             public override string playingAnimationName => component.GetCurrentAnimatorClipInfo(0)?.Elem(0).clip?.name ?? m_playingAnimationName;
             private string m_playingAnimationName;
+            private float? m_baseSpeed;
 
             public override float GetAnimationDuration(string clipName)
             {
@@ -181,16 +182,18 @@ namespace GameCore
                    || !HasState(clipName)) return;
                 m_playingAnimationName = clipName;
 
-                component.CrossFadeInFixedTime(clipName, crossFadeDuration, 0, normalizedTime);
+                component.CrossFadeInFixedTime(clipName, crossFadeDuration, 0, normalizedTime * GetAnimationDuration(clipName));
                 
                 if (speed != 1)
                 {
-                    var prevSpeed = component.speed;
-                    component.speed *= speed;
+                    var prevSpeed = m_baseSpeed ?? component.speed;
+                    m_baseSpeed = prevSpeed;
+                    component.speed = prevSpeed * speed;
                     
                     TelvirixUtil.SetUpdaterForSeconds(component, "TempSetSpeed", GetAnimationDuration(clipName), null, ()=>
                     {
                         component.speed = prevSpeed;
+                        m_baseSpeed = null;
                     });
                 }
             }
@@ -236,7 +239,7 @@ namespace GameCore
 
         public IEnumerable<string> GetAnimationNames()
         {
-            return anims.SelectMany(x => x.GetAnimationNames());
+            return anims.SelectMany(x => x.GetAnimationNames() ?? Enumerable.Empty<string>());
         }
 
         public float GetAnimationDuration(string name)
