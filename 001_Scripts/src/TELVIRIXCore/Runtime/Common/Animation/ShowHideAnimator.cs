@@ -209,7 +209,7 @@ namespace GameCore {
 
         protected virtual void LateUpdate() {
             if(isHide) {
-                if(time >= hideDuration) {
+                if(time >= hideDuration && (onHideOneshot == null || childAnimators.All(x => !x || !x.isActiveAndEnabled || !x.isHide || x.time >= x.hideDuration))) {
                     onHideOneshot?.Invoke();
                     onHideOneshot = null;
                     return;
