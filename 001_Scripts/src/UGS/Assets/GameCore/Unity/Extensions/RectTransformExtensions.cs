@@ -53,7 +53,7 @@ namespace GameCore
 
 			boundsTmp.center = GetActualRect(rectTsm).GetPointByNormalizedPoint(boundsTmp.center);
 
-			return worldBounds;
+			return boundsTmp;
 		}
 
 		public static Vector3 WorldToUIPosition(this RectTransform rectTsm,Camera worldCam,Vector3 worldPosition)
@@ -211,36 +211,43 @@ namespace GameCore
 					}
 
                 
+				case (AnchorPresets.HorStretchTop):
 				case (AnchorPresets.StretchHorizontalTop):
 					{
 						source.SetAnchorMinMax(0, 1, 1, 1);
 						source.sizeDelta = source.sizeDelta.SetX(0);
 						break;
 					}
+				case (AnchorPresets.HorStretchMiddle):
 				case (AnchorPresets.StretchHorizontalMiddle):
 					{
 						source.SetAnchorMinMax(0, 0.5f, 1, 0.5f);
 						source.sizeDelta = source.sizeDelta.SetX(0);
 						break;
 					}
+				case (AnchorPresets.BottomStretch):
+				case (AnchorPresets.HorStretchBottom):
 				case (AnchorPresets.StretchHorizontalBottom):
 					{
 						source.SetAnchorMinMax(0, 0, 1, 0);
 						source.sizeDelta = source.sizeDelta.SetX(0);
 						break;
 					}
+				case (AnchorPresets.VertStretchLeft):
 				case (AnchorPresets.StretchVerticalLeft):
 					{
 						source.SetAnchorMinMax(0, 0, 0, 1);
 						source.sizeDelta = source.sizeDelta.SetY(0);
 						break;
 					}
+				case (AnchorPresets.VertStretchCenter):
 				case (AnchorPresets.StretchVerticalCenter):
 					{
 						source.SetAnchorMinMax(0.5f, 0, 0.5f, 1);
 						source.sizeDelta = source.sizeDelta.SetY(0);
 						break;
 					}
+				case (AnchorPresets.VertStretchRight):
 				case (AnchorPresets.StretchVerticalRight):
 					{
 						source.SetAnchorMinMax(1, 0, 1, 1);
