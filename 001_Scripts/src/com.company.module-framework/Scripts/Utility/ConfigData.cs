@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 using UnityEngine;
@@ -76,7 +77,7 @@ public class ConfigData {
 		}
 
 		text = text.Trim();
-		if (text.StartsWith(multiLineStringMarkStart) && text.EndsWith(multiLineStringMarkEnd)) {
+		if (text.Length >= multiLineStringMarkStart.Length + multiLineStringMarkEnd.Length && text.StartsWith(multiLineStringMarkStart) && text.EndsWith(multiLineStringMarkEnd)) {
 			text = text.Substring(multiLineStringMarkStart.Length, text.Length - multiLineStringMarkStart.Length - multiLineStringMarkEnd.Length);
 		}
 		return text;
@@ -142,7 +143,7 @@ public class ConfigData {
 		return GetField(key)?.value;
 	}
 	public float GetFieldFloat(string key) {
-		if (float.TryParse(GetFieldString(key), out var v)) {
+		if (float.TryParse(GetFieldString(key), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out var v)) {
 			return v;
 		}
 		return 0;
