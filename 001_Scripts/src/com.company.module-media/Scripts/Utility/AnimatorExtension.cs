@@ -8,13 +8,25 @@ public static class AnimatorExtension {
 
 	static Dictionary<Animator, HashSet<int>> parameterIdLookup = new Dictionary<Animator, HashSet<int>>();
 	static Dictionary<string, int> idLookup = new Dictionary<string, int>();
+	static Dictionary<Animator, RuntimeAnimatorController> controllerLookup = new Dictionary<Animator, RuntimeAnimatorController>();
+
+	private static void RemoveDestroyedAnimators() {
+		var dead = parameterIdLookup.Keys.Where(a => a == null).ToList();
+		foreach (var a in dead) {
+			parameterIdLookup.Remove(a);
+			controllerLookup.Remove(a);
+		}
+	}
 
 	static HashSet<int> GetParameterIDs(this Animator anim) {
-		if (parameterIdLookup.TryGetValue(anim, out var s)) {
+		var controller = anim.runtimeAnimatorController;
+		if (parameterIdLookup.TryGetValue(anim, out var s) && controllerLookup.TryGetValue(anim, out var c) && ReferenceEquals(c, controller)) {
 			return s;
 		}
+		RemoveDestroyedAnimators();
 		s = new HashSet<int>(anim.parameters.Select(x => x.nameHash));
-		parameterIdLookup.Add(anim, s);
+		parameterIdLookup[anim] = s;
+		controllerLookup[anim] = controller;
 		return s;
 	}
 
