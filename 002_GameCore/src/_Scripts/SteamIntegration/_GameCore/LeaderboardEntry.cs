@@ -13,6 +13,7 @@ namespace GameCore
 		public LeaderboardEntry(Steamworks.LeaderboardEntry_t handle)
 		{
 			this.handle = handle;
+			this.details = null;
 		}
 	}
 }
