@@ -277,7 +277,7 @@ namespace GameCore
                 _uv.Add(uv[0]);
 
                 // Add triangles for this quad
-                int vertexIndex = i * 4;
+                int vertexIndex = _vertices.Count - 4;
                 _triangles.Add(vertexIndex);
                 _triangles.Add(vertexIndex + 1);
                 _triangles.Add(vertexIndex + 2);
