@@ -291,7 +291,7 @@ namespace GameCore
             }
 
             float startRotation = currentRotation;
-            float endRotation = startRotation + extraRotation;
+            float endRotation = startRotation - (startRotation % 360f) + extraRotation;
 
             if (!float.IsFinite(startRotation))
             {
@@ -493,7 +493,7 @@ namespace GameCore
             if (segments == null || segments.Count == 0) return -1;
             
             // Calculate pointer angle (top of wheel, 90 degrees in wheel coordinate system)
-            float normalizedRotation = (-currentRotation - 90f) % 360f;
+            float normalizedRotation = (90f - currentRotation) % 360f;
             if (normalizedRotation < 0) normalizedRotation += 360f;
             
             // Check which segment contains this angle
