@@ -31,8 +31,8 @@ namespace GameCore
             if (rectChildren.Count == 0) return;
 
             float total = 0;
-            foreach (var w in weights)
-                total += Mathf.Max(0.0001f, w);
+            for (int i = 0; i < rectChildren.Count; i++)
+                total += Mathf.Max(0.0001f, i < weights.Count ? weights[i] : 1f);
 
             if (total <= 0f)
                 total = rectChildren.Count;
@@ -42,7 +42,7 @@ namespace GameCore
 
             Vector2 center = new Vector2(
                 rectTransform.rect.width * rectTransform.pivot.x,
-                rectTransform.rect.height * rectTransform.pivot.y
+                rectTransform.rect.height * (1f - rectTransform.pivot.y)
             );
 
             for (int i = 0; i < rectChildren.Count; i++)
