@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using GameCore;
 
 namespace GameContent
@@ -26,7 +27,7 @@ namespace GameContent
                     var i = pair.IndexOf('=');
                     if (i < 0) continue;
                     var value = pair.Substring(i + 1).Trim();
-                    entry.args[pair.Substring(0, i).Trim()] = double.TryParse(value, out var number)
+                    entry.args[pair.Substring(0, i).Trim()] = double.TryParse(value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out var number)
                         ? new NumberVarbinding { value = number }
                         : new StringVarbinding { value = value };
                 }
