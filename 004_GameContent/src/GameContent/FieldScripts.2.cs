@@ -84,8 +84,7 @@ namespace GameContent
 			{
 				foreach (var x in field.valueGroupedStringList)
 				{
-					var listVar = field.valueGroupedStringList;
-					var sumNum = listVar?.Sum(x => (double?)args.selfItem?.ownerPlayerInventory?.GetItemCount(x.key) * x.count) ?? 0;
+					var sumNum = (double?)args.selfItem?.ownerPlayerInventory?.GetItemCount(x.key) * x.count ?? 0;
 					args.PowerupAll(sumNum, f => f.nameString == x.key);
 				}
 			});
@@ -98,8 +97,7 @@ namespace GameContent
 			{
 				foreach (var x in field.valueGroupedStringList)
 				{
-					var listVar = field.valueGroupedStringList;
-					var sumNum = listVar?.Sum(x => (double?)args.selfItem?.ownerPlayerInventory?.GetItemCount(x.key) * x.count) ?? 0;
+					var sumNum = (double?)args.selfItem?.ownerPlayerInventory?.GetItemCount(x.key) * x.count ?? 0;
 					args.BoostAll(sumNum, f => f.nameString == x.key);
 				}
 			});
