@@ -166,7 +166,7 @@ namespace GameContent
                     lastAttackPerformSustainTime = Time.time;
                 }
             };
-            s.SetTransition(chaState_idle.id, () => s.localTime > (cha.attackDuration < (cha.currentAttackArgs?.finalPerformSustainDuration ?? 0) ? cha.attackDuration : cha.attackDuration + (cha.currentAttackArgs?.finalPerformSustainDuration ?? 0)));
+            s.SetTransition(chaState_idle.id, () => s.localTime > (cha.attackDuration < (cha.currentAttackArgs?.finalPerformSustainDuration ?? 0) ? cha.attackDuration + (cha.currentAttackArgs?.finalPerformSustainDuration ?? 0) : cha.attackDuration));
         });
 
         public static CharacterStateScript chaState_standHardening = Define((cha, s) =>
