@@ -289,7 +289,7 @@ namespace GameContent
                         if (collider.TryGetComponent(out IEntity entity) && entity.IsLayerIn(self.hitMask.value))
                         {
                             // 策略-不攻击已死的---破案了，对这个情况的处理应该在 Character.Attack* 中
-                            if (entity is Character)
+                            if (entity is Character character && character.isDied)
                             {
                                 continue;
                             }
