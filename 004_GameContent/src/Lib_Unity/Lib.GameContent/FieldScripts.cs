@@ -928,7 +928,7 @@ namespace GameContent
                         list.Foreach(x=>x.TryDie());
 
                         var generatedItem = ctx.ownerItemOrNull?.world?.randomizer.GenerateItemWithFieldsAndLevel(arg1);
-                        generatedItem.CreateModelAndSetAsMaster();
+                        generatedItem?.CreateModelAndSetAsMaster();
                     });
                 });
             }
