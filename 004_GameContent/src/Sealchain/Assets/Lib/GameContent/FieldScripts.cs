@@ -243,8 +243,9 @@ public static partial class FieldScripts {
         VarUtil.Listen(configFieldDouble, self.onInit, () => AddExtraHealth());
 
 		void IntervalUpdate(){
+            self.equippedField.TryRemoveModifier("ExtraHealthBasedOnItem");
             var val = self.equippedField.GetFinalValueDouble();
-            if (self.equippedField.TryRemoveModifier("ExtraHealthBasedOnItem") || self.equippedField.TryUpdateModifier(new EquipModifier("ExtraHealthBasedOnItem", val * configFieldDouble.getFinalDouble))) { }
+            self.equippedField.TryUpdateModifier(new EquipModifier("ExtraHealthBasedOnItem", val * configFieldDouble.getFinalDouble));
         }
         VarUtil.IntervalUpdate(configFieldDouble, self, 1f, IntervalUpdate);
 
