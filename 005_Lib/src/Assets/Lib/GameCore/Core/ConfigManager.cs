@@ -381,6 +381,14 @@ namespace GameCore
         {
             var configAccessor = new ConfigAccessor(data);
             configDict[configAccessor.id] = configAccessor;
+            cacheDict.Clear();
+            _fieldIdToDefaultValueDict = null;
+            _derivedConfigsDict = null;
+            _tagIdToConfigsDict = null;
+            _rarityIdToConfigsDict = null;
+            _connectableFromDict = null;
+            _ingredientToRecipeDict = null;
+            _unlockLevelToConfigsDict = null;
             return configAccessor;
         }
 
