@@ -91,7 +91,8 @@ namespace GameCore {
             var def = scripts.TryGetValue((commandName, argCount));
             if (def == null) {
                 def = scripts.Values.FirstOrDefault(x => x?.name == commandName && x?.IsMatchArgCount(argCount) == true);
-                scripts[(commandName, argCount)] = def;
+                if (def != null)
+                    scripts[(commandName, argCount)] = def;
             }
             return def;
         }
