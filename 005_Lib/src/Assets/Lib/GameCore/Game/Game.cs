@@ -82,7 +82,7 @@ namespace GameCore
 
             var result = random.NextDouble() <= probability;
             var diff = info.randomCount - info.lastSuccessIndex;
-            if (!result && diff % nextProbability == 0)
+            if (!result && diff > 0 && diff % nextProbability == 0)
             {
                 result = true;
             }
