@@ -1142,7 +1142,23 @@ namespace GameCore
             Util.AddCountWithInheritChainAndTagsAndResonance(itemCountCache, item, deltaCount);
             if (itemCountCache.TryGetValue(itemConfig.id) > 0 && coord != null)
             {
-                itemCoordCache[itemConfig.id] = coord.Value;
+                if (deltaCount > 0 || GetSlot(coord.Value)?.itemCount > 0)
+                {
+                    itemCoordCache[itemConfig.id] = coord.Value;
+                }
+                else
+                {
+                    var other = slots.FirstOrDefault(x =>
+                        x.Key != coord.Value && x.Value?.itemId == itemConfig.id && x.Value.itemCount > 0);
+                    if (other.Value != null)
+                    {
+                        itemCoordCache[itemConfig.id] = other.Key;
+                    }
+                    else
+                    {
+                        itemCoordCache.Remove(itemConfig.id);
+                    }
+                }
             }
             else
             {
