@@ -111,6 +111,7 @@ namespace GameCore
             pageTurnerBar.transform.SetParentAndResetTransform(root);
 
             var isRefreshingOnline = false;
+            var onlineRefreshPending = false;
             var currentOnlineMods = Array.Empty<WorkshopModDetails>();
             var dependencyDetailsCache = new Dictionary<ulong, WorkshopModDetails[]>();
             var dependencyDetailsLoading = new HashSet<ulong>();
@@ -328,6 +329,7 @@ namespace GameCore
             {
                 if (isRefreshingOnline)
                 {
+                    onlineRefreshPending = true;
                     return;
                 }
                 isRefreshingOnline = true;
@@ -389,6 +391,11 @@ namespace GameCore
                             });
                         UpdateOnlineDetailView();
                         isRefreshingOnline = false;
+                        if (onlineRefreshPending)
+                        {
+                            onlineRefreshPending = false;
+                            RefreshOnline();
+                        }
                     },
                     onFailed = err =>
                     {
@@ -400,6 +407,11 @@ namespace GameCore
                         currentOnlineMods = Array.Empty<WorkshopModDetails>();
                         UpdateOnlineDetailView();
                         isRefreshingOnline = false;
+                        if (onlineRefreshPending)
+                        {
+                            onlineRefreshPending = false;
+                            RefreshOnline();
+                        }
                     },
                 });
 
