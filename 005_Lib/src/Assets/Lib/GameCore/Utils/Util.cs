@@ -320,8 +320,8 @@ namespace GameCore
 		{
 			string result = Regex.Replace(str, @"<tag\.([^>]+)>(.*?)</tag>", match =>
 			{
-				string content = match.Groups[1].Value;
-				string[] tags = match.Groups[2].Value?.Split("|");
+				string content = match.Groups[2].Value;
+				string[] tags = match.Groups[1].Value?.Split("|");
 
 				StringBuilder sb = new();
 				tags.Foreach(tag =>
