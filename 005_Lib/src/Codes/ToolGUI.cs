@@ -561,7 +561,7 @@ namespace GameCore
             string content = null,
             Color? textColor = null)
         {
-            GUILayout.Label(null);
+            GUILayout.Label((string)null);
             var rect = GUILayoutUtility.GetLastRect();
             Box(rect, backgroundColor, content, textColor);
         }
@@ -603,7 +603,7 @@ namespace GameCore
             string content = null,
             Color? textColor = null)
         {
-            GUILayout.Label(null);
+            GUILayout.Label((string)null);
             var rect = GUILayoutUtility.GetLastRect();
             return Button(rect, backgroundColor, content, textColor);
         }
