@@ -374,6 +374,7 @@ public static class ConfigFieldValueUtil
 		}
 		if (value.children?.Count > 0)
 		{
+			value.children = value.children.ToOrderedDictionary(x => x.Key, x => x.Value);
 			foreach (var v in value.children.ToArray())
 			{
 				value.children[v.Key] = Multiply(v.Value, multiplier);
