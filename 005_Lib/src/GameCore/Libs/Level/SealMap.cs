@@ -230,7 +230,8 @@ namespace GameCore
                 case SealMapNodeType.ConnectionBackslash:
                     return dir == new Vector2Int(-1, 1) || dir == new Vector2Int(1, -1);
                 case SealMapNodeType.ConnectionCross:
-                    return dir == Vector2Int.down || dir == Vector2Int.up || dir == Vector2Int.left || dir == Vector2Int.right;
+                    return dir == Vector2Int.down || dir == Vector2Int.up || dir == Vector2Int.left || dir == Vector2Int.right
+                        || (Mathf.Abs(dir.x) == 1 && Mathf.Abs(dir.y) == 1);
                 default:
                     return false;
             }
