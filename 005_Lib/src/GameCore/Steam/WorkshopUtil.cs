@@ -176,10 +176,11 @@ namespace GameCore
 
         public static async Task QuerySubscribedMods(Action<List<WorkshopSubscribedModInfo>> resultCallback, Action<string> onFailed = null)
         {
+            Task pending = null;
             await QueryMods(new WorkshopQueryModsDetailsArgs()
             {
                 listType = WorkshopQueryModsDetailsArgs.ListType.Subscribed,
-                detailsCallback = async mods =>
+                detailsCallback = list => pending = ((Func<List<WorkshopModDetails>, Task>)(async mods =>
                 {
                     var baseMods = mods ?? new List<WorkshopModDetails>();
                     var queryIds = baseMods
@@ -207,9 +208,10 @@ namespace GameCore
                         .ToList();
 
                     resultCallback(infos);
-                },
+                }))(list),
                 onFailed = onFailed,
             });
+            if (pending != null) await pending;
         }
 
         public static async Task QueryMods(WorkshopQueryModsDetailsArgs args)
