@@ -454,7 +454,7 @@ namespace GameCore
             if (selfItem == null)
             {
                 selfItem = Item.Create(id);
-                inventory?.ForceSetItemMute(newData.selfItemCoord.ToVector3Int(), selfItem);
+                inventory?.ForceSetItemMute(newData?.selfItemCoord.ToVector3Int() ?? Vector3Int.zero, selfItem);
             }
             
             inventory?.RefreshNow();
