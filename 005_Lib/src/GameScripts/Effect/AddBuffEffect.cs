@@ -79,7 +79,7 @@ namespace GameCore {
 
         public static AddBuffEffect Spawn(Sprite sprite, Transform followTsm) {
             var preEffect = followTsmToEffect.TryGetValue(followTsm);
-            if (preEffect != null && preEffect.GetActiveSelf()) {
+            if (preEffect != null && preEffect.GetActiveSelf() && preEffect.followTsm == followTsm) {
                 preEffect.Init();
                 return preEffect;
             }
