@@ -70,7 +70,7 @@ namespace GameCore {
         /// </summary>
         public static BarEffect UpdateOrSpawn(Transform followTarget, double value, double maxValue, Vector3 offset, Color color, float duration = 5) {
             var key = (followTarget, color);
-            if (!bars.TryGetValue(key, out var bar) || bar == null || !bar.isLiving) {
+            if (!bars.TryGetValue(key, out var bar) || bar == null || !bar.isLiving || bar.followTarget != followTarget || bar.fill.color != color) {
                 var barView = assetManager.Misc.Get<GameObject>("bar");
                 bar = PoolManagerUtil.Spawn(barView.transform, null).GetOrAddComponent<BarEffect>();
                 bar.fill.size = bar.fill.size.SetX(bar.GetFillX(1));
