@@ -50,7 +50,8 @@ namespace GameCore
         private void OnUnityLogReceived(string condition, string stackTrace, LogType type)
         {
             // 获取堆栈
-            stackTrace = StackTraceToString(new StackTrace(2, true));
+            if (type != LogType.Exception)
+                stackTrace = StackTraceToString(new StackTrace(2, true));
             AddLogEntry(new LogEntry(condition, stackTrace, type));
         }
 
