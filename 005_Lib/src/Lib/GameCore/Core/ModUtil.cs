@@ -56,7 +56,7 @@ namespace GameCore
                 .ToDictionary(x => x.id, x => x.i);
 
             return modInfos
-                .OrderBy(x => orderIndex.TryGetValue(x.id, out int i) ? i : int.MaxValue)
+                .OrderBy(x => x.id != null && orderIndex.TryGetValue(x.id, out int i) ? i : int.MaxValue)
                 .ThenBy(x => x.id)
                 .ToArray();
         }
