@@ -707,7 +707,7 @@ namespace GameCore
             set
             {
                 if (value > 0) shadowCookieOrCreate.localScale = Vector3.one * value;
-                else Destroy(shadowCookie);
+                else if (shadowCookie != null) Destroy(shadowCookie.gameObject);
             }
         }
 
@@ -739,7 +739,7 @@ namespace GameCore
                 if (value) shadowCookieOrCreate.ToString();
                 else
                 {
-                    if (shadowCookie != null) Destroy(shadowCookie);
+                    if (shadowCookie != null) Destroy(shadowCookie.gameObject);
                 }
             }
         }
@@ -885,7 +885,7 @@ namespace GameCore
         public virtual Coroutine PlayFallAnimation(float height = 10, float duration = 1, Action onEnd = null)
         {
             GetComponentsInChildren<Entity>().Foreach(x => x?.model?.PlayFallAnimation(height, duration));
-            return model?.PlayFallAnimation(10, 1, onEnd);
+            return model?.PlayFallAnimation(height, duration, onEnd);
         }
 
         // Var
