@@ -56,7 +56,7 @@ namespace GameCore
 
         public void SetValue(double cur)
         {
-            SetValue(cur, 0);
+            SetValue(cur, maxValue);
         }
         public void SetValue(double cur, double max)
         {
