@@ -33,6 +33,7 @@ namespace GameCore {
 
             if (mat is null) {
                 mat = new Material(Shader.Find("UISprite"));
+                Refresh();
             }
 
             return mat;
