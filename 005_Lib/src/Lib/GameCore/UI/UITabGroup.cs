@@ -42,9 +42,12 @@ namespace GameCore
 
         public void SetOptions(IEnumerable<TabOption> _options)
         {
-            options = _options?.Where(x => x != null).ToList();
+            options = _options?.Where(x => x != null).ToList() ?? new List<TabOption>();
+            if (selectedTabIndex >= options.Count)
+                selectedTabIndex = Math.Max(0, options.Count - 1);
             Refresh();
-            SelectTab(selectedTabIndex, options?.Elem(selectedTabIndex)?.panelName != null);
+            if (options.Count > 0)
+                SelectTab(selectedTabIndex, options?.Elem(selectedTabIndex)?.panelName != null);
         }
 
         public void SelectTab(int index, bool allowInvoke = true)
