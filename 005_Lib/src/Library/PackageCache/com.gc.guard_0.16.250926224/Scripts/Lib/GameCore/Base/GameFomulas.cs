@@ -270,7 +270,7 @@ namespace GameCore
             }
 
             double num = 1.0 - Pow(q, count);
-            return baseValue * 2.0 * num;
+            return baseValue * num / (1.0 - q);
         }
     }
 }
