@@ -338,7 +338,7 @@ namespace GameCore
 			if (model == null)
 				return;
 			var ldtkLevelInfoComponent = model.GetComponent<LdtkLevelInfoComponent>();
-			var size = ldtkLevelInfoComponent.size.ToVector3XZ();
+			var size = ldtkLevelInfoComponent?.size.ToVector3XZ() ?? Vector3.zero;
 			model.localPosition -= size.SetY(0) / 2;
 
 			for (int i = 0; i < model.childCount; i++)
@@ -452,7 +452,7 @@ namespace GameCore
 			portTilemap = CreateTilemap(envObj, "port", out _, out _);
 
 			var ldtkLevelInfoComponent = background.GetComponent<LdtkLevelInfoComponent>();
-			var size = ldtkLevelInfoComponent.size.ToVector3XZ();
+			var size = ldtkLevelInfoComponent?.size.ToVector3XZ() ?? Vector3.zero;
 			var stageBounds = new Bounds(background.position, size);
 
 			InitModel(background, (id, pos, parent, tags) =>
