@@ -225,7 +225,7 @@ namespace GameCore
 			double param;
 			if (TryParseItemCount(text, out param, out var isPercent, out var isBasedOnStageReward))
 			{
-				if (isBasedOnStageReward) result = stageReward * param;
+				if (isBasedOnStageReward) result = stageReward * (isPercent ? param * 0.01d : param);
 				else result = isPercent ? (baseValue * param * 0.01d) : param;
 				result = result.Round();
 				return true;
