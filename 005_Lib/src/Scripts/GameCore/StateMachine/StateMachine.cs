@@ -19,6 +19,8 @@ namespace GameCore
 
         public State lastState { get; private set; }
 
+        private bool isExitingState;
+
         [ShowMembersInInspector]
         public Dictionary<string, State> states = new Dictionary<string, State>();
 
@@ -98,10 +100,21 @@ namespace GameCore
 
         public void ForceEnterState(State state, bool allowExitCurrentState = true)
         {
+            if(isExitingState)
+                return;
+
             lastState = currentState;
             if(allowExitCurrentState)
             {
-                currentState?.Exit();
+                isExitingState = true;
+                try
+                {
+                    currentState?.Exit();
+                }
+                finally
+                {
+                    isExitingState = false;
+                }
             }
             currentState = state;
             currentState?.Enter();
