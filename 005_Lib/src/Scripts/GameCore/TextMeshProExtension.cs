@@ -115,7 +115,7 @@ namespace GameCore
         /// </summary>
         private static void FixSpriteGlyph(this TMP_SpriteGlyph glyph)
         {
-            var rectWidth = glyph.glyphRect.width;
+            var rectWidth = (float)glyph.glyphRect.width;
             var rectHeight = glyph.glyphRect.height;
             var rate = rectWidth / rectHeight;
             var size = 12;
