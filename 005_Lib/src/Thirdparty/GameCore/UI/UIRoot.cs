@@ -104,7 +104,7 @@ namespace GameCore
 
 			if (Util.inputManager.uiNavigateAction.WasPressedThisFrame() && selectable == lastSelected && lastSelected != null && selectable.GetComponent<TMP_InputField>() == null) // ensure selection move
 			{
-				selectable = Selectable.allSelectablesArray.Where(x => Vector3.Dot((x.transform.position - lastSelected.transform.position).normalized, Util.inputManager.uiNavAxis) > 0.5f || Vector3.Distance(x.transform.position, lastSelected.transform.position) < 0.1f).OrderBy(x => Vector3.Distance(x.transform.position, lastSelected.transform.position)).FirstOrDefault(CanSelect);
+				selectable = Selectable.allSelectablesArray.Where(x => x != lastSelected && (Vector3.Dot((x.transform.position - lastSelected.transform.position).normalized, Util.inputManager.uiNavAxis) > 0.5f || Vector3.Distance(x.transform.position, lastSelected.transform.position) < 0.1f)).OrderBy(x => Vector3.Distance(x.transform.position, lastSelected.transform.position)).FirstOrDefault(CanSelect);
 				if (selectable)
 					evt.SetSelectedGameObject(selectable?.gameObject);
 			}
