@@ -106,6 +106,12 @@ namespace Febucci.UI.Core
 			Reveal();
 		}
 
+		public void SkipTypewriter()
+		{
+			wait = float.NegativeInfinity;
+			Reveal();
+		}
+
 		// Shows every character whose wait is over; the text is done when all are shown.
 		void Reveal()
 		{

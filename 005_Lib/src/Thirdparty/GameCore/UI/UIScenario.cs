@@ -75,7 +75,11 @@ namespace GameCore
 				if (append)
 					rt.anchoredPosition = rt.anchoredPosition.SetY(Mathf.Lerp(rt.anchoredPosition.y, initialTextCompY.Value + rt.sizeDelta.y, Time.unscaledDeltaTime * 8f));
 				if (IsClickedContinueButton())
+				{
+					typewriter.SkipTypewriter();
+					yield return null;
 					break;
+				}
 				yield return null;
 			}
 			if (shouldWaitForContinueButton)
