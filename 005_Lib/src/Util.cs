@@ -167,7 +167,7 @@ namespace GameCore
         public static string ResolveRichTextTags(this string str, object debugInfo = null)
         {
             if (str == null) return null;
-            str = remapRichTextTagIdsRegex.Replace(str, m => $"<tag.{m.Groups[2].Value}>{m.Groups[1].Value}</tag>");
+            str = remapRichTextTagIdsRegex.Replace(str, m => $"<tag.{m.Groups[1].Value}>{m.Groups[2].Value}</tag>");
             return ReplaceTagsForRichText(str, debugInfo);
         }
 
