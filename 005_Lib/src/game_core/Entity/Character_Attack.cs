@@ -372,6 +372,8 @@ namespace GameCore
             public string projectileId;
             public double mpCost;
             public bool firstHit;
+            AttackArgs _root;
+            internal AttackArgs root { get { return _root ?? this; } }
 
             public Vector3 direction
             {
@@ -443,7 +445,9 @@ namespace GameCore
 
             public AttackArgs Clone()
             {
-                return (AttackArgs)MemberwiseClone();
+                var result = (AttackArgs)MemberwiseClone();
+                result._root = root;
+                return result;
             }
         }
 
@@ -662,9 +666,9 @@ namespace GameCore
             ApplyDamage(targetCha, args.damage, args.attackArgs, args);
             if (args.target != null && args.target.isActiveInHierarchy)
             {
-                if (args.attackArgs?.firstHit == false)
+                if (args.attackArgs?.root.firstHit == false)
                 {
-                    args.attackArgs.firstHit = true;
+                    args.attackArgs.firstHit = args.attackArgs.root.firstHit = true;
                     this.InvokeEvents(onProjectileFirstHitInAttack, owner?.onProjectileFirstHitInAttack, args);
                 }
                 this.InvokeEvents(onProjectileHit, owner?.onProjectileHit, args);
