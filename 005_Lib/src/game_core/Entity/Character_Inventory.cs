@@ -169,7 +169,7 @@ namespace GameCore
         }
         public bool MultiplyItem(string id, double mul)
         {
-            return AddItem(id, GetItemCount(id) * mul, out _);
+            return AddItem(id, GetItemCount(id) * (mul - 1), out _);
         }
 
         public bool AddItem(string id, double count, out Vector3Int? coord)
