@@ -17,16 +17,17 @@ namespace GameCore
 
         Character GetTarget()
         {
-            _target = enemy;
-            if (_target == null) _target = master != null ? master.target : default(Character);
-            if (_target == null) _target = owner != null ? owner.target : default(Character);
-            if (_target == null) _target = indexInMasterSubCharacterList != 0 ? master?.subCharacterListOrNew.Elem(indexInMasterSubCharacterList - 1) : master;
-            if (_target == null && masterOrSelfEnemyLayerMask == GameLayer.Player)
+            Character tgt = _target;
+            if (tgt == null) tgt = enemy;
+            if (tgt == null) tgt = master != null ? master.target : default(Character);
+            if (tgt == null) tgt = owner != null ? owner.target : default(Character);
+            if (tgt == null) tgt = indexInMasterSubCharacterList != 0 ? master?.subCharacterListOrNew.Elem(indexInMasterSubCharacterList - 1) : master;
+            if (tgt == null && masterOrSelfEnemyLayerMask == GameLayer.Player)
             {
-                _target = enemy = Util.playerCharacter;
+                tgt = enemy = Util.playerCharacter;
             }
-            _target = onProcessGetTarget.Invoke(_target);
-            return _target;
+            tgt = onProcessGetTarget.Invoke(tgt);
+            return tgt;
         }
 
         public ProcessValueEvent<Character> onProcessGetTarget { get { return (ProcessValueEvent<Character>)this.GetOrCreateEvent<ProcessValueEvent<Character>>(nameof(onProcessGetTarget)); } }
