@@ -1,5 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using Febucci.UI.Core;
 using UnityEngine;
 
@@ -23,7 +24,7 @@ namespace GameCore
 
 		public double GetArgNumber(int index, float defaultValue = 0)
 		{
-			if (!double.TryParse(args?.Elem(index), out var result)) return defaultValue;
+			if (!double.TryParse(args?.Elem(index), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out var result)) return defaultValue;
 			return result;
 		}
 
@@ -209,7 +210,7 @@ namespace GameCore
 			if (isPercent) resultText = resultText.Substring(0, resultText.Length - 1);
 
 			// 解析
-			var succ = double.TryParse(resultText, out result);
+			var succ = double.TryParse(resultText, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out result);
 			return succ;
 		}
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using Unity.Burst;
 using Unity.Collections;
@@ -53,7 +54,7 @@ namespace GameCore
 					switch (newMat.materialType)
 					{
 						default:
-							newMat.materialWeight = float.TryParse(matChunk.Attributes?.TryGetValue("_weight"), out float f) ? f : 0f;
+							newMat.materialWeight = float.TryParse(matChunk.Attributes?.TryGetValue("_weight"), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out float f) ? f : 0f;
 							break;
 						case VoxMaterial.Type._glass:
 							newMat.materialWeight = og("_alpha");
@@ -66,7 +67,7 @@ namespace GameCore
 					materials[matChunk.Id] = newMat;
 
 					float og(string key, float defaultValue = 0f)
-						=> float.TryParse(matChunk?.Attributes?.TryGetValue(key), out float value) ? value : defaultValue;
+						=> float.TryParse(matChunk?.Attributes?.TryGetValue(key), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out float value) ? value : defaultValue;
 				}
 			}
 			var palette = voxFile.Palette.Colors.Select(x => (Color)new Color32(x.R, x.G, x.B, x.A)).ToArray();

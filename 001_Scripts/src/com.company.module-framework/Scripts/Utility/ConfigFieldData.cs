@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 
 namespace GameCore {
@@ -19,7 +20,7 @@ public class ConfigFieldData {
 
 	public float valueFloat {
 		get {
-			if (float.TryParse(value, out var floatValue)) {
+			if (float.TryParse(value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out var floatValue)) {
 				return floatValue;
 			}
 			return 0;

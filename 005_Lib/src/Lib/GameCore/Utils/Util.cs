@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 using Febucci.UI;
@@ -321,14 +322,14 @@ namespace GameCore
             if (parts == null || parts.Length > 2) return false;
             if (!isRange)
             {
-                if (!double.TryParse(str.Trim(), out min)) return false;
+                if (!double.TryParse(str.Trim(), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out min)) return false;
                 max = min;
                 return true;
             }
             var a = parts[0].Trim();
             var b = parts[1].Trim();
             if (a.Length == 0 && b.Length == 0) return false;
-            return (a.Length == 0 || double.TryParse(a, out min)) && (b.Length == 0 || double.TryParse(b, out max));
+            return (a.Length == 0 || double.TryParse(a, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out min)) && (b.Length == 0 || double.TryParse(b, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out max));
         }
 
         public static bool TryParseAndCheckNumberInRange(string range, double value)

@@ -1,5 +1,6 @@
 using GameCore;
 using System;
+using System.Globalization;
 using UnityEngine;
 using g = GameCore.GameData;
 
@@ -20,7 +21,7 @@ namespace GameCore {
         public int GetGenericArgInt(int index) =>
             int.TryParse(GetGenericArgString(index), out var r) ? r : 0;
         public double GetGenericArgNumber(int index) =>
-            double.TryParse(GetGenericArgString(index), out var r) ? r : 0d;
+            double.TryParse(GetGenericArgString(index), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out var r) ? r : 0d;
 
         public void TryInit<T>(T obj, object value = null) {
             if (!obj.Is(objectType))

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 
 namespace GameCore
@@ -281,7 +282,7 @@ namespace GameCore
             if(index >= 0)
             {
                 key = span.Slice(0, index).ToString();
-                count = double.TryParse(span.Slice(index + 1, span.Length - (index + 1)), out var c) ? c : 0;
+                count = double.TryParse(span.Slice(index + 1, span.Length - (index + 1)), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out var c) ? c : 0;
             }
             else
             {
