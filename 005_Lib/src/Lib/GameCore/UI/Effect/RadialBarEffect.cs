@@ -43,7 +43,7 @@ namespace GameCore
 
         public static RadialBarEffect Spawn(float startValue, float endValue, float duration, Color color, Transform followTarget, Vector3 offset)
         {
-            if (!radialBars.TryGetValue(followTarget, out var radialBar) || radialBar == null || !radialBar.isLiving)
+            if (!radialBars.TryGetValue(followTarget, out var radialBar) || radialBar == null || !radialBar.isLiving || radialBar.followTarget != followTarget)
             {
                 var prefab = Util.assetManager.Misc.Get<GameObject>("radialBar");
                 radialBar = prefab is null ? null : PoolManagerUtil.Spawn(prefab.transform, null).GetOrAddComponent<RadialBarEffect>();
