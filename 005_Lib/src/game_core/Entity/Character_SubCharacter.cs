@@ -167,7 +167,7 @@ namespace GameCore
         #region Visuals
         public override UnityEngine.Coroutine PlayFallAnimation(float height = 10, float duration = 1, System.Action onEnd = null)
         {
-            subCharacterListOrNew?.Foreach(x => x.PlayFallAnimation());
+            subCharacterListOrNew?.Foreach(x => x.PlayFallAnimation(height, duration));
             return base.PlayFallAnimation(height, duration, onEnd);
         }
         #endregion
