@@ -107,7 +107,7 @@ namespace GameCore
 						var itemCount = GetOrSetCache("chaItemCount/" + x.id, () => GetItemsForCharacter(null, -1, x).Length);
 						var sharedItemCount = GetOrSetCache("sharedItemCount/" + x.id, () => GetItemsForShared(null, -1, x).Length);
 						var displayStr = $"{x.order}.{x.finalDisplayName}({itemCount}+{sharedItemCount})";
-						GUILayout.Label(null);
+						GUILayout.Label((string)null);
 						var rect = GUILayoutUtility.GetLastRect();
 						if (GUIUtil.Button(rect, c ? Color.white : Color.gray, displayStr))
 						{
@@ -128,7 +128,7 @@ namespace GameCore
 					{
 						var x = i;
 						var c = x == selectedLevel;
-						GUILayout.Label(null);
+						GUILayout.Label((string)null);
 						if (GUIUtil.Button(GUILayoutUtility.GetLastRect(), c ? Color.white : Color.gray, x.ToString()))
 						{
 							selectedLevel = selectedLevel == x ? -1 : x;
