@@ -187,6 +187,21 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void Continue_pressed_while_a_line_types_shows_the_whole_line_and_waits_for_the_next_press()
+        {
+            StartRun();
+            Util.stage.CreateEntity<Npc>("npc_shopNpc", Util.playerCharacter.position).Interact(Util.playerCharacter);
+            var textBox = Open<UIScenario>().textBox;
+            EngineLoop.RunUntil(() => textBox.typewriter.isShowingText, 300);
+            EngineLoop.Tick(8);
+
+            Util.inputManager.uiSubmitAction.Tap();
+            EngineLoop.Tick(3);
+            Assert.False(textBox.typewriter.isShowingText);
+            Assert.NotEmpty(textBox.continueText.text);
+        }
+
+        [Fact]
         public void Leaving_the_road_side_event_ends_its_screen_and_the_next_stage_is_fought_from_the_hud()
         {
             var app = StartRun();

@@ -130,6 +130,18 @@ field_recipeIngredientId1: item_water
         }
 
         [Fact]
+        public void Taking_one_of_two_copies_from_the_grid_leaves_the_other_found_by_its_id()
+        {
+            var inventory = CreateGrid();
+            var kept = Item.Create("item_ring");
+            inventory.ForceSetItem(Vector3Int.zero, kept);
+            inventory.ForceSetItem(right, Item.Create("item_ring"));
+
+            Assert.True(inventory.RemoveItem(right));
+            Assert.Same(kept, inventory.GetItem("item_ring"));
+        }
+
+        [Fact]
         public void Forging_two_items_by_a_recipe_gives_the_result_item_in_place()
         {
             var inventory = CreateGrid();

@@ -48,6 +48,23 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void A_monster_whose_hp_bar_has_faded_gets_a_new_one_and_leaves_the_next_monster_its_own()
+        {
+            var app = Start(ConfigIds.playerChr_4);
+            Assert.True(app.tester.RunCommandCode("StartNextStage"));
+            Assert.True(EngineLoop.RunUntil(() => Util.stage.monsters.Count >= 2, 600));
+            var (first, second) = (Util.stage.monsters.First(), Util.stage.monsters.Last());
+            first.SpawnHpBarEffect();
+            var faded = first.hpBarEffect;
+            Assert.True(EngineLoop.RunUntil(() => !faded.isLiving, 1200));
+
+            second.SpawnHpBarEffect();
+            first.SpawnHpBarEffect();
+            Assert.Same(second.transform, second.hpBarEffect.followTarget);
+            Assert.Same(first.transform, first.hpBarEffect.followTarget);
+        }
+
+        [Fact]
         public void Three_dashes_spend_the_stamina_and_it_comes_back_for_a_fourth_a_few_seconds_later()
         {
             Start(ConfigIds.playerChr_4);
@@ -68,6 +85,21 @@ namespace Game.Tests
             EngineLoop.Tick(150);
             Assert.True(DashMoves(Vector3.left));
             Assert.Empty(errors);
+        }
+
+        [Fact]
+        public void A_dash_enters_its_state_straight_from_the_one_it_leaves()
+        {
+            Start(ConfigIds.playerChr_4);
+            var character = Util.playerCharacter;
+            var from = character.stateMachine.currentState;
+            var entered = new List<string>();
+            character.stateMachine.onEnterState.AddListener(x => entered.Add(x?.id));
+            character.moveDirection = Vector3.right;
+            character.Dash();
+
+            Assert.Equal(new[] { ConfigIds.chaState_dashPrepare }, entered);
+            Assert.Same(from, character.stateMachine.lastState);
         }
 
         [Fact]

@@ -240,6 +240,19 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void A_logged_exception_keeps_the_stack_of_where_it_was_thrown()
+        {
+            StartApp();
+            static void ThrowingStep() => throw new InvalidOperationException("broken step");
+            try { ThrowingStep(); }
+            catch (Exception e) { Debug.LogException(e); }
+
+            var entry = LogManager.Instance.logs.Last();
+            Assert.Equal(LogType.Exception, entry.type);
+            Assert.Contains(nameof(ThrowingStep), entry.stackTrace);
+        }
+
+        [Fact]
         public void ModifyDataFile_changes_the_saved_file_and_not_the_running_data()
         {
             var app = StartApp();
