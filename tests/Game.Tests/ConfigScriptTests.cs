@@ -86,7 +86,7 @@ field_bodyScale: 2
         }
 
         [Fact]
-        public void A_field_handed_to_a_Lib_Unity_script_sets_the_body_scale()
+        public void A_field_handed_to_a_registered_game_script_sets_the_body_scale()
         {
             LoadDocument();
             Assert.NotNull(FieldScripts.dict[ItemScripts.setBodyRatioToValue_onInit].init);
