@@ -7,7 +7,7 @@ namespace GameContent
 {
     public static partial class FieldScripts 
     {      
-        private static void InitField13(InitFieldContext ctx)
+        private static void FollowMasterTarget(InitFieldContext ctx)
         {
             Character self = ctx.character;
             Var<double> value = ctx.numberVar;
@@ -23,7 +23,7 @@ namespace GameContent
                 return pos;
             });
         }
-        private static void InitField14(InitFieldContext ctx)
+        private static void ParrySplitCount(InitFieldContext ctx)
         {
             Character self = ctx.character;
             Var<double> value = ctx.numberVar;
@@ -32,7 +32,7 @@ namespace GameContent
                 self.SplitProjectile(proj, value);
             }); 
         }
-        private static void InitField15(InitFieldContext ctx)
+        private static void ParryExplodeRange(InitFieldContext ctx)
         {
             Character self = ctx.character;
             Var<double> value = ctx.numberVar;
@@ -41,7 +41,7 @@ namespace GameContent
                 self.ApplyExplosion(proj.position, (float)value, self.processedAtk);
             });
         }
-        private static void InitField16(InitFieldContext ctx)
+        private static void ParryProjectileExplodePower(InitFieldContext ctx)
         {
             Character self = ctx.character;
             Var<double> value = ctx.numberVar;
@@ -62,7 +62,7 @@ namespace GameContent
                 return args;
             });
         }
-        private static void InitField17(InitFieldContext ctx)
+        private static void ItemIdsOnParry(InitFieldContext ctx)
         {
             Character self = ctx.character;
             Var<GroupedStringList> value = ctx.groupedStringListVar;
@@ -71,7 +71,7 @@ namespace GameContent
                 self.AddItems(value);
             }); 
         }
-        private static void InitField18(InitFieldContext ctx)
+        private static void TrapsDieOnAttack(InitFieldContext ctx)
         {
             Character self = ctx.character;
             ctx.numberVar.Listen(self.onAttackPerform, () =>
@@ -84,7 +84,7 @@ namespace GameContent
                 }
             });
         }
-        private static void InitField19(InitFieldContext ctx)
+        private static void ExplosionRadiusOnTrapDestroy(InitFieldContext ctx)
         {
             Character self = ctx.character;
             Var<double> value = ctx.numberVar;
@@ -99,7 +99,7 @@ namespace GameContent
             });
 
         }
-        private static void InitField20(InitFieldContext ctx)
+        private static void ApplyBuffIdsOnSubCharacterHit(InitFieldContext ctx)
         {
             Character self = ctx.character;
             Var<GroupedStringList> value = ctx.groupedStringListVar;
@@ -114,7 +114,7 @@ namespace GameContent
             });
 
         }
-        private static void InitField21(InitFieldContext ctx)
+        private static void SubCharacterInitialGainItemIds(InitFieldContext ctx)
         {
             Character self = ctx.character;
             Var<GroupedStringList> value = ctx.groupedStringListVar;
@@ -127,7 +127,7 @@ namespace GameContent
             });
         }
 
-        private static void InitField22(InitFieldContext ctx)
+        private static void InitialAddBuffArg0AndSetDuration(InitFieldContext ctx)
         {
             Character self = ctx.character;
             Var<double> value = ctx.numberVar;
@@ -138,7 +138,7 @@ namespace GameContent
                 buff.buffDuration.value = (double)value;
             });
         }
-        private static void InitField23(InitFieldContext ctx)
+        private static void CreateSubCharacterOnMove(InitFieldContext ctx)
         {
             Character self = ctx.character;
             Var<GroupedStringList> value = ctx.groupedStringListVar;
@@ -156,7 +156,7 @@ namespace GameContent
 
         }
 
-        private static void InitField24(InitFieldContext ctx)
+        private static void CreateSubCharacterOnAttack(InitFieldContext ctx)
         {
             Character self = ctx.character;
             Var<GroupedStringList> value = ctx.groupedStringListVar;
@@ -169,7 +169,7 @@ namespace GameContent
 
         }
 
-        private static void InitField25(InitFieldContext ctx)
+        private static void CreateSubCharacterOnDash(InitFieldContext ctx)
         {
             Character self = ctx.character;
             Var<GroupedStringList> value = ctx.groupedStringListVar;
@@ -180,7 +180,7 @@ namespace GameContent
                 userChar.CreateSubCharacters(value, userChar.position, 0);
             });
         }
-        private static void InitField26(InitFieldContext ctx)
+        private static void CreateSubCharacterArg0CopiesInRing(InitFieldContext ctx)
         {
             Character self = ctx.character;
             Var<double> value = ctx.numberVar;
@@ -207,7 +207,7 @@ namespace GameContent
             });
         }
 
-        private static void InitField27(InitFieldContext ctx)
+        private static void ExtendDurationOfBuffArg1OfSubCharacterArg0(InitFieldContext ctx)
         {
             Character self = ctx.character;
             Var<double> value = ctx.numberVar;
@@ -231,7 +231,7 @@ namespace GameContent
             });
 
         }
-        private static void InitField28(InitFieldContext ctx)
+        private static void ItemIdsOnBuffTimeEnd(InitFieldContext ctx)
         {
             Buff self = ctx.buff;
             Var<GroupedStringList> value = ctx.groupedStringListVar;
@@ -240,7 +240,7 @@ namespace GameContent
                 self.target?.AddItems(value);
             });
         }
-        private static void InitField29(InitFieldContext ctx)
+        private static void GainItemIdsOnPickupArg0ReachArg1Count(InitFieldContext ctx)
         {
             Character self = ctx.character;
             Var<GroupedStringList> value = ctx.groupedStringListVar;
@@ -261,7 +261,7 @@ namespace GameContent
                 }
             }); 
         }
-        private static void InitField30(InitFieldContext ctx)
+        private static void EveryArg0AttacksGainItemIds(InitFieldContext ctx)
         {
             Character self = ctx.character;
             Var<GroupedStringList> value = ctx.groupedStringListVar;
@@ -277,7 +277,7 @@ namespace GameContent
                 }
             }); 
         }
-        private static void InitField32(InitFieldContext ctx)
+        private static void RemoveThisBuffByPercentOnBattleStart(InitFieldContext ctx)
         {
             Buff self = ctx.buff;
             Var<double> value = ctx.numberVar;
@@ -287,7 +287,7 @@ namespace GameContent
             });
         }
 
-        private static void InitField34(InitFieldContext ctx)
+        private static void RemoveThisBuffOnAttack(InitFieldContext ctx)
         {
             Buff self = ctx.buff;
             Var<double> value = ctx.numberVar;
@@ -297,7 +297,7 @@ namespace GameContent
             });
         }
 
-        private static void InitField38(InitFieldContext ctx)
+        private static void GainItemIdsInArg0ChanceOnCritDamage(InitFieldContext ctx)
         {
             Character self = ctx.character;
             Var<GroupedStringList> value = ctx.groupedStringListVar;
@@ -311,7 +311,7 @@ namespace GameContent
                 self.AddItems(value);
             });
         }
-        private static void InitField39(InitFieldContext ctx)
+        private static void ItemIdsOnStandArg0Seconds(InitFieldContext ctx)
         {
             Character self = ctx.character;
             Var<GroupedStringList> value = ctx.groupedStringListVar;
@@ -339,7 +339,7 @@ namespace GameContent
             });
 
         }
-        private static void InitField40(InitFieldContext ctx)
+        private static void MostFarCritRate(InitFieldContext ctx)
         {
             Character self = ctx.character;
             Var<double> value = ctx.numberVar;
@@ -355,7 +355,7 @@ namespace GameContent
             });
         }
 
-        private static void InitField42(InitFieldContext ctx)
+        private static void MostNearCritRate(InitFieldContext ctx)
         {
             Character self = ctx.character;
             Var<double> value = ctx.numberVar;
@@ -371,7 +371,7 @@ namespace GameContent
             });
         }
 
-        private static void InitField43(InitFieldContext ctx)
+        private static void MostFarCritDamageMultiplier(InitFieldContext ctx)
         {
             Character self = ctx.character;
             Var<double> value = ctx.numberVar;
@@ -387,7 +387,7 @@ namespace GameContent
             });
         }
 
-        private static void InitField44(InitFieldContext ctx)
+        private static void AdditionalCritDamageByDistance(InitFieldContext ctx)
         {
             Character self = ctx.character;
             Var<double> value = ctx.numberVar;
@@ -408,7 +408,7 @@ namespace GameContent
             });
         }
 
-        private static void InitField46(InitFieldContext ctx)
+        private static void AdditionalCritRateByDistance(InitFieldContext ctx)
         {
             Character self = ctx.character;
             Var<double> value = ctx.numberVar;
@@ -429,7 +429,7 @@ namespace GameContent
             });
         }
 
-        private static void InitField47(InitFieldContext ctx)
+        private static void AvoidanceRate(InitFieldContext ctx)
         {
             Character self = ctx.character;
             Var<double> value = ctx.numberVar;
@@ -442,7 +442,7 @@ namespace GameContent
             });
         }
 
-        private static void InitField49(InitFieldContext ctx)
+        private static void AttackArg0ChanceGainItemIds(InitFieldContext ctx)
         {
             Character self = ctx.character;
             Var<GroupedStringList> value = ctx.groupedStringListVar;
@@ -454,14 +454,14 @@ namespace GameContent
             });
         }
 
-        private static void InitField50(InitFieldContext ctx)
+        private static void ItemEfficiency(InitFieldContext ctx)
         {
             Item self = ctx.item;
             ConfigFieldValue efficiency = ctx.configFieldValue;
             self.efficiency = (float)efficiency;
         }
 
-        private static void InitField55(InitFieldContext ctx)
+        private static void RandomWeightMultiplyArg0Item(InitFieldContext ctx)
         {
             Character self = ctx.character;
             Var<GroupedStringList> value = ctx.groupedStringListVar;
@@ -474,7 +474,7 @@ namespace GameContent
                 return weight;
             });
         }
-        private static void InitField56(InitFieldContext ctx)
+        private static void ChangeLinkedItemsResonanceIdToFirstOne(InitFieldContext ctx)
         {
             Item self = ctx.item;
             ConfigFieldValue factor = ctx.configFieldValue;
@@ -490,7 +490,7 @@ namespace GameContent
             });
         }
 
-        private static void InitField57(InitFieldContext ctx)
+        private static void ChangeLinkedItemsResonanceIdToWeapon(InitFieldContext ctx)
         {
             Item self = ctx.item;
             ConfigFieldValue factor = ctx.configFieldValue;
@@ -506,7 +506,7 @@ namespace GameContent
             });
         }
 
-        private static void InitField58(InitFieldContext ctx)
+        private static void ChangeNearbyItemsResonanceIdToMostOne(InitFieldContext ctx)
         {
             Item self = ctx.item;
             ConfigFieldValue factor = ctx.configFieldValue;
@@ -522,7 +522,7 @@ namespace GameContent
                     });
             });
         }
-        private static void InitField59(InitFieldContext ctx)
+        private static void ChangeNearbyItemsResonanceIdToConnectedOne(InitFieldContext ctx)
         {
             Item self = ctx.item;
             ConfigFieldValue factor = ctx.configFieldValue;
@@ -538,7 +538,7 @@ namespace GameContent
                     });
             });
         }
-        private static void InitField60(InitFieldContext ctx)
+        private static void IncrDamageBasedOnArg0(InitFieldContext ctx)
         {
             Character self = ctx.character;
             Var<double> value = ctx.numberVar;
@@ -550,7 +550,7 @@ namespace GameContent
             });
         }
 
-        private static void InitField61(InitFieldContext ctx)
+        private static void RangeAttackHitRateFalloff(InitFieldContext ctx)
         {
             Character self = ctx.character;
             Var<double> value = ctx.numberVar;
@@ -571,7 +571,7 @@ namespace GameContent
                 return hit;
             });
         }
-        private static void InitField63(InitFieldContext ctx)
+        private static void DisallowMonsterDropMoney(InitFieldContext ctx)
         {
             Character self = ctx.character;
             Var<double> value = ctx.numberVar;
@@ -581,7 +581,7 @@ namespace GameContent
 
 
 
-        private static void InitField69(InitFieldContext ctx)
+        private static void DisallowBattleEndMoneyReward(InitFieldContext ctx)
         {
             PlayerCharacter player = ctx.playerCharacter;
             Var<double> value = ctx.numberVar;
