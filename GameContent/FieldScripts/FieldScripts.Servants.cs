@@ -6,7 +6,7 @@ namespace GameContent
 {
     public static partial class FieldScripts
     {
-        static void air(InitFieldContext ctx)
+        static void KillMobTurnToServant(InitFieldContext ctx)
         {
             var self = ctx.character;
             var va = ctx.numberVar;
@@ -44,7 +44,7 @@ namespace GameContent
                 servant.model.AddEffect("ghost");
             });
         }
-        static void ait(InitFieldContext ctx)
+        static void ServantModelEffectIds(InitFieldContext ctx)
         {
             var c = ctx.character;
             var va = ctx.groupedStringListVar;
@@ -58,7 +58,7 @@ namespace GameContent
                 });
             });
         }
-        static void aiu(InitFieldContext ctx)
+        static void ServantAtk(InitFieldContext ctx)
         {
             var c = ctx.character;
             var va = ctx.numberVar;
@@ -69,7 +69,7 @@ namespace GameContent
                 s.PlusVarValueNumber(ConfigIds.field_atk, va.value);
             });
         }
-        static void aiv(InitFieldContext ctx)
+        static void ServantAvoidanceRate(InitFieldContext ctx)
         {
             var c = ctx.character;
             var va = ctx.numberVar;
@@ -80,7 +80,7 @@ namespace GameContent
                 s.PlusVarValueNumber(ConfigIds.field_avoidanceRate, va.value);
             });
         }
-        static void aiw(InitFieldContext ctx)
+        static void ServantMaxHp(InitFieldContext ctx)
         {
             var c = ctx.character;
             var va = ctx.numberVar;
@@ -91,7 +91,7 @@ namespace GameContent
                 s.PlusVarValueNumber(ConfigIds.field_maxHp, va.value);
             });
         }
-        static void aix(InitFieldContext ctx)
+        static void ServantCritRate(InitFieldContext ctx)
         {
             var c = ctx.character;
             var va = ctx.numberVar;
@@ -102,7 +102,7 @@ namespace GameContent
                 s.PlusVarValueNumber(ConfigIds.field_critRate, va.value);
             });
         }
-        static void aiy(InitFieldContext ctx)
+        static void ServantCritDamageExtraMul(InitFieldContext ctx)
         {
             var c = ctx.character;
             var va = ctx.numberVar;
@@ -113,13 +113,13 @@ namespace GameContent
                 s.PlusVarValueNumber(ConfigIds.field_critDamageExtraMul, va.value);
             });
         }
-        static void aiz(InitFieldContext ctx)
+        static void ServantDeathExplosionRadius(InitFieldContext ctx)
         {
             var c = ctx.character;
             var va = ctx.numberVar;
             va.Listen(c.onCreatedSubCharacter, s =>s.onDie.AddListener(()=> s.ApplyExplosion(s.position, (float)va, s.atk)));
         }
-        static void aja(InitFieldContext ctx)
+        static void ApplyBuffIdsOnServantHit(InitFieldContext ctx)
         {
             var c = ctx.character;
             var va = ctx.groupedStringListVar;
@@ -132,7 +132,7 @@ namespace GameContent
                 );
             });
         }
-        static void ajb(InitFieldContext ctx)
+        static void MasterAddBuffIdsOnServantDeath(InitFieldContext ctx)
         {
             var self = ctx.character;
             var va = ctx.groupedStringListVar;
@@ -145,13 +145,13 @@ namespace GameContent
                 });
             });
         }
-        static void ajc(InitFieldContext ctx)
+        static void MasterAddItemIdsOnDie(InitFieldContext ctx)
         {
             var self = ctx.character;
             var va = ctx.groupedStringListVar;
             va.Listen(self.onDie, ()=>self.master.AddItems(va));
         }
-        static void ajd(InitFieldContext ctx)
+        static void MasterAddItemIdsOnKill(InitFieldContext ctx)
         {
             var self = ctx.character;
             var va = ctx.groupedStringListVar;
@@ -162,7 +162,7 @@ namespace GameContent
                 self.master?.AddItems(va);
             });
         }
-        static void aje(InitFieldContext ctx)
+        static void MasterAddItemIdSameCountWithAppliedDamage(InitFieldContext ctx)
         {
             var self = ctx.character;
             var va = ctx.groupedStringListVar;
@@ -175,7 +175,7 @@ namespace GameContent
                 );
             });
         }
-        static void ajf(InitFieldContext ctx)
+        static void AddItemIdsToPeers(InitFieldContext ctx)
         {
             var self = ctx.character;
             var va = ctx.groupedStringListVar;
@@ -187,7 +187,7 @@ namespace GameContent
                 s.AddItems(va);
             });
         }
-        static void ajg(InitFieldContext ctx)
+        static void ServantsAddBuffIdsOnServantDeath(InitFieldContext ctx)
         {
             var self = ctx.character;
             var va = ctx.groupedStringListVar;
@@ -205,7 +205,7 @@ namespace GameContent
                 });
             });
         }
-        static void ajh(InitFieldContext ctx)
+        static void ApplyBuffToAttackerOnServantTakeDamage(InitFieldContext ctx)
         {
             var c = ctx.character;
             var va = ctx.groupedStringListVar;
@@ -219,7 +219,7 @@ namespace GameContent
                 });
             });
         }
-        static void aji(InitFieldContext ctx)
+        static void ServantLeechForMasterOnKill(InitFieldContext ctx)
         {
             var c = ctx.character;
             var va = ctx.numberVar;
@@ -235,7 +235,7 @@ namespace GameContent
                 });
             });
         }
-        static void ajj(InitFieldContext ctx)
+        static void ServantGainItemIdsOnKill(InitFieldContext ctx)
         {
             var c = ctx.character;
             var va = ctx.groupedStringListVar;
@@ -249,7 +249,7 @@ namespace GameContent
                 });
             });
         }
-        static void ajk(InitFieldContext ctx)
+        static void MasterGainItemIdsOnServantKill(InitFieldContext ctx)
         {
             var c = ctx.character;
             var va = ctx.groupedStringListVar;
@@ -263,7 +263,7 @@ namespace GameContent
                 });
             });
         }
-        static void ajl(InitFieldContext ctx)
+        static void ServantLeech(InitFieldContext ctx)
         {
             var c = ctx.character;
             var va = ctx.numberVar;
@@ -280,7 +280,7 @@ namespace GameContent
                 });
             });
         }
-        static void ajm(InitFieldContext ctx)
+        static void ContinuousHealing(InitFieldContext ctx)
         {
             var self = ctx.character;
             var va = ctx.numberVar;
@@ -288,7 +288,7 @@ namespace GameContent
                 self.Heal(va);
             });
         }
-        static void ajn(InitFieldContext ctx)
+        static void ExplosionDamageAfterHealing(InitFieldContext ctx)
         {
             var self = ctx.character;
             var va = ctx.numberVar;
@@ -296,7 +296,7 @@ namespace GameContent
                 self.ApplyExplosion(self.position, 2, incr * va);
             });
         }
-        static void ajo(InitFieldContext ctx)
+        static void ContinueAddItemId(InitFieldContext ctx)
         {
             var self = ctx.character;
             var va = ctx.groupedStringListVar;
@@ -305,7 +305,7 @@ namespace GameContent
                 self?.AddItems(va);
             });
         }
-        static void ajp(InitFieldContext ctx)
+        static void ItemIdsOnBuy(InitFieldContext ctx)
         {
             var self = ctx.character;
             var va = ctx.groupedStringListVar;
@@ -313,7 +313,7 @@ namespace GameContent
                 self?.AddItems(va);
             });
         }
-        static void ajq(InitFieldContext ctx)
+        static void ContinueRemoveItemId(InitFieldContext ctx)
         {
             var self = ctx.character;
             var va = ctx.groupedStringListVar;
@@ -321,7 +321,7 @@ namespace GameContent
                 self?.RemoveItems(va);
             });
         }
-        static void ajr(InitFieldContext ctx)
+        static void RandomTeleportChanceOnDamage(InitFieldContext ctx)
         {
             var self = ctx.character;
             var va = ctx.numberVar;
@@ -339,7 +339,7 @@ namespace GameContent
                 }
             });
         }
-        static void ajs(InitFieldContext ctx)
+        static void ApplyBuffToServantsOverTime(InitFieldContext ctx)
         {
             var self = ctx.character;
             var va = ctx.groupedStringListVar;
@@ -349,7 +349,7 @@ namespace GameContent
                 });
             });
         }
-        static void ajt(InitFieldContext ctx)
+        static void ItemIdAfterHealing(InitFieldContext ctx)
         {
             var self = ctx.character;
             var va = ctx.groupedStringListVar;
@@ -357,7 +357,7 @@ namespace GameContent
                 va.value.Foreach(g => self.AddItem(g.key, g.count));
             });
         }
-        static void aju(InitFieldContext ctx)
+        static void ChainAttackDamageModifier(InitFieldContext ctx)
         {
             var c = ctx.character;
             var va = ctx.numberVar;
@@ -370,7 +370,7 @@ namespace GameContent
                 return a;
             });
         }
-        static void ajv(InitFieldContext ctx)
+        static void PersistentSpawnItemId(InitFieldContext ctx)
         {
             var c = ctx.character;
             var groupsVar = ctx.groupedStringListVar;
@@ -378,7 +378,7 @@ namespace GameContent
                 Util.CreateEntities(groupsVar, c.position, 0.5f);
             });
         }
-        static void ajw(InitFieldContext ctx)
+        static void DropItemIdUponBattleDeath(InitFieldContext ctx)
         {
             var c = ctx.character;
             var groupsVar = ctx.groupedStringListVar;
@@ -392,7 +392,7 @@ namespace GameContent
                 }
             });
         }
-        static void ajx(InitFieldContext ctx)
+        static void ServantsDieWithMaster(InitFieldContext ctx)
         {
             var c = ctx.character;
             var va = ctx.numberVar;
@@ -400,7 +400,7 @@ namespace GameContent
                 c.subCharacterListOrNew?.Foreach(s => s.Die());
             });
         }
-        static void ajz(InitFieldContext ctx)
+        static void ExplosionRadiusOnKill(InitFieldContext ctx)
         {
             var c = ctx.character;
             var va = ctx.numberVar;
@@ -415,7 +415,7 @@ namespace GameContent
                 c.ApplyExplosion(args.target?.position ?? c.position, (float)va, c.atk * percent);
             });
         } 
-        static void aka(InitFieldContext ctx)
+        static void ExplosionRadiusOnHit(InitFieldContext ctx)
         {
             var c = ctx.character;
             var va = ctx.numberVar;
@@ -424,7 +424,7 @@ namespace GameContent
                 c.ApplyExplosion(args.projectile.position, (float)va, args.damage * percent);
             });
         }
-        static void akb(InitFieldContext ctx)
+        static void ApplyStatusIdAfterExplosion(InitFieldContext ctx)
         {
             var c = ctx.character;
             var groupsVar = ctx.groupedStringListVar;
@@ -435,7 +435,7 @@ namespace GameContent
                 return dmg;
             });
         }
-        static void akc(InitFieldContext ctx)
+        static void ProjectilesShotFromKilledTarget(InitFieldContext ctx)
         {
             var c = ctx.character;
             var va = ctx.numberVar;
@@ -466,7 +466,7 @@ namespace GameContent
                 }
             });
         }
-        static void akd(InitFieldContext ctx)
+        static void ExplosionRadiusOnProjectileDestroy(InitFieldContext ctx)
         {
             var c = ctx.character;
             var va = ctx.numberVar;
@@ -478,7 +478,7 @@ namespace GameContent
                 c.ApplyExplosion(explosionEffectId, proj.position, (float)va, proj.attackArgs?.atk ?? 0);
             });
         }
-        static void ake(InitFieldContext ctx)
+        static void ProjectileSplashFireballRange(InitFieldContext ctx)
         {
             var c = ctx.character;
             var va = ctx.numberVar;
