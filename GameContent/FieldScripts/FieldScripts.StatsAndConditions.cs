@@ -7,7 +7,7 @@ namespace GameContent
 {
 	public static partial class FieldScripts
 	{
-		sealed partial class an
+		sealed partial class FieldScriptBodies
 		{
 			internal void DashDamageBonus(InitFieldContext ctx)
 			{

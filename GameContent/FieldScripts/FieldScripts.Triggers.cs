@@ -8,7 +8,7 @@ namespace GameContent
 {
     public static partial class FieldScripts
     {
-        private sealed partial class an
+        private sealed partial class FieldScriptBodies
         {
             internal void DoubleDamageChance(GameCore.InitFieldContext ctx)
             {
