@@ -231,7 +231,7 @@ namespace GameContent
 			internal void InitExtraChipsFromEnemyKill(InitFieldContext ctx) => handlers.Init_killRewards_DropMoney(ctx);
 			internal void InitDropItemsInArg0PercentOnKillEnemy(InitFieldContext ctx) => handlers.Init_killRewardsItem_Reward(ctx);
 			internal void InitReduceStatusDurationSecondsOnKill(InitFieldContext ctx) => handlers.Init_killRewardsBuffObtain_Obtain(ctx);
-			internal void InitProjectileAccuracy(InitFieldContext ctx) => handlers.Init_attackArgsInaccuracyMissSpellValue_Miss(ctx);
+			internal void InitProjectileAccuracy(InitFieldContext ctx) => handlers.Init_attackArgsAccuracySpellValue_Miss(ctx);
 			internal void InitIncreaseNegativeStatusDurationPercent(InitFieldContext ctx) => dict[ItemScripts.ExtendRepaytimeByScalar_onInit].init(ctx);
 			internal void InitDoubleDamageTakenChance(InitFieldContext ctx) => handlers.Init_takeDamageChanceDouble_Double(ctx);
 			internal void InitDamageToHealthConversionPercent(InitFieldContext ctx) => handlers.Init_takeDamageConvertToHeal_Convert(ctx);

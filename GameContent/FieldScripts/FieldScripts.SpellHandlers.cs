@@ -574,8 +574,8 @@ namespace GameContent
             }
             #endregion
 
-            #region AllSpellGroups.AttackArgsInaccuracyMiss
-            internal void Init_attackArgsInaccuracyMissSpellValue_Miss(InitFieldContext ctx)
+            #region AllSpellGroups.AttackArgsAccuracyMiss
+            internal void Init_attackArgsAccuracySpellValue_Miss(InitFieldContext ctx)
             {
                 var self = ctx.character; var varbinding = ctx.numberVar;
 
