@@ -18,8 +18,8 @@ namespace GameContent
 		internal static (int,double) TryGenerateIntegerPartAndFractional(double inputCount, int maxCount)
 		{
 			var count = (int)Math.Min(Math.Ceiling(inputCount), maxCount);
-			var ppc = inputCount / (double)count;
-			return (count, ppc);
+			var countEach = inputCount / (double)count;
+			return (count, countEach);
 		}
 		
 		//range(-1,1)
