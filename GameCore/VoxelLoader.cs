@@ -57,16 +57,16 @@ namespace GameCore
 							newMat.materialWeight = float.TryParse(matChunk.Attributes?.TryGetValue("_weight"), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out float f) ? f : 0f;
 							break;
 						case VoxMaterial.Type._glass:
-							newMat.materialWeight = og("_alpha");
+							newMat.materialWeight = GetFloatAttribute("_alpha");
 							break;
 						case VoxMaterial.Type._emit:
-							newMat.materialWeight = og("_emit") * og("_flux", defaultValue: 1f);
+							newMat.materialWeight = GetFloatAttribute("_emit") * GetFloatAttribute("_flux", defaultValue: 1f);
 							break;
 					}
 
 					materials[matChunk.Id] = newMat;
 
-					float og(string key, float defaultValue = 0f)
+					float GetFloatAttribute(string key, float defaultValue = 0f)
 						=> float.TryParse(matChunk?.Attributes?.TryGetValue(key), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out float value) ? value : defaultValue;
 				}
 			}
@@ -74,7 +74,7 @@ namespace GameCore
 			HashSet<int> loadedModelIds = new HashSet<int>();
 			
 			ITransformNodeChunk rootTransform = nodeChunks[0] as ITransformNodeChunk;
-			VoxData ask(INodeChunk nodeChunk, VoxData parent = null)
+			VoxData CreateVoxData(INodeChunk nodeChunk, VoxData parent = null)
 			{
 				if (nodeChunk is ITransformNodeChunk transform)
 				{
@@ -90,7 +90,7 @@ namespace GameCore
 					{
 						newVoxData.children = new List<VoxData>();
 						newVoxData.children.AddRange(groupNodeChunk.ChildrenNodes
-							.Select(x => ask(nodeChunks[x], newVoxData)).Where(x => x != null));
+							.Select(x => CreateVoxData(nodeChunks[x], newVoxData)).Where(x => x != null));
 					}
 					else if (nodeChunks[transform.ChildNodeId] is IShapeNodeChunk shapeNodeChunk)
 					{
@@ -115,7 +115,7 @@ namespace GameCore
 				return null;
 			}
 
-			VoxData voxData = ask(rootTransform);
+			VoxData voxData = CreateVoxData(rootTransform);
 			voxData.Name = "Root";
 			return Load(voxData, materials, settings);
 		}
@@ -155,7 +155,7 @@ namespace GameCore
 			}
 			
 			models = new Dictionary<int, Transform>();
-			Transform root = oh(voxData, allMaterials, settings);
+			Transform root = CreateHierarchy(voxData, allMaterials, settings);
 			ApplyTransform(root, voxData, settings);
 
 			PostProcessCommands(root);
@@ -253,7 +253,7 @@ namespace GameCore
 
 		private static Dictionary<int, Transform> models;
 		
-		private static Transform oh(VoxData voxData, Dictionary<int, VoxMaterial> materials,
+		private static Transform CreateHierarchy(VoxData voxData, Dictionary<int, VoxMaterial> materials,
 			LoadVoxelSettings settings)
 		{
 			Transform thisVoxTransform = null;
@@ -308,7 +308,7 @@ namespace GameCore
 			for (int i = 0; i < childrenCount; i++)
 			{
 				VoxData childData = voxData.children[i];
-				Transform childTsm = oh(childData, materials, settings);
+				Transform childTsm = CreateHierarchy(childData, materials, settings);
 				childTsm?.SetParent(thisVoxTransform?.transform);
 				ApplyTransform(childTsm, childData, settings);
 			}
