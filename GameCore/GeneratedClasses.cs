@@ -321,11 +321,11 @@ public static class ConfigFieldValueUtil
 
 	public static string ToDebugString(this VarDict varDict)
 	{
-		return varDict.GetAll().Select(x => (Util.GetConfig(x.Key, false)?.ToStringColored() ?? x.Key) + ": " + acf(x.Value).ToDebugString()).JoinStrings("\n");
+		return varDict.GetAll().Select(x => (Util.GetConfig(x.Key, false)?.ToStringColored() ?? x.Key) + ": " + ToConfigFieldValue(x.Value).ToDebugString()).JoinStrings("\n");
 	}
 
 
-	internal static ConfigFieldValue acf(VarBase va)
+	internal static ConfigFieldValue ToConfigFieldValue(VarBase va)
 	{
 		return va switch
 		{
