@@ -170,10 +170,10 @@ namespace GameCore {
                             check(def_Close);
                             void check(ScenarioCommandScript checkCommand) {
                                 if (argCommandNode.commandId == checkCommand.id && i != argCommandNodes.Length - 1) {
-                                    bad(LocalizationUtil.Localize("指令 '{0}' 必须是 '{1}' 的最后一个指令").TryFormat(checkCommand.name, node.commandId));
+                                    badNode(LocalizationUtil.Localize("指令 '{0}' 必须是 '{1}' 的最后一个指令").TryFormat(checkCommand.name, node.commandId));
                                 }
                             }
-                            void bad(string msg) {
+                            void badNode(string msg) {
                                 Debug.LogError(new ErrorContext() { message = msg, scenario = scenario, section = section, node = node });
                             }
                         });
