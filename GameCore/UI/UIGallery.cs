@@ -212,7 +212,7 @@ namespace GameCore
                 },
             };
 
-            bool m(ConfigAccessor cfg) =>
+            bool MatchesFilters(ConfigAccessor cfg) =>
                 cfg != null &&
                 filters.All(x => x.selectedChoice?.match.Invoke(cfg) == true);
 
@@ -225,7 +225,7 @@ namespace GameCore
                     foreach (var i in info.itemIdCounts)
                     {
                         var itemCfg = i.itemId.GetConfig();
-                        if (m(itemCfg))
+                        if (MatchesFilters(itemCfg))
                         {
                             totalCount++;
                             if (Util.app.discoveredItemIds.Contains(itemCfg.id))
@@ -240,7 +240,7 @@ namespace GameCore
                 g.filterSlot = slot =>
                 {
                     var slotCfg = slot?.item?.config;
-                    return m(slotCfg);
+                    return MatchesFilters(slotCfg);
                 };
 
                 if (uiPageTurner != null) uiPageTurner.selectedIndex = 0;
