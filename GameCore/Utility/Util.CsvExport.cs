@@ -16,7 +16,7 @@ namespace GameCore
             public string saveFolderPath;
             public string fieldId_category;
             public Dictionary<string, JObject> jDataDict;
-            public Func<string, string> als;
+            public Func<string, string> processCellString;
 
             /// <summary>
             /// 将一个分类的数据写入 csv~/分类名.csv
@@ -88,7 +88,7 @@ namespace GameCore
                 {
                     result = jValue?.ToString();
                 }
-                result = als(result);
+                result = processCellString(result);
                 return result;
             }
         }
