@@ -378,13 +378,13 @@ namespace GameCore
                         rowRect.pivot = new Vector2(0.5f, 0);
                         rowRect.anchoredPosition = Vector2.zero;
                         rowRect.sizeDelta = new Vector2(0, 28);
-                        var btnun = UIFactory.Button("<", () => onMoveOrder(modId, -1)).With(c =>
+                        var moveLeftButton = UIFactory.Button("<", () => onMoveOrder(modId, -1)).With(c =>
                         {
                             c.transform.SetParent(move_row);
                             c.GetOrAddComponent<HorizontalLayoutGroup>().With(h => h.padding = new RectOffset(0, 0, 0, 0));
                             c.GetOrAddComponent<LayoutElement>().With(le => le.preferredWidth = le.minWidth = le.preferredHeight = le.minHeight = 28);
                         });
-                        var btnrn = UIFactory.Button(">", () => onMoveOrder(modId, 1)).With(c =>
+                        var moveRightButton = UIFactory.Button(">", () => onMoveOrder(modId, 1)).With(c =>
                         {
                             c.transform.SetParent(move_row);
                             c.GetOrAddComponent<HorizontalLayoutGroup>().With(h => h.padding = new RectOffset(0, 0, 0, 0));
