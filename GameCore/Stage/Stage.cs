@@ -501,8 +501,8 @@ namespace GameCore
 
 			for (int i = 0; i < count; i++)
 			{
-				Vector2 workcircle = UnityEngine.Random.insideUnitCircle.normalized;
-				Vector3 direction = new Vector3(workcircle.x, 0, workcircle.y); // Convert Vector2 to Vector3
+				Vector2 unitCirclePoint = UnityEngine.Random.insideUnitCircle.normalized;
+				Vector3 direction = new Vector3(unitCirclePoint.x, 0, unitCirclePoint.y); // Convert Vector2 to Vector3
 				float range = UnityEngine.Random.Range(min, max);
 				Vector3 spawnPosition = playerPos + direction * range;
 
