@@ -76,8 +76,8 @@ namespace GameCore
 				return;
 			}
 
-			var ogo = evt.currentSelectedGameObject;
-			var selectable = ogo ? ogo.GetComponent<Selectable>() : null;
+			var selectedGo = evt.currentSelectedGameObject;
+			var selectable = selectedGo ? selectedGo.GetComponent<Selectable>() : null;
 			if (!CanSelect(selectable))
 			{
 				selectable = null;
@@ -136,9 +136,9 @@ namespace GameCore
 			if (evt == null)
 				return;
 
-			var ogo = evt.currentSelectedGameObject;
-			var rect = ogo ? ogo.transform as RectTransform : null;
-			var s = (ogo && ogo.TryGetComponent<ISelectionMarkRect>(out var m) ? m : null) as ISelectionMarkRect;
+			var selectedGo = evt.currentSelectedGameObject;
+			var rect = selectedGo ? selectedGo.transform as RectTransform : null;
+			var s = (selectedGo && selectedGo.TryGetComponent<ISelectionMarkRect>(out var m) ? m : null) as ISelectionMarkRect;
 			var text = s?.GetSelectionMarkText();
 
 			var canvasRect = uiCanvasRectTransform.GetActualRect();
