@@ -817,7 +817,7 @@ namespace GameCore
         }
 
         // so you can directly use code as valueString, both functionality supported.
-        public static implicit operator string?(Command<T> v) => v == null ? null : (string?)v.code;
+        public static implicit operator string?(Command<T> v) => v == null ? null : v.code;
         public static implicit operator float(Command<T> v) => v == null ? default : v.valueFloat;
         public static implicit operator int(Command<T> v) => v == null ? default : v.valueInt;
         public static implicit operator bool(Command<T> v) => v == null ? default : v.valueBool;

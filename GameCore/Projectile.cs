@@ -346,7 +346,7 @@ namespace GameCore
                 this.anim = anim;
                 foreach (var command in anim?.commands.EmptyIfNull())
                 {
-                    switch (((Command)command)?.name)
+                    switch (command?.name)
                     {
                         case "velDir":
                             velDir = true;

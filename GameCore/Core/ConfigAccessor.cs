@@ -1082,7 +1082,7 @@ namespace GameCore
     {
       var d = new OrderedDictionary<string, ConfigAccessor>();
       var checkedIds = new HashSet<string>();
-      var current = (ConfigAccessor)this;
+      var current = this;
       while (current != null)
       {
         if (!checkedIds.Add(current.id))

@@ -34,7 +34,7 @@ namespace GameCore
         public int y
         {
             get => (int)_coord.y;
-            private set => _coord.y = (int)value;
+            private set => _coord.y = value;
         }
 
         static int nodeSize = 1;

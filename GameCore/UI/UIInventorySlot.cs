@@ -496,7 +496,7 @@ namespace GameCore
                 return;
             }
 
-            this.progressBar?.SetProgress((int)item.talentLevel, (int)talentMaxLv);
+            this.progressBar?.SetProgress((int)item.talentLevel, talentMaxLv);
         }
 
         static float GetIconScale(ConfigAccessor itemCfg)

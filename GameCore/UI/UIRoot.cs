@@ -138,7 +138,7 @@ namespace GameCore
 
 			var selectedGo = evt.currentSelectedGameObject;
 			var rect = selectedGo ? selectedGo.transform as RectTransform : null;
-			var s = (selectedGo && selectedGo.TryGetComponent<ISelectionMarkRect>(out var m) ? m : null) as ISelectionMarkRect;
+			var s = selectedGo && selectedGo.TryGetComponent<ISelectionMarkRect>(out var m) ? m : null;
 			var text = s?.GetSelectionMarkText();
 
 			var canvasRect = uiCanvasRectTransform.GetActualRect();

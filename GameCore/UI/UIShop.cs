@@ -551,7 +551,7 @@ namespace GameCore
 
         bool CheckMaxCounts(ConfigAccessor x) {
             if (x is null) return false;
-            var maxCountInInventory = (int)x.maxItemCountInInventory;
+            var maxCountInInventory = x.maxItemCountInInventory;
             if (maxCountInInventory >= 0 && 
                 playerInventory?.GetItemCount(x.id) >= maxCountInInventory) {
                 return false;

@@ -31,10 +31,10 @@ namespace GameCore
             var csz = content.size;
             var cmin = content.min;
             
-            var anchoredElemPos = (Vector2)(point.center - cmin).Divide(csz);
+            var anchoredElemPos = (point.center - cmin).Divide(csz);
             var center = RectTransformExtensions.GetPointByNormalizedPoint(point, Vector2Extension.Snap(anchoredElemPos, 1f));
 
-            var ieEnd = (Vector2)(center - cmin).Divide(csz);
+            var ieEnd = (center - cmin).Divide(csz);
 
             ieEnd = (ieEnd - new Vector2(0.5f, 0.5f)) * 1.5f + new Vector2(0.5f, 0.5f);
             ScrollTo(scrollRect, ieEnd); 
