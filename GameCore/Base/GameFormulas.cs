@@ -160,9 +160,9 @@ namespace GameCore
         public static double GetMonsterAtkBonus(double curValue, int stageNumber, double? growthMul, double? endlessGrowthMul)
         {
             double num = (double)stageNumber * (growthMul ?? 1.0);
-            if (stageNumber > 40)
+            if (stageNumber > maxStageNumber)
             {
-                num += (double)(stageNumber - 40) * (endlessGrowthMul ?? 1.0);
+                num += (double)(stageNumber - maxStageNumber) * (endlessGrowthMul ?? 1.0);
             }
 
             return num;
@@ -171,9 +171,9 @@ namespace GameCore
         public static double GetMonsterHpBonus(double curValue, int stageNumber, double growthRate, double endlessGrowthRate)
         {
             double num = curValue * Pow(growthRate, stageNumber - 1);
-            if (stageNumber > 40)
+            if (stageNumber > maxStageNumber)
             {
-                int num2 = stageNumber - 40;
+                int num2 = stageNumber - maxStageNumber;
                 num += curValue * Pow(endlessGrowthRate, Pow((double)num2 * 0.1, 3.2));
             }
 
