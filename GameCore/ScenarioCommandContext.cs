@@ -210,8 +210,7 @@ namespace GameCore
 			if (isPercent) resultText = resultText.Substring(0, resultText.Length - 1);
 
 			// 解析
-			var succ = double.TryParse(resultText, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out result);
-			return succ;
+			return double.TryParse(resultText, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out result);
 		}
 
 		static bool TryParseItemCount(string text, out double result, double baseValue, double stageReward)

@@ -21,8 +21,7 @@ namespace GameCore
 
         private Dictionary<string, Inventory> CreateTalentInventories()
         {
-            var dict = talentTypeIds.ToDictionary(x => x, x => CreateTalentInventory(data, characterId, x));
-            return dict;
+            return talentTypeIds.ToDictionary(x => x, x => CreateTalentInventory(data, characterId, x));
         }
 
         public Inventory GetTalentInventory(string talentTypeId)

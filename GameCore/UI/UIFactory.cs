@@ -89,8 +89,7 @@ namespace GameCore
 
         public static TMP_Text ShortcutText()
         {
-            var label = Create<TMP_Text>("uiShortcutText");
-            return label;
+            return Create<TMP_Text>("uiShortcutText");
         }
 
         public static UILabeledField PagerField(string label, System.Action<UIPageTurner> init)
@@ -113,8 +112,7 @@ namespace GameCore
                 };
                 f.getText = () =>
                 {
-                    var name = nameDict.TryGetValue(options.Elem(f.selectedIndex)) ?? $"{options.Elem(f.selectedIndex)}";
-                    return name;
+                    return nameDict.TryGetValue(options.Elem(f.selectedIndex)) ?? $"{options.Elem(f.selectedIndex)}";
                 };
                 f.pageCount = options.Length;
                 f.Refresh();
@@ -234,26 +232,22 @@ namespace GameCore
 
         public static RectTransform RectTransform(params Component[] children)
         {
-            var ins = Create<RectTransform>(null, null, children);
-            return ins;
+            return Create<RectTransform>(null, null, children);
         }
 
         public static HorizontalLayoutGroup HorizontalLayoutGroup(params Component[] children)
         {
-            var ins = Create<HorizontalLayoutGroup>("uiHorizontalLayoutGroup", null, children);
-            return ins;
+            return Create<HorizontalLayoutGroup>("uiHorizontalLayoutGroup", null, children);
         }
 
         public static VerticalLayoutGroup VerticalLayoutGroup(params Component[] children)
         {
-            var ins = Create<VerticalLayoutGroup>("uiVerticalLayoutGroup", null, children);
-            return ins;
+            return Create<VerticalLayoutGroup>("uiVerticalLayoutGroup", null, children);
         }
 
         public static GridLayoutGroup GridLayoutGroup(params Component[] children)
         {
-            var ins = Create<GridLayoutGroup>("uiGridLayoutGroup", null, children);
-            return ins;
+            return Create<GridLayoutGroup>("uiGridLayoutGroup", null, children);
         }
 
         public static UIButton Toggle(bool isOn, System.Action<bool> action)
@@ -361,14 +355,12 @@ namespace GameCore
 
         public static UIInventorySlot InventorySlot(InventorySlot slot)
         {
-            var ins = Create<UIInventorySlot>("uiSlotPrefab", ins => ins.SetSlot(slot));
-            return ins;
+            return Create<UIInventorySlot>("uiSlotPrefab", ins => ins.SetSlot(slot));
         }
 
         public static TMP_Text Text(string text = null)
         {
-            var ins = Create<TMP_Text>("uiText", ins => ins.SetText(text));
-            return ins;
+            return Create<TMP_Text>("uiText", ins => ins.SetText(text));
         }
 
         public static UnityEngine.UI.ScrollRect ScrollRect(params Component[] children)
