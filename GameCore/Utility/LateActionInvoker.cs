@@ -47,13 +47,13 @@ public class LateActionInvoker : Singleton<LateActionInvoker> {
 			var box = node.Value;
 			var nextNode = node.Next;
 			if (Time.frameCount >= box.schemedFrameCount) {
+				actions.Remove(box.id);
 				try {
 					currentAction = box.action;
 					box.action?.Invoke();
 				} catch(Exception ex) {
 					Debug.LogException(ex);
 				}
-				actions.Remove(box.id);
 			}
 			node = nextNode;
 		}

@@ -92,6 +92,20 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void A_late_action_set_again_while_it_runs_runs_again_at_its_new_frame()
+        {
+            EngineLoop.Reset();
+            var runs = new List<string>();
+            LateActionInvoker.Instance.Set("apply", () =>
+            {
+                runs.Add("first");
+                LateActionInvoker.Instance.Set("apply", () => runs.Add("again"), 1);
+            });
+            EngineLoop.Tick(3);
+            Assert.Equal(new[] { "first", "again" }, runs);
+        }
+
+        [Fact]
         public void Music_started_by_a_scene_object_fades_out_to_a_pause_resumes_and_cross_fades_to_another_clip()
         {
             EngineLoop.Reset();
