@@ -183,6 +183,23 @@ namespace GameCore
                 detailsCallback = list => pending = ((Func<List<WorkshopModDetails>, Task>)(async mods =>
                 {
                     var baseMods = mods ?? new List<WorkshopModDetails>();
+                    // 订阅列表按页返回，每页最多 kNumUGCResultsPerPage 个：满页时取下一页
+                    for (uint page = 2; baseMods.Count == (page - 1) * Constants.kNumUGCResultsPerPage; page++)
+                    {
+                        var failed = false;
+                        await QueryMods(new WorkshopQueryModsDetailsArgs()
+                        {
+                            listType = WorkshopQueryModsDetailsArgs.ListType.Subscribed,
+                            pageNumber = page,
+                            detailsCallback = baseMods.AddRange,
+                            onFailed = error =>
+                            {
+                                failed = true;
+                                onFailed?.Invoke(error);
+                            },
+                        });
+                        if (failed) return;
+                    }
                     var queryIds = baseMods
                         .Select(x => x.publishedId)
                         .Where(x => x != 0)

@@ -3,6 +3,11 @@ using System;
 
 namespace Steamworks
 {
+    public static class Constants
+    {
+        public const int kNumUGCResultsPerPage = 50;
+    }
+
     public struct AppId_t
     {
         public uint m_AppId;

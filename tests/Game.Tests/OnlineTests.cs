@@ -249,6 +249,24 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void More_subscribed_mods_than_one_result_page_holds_are_all_listed()
+        {
+            StartApp();
+            var mod = LocalMod("Lanterns", "Brighter lanterns");
+            var published = new List<ulong>();
+            for (var i = 0; i <= Constants.kNumUGCResultsPerPage; i++)
+            {
+                mod.publishedId = 0;
+                Upload(mod);
+                Subscribe(mod.publishedId);
+                published.Add(mod.publishedId);
+            }
+            List<WorkshopSubscribedModInfo> subscribed = null;
+            InFrame(() => WorkshopUtil.QuerySubscribedMods(x => subscribed = x, Assert.Fail));
+            Assert.Equal(published.OrderBy(x => x), subscribed.Select(x => x.publishedId).OrderBy(x => x));
+        }
+
+        [Fact]
         public void The_online_list_ranks_by_votes_or_date_and_its_count_query_counts_every_mod()
         {
             StartApp();
