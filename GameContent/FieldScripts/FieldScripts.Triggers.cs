@@ -506,7 +506,7 @@ namespace GameContent
                         if (!string.IsNullOrEmpty(killSupplyBoxItemId))
                         {
                             var supplyBoxes = Entity.idToEntitiesDict.TryGetValue(ConfigIds.monster_supplyBox);
-                            var arr = supplyBoxes.ToArray(); //因为ToArray有foreach，foreach里有可能会杀死补给箱，导致集合修改，报错
+                            var arr = supplyBoxes?.ToArray(); //因为ToArray有foreach，foreach里有可能会杀死补给箱，导致集合修改，报错
                             arr.Foreach(x =>
                             {
                                 if (x.hasAnyBuff) return;
@@ -523,7 +523,7 @@ namespace GameContent
                         if (!string.IsNullOrEmpty(killSupplyBoxItemId))
                         {
                             var supplyBoxes = Entity.idToEntitiesDict.TryGetValue(ConfigIds.monster_supplyBox);
-                            var arr = supplyBoxes.ToArray(); //因为ToArray有foreach，foreach里有可能会杀死补给箱，导致集合修改，报错
+                            var arr = supplyBoxes?.ToArray(); //因为ToArray有foreach，foreach里有可能会杀死补给箱，导致集合修改，报错
                             arr.Foreach(x => x.DestroySelfWithBurnOutEffect());
                         }
                     }
