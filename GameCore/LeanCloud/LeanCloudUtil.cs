@@ -11,7 +11,7 @@ namespace GameCore {
     public static class LeanCloudUtil {
         public static void UpdateToServerContinueInMainThread(this NetObj obj, Action<NetCallResult> result = null) {
             obj.Serialize(obj?.netId).Save().ContinueWithInMainThread(task => {
-                result?.Invoke((task.Exception?.InnerException as LCException) ?? NetCallResult.Success);
+                result?.Invoke(task.Exception?.InnerException ?? NetCallResult.Success);
             });
         }
 
