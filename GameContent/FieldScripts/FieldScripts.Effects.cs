@@ -115,7 +115,7 @@ namespace GameContent
                     {
                         applyProductList(shop.productList);
                     }
-                    else if (p.exclude?.Contains(Util.UISectionNames.product.name) ?? false)
+                    else if (p.include == null && !(p.exclude?.Contains(Util.UISectionNames.product.name) ?? false))
                     {
                         applyProductList(shop.productList);
                     }
